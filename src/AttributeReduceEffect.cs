@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component, as shown here.
+/// </summary>
+public class AttributeReduceEffect : MonoBehaviour
+{
+
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Cannon room with only the base edit behaviour.
+/// </summary>
+public class CannonRoomEdit : BaseRoomEdit
+{
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using DataManager;
+
+/// <summary>
+/// No battle behaviour beyond the base room.
+/// </summary>
+public class EmptyRoomBattle : BaseRoomBattle
+{
+
+}

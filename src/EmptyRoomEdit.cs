@@ -1,0 +1,7 @@
+/// <summary>
+/// Room with no behaviour beyond what BaseRoomEdit provides.
+/// </summary>
+public class EmptyRoomEdit:BaseRoomEdit
+{
+
+}

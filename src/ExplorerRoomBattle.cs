@@ -1,0 +1,9 @@
+using UnityEngine;
+using DataManager;
+
+/// <summary>
+/// No battle behaviour beyond the base room.
+/// </summary>
+public class ExplorerRoomBattle : BaseRoomBattle
+{	
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using DataManager;
+
+
+/// <summary>
+/// No battle behaviour beyond the base room.
+/// </summary>
+public class MageTowerRoomBattle : BaseRoomBattle
+{
+
+}
