@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using UnityEngine;
-using Usefull;
+using static Usefull;
 
 /// <summary>
 /// Singleton wrapper around the ironSource SDK. Rewarded video is gated by a per-source counter

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Usefull.Native;
+using static Usefull.Native;
 
 public class AppParameter_Android : AppParameterInterface
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using DataStructures;
 using SharedModules;
-using Usefull;
+using static Usefull;
 
 /// <summary>
 /// This is a typed facade over a key-value settings store. Enum member names are used as the

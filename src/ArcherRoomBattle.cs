@@ -1,5 +1,5 @@
 using UnityEngine;
-using DataManager;
+using static DataManager;
 
 /// <summary>
 /// Battle behaviour of a room that fires an arrow at the catapult every timeBetweenShots seconds of

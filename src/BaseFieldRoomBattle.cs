@@ -1,5 +1,5 @@
 using UnityEngine;
-using DataManager;
+using static DataManager;
 
 /// <summary>
 /// Base for field rooms that weaken projectiles inside a circular range; subclasses react through

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DataManager;
+using static DataManager;
 
 /// <summary>
 /// Production Room battle.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DataManager;
+using static DataManager;
 
 /// <summary>
 /// Battle base for all rooms: sets tile health and joints, counts damage and destroys the room once

@@ -1,5 +1,5 @@
 using System;
-using DataManager.CastleDataManager.CastleData;
+using static DataManager.CastleDataManager.CastleData;
 using GUIAnimation;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DataManager;
+using static DataManager;
 
 /// <summary>
 /// Base for shooting rooms that react to projectiles inside a circular range; subclasses override

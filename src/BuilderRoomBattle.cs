@@ -1,5 +1,5 @@
 using UnityEngine;
-using DataManager;
+using static DataManager;
 
 /// <summary>
 /// Battle behaviour of the builder room: only adds achievement progress on destruction.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DataManager;
+using static DataManager;
 
 /// <summary>
 /// Battle behaviour of a room that fires a cannonball at the catapult every timeBetweenShots

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using DataManager;
+using static DataManager;
 using ICSharpCode.SharpZipLib.Zip;
 
 public class CastleManager : BaseSingletonObject

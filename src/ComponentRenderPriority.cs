@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using RenderPriorityManager;
+using static RenderPriorityManager;
 
 [System.Serializable]
 public class ComponentRenderPriority : MonoBehaviour

@@ -1,5 +1,5 @@
 using UnityEngine;
-using RenderPriorityManager;
+using static RenderPriorityManager;
 
 public class ComponentRenderPriorityOffset : MonoBehaviour
 {

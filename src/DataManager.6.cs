@@ -7,7 +7,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine;
 using System.IO;
-using Usefull;
+using static Usefull;
 using Ionic.Zlib;
 using System.Diagnostics;
 using ECryptoKey = Usefull.Crypto.ECryptoKey;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Usefull;
+using static Usefull;
 
 [ExecuteInEditMode]
 public class DebugBarAnchor : MonoBehaviour

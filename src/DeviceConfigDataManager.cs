@@ -2,7 +2,7 @@ using System.Xml.Serialization;
 
 using UnityEngine;
 
-using Usefull.Crypto;
+using static Usefull.Crypto;
 
 public partial class DataManager
 {

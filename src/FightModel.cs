@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using DataManager;
+using static DataManager;
 using UnityEngine;
-using Usefull;
+using static Usefull;
 
 /// <summary>
 /// Request bodies are built with JsonUtility; the field names become the JSON keys the server

@@ -1,7 +1,7 @@
 using System;
-using DataManager;
-using ProjectileManager;
-using ResourceManager;
+using static DataManager;
+using static ProjectileManager;
+using static ResourceManager;
 using UnityEngine;
 using static DataManager.CastleDataManager;
 using static DataManager.CastleDataManager.CastleData;

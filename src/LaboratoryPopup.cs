@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using DataManager.CastleDataManager;
-using DataManager.BalconomyDataManager;
+using static DataManager.CastleDataManager;
+using static DataManager.BalconomyDataManager;
 
 using AmmoRes = DataManager.CastleDataManager.CastleData.AmmoResearchData;
 

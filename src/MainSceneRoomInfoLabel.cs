@@ -1,4 +1,4 @@
-using DataManager.CastleDataManager;
+using static DataManager.CastleDataManager;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using JSONClasses;
-using DataManager;
-using DataViewer;
+using static DataManager;
+using static DataViewer;
 using System.Collections.Generic;
 
 public class MapManager : BaseControlContainer {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using ScenesManager;
+using static ScenesManager;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using DataManager;
+using static DataManager;
 using System.Collections.Generic;
 using UnityEngine;
 

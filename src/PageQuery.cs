@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Usefull;
+using static Usefull;
 
 /// <summary>
 /// Builds the request for one page of results, for one phrase, at one point in time.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Usefull;
-using DataManager;
+using static Usefull;
+using static DataManager;
 using UnityEngine;
 
 public class ProjectileManager : BaseSingletonObject

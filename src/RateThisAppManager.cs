@@ -1,7 +1,7 @@
 using UnityEngine;
-using Usefull;
-using Usefull.Native;
-using Usefull.MoreStandard;
+using static Usefull;
+using static Usefull.Native;
+using static Usefull.MoreStandard;
 
 public class RateThisAppManager : BaseSingletonObject 
 {

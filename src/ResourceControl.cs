@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
-using DataViewer;
-using DataManager;
+using static DataViewer;
+using static DataManager;
 
 /// <summary>
 /// Control responsible for displaying current and max resource amount and amount rate

@@ -1,11 +1,11 @@
 using System;
-using BattleManager;
-using DataManager;
-using BIManager;
-using CastleManager;
+using static BattleManager;
+using static DataManager;
+using static BIManager;
+using static CastleManager;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Usefull;
+using static Usefull;
 
 /// <summary>
 /// Drives scene changes as a per-frame state machine: a request only sets the target scene, and

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Gestures.Slide;
-using DataManager.CastleDataManager;
-using DataManager;
+using static DataManager.CastleDataManager;
+using static DataManager;
 
 public class ShopPopup : BasePopup
 {       

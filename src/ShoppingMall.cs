@@ -1,4 +1,4 @@
-using DataManager.CastleDataManager.CastleData;
+using static DataManager.CastleDataManager.CastleData;
  
 public class ShoppingMall : BaseSingletonObject
 {

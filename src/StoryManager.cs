@@ -1,5 +1,5 @@
 using UnityEngine;
-using DataManager.CastleDataManager.CastleData;
+using static DataManager.CastleDataManager.CastleData;
 using Valvatix.SocialEngine;
 
 /// <summary>

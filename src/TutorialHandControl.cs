@@ -1,6 +1,6 @@
 using UnityEngine;
-using DataViewer;
-using DataManager;
+using static DataViewer;
+using static DataManager;
 
 /// <summary>
 /// A looping drag hint: the hand appears at the start, waits, slides to the end pressed, then fades

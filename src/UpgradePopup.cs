@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using DataManager;
+using static DataManager;
 
 #region UpgradePopup class
 
