@@ -283,9 +283,9 @@ public class BattleManager : BaseSingletonObject
     //############################################################
     void OnSceneLoad(ScenesManager.ESceneType sceneType, ScenesManager.LevelStatePhase phase)
     {
-        // START resets the battle state. END, once the scene exists, wires up room, catapult and
+        // BEGIN resets the battle state. END, once the scene exists, wires up room, catapult and
         // loot handlers.
-        if (sceneType == ScenesManager.ESceneType.SCENE_BATTLE && phase == ScenesManager.LevelStatePhase.START)
+        if (sceneType == ScenesManager.ESceneType.SCENE_BATTLE && phase == ScenesManager.LevelStatePhase.BEGIN)
         {
             ResetBattleData();
             _bBattleEnded = false;
@@ -326,7 +326,7 @@ public class BattleManager : BaseSingletonObject
 
     void OnSceneClose(ScenesManager.ESceneType sceneType, ScenesManager.LevelStatePhase phase)
     {
-        if (sceneType == ScenesManager.ESceneType.SCENE_BATTLE && phase == ScenesManager.LevelStatePhase.START)
+        if (sceneType == ScenesManager.ESceneType.SCENE_BATTLE && phase == ScenesManager.LevelStatePhase.BEGIN)
         {
             Singleton.SiEventManager.UnregisterEventHandler<BaseRoomBattle.RoomBatlleEvent>(OnRoomBattleEvent);
             if (Singleton.CatapultManager.Catapult != null)

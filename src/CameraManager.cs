@@ -33,7 +33,7 @@ public class CameraManager : BaseSingletonObject
 	
 	private void OnSceneLoad(ScenesManager.ESceneType sceneType, ScenesManager.LevelStatePhase phase)
 	{
-		if (phase == ScenesManager.LevelStatePhase.ENTER)
+		if (phase == ScenesManager.LevelStatePhase.BEGIN)
 		{
 			// References are refreshed before the operators use them, as each scene brings its own
 			// cameras.

@@ -63,9 +63,9 @@ public class CastleManager : BaseSingletonObject
 
 	private	void	OnSceneLoad(ScenesManager.ESceneType sceneType, ScenesManager.LevelStatePhase phase)
 	{
-		// START resets the initialized flag and finds scene objects. PROGRESS loads the castle
+		// BEGIN resets the initialized flag and finds scene objects. PROGRESS loads the castle
 		// once they exist.
-		if (phase == ScenesManager.LevelStatePhase.START)
+		if (phase == ScenesManager.LevelStatePhase.BEGIN)
 		{
 			_bInitialized = false;
 

@@ -71,7 +71,7 @@ public class CatapultManager : BaseSingletonObject
     {
 	    if( sceneType == ScenesManager.ESceneType.SCENE_BATTLE )
         {
-            if( phase == ScenesManager.LevelStatePhase.POST_LEVEL_LOAD )
+            if( phase == ScenesManager.LevelStatePhase.BEGIN )
             {
                 Catapult = GameObject.Find("catapult");
                 if (Catapult != null)
@@ -97,7 +97,7 @@ public class CatapultManager : BaseSingletonObject
 	    }
         else if( sceneType == ScenesManager.ESceneType.SCENE_MAIN )
         {
-            if (phase == ScenesManager.LevelStatePhase.POST_LEVEL_LOAD)
+            if (phase == ScenesManager.LevelStatePhase.BEGIN)
             {
                 Catapult = GameObject.Find("catapult");
                 if (Catapult != null)
@@ -120,7 +120,7 @@ public class CatapultManager : BaseSingletonObject
             return;
         }
 
-        if (phase == ScenesManager.LevelStatePhase.POST_LEVEL_LOAD)
+        if (phase == ScenesManager.LevelStatePhase.BEGIN)
         {
             // The launcher is looked up again by name and the fire handler is removed only if it
             // is found; the game state handler is removed either way.

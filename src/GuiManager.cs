@@ -125,9 +125,9 @@ public class GuiManager : BaseSingletonObject
 
     void OnSceneLoad(ScenesManager.ESceneType sceneType, ScenesManager.LevelStatePhase phase)
     {
-        // PREEXIT returns early. The END branch does nothing, so no phase currently triggers any
+        // BEGIN returns early. The END branch does nothing, so no phase currently triggers any
         // work here.
-        if ((ScenesManager.LevelStatePhase.PREEXIT == phase))
+        if ((ScenesManager.LevelStatePhase.BEGIN == phase))
         {
             return;
         }

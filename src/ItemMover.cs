@@ -49,7 +49,7 @@ public class ItemMover : MonoBehaviour
     {
         // Stops any lerp before the scene closes without firing the callback. The callback stays
         // set.
-        if (phase == ScenesManager.LevelStatePhase.BEFORE)
+        if (phase == ScenesManager.LevelStatePhase.BEGIN)
         {
             ResetIsLerpingVariables();
         }

@@ -445,7 +445,7 @@ public class PopupManager : BaseControlContainer
 
     private void OnSceneClose(ScenesManager.ESceneType sceneType, ScenesManager.LevelStatePhase phase)
     {
-        if (phase == ScenesManager.LevelStatePhase.START)
+        if (phase == ScenesManager.LevelStatePhase.BEGIN)
         {
             HideAllPopups();
         }

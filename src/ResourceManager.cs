@@ -41,7 +41,7 @@ public class ResourceManager : BaseSingletonObject
         if ( sceneType == ScenesManager.ESceneType.SCENE_BATTLE ||
              sceneType == ScenesManager.ESceneType.SCENE_SCOUT )
         {
-            if ( phase == ScenesManager.LevelStatePhase.STATIC_MANAGERS_INIT )
+            if ( phase == ScenesManager.LevelStatePhase.BEGIN )
             {
                 ResetLootedResources();
 

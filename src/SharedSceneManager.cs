@@ -62,7 +62,7 @@ public class SharedSceneManager : BaseSingletonObject
     private void OnSceneLoad(ScenesManager.ESceneType scene, ScenesManager.LevelStatePhase phase)
     {
         // The shared container is looked up as the old level starts to unload.
-        if (phase == ScenesManager.LevelStatePhase.LEVEL_BEFORE_UNLOAD)
+        if (phase == ScenesManager.LevelStatePhase.BEGIN)
         {
             var sharedSceneContainerParent = GameObject.Find("SharedSceneContainer");
             if (sharedSceneContainerParent != null)

@@ -73,7 +73,7 @@ public class SystemAchievementManager : BaseSingletonObject
 
     void OnLevelStaticManagers(ScenesManager.ESceneType sceneType, ScenesManager.LevelStatePhase phase)
     {
-        if (sceneType == ScenesManager.ESceneType.SCENE_MAIN && phase == ScenesManager.LevelStatePhase.START)
+        if (sceneType == ScenesManager.ESceneType.SCENE_MAIN && phase == ScenesManager.LevelStatePhase.BEGIN)
         {
             SignIn();
             Singleton.ScenesManager.OnLevelStaticManagers -= OnLevelStaticManagers;

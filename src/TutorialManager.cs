@@ -307,13 +307,13 @@ public class TutorialManager : BaseControlContainer
 	}
 	
 	/// <summary>
-	/// INIT drops handlers tied to the old scene's castle. END starts or resumes the tutorial once
+	/// BEGIN drops handlers tied to the old scene's castle. END starts or resumes the tutorial once
 	/// the main scene and castle are ready, and then moves scene-wait states on to the step that
 	/// belongs in the newly loaded scene.
 	/// </summary>
 	void OnSceneLoad(ScenesManager.ESceneType sceneType, ScenesManager.LevelStatePhase phase)
 	{	
-		if(phase == ScenesManager.LevelStatePhase.INIT)
+		if(phase == ScenesManager.LevelStatePhase.BEGIN)
 		{
 			// Unsubscribe on every scene load. The subscription at END is then not duplicated when
 			// the main scene is loaded again.
