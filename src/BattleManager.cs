@@ -421,8 +421,8 @@ public class BattleManager : BaseSingletonObject
 
     void OnGameManagerChangeState(GameManager.EGameState state, StateMachine.StateMachinePhase phase)
     {
-        // Reacts only in the EXECUTE phase of a state change.
-        if (phase != StateMachine.StateMachinePhase.EXECUTE)
+        // Reacts only in the INIT phase of a state change.
+        if (phase != StateMachine.StateMachinePhase.INIT)
         { return; }
 
         switch (state)

@@ -62,7 +62,7 @@ public class BlinkHelper: MonoBehaviour
 		{
 		case BlinkState.WAIT_FOR_BLINK:
 		{
-			if (statePhaseDesc.phase == StateMachine.StateMachinePhase.START)
+			if (statePhaseDesc.phase == StateMachine.StateMachinePhase.INIT)
 			{
 				// A new wait is drawn on every entry to the wait state, so consecutive blinks are
 				// spaced unevenly between MinWaitTime and MaxWaitTime.
@@ -77,7 +77,7 @@ public class BlinkHelper: MonoBehaviour
 		break;
 		case BlinkState.BLINK_IN_PROGRESS:
 		{
-			if (statePhaseDesc.phase == StateMachine.StateMachinePhase.START)
+			if (statePhaseDesc.phase == StateMachine.StateMachinePhase.INIT)
 			{
 				if (mode == BlinkMode.BLINK_HORIZONTAL)
 					_UVPosition = new Vector2(1.0f, 0.0f);

@@ -148,7 +148,7 @@ public class CatapultManager : BaseSingletonObject
     void OnGameStateChange(GameManager.EGameState state, StateMachine.StateMachinePhase phase)
     {
         // Only entering a state counts; other phases of the same state are ignored.
-        if (phase != StateMachine.StateMachinePhase.ENTER)
+        if (phase != StateMachine.StateMachinePhase.INIT)
             return;
 
         switch (state)

@@ -9,7 +9,7 @@ public class StateMachine
 
     private StatePhaseDesc _stateAndPhase;
 
-    private TimeMachine.TimeMode _timeMode = TimeMachine.TimeMode.Game;
+    private TimeMachine.TimeMode _timeMode = TimeMachine.TimeMode.TIME_GAME;
 
     private int _initState;
     private StateMachinePhase _initPhase;
@@ -46,7 +46,7 @@ public class StateMachine
     /// </summary>
     public void Update()
     {
-        if (_timeMode == TimeMachine.TimeMode.Game)
+        if (_timeMode == TimeMachine.TimeMode.TIME_GAME)
         {
             _stateAndPhase.timeInState += Singleton.TimeMachine.deltaTimeGame;
             _stateAndPhase.timeInPhase += Singleton.TimeMachine.deltaTimeGame;
