@@ -188,7 +188,7 @@ public abstract class BaseResourceProductionRoomEdit : BaseRoomEdit
 	{
 		// Only the touch-down on the prompt named "resourceNotification" counts, so a press
 		// collects once.
-		if (pressDesc.pressState == GUIWidgetInput.PressDesc.PressState.ON_TOUCH_DOWN && pressDesc.go.name == "resourceNotification")
+		if (pressDesc.pressState == GUIWidgetInput.PressDesc.PressState.PRESS && pressDesc.go.name == "resourceNotification")
 		{
 			CollectButtonHandler();
 			notificationButton.GetComponent<BaseControl>().Hide(0.2f);

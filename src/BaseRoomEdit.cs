@@ -277,7 +277,7 @@ public class BaseRoomEdit : BaseFunctionalRoom
 
 	private void OnEventRefresh(UpgradeNotificationButton.UpgradeNotificationEvents eventValue)
 	{
-		if (eventValue.eventType == UpgradeNotificationButton.UpgradeNotificationType.UPGRADE_AVAILABLE)
+		if (eventValue.eventType == UpgradeNotificationButton.UpgradeNotificationEvents.EventType.SHOW)
 		{
 			ResolveUpgradableIconState();
 			if (upgradeNotificationGO != null)

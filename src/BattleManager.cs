@@ -546,7 +546,7 @@ public class BattleManager : BaseSingletonObject
 
     void OnRoomBattleEvent(BaseRoomBattle.RoomBatlleEvent battleRoomEvent)
     {
-        if (battleRoomEvent.roomEventType == BaseRoomBattle.RoomBatlleEvent.EventType.ROOM_DESTROYED)
+        if (battleRoomEvent.roomEventType == BaseRoomBattle.RoomBatlleEvent.RoomBattleEventType.DESTROYED)
         {
             if (battleRoomEvent.roomType == DataManager.CastleDataManager.CastleData.RoomType.THRONE)
             {

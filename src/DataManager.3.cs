@@ -238,7 +238,8 @@ public partial class DataManager
                 SHOOTING_HOMING_MISSILE,
                 SHOOTING_ANTI_ALTILERY,
                 SHOOTING_LASER_RAY,
-                EXPLORER
+                EXPLORER,
+                PORTAL
             }
         }
 

@@ -57,9 +57,9 @@ public class StealResourcesData
     }
 
     public ResourcesInfo stolenResources;
-    public List<BattleManager.BattleManager.BattleProductionRoomData> productionRoomList;
+    public List<BattleManager.BattleProductionRoomData> productionRoomList;
 
-    public static string GetStealResourcesData(string resourceType, int quantity, int quantityWithoutCollectors, List<BattleManager.BattleManager.BattleProductionRoomData> productionRoomList)
+    public static string GetStealResourcesData(string resourceType, int quantity, int quantityWithoutCollectors, List<BattleManager.BattleProductionRoomData> productionRoomList)
     {
         StealResourcesData stealResourcesData = new StealResourcesData();
         stealResourcesData.stolenResources = new StealResourcesData.ResourcesInfo();
@@ -101,13 +101,13 @@ public class EndBattleData
     public List<ResourcesInfo> resourcesWithoutCollectorsList;
     public int stars;
     public int percent;
-    public List<BattleManager.BattleManager.BattleProductionRoomData> productionRoomList;
+    public List<BattleManager.BattleProductionRoomData> productionRoomList;
     public List<string> roomsDestroyed;
 
     public static string GetEndBattleData(List<CastleDataManager.CastleData.StorageResorcesData> resourcesList, 
         List<CastleDataManager.CastleData.StorageResorcesData> resourcesWithoutCollectorsList,
         int stars, int percent,
-        List<BattleManager.BattleManager.BattleProductionRoomData> productionRoomList, List<string> roomsDestroyed)
+        List<BattleManager.BattleProductionRoomData> productionRoomList, List<string> roomsDestroyed)
     {
         EndBattleData endBattleData = new EndBattleData();
         endBattleData.resourcesList = new List<EndBattleData.ResourcesInfo>();

@@ -186,7 +186,7 @@ public class InfoPopup : BasePopup
     private void PrepareWindowForSelectedRoomDescription(GameObject RoomDataGO)
     {
         // get at what room instance up on castle this window is requested, from the menu (by ID)
-        CastleDataManager.CastleDataViewer castleViewer = ((Singleton.CastleManager.GetCastleSource() == CastleManager.CastleSourceType.CLIENT_CASTLE) ? Singleton.DataManager.CastleManager.Viewer : Singleton.DataManager.CastleManager.EnemyCastleViewer);
+        CastleDataManager.CastleDataViewer castleViewer = ((Singleton.CastleManager.GetCastleSource() == CastleManager.CastleSource.CASTLE_FROM_PROFILE) ? Singleton.DataManager.CastleManager.Viewer : Singleton.DataManager.CastleManager.EnemyCastleViewer);
         // room name is used internally to reference database instances
         CastleDataManager.CastleData.RoomData roomData =  castleViewer.GetRoomByName(RoomDataGO.GetComponent<BaseRoom>().GetRoomName());
         // The level whose stats are shown: the next level while the room is being built, otherwise

@@ -17,7 +17,7 @@ public class MainSceneRoomInfoLabel : BaseControlContainer
         CastleData.RoomData room;
         // Room data comes from the player's castle or from the enemy castle, matching the castle
         // currently shown.
-        if (Singleton.CastleManager.GetCastleSource() == CastleManager.CastleSource.MyCastle)
+        if (Singleton.CastleManager.GetCastleSource() == CastleManager.CastleSource.CASTLE_FROM_PROFILE)
         {
             room = Singleton.DataManager.CastleManager.Viewer.GetRoomByName(go.GetComponent<BaseRoom>().GetRoomName());
         }

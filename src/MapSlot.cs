@@ -161,7 +161,7 @@ public class MapSlot : BaseButton
 
 	protected virtual void OnBonusControlPress(GUIWidgetInput.PressDesc pressDesc)
 	{
-		if (pressDesc.pressState == GUIWidgetInput.PressState.PRESSED)
+		if (pressDesc.pressState == GUIWidgetInput.PressDesc.PressState.PRESS)
 		{
 			this.CollectBonus();
 		}

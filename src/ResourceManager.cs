@@ -466,7 +466,7 @@ public class ResourceManager : BaseSingletonObject
     {
         // A newly loaded castle brings fresh room data, so stock is spread over its storages
         // again.
-        if ( refreshedDataType == DataManager.CastleDataManager.CastleRefreshDataType.NEW_CASTLE_LOADED )
+        if ( refreshedDataType == DataManager.CastleDataManager.CastleRefreshDataType.ALL )
         {
             DistributeValueEvenlyAcrossStorages( ResourceType.GOLD, GetQuantityOfResourceOfType( ResourceType.GOLD ) );
             DistributeValueEvenlyAcrossStorages( ResourceType.MANA, GetQuantityOfResourceOfType( ResourceType.MANA ) );

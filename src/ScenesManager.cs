@@ -243,7 +243,7 @@ public class ScenesManager : BaseSingletonObject
 
         Singleton.ServerManager.StopServerManager();
 
-        Singleton.CastleManager.SetCastleSource(CastleManager.CastleManager.CastleSource.CASTLE_FROM_PROFILE);
+        Singleton.CastleManager.SetCastleSource(CastleManager.CastleSource.CASTLE_FROM_PROFILE);
 
         Singleton.ScenesManager.ChangeScene(ESceneType.SCENE_APPLICATION_START);
     }
@@ -434,7 +434,7 @@ public class ScenesManager : BaseSingletonObject
                                 Debug.Log("Try to unload Scene: " + _currentScene);
                                 SceneManager.UnloadScene(SceneManager.GetSceneAt(i));
                                 _bTwoScenesLoaded++;
-                                Singleton.BIManager.LogEvent(BIManager.BIManager.ERROR_STATE_BAEVENT.TWO_SCENES_LOADED_AT_THE_SAME_TIME, "OCURED", _bTwoScenesLoaded.ToString());
+                                Singleton.BIManager.LogEvent(BIManager.ERROR_STATE_BAEVENT.TWO_SCENES_LOADED_AT_THE_SAME_TIME, "OCURED", _bTwoScenesLoaded.ToString());
                                 return;
                             }
                         }
@@ -444,7 +444,7 @@ public class ScenesManager : BaseSingletonObject
                     // counter so later cleanups report from zero.
                     if (_bTwoScenesLoaded > 0)
                     {
-                        Singleton.BIManager.LogEvent(BIManager.BIManager.ERROR_STATE_BAEVENT.TWO_SCENES_LOADED_AT_THE_SAME_TIME, "FIXED", "0");
+                        Singleton.BIManager.LogEvent(BIManager.ERROR_STATE_BAEVENT.TWO_SCENES_LOADED_AT_THE_SAME_TIME, "FIXED", "0");
                         _bTwoScenesLoaded = 0;
                     }
 

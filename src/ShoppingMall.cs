@@ -251,7 +251,7 @@ public class ShoppingMall : BaseSingletonObject
             CallOnBuyOperationComplete(true, parameter);
         
         }
-        else if (inAppPurchaseDesc.InAppPurchaseState == InAppPurchaseInterface.InAppPurchaseStateEnum.ERROR)
+        else if (inAppPurchaseDesc.InAppPurchaseState == InAppPurchaseInterface.InAppPurchaseStateEnum.FAILED)
         {
             // ask the user, try again?
             if (Singleton.GuiManager.Popups != null)

@@ -355,7 +355,7 @@ public class StoryManager : BaseSingletonObject
             }
             else
             {
-                if (EndStarCount > 0 && battleType == BattleManager.BattleTypeEnum.BATTLE_ATTACKER)
+                if (EndStarCount > 0 && battleType == BattleManager.BattleTypeEnum.NORMAL)
                 {
                     Singleton.DataManager.ProfileManager.Writer.IncreaseStoryCounterValue(StoryEvent.WE_CLAIM_THIS_LAND_BACK);
 

@@ -2563,7 +2563,7 @@ public class TutorialManager : BaseControlContainer
 	
 	void OnBattleRoomDestroyed( BaseRoomBattle.RoomBatlleEvent evt )
 	{
-		if( evt.roomEventType == BaseRoomBattle.RoomBatlleEvent.RoomBatlleEventType.ROOM_DESTROYED &&
+		if( evt.roomEventType == BaseRoomBattle.RoomBatlleEvent.RoomBattleEventType.DESTROYED &&
 		    evt.roomType == DataManager.CastleDataManager.CastleData.RoomType.ARCHER )
 		{
 			SetState( ETutorialState.SELECT_QUICK_SHOT_BUTTON );
