@@ -8,7 +8,6 @@ public partial class DataManager
 {
 	public partial class BalconomyDataManager
 	{
-		public delegate void OnBalconomyDataChangeHandler( BalconomyData balconomy );
 
 		public partial class BalconomyDataViewer
 		{

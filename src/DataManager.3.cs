@@ -188,6 +188,12 @@ public partial class DataManager
             public class RoomsLayout {
                 public List<RoomPosition> RoomPositions = new List<RoomPosition>();
 
+                public bool TryGetRoomPosition(int roomID, out Vector2 position) {
+                    RoomPosition roomPosition = RoomPositions.Find(x => x.RoomID == roomID);
+                    position = (roomPosition != null) ? roomPosition.Position : Vector2.zero;
+                    return roomPosition != null;
+                }
+
                 [Serializable]
                 public class RoomPosition {
                     public int RoomID;
