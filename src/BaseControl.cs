@@ -109,7 +109,7 @@ public abstract class BaseControl : MonoBehaviour
     }
 
     #region Show/Hide
-    public void Show(float fadingTime)
+    public void Show(float fadingTime = GuiManager.STANDARD_FADE_TIME)
     {
         if (_visibilityState == VisibilityState.SHOW)
         {
@@ -160,7 +160,7 @@ public abstract class BaseControl : MonoBehaviour
         OnShowCompleteEvent();
     }
 
-    public void Hide(float fadingTime)
+    public void Hide(float fadingTime = GuiManager.STANDARD_FADE_TIME)
     {
         if (!IsActive())
         {

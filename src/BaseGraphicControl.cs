@@ -124,7 +124,7 @@ public class BaseGraphicControl : BaseControl
     /// <param name="save">If set to <c>true</c> save.</param>
     /// <param name="applyColor">If set to <c>true</c> apply color.</param>
     /// <param name="applyAlpha">If set to <c>true</c> apply alpha.</param>
-    public void SetColor(Color newColor, bool save, bool applyColor, bool applyAlpha)
+    public void SetColor(Color newColor, bool save = true, bool applyColor = true, bool applyAlpha = true)
     {
         if (!allowChangeColor)
             return;

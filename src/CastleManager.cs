@@ -1395,7 +1395,7 @@ public class CastleManager : BaseSingletonObject
 		return numOfRoomsToBuild;
 	}
 
-	public bool IsAnyBuilderFree(bool showCantorIfNoBuilders)
+	public bool IsAnyBuilderFree(bool showCantorIfNoBuilders = false)
 	{
 		int builders = Singleton.DataManager.CastleManager.Viewer.GetBuildersCount();
 		int underConstruction = Singleton.DataManager.CastleManager.Viewer.GetConstructionsCount();
@@ -1647,7 +1647,7 @@ public class CastleManager : BaseSingletonObject
 			{
 				foreach (GameObject go in this.myCastle.GetComponent<Castle>().Rooms)
 				{
-					Destroy(go.gameObject);
+					UnityEngine.Object.Destroy(go.gameObject);
 				}
 
 				this.myCastle.GetComponent<Castle>().Rooms.Clear();
@@ -1738,7 +1738,7 @@ public class CastleManager : BaseSingletonObject
 			{
 				foreach (GameObject go in this.myCastle.GetComponent<Castle>().Rooms)
 				{
-					Destroy(go.gameObject);
+					UnityEngine.Object.Destroy(go.gameObject);
 				}
 
 				this.myCastle.GetComponent<Castle>().Rooms.Clear();
