@@ -247,7 +247,7 @@ public partial class DataManager
             Save();
         }
 
-        public void SaveCloudCredentials(string userId, string username, string email, string password, bool secure, string refCode)
+        public void SaveCloudCredentials(string userId, string username, string email, string password, bool secure, string refCode = "")
         {
             // Wipes all in-memory credentials first, so any Facebook data is dropped before the
             // cloud fields are written.
@@ -327,7 +327,7 @@ public partial class DataManager
             {
                 if (encrypted)
                 {
-                    XMLSerializer.SerializeToXML<DataStructures.CredentialsRootData>(data, PathData.CredentialsDataFileEcr);
+                    XMLSerializer.SerializeToXML<DataStructures.CredentialsRootData>(data, PathData.CredentialsDataFileEcr, Usefull.Crypto.ECryptoKey.DEFAULT_KEY);
                 }
                 else
                 {

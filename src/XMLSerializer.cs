@@ -154,7 +154,7 @@ public class XMLSerializer
 	/// <param name="textAsset">The text asset</param>
     /// <param name="key">Encryption key. ECryptoKey.NO_ENCRYPTION for no encryption</param>
 	/// <returns>The deserialized object of the specified type</returns>
-	public static T DeserializeFromXMLTextAsset<T>(TextAsset textAsset, ECryptoKey key)
+	public static T DeserializeFromXMLTextAsset<T>(TextAsset textAsset, ECryptoKey key = ECryptoKey.NO_ENCRYPTION)
 	{
         // Must check textAsset == null instead of 'ReferenceEquals(textAsset, null)' to make sure that both, 'text' and 'textubh' versions work :(
         // This UnityEngine.Object overrides '==' and '!=' operators. ReferenceEquals doesn't use them, thus returning different results o.O
@@ -173,7 +173,7 @@ public class XMLSerializer
     /// <param name="stringToDeserialize">The string to deserialize</param>
     /// <param name="key">Encryption key. ECryptoKey.NO_ENCRYPTION for no encryption</param>
     /// <returns>The deserialized object of the specified type</returns>
-    public static T DeserializeFromXMLString<T>(string stringToDeserialize, ECryptoKey key)
+    public static T DeserializeFromXMLString<T>(string stringToDeserialize, ECryptoKey key = ECryptoKey.NO_ENCRYPTION)
 	{
         if (string.IsNullOrEmpty(stringToDeserialize))
         {
