@@ -110,7 +110,7 @@ public class DebugPopup : BasePopup
                 // Builds an enemy profile from the player's own credentials so the player's castle
                 // can be attacked in a test battle.
                 BasicEnemyUserData profileData = BasicEnemyUserData.FabricateBaseEnemyUserData(Singleton.DataManager.Credentials.Id, Singleton.DataManager.Credentials.Name, Singleton.DataManager.ProfileManager.Viewer.GetPlayerName(), "No clan", string.Empty, 0, 0, 0, 0, 0);
-                Singleton.BattleManager.SetEnemyProfileData(profileData);
+                Singleton.BattleManager.SetEnemyProfileData(profileData, 0, string.Empty);
                 Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_BATTLE);
                 break;
             }
@@ -119,7 +119,7 @@ public class DebugPopup : BasePopup
                 Usefull.ShortCalls.ShowPopup(PopupManager.EPopupType.FIND_USER_POPUP, new FindUserPopup.FindUserParams(), true);
                 break;
             case "StopTimerButton":
-                Singleton.BattleManager.EnableTimer(enable: false);
+                Singleton.BattleManager.EnableTimer(false);
                 break;
             case "CheatButton":
                 // Gems are added on the server and locally by the same 5000 so the displayed

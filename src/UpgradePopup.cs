@@ -47,7 +47,7 @@ public class UpgradePopup : BasePopup
         /// Pass either a room or a projectile. If both are given, the projectile wins, because
         /// ShowWindowInternal checks it first.
         /// </summary>
-        public UpgradePopupParams(CastleDataManager.CastleData.RoomData RoomData, ProjectileManager.BaseProjectileData ProjectileType, float fadeTime = 0.2f) : base(fadeTime)
+        public UpgradePopupParams(CastleDataManager.CastleData.RoomData RoomData, ProjectileManager.BaseProjectileData ProjectileType = null, float fadeTime = 0.2f) : base(fadeTime)
         {
             this.roomData = RoomData;
             this.projectileData = ProjectileType;
