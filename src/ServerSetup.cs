@@ -70,8 +70,20 @@ public static class ServerSetup
         }
     }
 
+    /// <summary>
+    /// The host may point the game at another server (e.g. "http://127.0.0.1:8095") through this
+    /// environment variable; unset, the production hostname is used.
+    /// </summary>
+    public const string HostnameSettingName = "GAME_SERVER_HOSTNAME";
+
     private static string GetServerHostname()
     {
+        string hostnameSetting = System.Environment.GetEnvironmentVariable(HostnameSettingName);
+        if (!string.IsNullOrEmpty(hostnameSetting))
+        {
+            return hostnameSetting;
+        }
+
         if (IsThisAProductionServer() == true)
         {
             return "https://api.game.example";
@@ -83,10 +95,10 @@ public static class ServerSetup
     }
 
     /// <summary>
-    /// Always true, so every request uses https and the production hostname.
+    /// True unless the hostname setting points elsewhere; production requests use https, others http.
     /// </summary>
     public static bool IsThisAProductionServer()
     {
-        return true;
+        return string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable(HostnameSettingName));
     }
 }
