@@ -96,9 +96,11 @@ public static class FightNotificationLogic
             NewNotificationIndicatorControl.bNewNotification = true;
         }
 
-        if (Singleton.GuiManager.Popups != null && Singleton.GuiManager.Popups.NotificationPopup.IsShowOrShowInProgress())
+        // The popup is loaded on first use, so it may not exist yet.
+        NotificationPopup notificationPopup = (Singleton.GuiManager.Popups != null) ? Singleton.GuiManager.Popups.NotificationPopup : null;
+        if (notificationPopup != null && notificationPopup.IsShowOrShowInProgress())
         {
-            Singleton.GuiManager.Popups.NotificationPopup.RefreshActiveTab();
+            notificationPopup.RefreshActiveTab();
         }
     }
 
