@@ -87,7 +87,7 @@ public class AdsManager : BaseSingletonObject
         {
             if (Singleton.GuiManager.Popups.currentPopup != null)
             {
-                if (Singleton.GuiManager.Popups.currentPopup.popupType == Popup.EPopupType.MENU)
+                if (Singleton.GuiManager.Popups.currentPopup.popupType == PopupManager.EPopupType.OPTIONS_POPUP)
                 {
                     return false;
                 }

@@ -7,6 +7,13 @@ using UnityEngine;
 /// </summary>
 public class LootCartNotificationControl : BaseButton
 {
+	/// <summary>
+	/// SiEvent raised by CastleManager when the selected room is deselected.
+	/// </summary>
+	public class OnRoomDeselectedEvent
+	{
+	}
+
 	public GameObject selected;
 
 	public GameObject noselected;
