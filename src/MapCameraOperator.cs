@@ -1,0 +1,6 @@
+/// <summary>
+/// Camera operator of the map scene.
+/// </summary>
+public class MapCameraOperator : BaseCameraOperator
+{
+}
