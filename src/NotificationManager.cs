@@ -83,7 +83,7 @@ public class NotificationManager : BaseSingletonObject
 		{
 			// Remaining time is truncated to whole seconds; rooms already finished or under one
 			// second left get no reminder.
-			seconds = (int)base.Singleton.CastleManager.GetRemainingRoomConstructionTime(room).TotalSeconds;
+			seconds = (int)Singleton.CastleManager.GetRemainingRoomConstructionTime(room).TotalSeconds;
 			if (seconds <= 0)
 			{
 				continue;

@@ -75,8 +75,8 @@ public class ParticleManager : BaseSingletonObject
 						if (mapLocationIdByUserId != -1)
 						{
 							mapManager = UnityEngine.Object.FindObjectOfType<MapManager>();
-							base.Singleton.ParticleManager.SpawnParticleControl("tutorialMapParticle", mapManager.mapSlots[mapLocationIdByUserId].transform.position, 20, 1f, true);
-							base.Singleton.CameraManager.GameCamera.MoveTo(mapManager.mapSlots[mapLocationIdByUserId].gameObject, BaseCamera.ECameraCurve.CURVE_SLOWDOWN, 0.1f);
+							Singleton.ParticleManager.SpawnParticleControl("tutorialMapParticle", mapManager.mapSlots[mapLocationIdByUserId].transform.position, 20, 1f, true);
+							Singleton.CameraManager.GameCamera.MoveTo(mapManager.mapSlots[mapLocationIdByUserId].gameObject, BaseCamera.ECameraCurve.CURVE_SLOWDOWN, 0.1f);
 						}
 						// Clearing and saving at once makes the highlight show only on the first
 						// map load after a win.
@@ -108,7 +108,7 @@ public class ParticleManager : BaseSingletonObject
 		vector3.z = vector3.z - (0.000000990000036f * (float)renderOffsetZ);
 		particleInstance.transform.localPosition = vector3;
 		particleInstance.Play(1f, false);
-		if (base.Singleton.ReplayManager.IsRecording && attachRecorder)
+		if (Singleton.ReplayManager.IsRecording && attachRecorder)
 		{
 			ParticleEventReplayRecorder eventRecorder = particleInstance.gameObject.AddComponent<ParticleEventReplayRecorder>();
 			ReplayManager.AttachedParticleEvent attachedParticleEvent = new ReplayManager.AttachedParticleEvent()
@@ -140,11 +140,11 @@ public class ParticleManager : BaseSingletonObject
 		vector3.z -= 0.000000990000036f * (float)renderOffsetZ;
 		particleInstance.transform.position = vector3;
 		particleInstance.Play(playbackSpeed, destroyAfterPlaying);
-		if (base.Singleton.ReplayManager.IsRecording)
+		if (Singleton.ReplayManager.IsRecording)
 		{
 			// The event keeps the unshifted world position, so the z render offset is not
 			// recorded.
-			base.Singleton.ReplayManager.RegisterAndInitEvent(new ReplayManager.ParticleEvent(particleID, worldPos));
+			Singleton.ReplayManager.RegisterAndInitEvent(new ReplayManager.ParticleEvent(particleID, worldPos));
 		}
 		return particleInstance;
 	}

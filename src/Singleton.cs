@@ -592,3 +592,19 @@ public class Singleton : MonoBehaviour
         Debug.Log ("Singleton Destroyed");
     }
 }
+
+/// <summary>
+/// Generic accessor: Singleton&lt;X&gt;.Instance is the manager that Singleton's static property of
+/// type X returns (null outside the span the static properties cover).
+/// </summary>
+public static class Singleton<T> where T : class
+{
+    private static readonly System.Reflection.PropertyInfo _property = System.Array.Find(
+        typeof(Singleton).GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static),
+        p => p.PropertyType == typeof(T));
+
+    public static T Instance
+    {
+        get { return (T)_property.GetValue(null); }
+    }
+}
