@@ -8,6 +8,7 @@ using System.Xml.Serialization;
 using UnityEngine;
 using System.IO;
 using static Usefull;
+using File = System.IO.File;
 using Ionic.Zlib;
 using System.Diagnostics;
 using ECryptoKey = Usefull.Crypto.ECryptoKey;

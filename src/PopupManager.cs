@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using static Usefull;
+using Color = UnityEngine.Color;
 
 using UnityEngine;
 

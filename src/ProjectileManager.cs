@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using static Usefull;
+using Color = UnityEngine.Color;
+using Time = UnityEngine.Time;
 using static DataManager;
 using UnityEngine;
 
