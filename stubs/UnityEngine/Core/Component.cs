@@ -1,0 +1,211 @@
+// Stand-in for the Unity engine's Component and Behaviour, so the game's code runs here.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>Something attached to a GameObject; its name, tag and lookups are the GameObject's.</summary>
+    public partial class Component : Object
+    {
+        [NotCloned] internal GameObject m_GameObject;
+
+        public GameObject gameObject
+        {
+            get { return m_GameObject; }
+        }
+
+        public Transform transform
+        {
+            get { return m_GameObject?.transform; }
+        }
+
+        public string tag
+        {
+            get { return m_GameObject.tag; }
+            set { m_GameObject.tag = value; }
+        }
+
+        internal override string GetNameInternal()
+        {
+            return m_GameObject != null ? m_GameObject.name : base.GetNameInternal();
+        }
+
+        internal override void SetNameInternal(string value)
+        {
+            if (m_GameObject != null)
+            {
+                m_GameObject.name = value;
+            }
+            else
+            {
+                base.SetNameInternal(value);
+            }
+        }
+
+        public bool CompareTag(string tag)
+        {
+            return m_GameObject.CompareTag(tag);
+        }
+
+        public T GetComponent<T>()
+        {
+            return m_GameObject.GetComponent<T>();
+        }
+
+        public Component GetComponent(Type type)
+        {
+            return m_GameObject.GetComponent(type);
+        }
+
+        public Component GetComponent(string type)
+        {
+            return m_GameObject.GetComponent(type);
+        }
+
+        public T[] GetComponents<T>()
+        {
+            return m_GameObject.GetComponents<T>();
+        }
+
+        public Component[] GetComponents(Type type)
+        {
+            return m_GameObject.GetComponents(type);
+        }
+
+        public T GetComponentInChildren<T>()
+        {
+            return m_GameObject.GetComponentInChildren<T>();
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            return m_GameObject.GetComponentInChildren<T>(includeInactive);
+        }
+
+        public Component GetComponentInChildren(Type type)
+        {
+            return m_GameObject.GetComponentInChildren(type);
+        }
+
+        public T[] GetComponentsInChildren<T>()
+        {
+            return m_GameObject.GetComponentsInChildren<T>();
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            return m_GameObject.GetComponentsInChildren<T>(includeInactive);
+        }
+
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+        {
+            return m_GameObject.GetComponentsInChildren(type, includeInactive);
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            return m_GameObject.GetComponentInParent<T>();
+        }
+
+        public Component GetComponentInParent(Type type)
+        {
+            return m_GameObject.GetComponentInParent(type);
+        }
+
+        public T[] GetComponentsInParent<T>()
+        {
+            return m_GameObject.GetComponentsInParent<T>();
+        }
+
+        public T[] GetComponentsInParent<T>(bool includeInactive)
+        {
+            return m_GameObject.GetComponentsInParent<T>(includeInactive);
+        }
+
+        public void SendMessage(string methodName)
+        {
+            m_GameObject.SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        }
+
+        public void SendMessage(string methodName, object value)
+        {
+            m_GameObject.SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        }
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            m_GameObject.SendMessage(methodName, value, options);
+        }
+
+        public void SendMessage(string methodName, SendMessageOptions options)
+        {
+            m_GameObject.SendMessage(methodName, null, options);
+        }
+
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            m_GameObject.SendMessageUpwards(methodName, value, options);
+        }
+
+        public void SendMessageUpwards(string methodName, SendMessageOptions options)
+        {
+            m_GameObject.SendMessageUpwards(methodName, null, options);
+        }
+
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            m_GameObject.BroadcastMessage(methodName, parameter, options);
+        }
+
+        public void BroadcastMessage(string methodName, SendMessageOptions options)
+        {
+            m_GameObject.BroadcastMessage(methodName, null, options);
+        }
+    }
+
+    /// <summary>A component that can be switched on and off.</summary>
+    public partial class Behaviour : Component
+    {
+        internal bool m_Enabled = true;
+
+        public bool enabled
+        {
+            get { return m_Enabled; }
+            set
+            {
+                if (m_Enabled == value)
+                {
+                    return;
+                }
+                m_Enabled = value;
+                EngineLoop.OnEnabledChanged(this);
+            }
+        }
+
+        public bool isActiveAndEnabled
+        {
+            get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy; }
+        }
+    }
+
+    /// <summary>Options for SendMessage.</summary>
+    public enum SendMessageOptions
+    {
+        RequireReceiver = 0,
+        DontRequireReceiver = 1,
+    }
+
+    /// <summary>Bit mask that controls object destruction, saving and visibility.</summary>
+    [Flags]
+    public enum HideFlags
+    {
+        None = 0,
+        HideInHierarchy = 1,
+        HideInInspector = 2,
+        DontSaveInEditor = 4,
+        NotEditable = 8,
+        DontSaveInBuild = 16,
+        DontUnloadUnusedAsset = 32,
+        DontSave = 52,
+        HideAndDontSave = 61,
+    }
+}

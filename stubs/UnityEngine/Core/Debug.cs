@@ -1,0 +1,144 @@
+// Stand-in for the Unity engine's Debug: messages go to the console and to Application.logMessageReceived.
+// UNITY_STANDIN_QUIET=1 (environment variable) keeps Log and LogWarning off the console (errors still show).
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>Logging and debug drawing (drawing does nothing here).</summary>
+    public static class Debug
+    {
+        static readonly bool s_Quiet = Environment.GetEnvironmentVariable("UNITY_STANDIN_QUIET") == "1";
+        static readonly object s_Lock = new object();
+
+        public static bool isDebugBuild
+        {
+            get { return true; }
+        }
+
+        public static bool developerConsoleVisible { get; set; }
+
+        static void Write(LogType type, object message, string stackTrace)
+        {
+            string text = message == null ? "Null" : message.ToString();
+            if (!s_Quiet || type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+            {
+                lock (s_Lock)
+                {
+                    if (type == LogType.Log)
+                    {
+                        Console.Out.WriteLine(text);
+                    }
+                    else
+                    {
+                        Console.Error.WriteLine("[" + type + "] " + text);
+                    }
+                }
+            }
+            Application.RaiseLog(text, stackTrace ?? "", type);
+        }
+
+        static string Trace()
+        {
+            return new System.Diagnostics.StackTrace(2, true).ToString();
+        }
+
+        public static void Log(object message)
+        {
+            Write(LogType.Log, message, null);
+        }
+
+        public static void Log(object message, Object context)
+        {
+            Write(LogType.Log, message, null);
+        }
+
+        public static void LogFormat(string format, params object[] args)
+        {
+            Write(LogType.Log, string.Format(format, args), null);
+        }
+
+        public static void LogWarning(object message)
+        {
+            Write(LogType.Warning, message, null);
+        }
+
+        public static void LogWarning(object message, Object context)
+        {
+            Write(LogType.Warning, message, null);
+        }
+
+        public static void LogWarningFormat(string format, params object[] args)
+        {
+            Write(LogType.Warning, string.Format(format, args), null);
+        }
+
+        public static void LogError(object message)
+        {
+            Write(LogType.Error, message, Trace());
+        }
+
+        public static void LogError(object message, Object context)
+        {
+            Write(LogType.Error, message, Trace());
+        }
+
+        public static void LogErrorFormat(string format, params object[] args)
+        {
+            Write(LogType.Error, string.Format(format, args), Trace());
+        }
+
+        public static void LogException(Exception exception)
+        {
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
+        }
+
+        public static void LogException(Exception exception, Object context)
+        {
+            LogException(exception);
+        }
+
+        public static void Assert(bool condition)
+        {
+            if (!condition)
+            {
+                Write(LogType.Assert, "Assertion failed", Trace());
+            }
+        }
+
+        public static void Assert(bool condition, object message)
+        {
+            if (!condition)
+            {
+                Write(LogType.Assert, message, Trace());
+            }
+        }
+
+        public static void Break()
+        {
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end)
+        {
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color)
+        {
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
+        {
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir)
+        {
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
+        {
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
+        {
+        }
+    }
+}

@@ -1,0 +1,149 @@
+// Stand-in for the Unity engine's MonoBehaviour (script base: coroutines, Invoke), so the game's code runs here.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>Base of the game's scripts: the player loop calls their Awake, OnEnable, Start, Update... by name.</summary>
+    public partial class MonoBehaviour : Behaviour
+    {
+        [NotCloned] internal bool m_Awoken;
+        [NotCloned] internal bool m_Started;
+        [NotCloned] internal bool m_OnEnableCalled;
+        [NotCloned] internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
+        [NotCloned] internal readonly List<InvokeEntry> m_Invokes = new List<InvokeEntry>();
+        bool m_UseGUILayout = true;
+
+        public bool useGUILayout
+        {
+            get { return m_UseGUILayout; }
+            set { m_UseGUILayout = value; }
+        }
+
+        public static void print(object message)
+        {
+            Debug.Log(message);
+        }
+
+        // ---- coroutines ----
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null)
+            {
+                throw new NullReferenceException("routine is null");
+            }
+            if (m_GameObject == null || !m_GameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            return Coroutines.Start(this, routine);
+        }
+
+        public Coroutine StartCoroutine(string methodName)
+        {
+            return StartCoroutine(methodName, null);
+        }
+
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            object result = Messages.Call(this, methodName, value, true, out bool found);
+            if (!found)
+            {
+                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+                return null;
+            }
+            IEnumerator routine = result as IEnumerator;
+            return routine != null ? StartCoroutine(routine) : null;
+        }
+
+        public void StopCoroutine(IEnumerator routine)
+        {
+            foreach (Coroutine c in m_Coroutines.ToArray())
+            {
+                if (c.m_Routine == routine)
+                {
+                    Coroutines.Stop(c);
+                }
+            }
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            if (routine != null && routine.m_Owner == this)
+            {
+                Coroutines.Stop(routine);
+            }
+        }
+
+        public void StopCoroutine(string methodName)
+        {
+            foreach (Coroutine c in m_Coroutines.ToArray())
+            {
+                if (c.m_MethodName == methodName)
+                {
+                    Coroutines.Stop(c);
+                }
+            }
+        }
+
+        public void StopAllCoroutines()
+        {
+            foreach (Coroutine c in m_Coroutines.ToArray())
+            {
+                Coroutines.Stop(c);
+            }
+        }
+
+        // ---- Invoke ----
+
+        public void Invoke(string methodName, float time)
+        {
+            m_Invokes.Add(new InvokeEntry(methodName, Time.time + Math.Max(0f, time), -1f));
+        }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        {
+            m_Invokes.Add(new InvokeEntry(methodName, Time.time + Math.Max(0f, time), repeatRate));
+        }
+
+        public void CancelInvoke()
+        {
+            m_Invokes.Clear();
+        }
+
+        public void CancelInvoke(string methodName)
+        {
+            m_Invokes.RemoveAll(e => e.MethodName == methodName);
+        }
+
+        public bool IsInvoking()
+        {
+            return m_Invokes.Count > 0;
+        }
+
+        public bool IsInvoking(string methodName)
+        {
+            return m_Invokes.Exists(e => e.MethodName == methodName);
+        }
+    }
+
+    /// <summary>A pending Invoke/InvokeRepeating call.</summary>
+    internal sealed class InvokeEntry
+    {
+        public readonly string MethodName;
+        public float DueTime;
+        public readonly float RepeatRate;
+        public int AddedFrame;
+
+        public InvokeEntry(string methodName, float dueTime, float repeatRate)
+        {
+            MethodName = methodName;
+            DueTime = dueTime;
+            RepeatRate = repeatRate;
+            AddedFrame = Time.frameCount;
+        }
+    }
+}
