@@ -204,16 +204,11 @@ namespace GameServer
         }
 
         /// <summary>
-        /// ServerTimeData: the UTC time as ISO-8601 text and as Unix seconds.
+        /// ServerTimeData: the UTC time as ISO-8601 text.
         /// </summary>
         private static JsonObject ServerTime()
         {
-            DateTime now = DateTime.UtcNow;
-            return new JsonObject
-            {
-                ["serverTime"] = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
-                ["timestamp"] = new DateTimeOffset(now).ToUnixTimeSeconds()
-            };
+            return new JsonObject { ["serverTime"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ") };
         }
 
         /// <summary>
