@@ -4,6 +4,7 @@
 // the objects the ShareScene scene holds when the game loads it, and runs the engine stand-in's frames
 // until the game asks for mainScene (or a frame limit). The game's log goes to the console.
 using System;
+using System.Linq;
 using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -22,9 +23,11 @@ namespace Start
         public static int Main(string[] args)
         {
             int maxFrames = ReadFrameLimit(args);
+            int framesIndex = Array.IndexOf(args, "--frames");
+            string[] portArgs = framesIndex < 0 ? args : args.Where((arg, i) => i != framesIndex && i != framesIndex + 1).ToArray();
             StandInServer server = new StandInServer();
             server.OnRequest += line => Console.WriteLine("[server] " + line);
-            server.Start(GameServer.Program.ReadPort(args));
+            server.Start(GameServer.Program.ReadPort(portArgs));
             Environment.SetEnvironmentVariable(ServerSetup.HostnameSettingName, server.BaseUrl);
             Console.WriteLine("[start] game server stand-in listening; " + ServerSetup.HostnameSettingName + "=" + server.BaseUrl);
 
