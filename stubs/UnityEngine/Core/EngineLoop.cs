@@ -177,6 +177,27 @@ namespace UnityEngine
             Application.s_IsQuitting = false;
         }
 
+        /// <summary>Makes a prefab template in code, like a prefab asset: in no scene, found by no Find, its scripts not
+        /// woken (no Awake/OnEnable/Start) until Object.Instantiate clones it. AddComponent on it wakes nothing either.</summary>
+        public static GameObject CreatePrefab(string name, params Type[] components)
+        {
+            GameObject go = new GameObject(name, true);
+            foreach (Type t in components)
+            {
+                go.AddComponent(t);
+            }
+            return go;
+        }
+
+        /// <summary>Adds a child object to a prefab template made by CreatePrefab (or to one of its children).</summary>
+        public static GameObject CreatePrefabChild(GameObject parent, string name, params Type[] components)
+        {
+            GameObject go = CreatePrefab(name, components);
+            go.transform.m_Parent = parent.transform;
+            parent.transform.m_Children.Add(go.transform);
+            return go;
+        }
+
         /// <summary>Queues an action to run on the main thread at the start of the next frame (thread-safe).</summary>
         public static void RunOnMainThread(Action action)
         {

@@ -118,6 +118,16 @@ namespace UnityEngine
                 }
                 return;
             }
+            if (v is byte[] bytes)
+            {
+                w.WriteStartArray();
+                foreach (byte b in bytes)
+                {
+                    w.WriteNumberValue(b);
+                }
+                w.WriteEndArray();
+                return;
+            }
             if (declared.IsArray || Serialization.IsListType(declared))
             {
                 Type elementType = Serialization.ElementType(declared);
@@ -332,6 +342,16 @@ namespace UnityEngine
                 if (e.ValueKind != JsonValueKind.Array)
                 {
                     return current;
+                }
+                if (type == typeof(byte[]))
+                {
+                    byte[] bytes = new byte[e.GetArrayLength()];
+                    int i = 0;
+                    foreach (JsonElement item in e.EnumerateArray())
+                    {
+                        bytes[i++] = item.ValueKind == JsonValueKind.Number && item.TryGetByte(out byte b) ? b : (byte)0;
+                    }
+                    return bytes;
                 }
                 Type elementType = Serialization.ElementType(type);
                 IList items = (IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(elementType));

@@ -613,17 +613,17 @@ namespace UnityEngine
             return JsonUtility.ReadValue(e, type, current, 0);
         }
 
-        static bool s_ReferencesLoaded;
+        static int s_AssembliesSeen;
 
         /// <summary>Loads the assemblies the loaded game assemblies reference (e.g. Plugins before any of its types ran).</summary>
         static void LoadReferencedAssemblies()
         {
-            if (s_ReferencesLoaded)
+            Assembly[] loaded = AppDomain.CurrentDomain.GetAssemblies();
+            if (loaded.Length == s_AssembliesSeen)
             {
                 return;
             }
-            s_ReferencesLoaded = true;
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (Assembly a in loaded)
             {
                 if (a.IsDynamic)
                 {
@@ -649,6 +649,7 @@ namespace UnityEngine
                     }
                 }
             }
+            s_AssembliesSeen = AppDomain.CurrentDomain.GetAssemblies().Length;
         }
 
         /// <summary>A type by full or simple name in the loaded assemblies (engine first).</summary>
