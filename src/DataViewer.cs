@@ -161,13 +161,18 @@ public class DataViewer : BaseSingletonObject
         }
 
         /// <summary>
-        /// Screens narrower than 4:3 ... 16:10 (long side over short side from 1.7 up) are phones.
+        /// Screens of this diagonal and up (in inches) are tablets, from PHONE_BIG_MIN_INCHES up
+        /// big phones, smaller ones small phones.
         /// </summary>
-        public const float PHONE_MIN_ASPECT = 1.7f;
+        public const float TABLET_MIN_INCHES = 7.0f;
+        public const float PHONE_BIG_MIN_INCHES = 5.0f;
 
         /// <summary>
-        /// Phones with a shorter side below this many pixels use the small-phone layout.
+        /// Without a known density the shape decides: screens narrower than 1.7 (long side over
+        /// short side, as 4:3 and 16:10) are tablets, and phones with a shorter side below 720
+        /// pixels are small.
         /// </summary>
+        public const float PHONE_MIN_ASPECT = 1.7f;
         public const int PHONE_BIG_MIN_SHORT_SIDE = 720;
 
         /// <summary>
@@ -185,6 +190,16 @@ public class DataViewer : BaseSingletonObject
         {
             int shortSide = Mathf.Min(Screen.width, Screen.height);
             int longSide = Mathf.Max(Screen.width, Screen.height);
+
+            if (Screen.dpi > 0f)
+            {
+                float inches = Mathf.Sqrt((float)shortSide * shortSide + (float)longSide * longSide) / Screen.dpi;
+                if (inches >= TABLET_MIN_INCHES)
+                {
+                    return DeviceSize.TABLET;
+                }
+                return inches >= PHONE_BIG_MIN_INCHES ? DeviceSize.PHONE_BIG : DeviceSize.PHONE_SMALL;
+            }
 
             if (shortSide <= 0 || (float)longSide / shortSide < PHONE_MIN_ASPECT)
             {
@@ -289,7 +304,7 @@ public class DataViewer : BaseSingletonObject
 
         public string GetRelativePrefabPath(string uid)
         {
-            UidFileRecord record = Singleton.DataManager.PrefabList.Find(x => x.name == uid);
+            DataObjects.UidFileRecord record = Singleton.DataManager.PrefabList.Find(x => x.name == uid);
             return (record != null && !string.IsNullOrEmpty(record.value)) ? record.value : uid;
         }
 

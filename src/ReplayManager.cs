@@ -193,7 +193,7 @@ public class ReplayManager : BaseSingletonObject
     private class PlaybackVisual
     {
         public GameObject gameObject;
-        public int startFrame;
+        public int frameIndex = -1;
         public float zPosition;
         public List<DataManager.ReplayDataManager.ReplayFrame> frames;
         public List<DataManager.ReplayDataManager.ReplayFrameWithHp> framesWithHp;
@@ -342,9 +342,10 @@ public class ReplayManager : BaseSingletonObject
         data.Castle = _recordedCastle;
 
         data.ReplayFramesDataList = new List<DataManager.ReplayDataManager.ReplayFramesData>();
+        // Destroyed pieces count too: their frames end with the frame they went at.
         foreach (ReplayRecorder recorder in _recorders)
         {
-            if (recorder != null)
+            if (!ReferenceEquals(recorder, null))
             {
                 data.ReplayFramesDataList.Add(recorder.GetReplayFramesData());
             }
@@ -610,7 +611,6 @@ public class ReplayManager : BaseSingletonObject
             {
                 PlaybackVisual visual = new PlaybackVisual();
                 visual.gameObject = particle.gameObject;
-                visual.startFrame = log.FrameNumber;
                 visual.zPosition = particleLog.zPosition;
                 visual.frames = particleLog.FramesList;
                 _visuals.Add(visual);
@@ -624,7 +624,6 @@ public class ReplayManager : BaseSingletonObject
             {
                 PlaybackVisual visual = new PlaybackVisual();
                 visual.gameObject = projectile;
-                visual.startFrame = log.FrameNumber;
                 visual.zPosition = projectileLog.zPosition;
                 visual.framesWithHp = projectileLog.FramesList;
                 _visuals.Add(visual);
@@ -694,8 +693,9 @@ public class ReplayManager : BaseSingletonObject
     }
 
     /// <summary>
-    /// Puts the visual at its frame for the current frame; false once its frames are over (or its
-    /// object is gone).
+    /// Puts the visual at its latest recorded frame not after the current frame; false once it is
+    /// gone: past its last frame, at a frame with no hit points left (a projectile that hit) or at
+    /// a "gone" frame, or when its object was destroyed.
     /// </summary>
     private bool MoveVisual(PlaybackVisual visual)
     {
@@ -703,32 +703,53 @@ public class ReplayManager : BaseSingletonObject
         {
             return false;
         }
-        int index = _currentFrame - visual.startFrame;
-        if (index < 0)
+
+        int count = visual.framesWithHp != null ? visual.framesWithHp.Count : visual.frames.Count;
+        while (visual.frameIndex + 1 < count && RecordedFrameNumber(visual, visual.frameIndex + 1) <= _currentFrame)
+        {
+            visual.frameIndex++;
+        }
+        if (visual.frameIndex < 0)
         {
             return true;
         }
-
-        if (visual.framesWithHp != null)
-        {
-            if (index >= visual.framesWithHp.Count)
-            {
-                return false;
-            }
-            DataManager.ReplayDataManager.ReplayFrameWithHp frame = visual.framesWithHp[index];
-            visual.gameObject.transform.position = FramePosition(frame.positionX, frame.positionY, visual.zPosition);
-            visual.gameObject.transform.rotation = Quaternion.Euler(0f, 0f, ReplayRecorder.UnpackRotation(frame.rotationZ));
-            return true;
-        }
-
-        if (index >= visual.frames.Count)
+        if (visual.frameIndex == count - 1 && _currentFrame > RecordedFrameNumber(visual, visual.frameIndex))
         {
             return false;
         }
-        DataManager.ReplayDataManager.ReplayFrame particleFrame = visual.frames[index];
-        visual.gameObject.transform.position = FramePosition(particleFrame.positionX, particleFrame.positionY, visual.zPosition);
-        visual.gameObject.transform.rotation = Quaternion.Euler(0f, 0f, ReplayRecorder.UnpackRotation(particleFrame.rotationZ));
+
+        ushort positionX, positionY, rotationZ;
+        if (visual.framesWithHp != null)
+        {
+            DataManager.ReplayDataManager.ReplayFrameWithHp frame = visual.framesWithHp[visual.frameIndex];
+            if (frame.hp == 0)
+            {
+                return false;
+            }
+            positionX = frame.positionX;
+            positionY = frame.positionY;
+            rotationZ = frame.rotationZ;
+        }
+        else
+        {
+            DataManager.ReplayDataManager.ReplayFrame frame = visual.frames[visual.frameIndex];
+            if (ReplayRecorder.IsGoneFrame(frame.positionX, frame.positionY))
+            {
+                return false;
+            }
+            positionX = frame.positionX;
+            positionY = frame.positionY;
+            rotationZ = frame.rotationZ;
+        }
+
+        visual.gameObject.transform.position = FramePosition(positionX, positionY, visual.zPosition);
+        visual.gameObject.transform.rotation = Quaternion.Euler(0f, 0f, ReplayRecorder.UnpackRotation(rotationZ));
         return true;
+    }
+
+    private static int RecordedFrameNumber(PlaybackVisual visual, int index)
+    {
+        return visual.framesWithHp != null ? visual.framesWithHp[index].frame : visual.frames[index].frame;
     }
 
     private static Vector3 FramePosition(ushort positionX, ushort positionY, float z)
