@@ -13,6 +13,7 @@ public class ErrorHandler : BaseSingletonObject
     private const string LOG_FILE_NAME = "log.txt";
 
     private bool _firstExceptionReported = false;
+    private bool _reporting = false;
 
     protected override void InitInternal()
     {
@@ -47,16 +48,26 @@ public class ErrorHandler : BaseSingletonObject
         return Path.Combine(DataManager.PathData.LogsPathName, LOG_FILE_NAME);
     }
 
-    /// <summary>
-    /// Writes nothing to the engine log itself, so it cannot call itself back.
-    /// </summary>
     private void OnLogMessageReceived(string logString, string stackTrace, LogType type)
     {
-        if (Singleton.DataManager == null || Singleton.DataViewer == null)
+        // A report that itself logs (or fails) is not reported again.
+        if (_reporting || Singleton.DataManager == null || Singleton.DataViewer == null)
         {
             return;
         }
+        _reporting = true;
+        try
+        {
+            Report(logString, stackTrace, type);
+        }
+        finally
+        {
+            _reporting = false;
+        }
+    }
 
+    private void Report(string logString, string stackTrace, LogType type)
+    {
         DataManager.EmailDescription report = null;
 
         switch (type)

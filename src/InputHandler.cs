@@ -46,17 +46,13 @@ public class InputHandler : BaseSingletonObject
         get { return _tapGesture; }
     }
 
-    protected override void InitInternal()
-    {
-        base.InitInternal();
-
-        _pointerDown = false;
-        EnableInput();
-    }
-
+    /// <summary>
+    /// The enabled state is left as callers set it: ApplicationStart may disable input before
+    /// Singleton initializes the handler.
+    /// </summary>
     protected override void DeinitInternal()
     {
-        DisableInput();
+        CancelPointer();
 
         base.DeinitInternal();
     }
@@ -67,12 +63,7 @@ public class InputHandler : BaseSingletonObject
         _slideGesture.DisableInput();
         _tapGesture.DisableInput();
 
-        // A press in progress is dropped, not released on whatever lies under the pointer.
-        if (_pointerDown)
-        {
-            _cameraSelector.CancelSelection();
-            _pointerDown = false;
-        }
+        CancelPointer();
     }
 
     public void EnableInput()
@@ -93,6 +84,18 @@ public class InputHandler : BaseSingletonObject
 
         _slideGesture.Update();
         _tapGesture.Update();
+    }
+
+    /// <summary>
+    /// A press in progress is dropped, not released on whatever lies under the pointer.
+    /// </summary>
+    private void CancelPointer()
+    {
+        if (_pointerDown)
+        {
+            _cameraSelector.CancelSelection();
+            _pointerDown = false;
+        }
     }
 
     public void LateUpdate()
