@@ -37,6 +37,9 @@ namespace UnityEngine
         /// <summary>The last exception a script threw since the last Reset, or null.</summary>
         public static Exception LastException { get; private set; }
 
+        /// <summary>Engine-internal hook run after each FixedUpdate step (for a physics stand-in).</summary>
+        internal static event Action PhysicsStep;
+
         /// <summary>True while a frame runs.</summary>
         public static bool InFrame
         {
@@ -109,6 +112,7 @@ namespace UnityEngine
                     fixedSteps++;
                     Time.s_InFixed = true;
                     CallOnAll(MessageKind.FixedUpdate);
+                    PhysicsStep?.Invoke();
                     Time.s_InFixed = false;
                     Coroutines.RunPhase(WaitKind.FixedUpdate);
                 }

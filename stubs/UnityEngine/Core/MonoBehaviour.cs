@@ -56,7 +56,12 @@ namespace UnityEngine
                 return null;
             }
             IEnumerator routine = result as IEnumerator;
-            return routine != null ? StartCoroutine(routine) : null;
+            Coroutine c = routine != null ? StartCoroutine(routine) : null;
+            if (c != null)
+            {
+                c.m_MethodName = methodName;
+            }
+            return c;
         }
 
         public void StopCoroutine(IEnumerator routine)

@@ -127,6 +127,11 @@ namespace UnityEngine
             {
                 return;
             }
+            if (IsAssetObject(obj))
+            {
+                Debug.LogError("Destroying assets is not permitted to avoid data loss.");
+                return;
+            }
             if (t > 0f)
             {
                 EngineLoop.ScheduleDestroy(obj, t);
@@ -146,7 +151,19 @@ namespace UnityEngine
             {
                 return;
             }
+            if (!allowDestroyingAssets && IsAssetObject(obj))
+            {
+                Debug.LogError("Destroying assets is not permitted to avoid data loss.");
+                return;
+            }
             EngineLoop.DestroyNow(obj);
+        }
+
+        /// <summary>True for a prefab template (a loaded prefab or a part of one).</summary>
+        static bool IsAssetObject(Object obj)
+        {
+            GameObject go = obj as GameObject ?? (obj as Component)?.m_GameObject;
+            return go != null && go.transform.root.m_GameObject.m_IsTemplate;
         }
 
         public static void DestroyObject(Object obj)
