@@ -200,7 +200,7 @@ public class CameraSelector
 
     /// <summary>
     /// The nearest object with a GUIWidgetInput under the screen point (the smallest z, as objects
-    /// drawn on top are moved toward the camera), GUI camera first.
+    /// drawn on top are moved toward the camera) among those the camera draws, GUI camera first.
     /// </summary>
     private GameObject PickObject(Vector3 screenPosition, out BaseCamera camera)
     {
@@ -219,6 +219,7 @@ public class CameraSelector
             }
 
             Vector2 world = candidateCamera.ScreenToWorldPosition(screenPosition);
+            int cullingMask = candidateCamera.GetCullingMask();
             GameObject nearest = null;
             foreach (RaycastHit2D hit in Physics2D.CircleCastAll(world, PICK_RADIUS, Vector2.zero))
             {
@@ -229,7 +230,8 @@ public class CameraSelector
 
                 GameObject hitObject = hit.transform.gameObject;
                 GUIWidgetInput widget = hitObject.GetComponent<GUIWidgetInput>();
-                if (widget == null || !hitObject.activeInHierarchy)
+                // Only objects this camera draws can be under the pointer through it.
+                if (widget == null || !hitObject.activeInHierarchy || (cullingMask & (1 << hitObject.layer)) == 0)
                 {
                     continue;
                 }
