@@ -92,12 +92,12 @@ public class NotificationManager : BaseSingletonObject
 			// announces the level it will reach, one above the current level.
 			if (room.Level == 0)
 			{
-				string text = Singleton.TextManager.GetTextParametrized("ROOM_BUILT_SUBTITLE", new string[] { Singleton.DataManager.BalconomyManager.Viewer.GetRoomFullName(room.BalconomyId) });
+				string text = Singleton.TextManager.GetTextParametrized("ROOM_BUILT_SUBTITLE", Singleton.DataManager.BalconomyManager.Viewer.GetRoomFullName(room.BalconomyId));
 				this._baseProvider.ScheduleLocalNotification(seconds, Singleton.TextManager.GetText("ROOM_BUILT_TITLE"), text, 1, string.Empty, string.Empty);
 			}
 			else
 			{
-				string str = Singleton.TextManager.GetTextParametrized("ROOM_UPGRADED_SUBTITLE", new string[] { Singleton.DataManager.BalconomyManager.Viewer.GetRoomFullName(room.BalconomyId), (room.Level + 1).ToString() });
+				string str = Singleton.TextManager.GetTextParametrized("ROOM_UPGRADED_SUBTITLE", Singleton.DataManager.BalconomyManager.Viewer.GetRoomFullName(room.BalconomyId), (room.Level + 1).ToString());
 				this._baseProvider.ScheduleLocalNotification(seconds, Singleton.TextManager.GetText("ROOM_UPGRADED_TITLE"), str, 1, string.Empty, string.Empty);
 			}
 		}

@@ -163,6 +163,14 @@ public class ParticleManager : BaseSingletonObject
 	{
 	}
 
+	/// <summary>
+	/// Render offsets (renderOffsetZ) for SpawnParticleControl; PARTICLE_UNDER_UI is in front of the other particle offsets used (10-50), under the GUI.
+	/// </summary>
+	public static class TYPE
+	{
+		public const int PARTICLE_UNDER_UI = 100;
+	}
+
 	public enum ParticleType
 	{
 		THRONE_ROOM_EXPLOSION,
