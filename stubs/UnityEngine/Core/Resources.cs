@@ -132,9 +132,10 @@ namespace UnityEngine
             string basePath = Path.Combine(RootFolder, key);
 
             bool wantsObject = type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) || type.IsInterface;
-            if (wantsObject && File.Exists(basePath + ".prefab.json"))
+            string prefabFile = Existing(basePath + ".prefab.json");
+            if (wantsObject && prefabFile != null)
             {
-                GameObject template = LoadPrefab(key, basePath + ".prefab.json");
+                GameObject template = LoadPrefab(key, prefabFile);
                 if (template == null)
                 {
                     return null;
@@ -159,10 +160,11 @@ namespace UnityEngine
             {
                 foreach (KeyValuePair<string, string> art in s_ArtExtensions)
                 {
-                    if (File.Exists(basePath + art.Key))
+                    string artFile = Existing(basePath + art.Key);
+                    if (artFile != null)
                     {
                         Type artType = FindType(art.Value);
-                        return artType != null ? Placeholder(key, artType, basePath + art.Key) : null;
+                        return artType != null ? Placeholder(key, artType, artFile) : null;
                     }
                 }
                 return null;
@@ -173,9 +175,9 @@ namespace UnityEngine
                 string file = null;
                 foreach (string ext in s_ArtExtensions.Keys)
                 {
-                    if (File.Exists(basePath + ext))
+                    file = Existing(basePath + ext);
+                    if (file != null)
                     {
-                        file = basePath + ext;
                         break;
                     }
                 }
@@ -188,12 +190,49 @@ namespace UnityEngine
         {
             foreach (string ext in extensions)
             {
-                if (File.Exists(basePath + ext))
+                string file = Existing(basePath + ext);
+                if (file != null)
                 {
-                    return basePath + ext;
+                    return file;
                 }
             }
             return null;
+        }
+
+        /// <summary>The file, found as the engine finds it: names compared without regard to case.</summary>
+        static string Existing(string path)
+        {
+            if (File.Exists(path))
+            {
+                return path;
+            }
+            string root = RootFolder;
+            if (!path.StartsWith(root, StringComparison.Ordinal) || !Directory.Exists(root))
+            {
+                return null;
+            }
+            string current = root;
+            string[] parts = path.Substring(root.Length).Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < parts.Length; i++)
+            {
+                bool last = i == parts.Length - 1;
+                string match = null;
+                IEnumerable<string> entries = last ? Directory.EnumerateFiles(current) : Directory.EnumerateDirectories(current);
+                foreach (string entry in entries)
+                {
+                    if (string.Equals(Path.GetFileName(entry), parts[i], StringComparison.OrdinalIgnoreCase))
+                    {
+                        match = entry;
+                        break;
+                    }
+                }
+                if (match == null)
+                {
+                    return null;
+                }
+                current = match;
+            }
+            return current;
         }
 
         static bool IsArtType(Type type)
