@@ -80,11 +80,6 @@ namespace UnityEngine
             get { return AppContext.BaseDirectory.TrimEnd('/', '\\').Replace('\\', '/'); }
         }
 
-        public static string streamingAssetsPath
-        {
-            get { return dataPath + "/StreamingAssets"; }
-        }
-
         public static RuntimePlatform platform
         {
             get
@@ -95,16 +90,6 @@ namespace UnityEngine
                 }
                 return OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
             }
-        }
-
-        public static bool isMobilePlatform
-        {
-            get { return false; }
-        }
-
-        public static bool isEditor
-        {
-            get { return false; }
         }
 
         public static bool isPlaying
@@ -142,36 +127,14 @@ namespace UnityEngine
             set { s_TargetFrameRate = value; }
         }
 
-        public static bool runInBackground { get; set; }
-
         public static string version
         {
             get { return "1.0"; }
         }
 
-        public static string productName
+        internal static string productName
         {
             get { return System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "Game"; }
-        }
-
-        public static string companyName
-        {
-            get { return "DefaultCompany"; }
-        }
-
-        public static string identifier
-        {
-            get { return "com.DefaultCompany." + productName; }
-        }
-
-        public static string unityVersion
-        {
-            get { return "5.6.0f3"; }
-        }
-
-        public static bool isQuitting
-        {
-            get { return s_IsQuitting; }
         }
 
         /// <summary>No browser here: the address is logged.</summary>
@@ -218,22 +181,9 @@ namespace UnityEngine
             s_Dpi = dpi;
         }
 
-        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+        public static int sleepTimeout { get; set; } = -2;
 
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-        public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static bool fullScreen { get; set; } = true;
-    }
-
-    /// <summary>Values of Screen.sleepTimeout.</summary>
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     /// <summary>Screen orientations.</summary>
@@ -256,29 +206,9 @@ namespace UnityEngine
             get { return "Stand-in host"; }
         }
 
-        public static string deviceName
-        {
-            get { return Environment.MachineName; }
-        }
-
-        public static string deviceUniqueIdentifier
-        {
-            get { return "standin-" + Environment.MachineName; }
-        }
-
         public static string operatingSystem
         {
             get { return Environment.OSVersion.VersionString; }
-        }
-
-        public static int systemMemorySize
-        {
-            get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); }
-        }
-
-        public static int processorCount
-        {
-            get { return Environment.ProcessorCount; }
         }
 
         public static bool supportsImageEffects
@@ -286,15 +216,6 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public static bool supportsGyroscope
-        {
-            get { return false; }
-        }
-
-        public static bool supportsAccelerometer
-        {
-            get { return false; }
-        }
     }
 
     /// <summary>Platforms the engine runs on.</summary>

@@ -56,19 +56,9 @@ namespace UnityEngine
             return m_GameObject.GetComponent(type);
         }
 
-        public Component GetComponent(string type)
-        {
-            return m_GameObject.GetComponent(type);
-        }
-
         public T[] GetComponents<T>()
         {
             return m_GameObject.GetComponents<T>();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return m_GameObject.GetComponents(type);
         }
 
         public T GetComponentInChildren<T>()
@@ -81,11 +71,6 @@ namespace UnityEngine
             return m_GameObject.GetComponentInChildren<T>(includeInactive);
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            return m_GameObject.GetComponentInChildren(type);
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return m_GameObject.GetComponentsInChildren<T>();
@@ -96,29 +81,9 @@ namespace UnityEngine
             return m_GameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            return m_GameObject.GetComponentsInChildren(type, includeInactive);
-        }
-
         public T GetComponentInParent<T>()
         {
             return m_GameObject.GetComponentInParent<T>();
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            return m_GameObject.GetComponentInParent(type);
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return m_GameObject.GetComponentsInParent<T>();
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            return m_GameObject.GetComponentsInParent<T>(includeInactive);
         }
 
         public void SendMessage(string methodName)
@@ -136,30 +101,11 @@ namespace UnityEngine
             m_GameObject.SendMessage(methodName, value, options);
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            m_GameObject.SendMessage(methodName, null, options);
-        }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            m_GameObject.SendMessageUpwards(methodName, value, options);
-        }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options)
-        {
-            m_GameObject.SendMessageUpwards(methodName, null, options);
-        }
-
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             m_GameObject.BroadcastMessage(methodName, parameter, options);
         }
 
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            m_GameObject.BroadcastMessage(methodName, null, options);
-        }
     }
 
     /// <summary>A component that can be switched on and off.</summary>

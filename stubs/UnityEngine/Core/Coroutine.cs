@@ -15,7 +15,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour m_Owner;
         internal IEnumerator m_Routine;
-        internal string m_MethodName;
         internal bool m_Done;
         internal WaitKind m_WaitKind;
         internal object m_WaitOn;
@@ -43,54 +42,12 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>Waits until the next FixedUpdate.</summary>
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
-    /// <summary>Base of yield instructions that wait while keepWaiting is true.</summary>
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current
-        {
-            get { return null; }
-        }
-
-        public bool MoveNext()
-        {
-            return keepWaiting;
-        }
-
-        public void Reset()
-        {
-        }
-    }
-
-    /// <summary>Waits the given number of unscaled seconds.</summary>
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_Until;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            m_Until = Time.realtimeSinceStartup + time;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return Time.realtimeSinceStartup < m_Until; }
-        }
-    }
-
     /// <summary>An operation that ends after some frames (scene loads, resource loads).</summary>
     public class AsyncOperation : YieldInstruction
     {
         internal bool m_IsDone;
         internal float m_Progress;
         bool m_AllowSceneActivation = true;
-        int m_Priority;
 
         public bool isDone
         {
@@ -108,12 +65,6 @@ namespace UnityEngine
             set { m_AllowSceneActivation = value; }
         }
 
-        public int priority
-        {
-            get { return m_Priority; }
-            set { m_Priority = value; }
-        }
-
         internal void SetDone()
         {
             m_Progress = 1f;
@@ -126,10 +77,8 @@ namespace UnityEngine
         NextFrame,
         Seconds,
         EndOfFrame,
-        FixedUpdate,
         Routine,
         Operation,
-        Custom,
     }
 
     /// <summary>Runs coroutines: each is stepped at once on start, then when what it yielded is over.</summary>
@@ -226,17 +175,11 @@ namespace UnityEngine
                 case WaitForEndOfFrame _:
                     c.m_WaitKind = WaitKind.EndOfFrame;
                     break;
-                case WaitForFixedUpdate _:
-                    c.m_WaitKind = WaitKind.FixedUpdate;
-                    break;
                 case Coroutine other:
                     c.m_WaitKind = other.m_Done ? WaitKind.NextFrame : WaitKind.Routine;
                     break;
                 case AsyncOperation _:
                     c.m_WaitKind = WaitKind.Operation;
-                    break;
-                case CustomYieldInstruction _:
-                    c.m_WaitKind = WaitKind.Custom;
                     break;
                 case IEnumerator nested:
                     Coroutine child = Start(c.m_Owner, nested);
@@ -276,8 +219,6 @@ namespace UnityEngine
             {
                 case WaitKind.EndOfFrame:
                     return phase == WaitKind.EndOfFrame;
-                case WaitKind.FixedUpdate:
-                    return phase == WaitKind.FixedUpdate;
                 case WaitKind.NextFrame:
                     return phase == WaitKind.NextFrame && c.m_YieldFrame < Time.frameCount;
                 case WaitKind.Seconds:
@@ -286,8 +227,6 @@ namespace UnityEngine
                     return phase == WaitKind.NextFrame && ((Coroutine)c.m_WaitOn).m_Done;
                 case WaitKind.Operation:
                     return phase == WaitKind.NextFrame && ((AsyncOperation)c.m_WaitOn).isDone;
-                case WaitKind.Custom:
-                    return phase == WaitKind.NextFrame && !((CustomYieldInstruction)c.m_WaitOn).keepWaiting;
             }
             return false;
         }

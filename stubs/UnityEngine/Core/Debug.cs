@@ -15,8 +15,6 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public static bool developerConsoleVisible { get; set; }
-
         static void Write(LogType type, object message, string stackTrace)
         {
             string text = message == null ? "Null" : message.ToString();
@@ -67,11 +65,6 @@ namespace UnityEngine
             Write(LogType.Warning, message, null);
         }
 
-        public static void LogWarningFormat(string format, params object[] args)
-        {
-            Write(LogType.Warning, string.Format(format, args), null);
-        }
-
         public static void LogError(object message)
         {
             Write(LogType.Error, message, Trace());
@@ -80,11 +73,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context)
         {
             Write(LogType.Error, message, Trace());
-        }
-
-        public static void LogErrorFormat(string format, params object[] args)
-        {
-            Write(LogType.Error, string.Format(format, args), Trace());
         }
 
         public static void LogException(Exception exception)

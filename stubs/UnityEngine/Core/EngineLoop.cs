@@ -40,6 +40,9 @@ namespace UnityEngine
         /// <summary>Engine-internal hook run after each FixedUpdate step (for a physics stand-in).</summary>
         internal static event Action PhysicsStep;
 
+        /// <summary>True once the game (Application.Quit) or the host (Quit) quit; cleared by Reset.</summary>
+        public static bool QuitRequested { get; private set; }
+
         /// <summary>True while a frame runs.</summary>
         public static bool InFrame
         {
@@ -71,6 +74,7 @@ namespace UnityEngine
             s_FixedAccumulator = 0f;
             ExceptionCount = 0;
             LastException = null;
+            QuitRequested = false;
             Time.ResetClock();
             Input.ResetState();
             Application.ResetState();
@@ -114,7 +118,6 @@ namespace UnityEngine
                     CallOnAll(MessageKind.FixedUpdate);
                     PhysicsStep?.Invoke();
                     Time.s_InFixed = false;
-                    Coroutines.RunPhase(WaitKind.FixedUpdate);
                 }
 
                 RunStarts();
@@ -169,6 +172,7 @@ namespace UnityEngine
         /// <summary>The application quits: OnApplicationQuit to all scripts, then every object is destroyed.</summary>
         public static void Quit()
         {
+            QuitRequested = true;
             Broadcast("OnApplicationQuit", null);
             Application.s_IsQuitting = true;
             foreach (GameObject go in s_GameObjects.ToArray())

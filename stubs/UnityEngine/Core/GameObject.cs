@@ -117,12 +117,6 @@ namespace UnityEngine
             EngineLoop.OnHierarchyActiveChanged(this, before);
         }
 
-        public bool active
-        {
-            get { return activeInHierarchy; }
-            set { SetActive(value); }
-        }
-
         // ---- components ----
 
         public T AddComponent<T>() where T : Component
@@ -159,35 +153,10 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_Components)
-            {
-                if ((c.GetType().Name == type || c.GetType().FullName == type) && !c.m_Destroyed)
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
             CollectComponents(found, false);
-            return found.ToArray();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> found = new List<Component>();
-            foreach (Component c in m_Components)
-            {
-                if (type.IsInstanceOfType(c) && !c.m_Destroyed)
-                {
-                    found.Add(c);
-                }
-            }
             return found.ToArray();
         }
 
@@ -243,12 +212,6 @@ namespace UnityEngine
             return found.Count > 0 ? found[0] : default(T);
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            Component[] all = GetComponentsInChildren(type, false);
-            return all.Length > 0 ? all[0] : null;
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return GetComponentsInChildren<T>(false);
@@ -258,19 +221,6 @@ namespace UnityEngine
         {
             List<T> found = new List<T>();
             CollectInChildren(found, includeInactive, false);
-            return found.ToArray();
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> found = new List<Component>();
-            foreach (Component c in GetComponentsInChildren<Component>(includeInactive))
-            {
-                if (type.IsInstanceOfType(c))
-                {
-                    found.Add(c);
-                }
-            }
             return found.ToArray();
         }
 
@@ -290,32 +240,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                Component found = t.m_GameObject.GetComponent(type);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<T> found = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (includeInactive || t.m_GameObject.activeInHierarchy || t.m_GameObject.m_IsTemplate)
-                {
-                    t.m_GameObject.CollectComponents(found, false);
-                }
-            }
-            return found.ToArray();
-        }
-
         // ---- messages ----
 
         public void SendMessage(string methodName)
@@ -328,27 +252,9 @@ namespace UnityEngine
             SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            SendMessage(methodName, null, options);
-        }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = Messages.Send(this, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                received |= Messages.Send(t.m_GameObject, methodName, value);
-            }
             if (!received && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
@@ -362,11 +268,6 @@ namespace UnityEngine
             {
                 Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
             }
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            BroadcastMessage(methodName, null, options);
         }
 
         static bool Broadcast(GameObject go, string methodName, object parameter)
@@ -421,11 +322,6 @@ namespace UnityEngine
         }
 
         public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
         {
             GameObject[] all = FindGameObjectsWithTag(tag);
             return all.Length > 0 ? all[0] : null;

@@ -154,11 +154,6 @@ namespace UnityEngine
             get { return s_MousePosition; }
         }
 
-        public static bool mousePresent
-        {
-            get { return false; }
-        }
-
         public static int touchCount
         {
             get { return s_Touches.Count; }
@@ -180,11 +175,6 @@ namespace UnityEngine
             set { s_MultiTouchEnabled = value; }
         }
 
-        public static bool touchSupported
-        {
-            get { return true; }
-        }
-
         public static Vector3 acceleration
         {
             get { return s_Acceleration; }
@@ -201,10 +191,8 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -222,13 +210,5 @@ namespace UnityEngine
     public sealed class Gyroscope
     {
         public Vector3 rotationRate { get; set; }
-        public Vector3 rotationRateUnbiased
-        {
-            get { return rotationRate; }
-        }
-        public Vector3 gravity { get; set; } = new Vector3(0f, -1f, 0f);
-        public Quaternion attitude { get; set; } = Quaternion.identity;
-        public bool enabled { get; set; }
-        public float updateInterval { get; set; }
     }
 }

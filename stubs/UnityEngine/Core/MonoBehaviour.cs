@@ -13,13 +13,6 @@ namespace UnityEngine
         [NotCloned] internal bool m_OnEnableCalled;
         [NotCloned] internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
         [NotCloned] internal readonly List<InvokeEntry> m_Invokes = new List<InvokeEntry>();
-        bool m_UseGUILayout = true;
-
-        public bool useGUILayout
-        {
-            get { return m_UseGUILayout; }
-            set { m_UseGUILayout = value; }
-        }
 
         public static void print(object message)
         {
@@ -42,28 +35,6 @@ namespace UnityEngine
             return Coroutines.Start(this, routine);
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            object result = Messages.Call(this, methodName, value, true, out bool found);
-            if (!found)
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            IEnumerator routine = result as IEnumerator;
-            Coroutine c = routine != null ? StartCoroutine(routine) : null;
-            if (c != null)
-            {
-                c.m_MethodName = methodName;
-            }
-            return c;
-        }
-
         public void StopCoroutine(IEnumerator routine)
         {
             foreach (Coroutine c in m_Coroutines.ToArray())
@@ -80,17 +51,6 @@ namespace UnityEngine
             if (routine != null && routine.m_Owner == this)
             {
                 Coroutines.Stop(routine);
-            }
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine c in m_Coroutines.ToArray())
-            {
-                if (c.m_MethodName == methodName)
-                {
-                    Coroutines.Stop(c);
-                }
             }
         }
 

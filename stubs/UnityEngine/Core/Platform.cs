@@ -26,18 +26,9 @@ namespace UnityEngine
             return default(ReturnType);
         }
 
-        public void CallStatic(string methodName, params object[] args)
-        {
-        }
-
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
         {
             return default(ReturnType);
-        }
-
-        public FieldType Get<FieldType>(string fieldName)
-        {
-            return default(FieldType);
         }
 
         public FieldType GetStatic<FieldType>(string fieldName)
@@ -45,21 +36,8 @@ namespace UnityEngine
             return default(FieldType);
         }
 
-        public void Set<FieldType>(string fieldName, FieldType val)
-        {
-        }
-
-        public void SetStatic<FieldType>(string fieldName, FieldType val)
-        {
-        }
-
         /// <summary>The Java object's handle: always zero (no Java object) here.</summary>
         public IntPtr GetRawObject()
-        {
-            return IntPtr.Zero;
-        }
-
-        public IntPtr GetRawClass()
         {
             return IntPtr.Zero;
         }
@@ -87,11 +65,6 @@ namespace UnityEngine
         {
             get { return s_HideInput; }
             set { s_HideInput = value; }
-        }
-
-        public static bool isSupported
-        {
-            get { return false; }
         }
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "")
@@ -156,20 +129,13 @@ namespace UnityEngine.SocialPlatforms
     public interface IAchievement
     {
         string id { get; set; }
-        double percentCompleted { get; set; }
         bool completed { get; }
-        bool hidden { get; }
-        DateTime lastReportedDate { get; }
-        void ReportProgress(Action<bool> callback);
     }
 
     /// <summary>A leaderboard of the platform's game service.</summary>
     public interface ILeaderboard
     {
         string id { get; set; }
-        string title { get; }
-        bool loading { get; }
-        void LoadScores(Action<bool> callback);
     }
 }
 

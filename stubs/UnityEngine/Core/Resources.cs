@@ -94,7 +94,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Type> s_TypesByName = new Dictionary<string, Type>();
 
         /// <summary>The folder assets are read from.</summary>
-        public static string RootFolder
+        internal static string RootFolder
         {
             get { return Path.Combine(AppContext.BaseDirectory, "Resources"); }
         }
@@ -283,63 +283,12 @@ namespace UnityEngine
             return LoadAsync(path, typeof(Object));
         }
 
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            return LoadAsync(path, typeof(T));
-        }
-
-        public static ResourceRequest LoadAsync(string path, Type type)
+        static ResourceRequest LoadAsync(string path, Type type)
         {
             ResourceRequest request = new ResourceRequest();
             request.m_Asset = Load(path, type);
             request.SetDone();
             return request;
-        }
-
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            List<Object> found = new List<Object>();
-            string dir = Path.Combine(RootFolder, path.Replace('\\', '/').Trim('/'));
-            if (Directory.Exists(dir))
-            {
-                HashSet<string> seen = new HashSet<string>();
-                foreach (string file in Directory.GetFiles(dir))
-                {
-                    string name = Path.GetFileName(file);
-                    if (name.EndsWith(".prefab.json", StringComparison.Ordinal))
-                    {
-                        name = name.Substring(0, name.Length - ".prefab.json".Length);
-                    }
-                    else
-                    {
-                        name = Path.GetFileNameWithoutExtension(name);
-                    }
-                    if (seen.Add(name))
-                    {
-                        Object o = Load(path.TrimEnd('/') + "/" + name, systemTypeInstance);
-                        if (o != null)
-                        {
-                            found.Add(o);
-                        }
-                    }
-                }
-            }
-            Array result = Array.CreateInstance(systemTypeInstance, found.Count);
-            for (int i = 0; i < found.Count; i++)
-            {
-                result.SetValue(found[i], i);
-            }
-            return (Object[])result;
-        }
-
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            return (T[])LoadAll(path, typeof(T));
         }
 
         public static AsyncOperation UnloadUnusedAssets()
@@ -364,11 +313,6 @@ namespace UnityEngine
         public static Object GetBuiltinResource(Type type, string path)
         {
             return Placeholder("builtin:" + path, type, null);
-        }
-
-        public static T GetBuiltinResource<T>(string path) where T : Object
-        {
-            return (T)GetBuiltinResource(typeof(T), path);
         }
 
         /// <summary>Every live object of the type: scene objects active or not, prefab templates, loaded assets.
@@ -410,11 +354,6 @@ namespace UnityEngine
                 result.SetValue(found[i], i);
             }
             return (Object[])result;
-        }
-
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object
-        {
-            return (T[])FindObjectsOfTypeAll(typeof(T));
         }
 
         static IEnumerable<Object> TemplateObjects(GameObject go)

@@ -30,34 +30,14 @@ namespace UnityEngine.SceneManagement
             get { return SceneManager.Lookup(m_Handle); }
         }
 
-        public int handle
-        {
-            get { return m_Handle; }
-        }
-
         public string name
         {
             get { return Data?.name; }
         }
 
-        public string path
-        {
-            get { return Data == null ? null : "Assets/Scenes/" + Data.name + ".unity"; }
-        }
-
-        public int buildIndex
-        {
-            get { return Data?.buildIndex ?? -1; }
-        }
-
         public bool isLoaded
         {
             get { return Data != null && Data.isLoaded; }
-        }
-
-        public int rootCount
-        {
-            get { return GetRootGameObjects().Length; }
         }
 
         public bool IsValid()
@@ -68,25 +48,19 @@ namespace UnityEngine.SceneManagement
         public GameObject[] GetRootGameObjects()
         {
             List<GameObject> roots = new List<GameObject>();
-            GetRootGameObjects(roots);
-            return roots.ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
             SceneData data = Data;
             if (data == null)
             {
-                return;
+                return roots.ToArray();
             }
             foreach (GameObject go in EngineLoop.AllGameObjects())
             {
                 if (go.transform.m_Parent is null && go.m_Scene == data)
                 {
-                    rootGameObjects.Add(go);
+                    roots.Add(go);
                 }
             }
+            return roots.ToArray();
         }
 
         public static bool operator ==(Scene lhs, Scene rhs)
@@ -138,11 +112,6 @@ namespace UnityEngine.SceneManagement
         static SceneData s_Active;
         static SceneData s_DontDestroy;
         static int s_NextHandle;
-        internal static float s_LevelLoadTime;
-
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         internal static SceneData Lookup(int handle)
         {
@@ -157,7 +126,6 @@ namespace UnityEngine.SceneManagement
             s_DontDestroy = null;
             s_Active = NewScene(firstSceneName ?? "Untitled");
             s_Active.buildIndex = 0;
-            s_LevelLoadTime = 0f;
         }
 
         internal static void EnsureScene()
@@ -206,11 +174,6 @@ namespace UnityEngine.SceneManagement
             get { return s_Loaded.Count; }
         }
 
-        public static int sceneCountInBuildSettings
-        {
-            get { return s_Loaded.Count; }
-        }
-
         public static Scene GetActiveScene()
         {
             return new Scene(ActiveSceneData.handle);
@@ -224,9 +187,7 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError("SceneManager.SetActiveScene failed; scene is not loaded and therefore cannot be set active");
                 return false;
             }
-            Scene previous = GetActiveScene();
             s_Active = data;
-            activeSceneChanged?.Invoke(previous, scene);
             return true;
         }
 
@@ -249,11 +210,6 @@ namespace UnityEngine.SceneManagement
                 }
             }
             return default(Scene);
-        }
-
-        public static Scene CreateScene(string sceneName)
-        {
-            return new Scene(NewScene(sceneName).handle);
         }
 
         // ---- loading ----
@@ -308,21 +264,17 @@ namespace UnityEngine.SceneManagement
         {
             if (mode == LoadSceneMode.Single)
             {
-                Scene previous = s_Active != null ? new Scene(s_Active.handle) : default(Scene);
                 foreach (SceneData d in s_Loaded.ToArray())
                 {
                     Unload(d);
                 }
                 SceneData data = NewScene(sceneName);
                 s_Active = data;
-                s_LevelLoadTime = Time.time;
-                sceneLoaded?.Invoke(new Scene(data.handle), mode);
-                activeSceneChanged?.Invoke(previous, new Scene(data.handle));
+
             }
             else
             {
-                SceneData data = NewScene(sceneName);
-                sceneLoaded?.Invoke(new Scene(data.handle), mode);
+                NewScene(sceneName);
             }
         }
 
@@ -385,7 +337,6 @@ namespace UnityEngine.SceneManagement
             {
                 s_Active = s_Loaded.Count > 0 ? s_Loaded[0] : null;
             }
-            sceneUnloaded?.Invoke(new Scene(data.handle));
         }
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene)

@@ -43,34 +43,14 @@ namespace UnityEngine
             get { return s_Time; }
         }
 
-        public static float timeSinceLevelLoad
-        {
-            get { return s_Time - SceneManagement.SceneManager.s_LevelLoadTime; }
-        }
-
         public static float deltaTime
         {
             get { return s_InFixed ? s_FixedDeltaTime * s_TimeScale : s_DeltaTime; }
         }
 
-        public static float unscaledTime
-        {
-            get { return s_UnscaledTime; }
-        }
-
         public static float unscaledDeltaTime
         {
             get { return s_UnscaledDeltaTime; }
-        }
-
-        public static float smoothDeltaTime
-        {
-            get { return s_DeltaTime; }
-        }
-
-        public static float fixedTime
-        {
-            get { return s_Time; }
         }
 
         public static float fixedDeltaTime

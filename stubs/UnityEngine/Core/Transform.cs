@@ -37,12 +37,6 @@ namespace UnityEngine
             set { m_LocalScale = value; }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { m_LocalRotation = Quaternion.Euler(value); }
-        }
-
         // ---- world values ----
 
         public Vector3 position
@@ -68,41 +62,12 @@ namespace UnityEngine
             get { return m_Parent is null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); }
         }
 
-        public Vector3 forward
-        {
-            get { return rotation * new Vector3(0f, 0f, 1f); }
-            set { rotation = Quaternion.LookRotation(value); }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * new Vector3(0f, 1f, 0f); }
-            set { rotation = Quaternion.FromToRotation(new Vector3(0f, 1f, 0f), value); }
-        }
-
-        public Vector3 right
-        {
-            get { return rotation * new Vector3(1f, 0f, 0f); }
-            set { rotation = Quaternion.FromToRotation(new Vector3(1f, 0f, 0f), value); }
-        }
-
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
-
         // ---- space conversions ----
 
         public Vector3 TransformPoint(Vector3 position)
         {
             Vector3 p = m_LocalRotation * Vector3.Scale(m_LocalScale, position) + m_LocalPosition;
             return m_Parent is null ? p : m_Parent.TransformPoint(p);
-        }
-
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
         }
 
         public Vector3 InverseTransformPoint(Vector3 position)
@@ -112,29 +77,9 @@ namespace UnityEngine
             return new Vector3(Divide(p.x, m_LocalScale.x), Divide(p.y, m_LocalScale.y), Divide(p.z, m_LocalScale.z));
         }
 
-        public Vector3 InverseTransformPoint(float x, float y, float z)
-        {
-            return InverseTransformPoint(new Vector3(x, y, z));
-        }
-
         public Vector3 TransformDirection(Vector3 direction)
         {
             return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            return TransformPoint(vector) - TransformPoint(Vector3.zero);
-        }
-
-        public Vector3 InverseTransformVector(Vector3 vector)
-        {
-            return InverseTransformPoint(vector) - InverseTransformPoint(Vector3.zero);
         }
 
         static float Divide(float a, float b)
@@ -161,49 +106,6 @@ namespace UnityEngine
             }
         }
 
-        public void Translate(float x, float y, float z)
-        {
-            Translate(new Vector3(x, y, z), Space.Self);
-        }
-
-        public void Translate(float x, float y, float z, Space relativeTo)
-        {
-            Translate(new Vector3(x, y, z), relativeTo);
-        }
-
-        public void Translate(Vector3 translation, Transform relativeTo)
-        {
-            position += relativeTo is null ? translation : relativeTo.TransformDirection(translation);
-        }
-
-        public void Rotate(Vector3 eulerAngles)
-        {
-            Rotate(eulerAngles, Space.Self);
-        }
-
-        public void Rotate(Vector3 eulerAngles, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulerAngles);
-            if (relativeTo == Space.Self)
-            {
-                m_LocalRotation = m_LocalRotation * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle)
-        {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
-        {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-        }
-
         public void Rotate(Vector3 axis, float angle)
         {
             Rotate(axis, angle, Space.Self);
@@ -218,32 +120,6 @@ namespace UnityEngine
             else
             {
                 rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-            }
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, new Vector3(0f, 1f, 0f));
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, new Vector3(0f, 1f, 0f));
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 dir = worldPosition - position;
-            if (dir != Vector3.zero)
-            {
-                rotation = Quaternion.LookRotation(dir, worldUp);
             }
         }
 
@@ -323,18 +199,6 @@ namespace UnityEngine
             return m_Children[index];
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; !(t is null); t = t.m_Parent)
-            {
-                if (ReferenceEquals(t, parent))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         /// <summary>Finds a child by name, or by a path "a/b" below this transform (inactive children too).</summary>
         public Transform Find(string name)
         {
@@ -362,39 +226,6 @@ namespace UnityEngine
         public Transform FindChild(string name)
         {
             return Find(name);
-        }
-
-        public int GetSiblingIndex()
-        {
-            return m_Parent is null ? 0 : m_Parent.m_Children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent is null)
-            {
-                return;
-            }
-            m_Parent.m_Children.Remove(this);
-            m_Parent.m_Children.Insert(System.Math.Max(0, System.Math.Min(index, m_Parent.m_Children.Count)), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in m_Children.ToArray())
-            {
-                child.SetParent(null, true);
-            }
         }
 
         public IEnumerator GetEnumerator()
