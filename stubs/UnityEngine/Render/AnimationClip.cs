@@ -1,0 +1,19 @@
+// Stand-in for the Unity engine's AnimationClip, so the game's code runs here.
+namespace UnityEngine
+{
+    /// <summary>An animation known by name and length; no curves are kept.</summary>
+    public class AnimationClip : Object
+    {
+        public AnimationClip()
+        {
+        }
+
+        public float length { get; set; }
+
+        public float frameRate { get; set; } = 60f;
+
+        public WrapMode wrapMode { get; set; }
+
+        public bool legacy { get; set; } = true;
+    }
+}

@@ -1,0 +1,119 @@
+// Stand-in for the Unity engine's AudioSource, so the game's code runs here.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Plays nothing aloud but keeps its settings and its play clock on real time: a clip that does not loop
+    /// stops playing once its length (over pitch) has passed.
+    /// </summary>
+    public class AudioSource : Behaviour
+    {
+        private AudioClip _clip;
+        private float _volume = 1f;
+        private float _pitch = 1f;
+        private bool _loop;
+        private bool _mute;
+        private bool _playOnAwake = true;
+        [NotCloned] private bool _playing;
+        [NotCloned] private bool _paused;
+        [NotCloned] private float _position;
+        [NotCloned] private float _clockStart;
+
+        public AudioClip clip { get { return _clip; } set { _clip = value; } }
+        public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
+        public float pitch { get { return _pitch; } set { Settle(); _pitch = value; } }
+        public bool loop { get { return _loop; } set { Settle(); _loop = value; } }
+        public bool mute { get { return _mute; } set { _mute = value; } }
+        public bool playOnAwake { get { return _playOnAwake; } set { _playOnAwake = value; } }
+
+        public bool isPlaying
+        {
+            get
+            {
+                Settle();
+                return _playing && !_paused;
+            }
+        }
+
+        /// <summary>Play position in seconds.</summary>
+        public float time
+        {
+            get
+            {
+                Settle();
+                return _position;
+            }
+            set
+            {
+                Settle();
+                _position = Math.Max(0f, value);
+            }
+        }
+
+        public void Play()
+        {
+            _playing = _clip != null;
+            _paused = false;
+            _position = 0f;
+            _clockStart = Time.realtimeSinceStartup;
+        }
+
+        public void PlayOneShot(AudioClip clip)
+        {
+            PlayOneShot(clip, 1f);
+        }
+
+        /// <summary>Fires a sound over whatever plays; it changes nothing this source reports.</summary>
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip == null)
+            {
+                throw new ArgumentNullException("clip", "PlayOneShot was called with a null AudioClip.");
+            }
+        }
+
+        public void Stop()
+        {
+            _playing = false;
+            _paused = false;
+            _position = 0f;
+        }
+
+        public void Pause()
+        {
+            Settle();
+            _paused = _playing;
+        }
+
+        public void UnPause()
+        {
+            Settle();
+            _paused = false;
+            _clockStart = Time.realtimeSinceStartup;
+        }
+
+        private void Settle()
+        {
+            float now = Time.realtimeSinceStartup;
+            if (_playing && !_paused && _clip != null)
+            {
+                _position += Math.Max(0f, now - _clockStart) * Math.Abs(_pitch);
+                float length = _clip.length;
+                if (_position >= length)
+                {
+                    if (_loop && length > 0f)
+                    {
+                        _position %= length;
+                    }
+                    else
+                    {
+                        _playing = false;
+                        _position = 0f;
+                    }
+                }
+            }
+            _clockStart = now;
+        }
+    }
+}
