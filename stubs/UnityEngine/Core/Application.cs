@@ -27,10 +27,19 @@ namespace UnityEngine
             PlayerPrefs.Unload();
         }
 
+        /// <summary>Raises the log events: logMessageReceivedThreaded at once, logMessageReceived on the main thread
+        /// (a message logged on another thread reaches it at the start of the next frame).</summary>
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceived?.Invoke(condition, stackTrace, type);
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+            if (EngineLoop.IsMainThread)
+            {
+                logMessageReceived?.Invoke(condition, stackTrace, type);
+            }
+            else
+            {
+                EngineLoop.RunOnMainThread(() => logMessageReceived?.Invoke(condition, stackTrace, type));
+            }
         }
 
         /// <summary>The data root on this machine: UNITY_STANDIN_DATA, else a folder under the user's local data.</summary>

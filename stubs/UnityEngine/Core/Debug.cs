@@ -26,6 +26,10 @@ namespace UnityEngine
                     {
                         Console.Out.WriteLine(text);
                     }
+                    else if (type == LogType.Exception)
+                    {
+                        Console.Error.WriteLine("[" + type + "] " + text + Environment.NewLine + stackTrace);
+                    }
                     else
                     {
                         Console.Error.WriteLine("[" + type + "] " + text);

@@ -43,6 +43,14 @@ namespace UnityEngine
         /// <summary>True once the game (Application.Quit) or the host (Quit) quit; cleared by Reset.</summary>
         public static bool QuitRequested { get; private set; }
 
+        static int s_MainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
+
+        /// <summary>True on the thread that runs the frames (the one that last called Reset or RunFrame).</summary>
+        internal static bool IsMainThread
+        {
+            get { return System.Threading.Thread.CurrentThread.ManagedThreadId == s_MainThreadId; }
+        }
+
         /// <summary>True while a frame runs.</summary>
         public static bool InFrame
         {
@@ -55,6 +63,7 @@ namespace UnityEngine
         /// of the given name (the engine's first scene of the build).</summary>
         public static void Reset(string firstSceneName = "Untitled")
         {
+            s_MainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
             foreach (GameObject go in s_GameObjects.ToArray())
             {
                 if (!go.m_Destroyed && go.transform.m_Parent is null)
@@ -89,6 +98,7 @@ namespace UnityEngine
             {
                 throw new InvalidOperationException("RunFrame called from inside a frame.");
             }
+            s_MainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
             SceneManager.EnsureScene();
             if (PaceInRealTime)
             {
