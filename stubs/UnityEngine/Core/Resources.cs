@@ -6,7 +6,7 @@
 //     { "name": "Curtain", "active": true, "layer": 0, "tag": "Untagged",
 //       "position": [0, 0, 0], "rotation": [0, 0, 0], "scale": [1, 1, 1],           (local; rotation as Euler angles; optional)
 //       "components": [ { "type": "Curtain", "enabled": true,
-//                         "fields": { "someFloat": 1.5, "someList": [1, 2], "someVector": { "x": 1, "y": 2, "z": 0 },
+//                         "fields": { "someFloat": 1.5, "someList": [1, 2], "someVector": { "x": 1, "y": 2, "z": 0 } or [1, 2, 0],
 //                                     "someRef": { "$ref": "Child/Sub", "type": "tk2dSprite" },
 //                                     "someAsset": { "$asset": "Textures/Icon", "type": "Texture2D" } } } ],
 //       "children": [ { "name": "Child", "components": [ ... ], "children": [ ... ] } ] }
@@ -550,6 +550,21 @@ namespace UnityEngine
             {
                 Type wanted = e.TryGetProperty("type", out JsonElement tn) ? FindType(tn.GetString()) : type;
                 return Load(assetPath.GetString(), wanted ?? type);
+            }
+            if (e.ValueKind == JsonValueKind.Array && type.IsValueType && type.Assembly == Serialization.EngineAssembly)
+            {
+                object boxed = current ?? Activator.CreateInstance(type);
+                FieldInfo[] parts = type.GetFields(BindingFlags.Instance | BindingFlags.Public);
+                int i = 0;
+                foreach (JsonElement item in e.EnumerateArray())
+                {
+                    if (i < parts.Length && parts[i].FieldType == typeof(float))
+                    {
+                        parts[i].SetValue(boxed, item.GetSingle());
+                    }
+                    i++;
+                }
+                return boxed;
             }
             if (e.ValueKind == JsonValueKind.Array && (type.IsArray || Serialization.IsListType(type)))
             {
