@@ -157,7 +157,11 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    f.SetValue(dst, CopyValue(f.GetValue(src), map, 0, true));
+                    object value = CopyValue(f.GetValue(src), map, 0, true);
+                    if (!ReferenceEquals(value, Skip))
+                    {
+                        f.SetValue(dst, value);
+                    }
                 }
             }
             foreach (FieldInfo f in SerializedFields(type))
@@ -226,7 +230,15 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            return engineSide ? v : null;
+            if (engineSide && depth == 0 && v is IEnumerable)
+            {
+                return Skip;
+            }
+            return engineSide && depth == 0 ? v : null;
         }
+
+        /// <summary>CopyValue's answer for an engine-side field not to copy: a container other than an array or
+        /// List (a cache such as a Dictionary) keeps the value the new component's constructor gave it.</summary>
+        static readonly object Skip = new object();
     }
 }
