@@ -596,9 +596,14 @@ namespace UnityEngine
                 foreach (JsonProperty p in e.EnumerateObject())
                 {
                     FieldInfo f = type.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    PropertyInfo prop = f == null ? type.GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public) : null;
                     if (f != null)
                     {
                         f.SetValue(target, ReadValue(p.Value, f.FieldType, f.GetValue(target), root, file));
+                    }
+                    else if (prop != null && prop.CanWrite && prop.GetIndexParameters().Length == 0)
+                    {
+                        prop.SetValue(target, ReadValue(p.Value, prop.PropertyType, prop.CanRead ? prop.GetValue(target) : null, root, file));
                     }
                 }
                 return target;
