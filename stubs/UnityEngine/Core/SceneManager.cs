@@ -113,6 +113,9 @@ namespace UnityEngine.SceneManagement
         static SceneData s_DontDestroy;
         static int s_NextHandle;
 
+        /// <summary>Raised after a scene has loaded (the host adds the objects the engine scene would hold).</summary>
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+
         internal static SceneData Lookup(int handle)
         {
             return handle != 0 && s_All.TryGetValue(handle, out SceneData d) ? d : null;
@@ -268,14 +271,13 @@ namespace UnityEngine.SceneManagement
                 {
                     Unload(d);
                 }
-                SceneData data = NewScene(sceneName);
-                s_Active = data;
-
             }
-            else
+            SceneData data = NewScene(sceneName);
+            if (mode == LoadSceneMode.Single)
             {
-                NewScene(sceneName);
+                s_Active = data;
             }
+            sceneLoaded?.Invoke(new Scene(data.handle), mode);
         }
 
         // ---- unloading ----
