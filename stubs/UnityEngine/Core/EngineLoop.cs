@@ -120,7 +120,7 @@ namespace UnityEngine
                 s_FixedAccumulator += Time.deltaTime;
                 int fixedSteps = 0;
                 float fixedStep = Time.fixedDeltaTime > 0f ? Time.fixedDeltaTime : 0.02f;
-                while ((s_FixedAccumulator >= fixedStep && fixedSteps < 10) || fixedSteps == 0)
+                while ((s_FixedAccumulator >= fixedStep && fixedSteps < 10) || (fixedSteps == 0 && Time.timeScale > 0f))
                 {
                     s_FixedAccumulator = Math.Max(0f, s_FixedAccumulator - fixedStep);
                     fixedSteps++;

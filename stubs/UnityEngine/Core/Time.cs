@@ -45,7 +45,7 @@ namespace UnityEngine
 
         public static float deltaTime
         {
-            get { return s_InFixed ? s_FixedDeltaTime * s_TimeScale : s_DeltaTime; }
+            get { return s_InFixed ? s_FixedDeltaTime : s_DeltaTime; }
         }
 
         public static float unscaledDeltaTime
