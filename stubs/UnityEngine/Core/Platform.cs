@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Android bridge (AndroidJavaClass/Object), TouchScreenKeyboard and Profiler.
+// Stand-in for the Unity engine's Android bridge (AndroidJavaClass/Object), TouchScreenKeyboard, Profiler, the
+// UnityEngine.SocialPlatforms interfaces and a placeholder for the imported UnityEngine.UI namespace.
 // There is no Java VM and no on-screen keyboard here: Android calls do nothing and return default values.
 using System;
 
