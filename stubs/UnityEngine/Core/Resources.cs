@@ -393,9 +393,9 @@ namespace UnityEngine
                     }
                 }
             }
-            catch (JsonException e)
+            catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is FormatException || e is KeyNotFoundException)
             {
-                Debug.LogError("Resources: prefab description " + file + " is not valid JSON: " + e.Message);
+                Debug.LogError("Resources: prefab description " + file + " cannot be read: " + e.Message);
                 return null;
             }
             s_Cache["prefab:" + key] = template;
