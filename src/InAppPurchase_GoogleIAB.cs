@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Prime31;
 
@@ -23,10 +24,15 @@ public class InAppPurchase_GoogleIAB : InAppPurchaseInterface
     /// </summary>
     private const int RESPONSE_USER_CANCELED = 1;
     private const int RESPONSE_HELPER_USER_CANCELLED = -1005;
+    /// <summary>
+    /// Store answer meaning the product is already bought and not yet consumed.
+    /// </summary>
+    private const int RESPONSE_ITEM_ALREADY_OWNED = 7;
 
     private bool _bBillingSupported = false;
     private bool _bRestoring = false;
     private string[] _productIds = new string[0];
+    private string _purchasingProductId;
 
     /// <summary>
     /// Products bought and not yet consumed, by product id.
@@ -85,6 +91,7 @@ public class InAppPurchase_GoogleIAB : InAppPurchaseInterface
             return;
         }
 
+        _purchasingProductId = productIdentifier;
         GoogleIAB.purchaseProduct(productIdentifier);
     }
 
@@ -138,7 +145,10 @@ public class InAppPurchase_GoogleIAB : InAppPurchaseInterface
         List<IAPProduct> products = new List<IAPProduct>();
         foreach (GoogleSkuInfo sku in skus)
         {
-            products.Add(new IAPProduct(sku.productId, sku.price));
+            IAPProduct product = new IAPProduct(sku.productId, sku.price);
+            product.unformattedPrice = (sku.priceAmountMicros / 1000000.0).ToString(CultureInfo.InvariantCulture);
+            product.currencyCode = sku.priceCurrencyCode;
+            products.Add(product);
         }
         SetProductList(products);
 
@@ -194,9 +204,17 @@ public class InAppPurchase_GoogleIAB : InAppPurchaseInterface
         GoogleIAB.consumeProduct(purchase.productId);
     }
 
+    /// <summary>
+    /// A product the player already owns unconsumed was paid for: consuming it completes the
+    /// purchase.
+    /// </summary>
     private void OnPurchaseFailed(string error, int response)
     {
-        if (response == RESPONSE_USER_CANCELED || response == RESPONSE_HELPER_USER_CANCELLED)
+        if (response == RESPONSE_ITEM_ALREADY_OWNED && !string.IsNullOrEmpty(_purchasingProductId))
+        {
+            GoogleIAB.consumeProduct(_purchasingProductId);
+        }
+        else if (response == RESPONSE_USER_CANCELED || response == RESPONSE_HELPER_USER_CANCELLED)
         {
             purchaseCancelled(error);
         }
