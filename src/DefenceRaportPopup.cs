@@ -127,7 +127,7 @@ public class DefenceRaportPopup : BasePopup
     {
         for (int i = 0; i < 3; i++)
         {
-            ResultStars[i].GetComponent<BaseControl>().Activate();
+            ResultStars[i].GetComponent<BaseControl>().Activate(true);
             if (i < HowMany)
             {
                 Usefull.Sprite.ChangeSprite(ResultStars[i], "star01");

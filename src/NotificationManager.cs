@@ -117,7 +117,7 @@ public class NotificationManager : BaseSingletonObject
 				CastleDataManager.CastleData.AmmoResearchData researchData = Singleton.DataManager.CastleManager.Viewer.GetResearchData();
 				if (researchData != null)
 				{
-					this._baseProvider.ScheduleLocalNotification(seconds, Singleton.TextManager.GetText("RESEARCH_READY_TITLE"), Singleton.TextManager.GetTextParametrized("RESEARCH_READY_SUBTITLE", new string[] { Singleton.DataManager.BalconomyManager.Viewer.GetProjectileName(researchData.projectileId), (researchData.projectileLevel + 1).ToString() }), 1, string.Empty, string.Empty);
+					this._baseProvider.ScheduleLocalNotification(seconds, Singleton.TextManager.GetText("RESEARCH_READY_TITLE"), Singleton.TextManager.GetTextParametrized("RESEARCH_READY_SUBTITLE", Singleton.DataManager.BalconomyManager.Viewer.GetProjectileName(researchData.projectileId), (researchData.projectileLevel + 1).ToString()), 1, string.Empty, string.Empty);
 				}
 			}
 		}

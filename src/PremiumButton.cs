@@ -107,7 +107,7 @@ public class PremiumButton : BaseButton
             {
                 this._priceSpriteObject.GetComponent<BaseControl>().Activate(false);
                 this.ButtonLabel.SetTextOnLabel(Singleton.TextManager.GetText("MAINBTNBOOSTED"), true, false, false, false);
-                this._priceTextLabel.SetTextOnLabel(Usefull.Time.GetFormattedTimeWith2SignificantUnitsForDisplay(boostTimeLeft), true, false, false, false);
+                this._priceTextLabel.SetTextOnLabel(Usefull.Time.GetFormattedTimeWith2SignificantUnitsForDisplay((float)boostTimeLeft.TotalSeconds), true, false, false, false);
             }
             break;
             default:

@@ -51,7 +51,7 @@ public class ShopRoomButton : BaseButton
     {
         base.ShowInternal(fadingTime);
 
-        DataManager.BalconomyDataManager.RoomLevel roomLevelData = Singleton<DataManager>.Instance.BalconomyManager.Viewer.GetRoomLevelData(DataManager.CastleDataManager.GetRoomId(roomType));
+        DataManager.BalconomyDataManager.RoomLevel roomLevelData = Singleton<DataManager>.Instance.BalconomyManager.Viewer.GetRoomLevelData(DataManager.CastleDataManager.GetRoomId(roomType), 1);
         DataManager.BalconomyDataManager.RoomDefinition roomDef = Singleton<DataManager>.Instance.BalconomyManager.Viewer.GetRoomDefinition(DataManager.CastleDataManager.GetRoomId(roomType));
 
         // Builder cost depends on how many builders exist, so it overrides the static level cost.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static DataManager.CastleDataManager.CastleData;
+using static DataManager.CastleDataManager;
 using Valvatix.SocialEngine;
 
 /// <summary>
