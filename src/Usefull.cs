@@ -129,6 +129,12 @@ public static partial class Usefull
 
         public static void ChangeSprite(tk2dBaseSprite sprite, string sSpriteName, string sFallbackSpriteName = "")
         {
+            if (sprite.Collection == null)
+            {
+                Debug.LogWarning("ChangeSprite: no sprite collection on " + sprite.name);
+                return;
+            }
+
             int spriteId = sprite.Collection.GetSpriteIdByName(sSpriteName, -1);
             if (spriteId < 0 && !string.IsNullOrEmpty(sFallbackSpriteName))
             {
@@ -174,10 +180,15 @@ public static partial class Usefull
 
         /// <summary>
         /// Scales the sprite so its full (untrimmed) frame covers the scene times fScale; with
-        /// bKeepAspect the larger of the two axis factors is used for both.
+        /// bKeepAspect the larger of the two axis factors is used for both. A sprite that shows
+        /// nothing keeps its scale.
         /// </summary>
         public static void SetSpriteToFullscreen(tk2dSprite sprite, float fScale, bool bKeepAspect)
         {
+            if (sprite.CurrentSprite == null)
+            {
+                return;
+            }
             ScaleSpriteToScene(sprite, sprite.CurrentSprite.GetUntrimmedBounds().size, fScale, bKeepAspect);
         }
 
@@ -186,6 +197,10 @@ public static partial class Usefull
         /// </summary>
         public static void SetSpriteToFullscreenWithTrimming(tk2dSprite sprite, float fScale, bool bKeepAspect)
         {
+            if (sprite.CurrentSprite == null)
+            {
+                return;
+            }
             ScaleSpriteToScene(sprite, sprite.CurrentSprite.GetBounds().size, fScale, bKeepAspect);
         }
 
@@ -237,16 +252,16 @@ public static partial class Usefull
         }
 
         // Sliced and tiled dimensions are in the collection's pixels: one pixel is texelSize
-        // scene units at scale 1.
+        // scene units at scale 1 (taken as 1 for a sprite that shows nothing yet).
         private static float ToSpritePixelsX(tk2dBaseSprite sprite, float fSceneUnits)
         {
-            float texel = sprite.CurrentSprite.texelSize.x * Mathf.Abs(sprite.scale.x);
+            float texel = (sprite.CurrentSprite == null ? 1.0f : sprite.CurrentSprite.texelSize.x) * Mathf.Abs(sprite.scale.x);
             return texel > 0.0f ? fSceneUnits / texel : fSceneUnits;
         }
 
         private static float ToSpritePixelsY(tk2dBaseSprite sprite, float fSceneUnits)
         {
-            float texel = sprite.CurrentSprite.texelSize.y * Mathf.Abs(sprite.scale.y);
+            float texel = (sprite.CurrentSprite == null ? 1.0f : sprite.CurrentSprite.texelSize.y) * Mathf.Abs(sprite.scale.y);
             return texel > 0.0f ? fSceneUnits / texel : fSceneUnits;
         }
     }
