@@ -33,9 +33,6 @@ namespace UnityEngine
 
         public Keyframe this[int index] { get { return _keys[index]; } }
 
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
-
         public int AddKey(float time, float value)
         {
             return AddKey(new Keyframe(time, value));
@@ -59,17 +56,6 @@ namespace UnityEngine
             return index;
         }
 
-        public int MoveKey(int index, Keyframe key)
-        {
-            _keys.RemoveAt(index);
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            _keys.RemoveAt(index);
-        }
-
         public float Evaluate(float time)
         {
             int count = _keys.Count;
@@ -83,22 +69,11 @@ namespace UnityEngine
             {
                 return first.value;
             }
-            float start = first.time;
-            float end = last.time;
-            float span = end - start;
-            if (time < start)
-            {
-                time = Wrap(time, start, span, preWrapMode);
-            }
-            else if (time > end)
-            {
-                time = Wrap(time, start, span, postWrapMode);
-            }
-            if (time <= start)
+            if (time <= first.time)
             {
                 return first.value;
             }
-            if (time >= end)
+            if (time >= last.time)
             {
                 return last.value;
             }
@@ -114,33 +89,6 @@ namespace UnityEngine
         {
             float tangent = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
-        }
-
-        private static float Wrap(float time, float start, float span, WrapMode mode)
-        {
-            if (span <= 0f)
-            {
-                return start;
-            }
-            switch (mode)
-            {
-                case WrapMode.Loop:
-                    return start + Mathf.Repeat(time - start, span);
-                case WrapMode.PingPong:
-                    return start + Mathf.PingPong(time - start, span);
-                default:
-                    return time;
-            }
         }
 
         private static float Interpolate(Keyframe k0, Keyframe k1, float time)

@@ -38,17 +38,6 @@ namespace UnityEngine
             Encapsulate(bounds.max);
         }
 
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            _extents += new Vector3(amount, amount, amount);
-        }
-
-        public void Expand(Vector3 amount)
-        {
-            _extents += amount * 0.5f;
-        }
-
         public bool Contains(Vector3 point)
         {
             Vector3 lo = min;
@@ -63,18 +52,6 @@ namespace UnityEngine
             Vector3 otherLo = bounds.min;
             Vector3 otherHi = bounds.max;
             return lo.x <= otherHi.x && hi.x >= otherLo.x && lo.y <= otherHi.y && hi.y >= otherLo.y && lo.z <= otherHi.z && hi.z >= otherLo.z;
-        }
-
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
         }
 
         public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs._center == rhs._center && lhs._extents == rhs._extents; }

@@ -96,18 +96,6 @@ namespace UnityEngine
             return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
         }
 
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            if (q.w < 0f)
-            {
-                q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-            }
-            angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-            float s = (float)Math.Sqrt(Math.Max(0.0, 1.0 - q.w * q.w));
-            axis = s < 1e-4f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
-        }
-
         public static Quaternion LookRotation(Vector3 forward)
         {
             return LookRotation(forward, Vector3.up);
@@ -152,12 +140,6 @@ namespace UnityEngine
         public static float Dot(Quaternion a, Quaternion b)
         {
             return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        }
-
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return dot > 1f - kEpsilon ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
         }
 
         public static Quaternion Inverse(Quaternion rotation)
@@ -218,16 +200,6 @@ namespace UnityEngine
             float wa = (float)(Math.Sin((1 - t) * theta) / sinTheta);
             float wb = (float)(Math.Sin(t * theta) / sinTheta);
             return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-            {
-                return to;
-            }
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)

@@ -19,11 +19,6 @@ namespace UnityEngine
             }
         }
 
-        public static void InitState(int seed)
-        {
-            Random.seed = seed;
-        }
-
         /// <summary>A number from 0 to 1, both ends included.</summary>
         public static float value
         {
@@ -58,22 +53,6 @@ namespace UnityEngine
                 double radius = Math.Sqrt(_random.NextDouble());
                 return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
             }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                double z = _random.NextDouble() * 2 - 1;
-                double angle = _random.NextDouble() * Math.PI * 2;
-                double r = Math.Sqrt(1 - z * z);
-                return new Vector3((float)(r * Math.Cos(angle)), (float)(r * Math.Sin(angle)), (float)z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return onUnitSphere * (float)Math.Pow(_random.NextDouble(), 1.0 / 3.0); }
         }
     }
 }

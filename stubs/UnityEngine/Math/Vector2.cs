@@ -122,15 +122,6 @@ namespace UnityEngine
             return current + d / dist * maxDistanceDelta;
         }
 
-        public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
-        {
-            if (vector.sqrMagnitude > maxLength * maxLength)
-            {
-                return vector.normalized * maxLength;
-            }
-            return vector;
-        }
-
         public static Vector2 Min(Vector2 a, Vector2 b) { return new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y)); }
         public static Vector2 Max(Vector2 a, Vector2 b) { return new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y)); }
 

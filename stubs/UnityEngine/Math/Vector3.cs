@@ -99,8 +99,6 @@ namespace UnityEngine
         }
 
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-        public static float Magnitude(Vector3 v) { return v.magnitude; }
-        public static float SqrMagnitude(Vector3 v) { return v.sqrMagnitude; }
 
         public static float Angle(Vector3 from, Vector3 to)
         {
@@ -111,26 +109,6 @@ namespace UnityEngine
             }
             float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
-
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqr = Dot(onNormal, onNormal);
-            if (sqr < Mathf.Epsilon)
-            {
-                return zero;
-            }
-            return onNormal * Dot(vector, onNormal) / sqr;
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            return vector - Project(vector, planeNormal);
-        }
-
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            return -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
         }
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
@@ -176,15 +154,6 @@ namespace UnityEngine
                 Mathf.SmoothDamp(current.z, target.z, ref vz, smoothTime, maxSpeed, deltaTime));
             currentVelocity = new Vector3(vx, vy, vz);
             return result;
-        }
-
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            if (vector.sqrMagnitude > maxLength * maxLength)
-            {
-                return vector.normalized * maxLength;
-            }
-            return vector;
         }
 
         public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }

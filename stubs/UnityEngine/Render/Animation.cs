@@ -10,8 +10,6 @@ namespace UnityEngine
         private AnimationClip _clip;
         private AnimationClip[] _clips = new AnimationClip[0];
         private string[] _clipNames = new string[0];
-        private bool _playAutomatically = true;
-        private WrapMode _wrapMode;
         [NotCloned] private Dictionary<string, AnimationState> _states;
 
         /// <summary>The default clip; setting it adds it to the clips under its own name.</summary>
@@ -27,10 +25,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool playAutomatically { get { return _playAutomatically; } set { _playAutomatically = value; } }
-
-        public WrapMode wrapMode { get { return _wrapMode; } set { _wrapMode = value; } }
 
         public AnimationState this[string name]
         {
@@ -82,7 +76,7 @@ namespace UnityEngine
             }
             if (_states != null)
             {
-                _states[newName] = new AnimationState(clip, newName) { wrapMode = _wrapMode };
+                _states[newName] = new AnimationState(clip, newName);
             }
         }
 
@@ -90,11 +84,6 @@ namespace UnityEngine
         {
             int index = Array.IndexOf(_clipNames, name);
             return index >= 0 ? _clips[index] : null;
-        }
-
-        public int GetClipCount()
-        {
-            return _clips.Length;
         }
 
         public bool Play()
@@ -112,7 +101,6 @@ namespace UnityEngine
             foreach (AnimationState state in States.Values)
             {
                 state.enabled = state == target;
-                state.weight = state == target ? 1f : 0f;
             }
             target.time = 0f;
             return true;
@@ -152,11 +140,11 @@ namespace UnityEngine
                     _states = new Dictionary<string, AnimationState>();
                     for (int i = 0; i < _clips.Length; i++)
                     {
-                        _states[_clipNames[i]] = new AnimationState(_clips[i], _clipNames[i]) { wrapMode = _wrapMode };
+                        _states[_clipNames[i]] = new AnimationState(_clips[i], _clipNames[i]);
                     }
                     if (_clip != null && !_states.ContainsKey(_clip.name))
                     {
-                        _states[_clip.name] = new AnimationState(_clip, _clip.name) { wrapMode = _wrapMode };
+                        _states[_clip.name] = new AnimationState(_clip, _clip.name);
                     }
                 }
                 return _states;

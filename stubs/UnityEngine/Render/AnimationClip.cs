@@ -9,11 +9,5 @@ namespace UnityEngine
         }
 
         public float length { get; set; }
-
-        public float frameRate { get; set; } = 60f;
-
-        public WrapMode wrapMode { get; set; }
-
-        public bool legacy { get; set; } = true;
     }
 }

@@ -18,18 +18,8 @@ namespace UnityEngine
 
         public float time { get; set; }
 
-        public float weight { get; set; }
-
         public bool enabled { get; set; }
 
-        public WrapMode wrapMode { get; set; }
-
         public float length { get { return clip != null ? clip.length : 0f; } }
-
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
-        }
     }
 }

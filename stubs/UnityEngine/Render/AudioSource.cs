@@ -14,9 +14,7 @@ namespace UnityEngine
         private float _pitch = 1f;
         private bool _loop;
         private bool _mute;
-        private bool _playOnAwake = true;
         [NotCloned] private bool _playing;
-        [NotCloned] private bool _paused;
         [NotCloned] private float _position;
         [NotCloned] private float _clockStart;
 
@@ -25,14 +23,13 @@ namespace UnityEngine
         public float pitch { get { return _pitch; } set { Settle(); _pitch = value; } }
         public bool loop { get { return _loop; } set { Settle(); _loop = value; } }
         public bool mute { get { return _mute; } set { _mute = value; } }
-        public bool playOnAwake { get { return _playOnAwake; } set { _playOnAwake = value; } }
 
         public bool isPlaying
         {
             get
             {
                 Settle();
-                return _playing && !_paused;
+                return _playing;
             }
         }
 
@@ -54,49 +51,20 @@ namespace UnityEngine
         public void Play()
         {
             _playing = _clip != null;
-            _paused = false;
             _position = 0f;
             _clockStart = Time.realtimeSinceStartup;
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
-            PlayOneShot(clip, 1f);
-        }
-
-        /// <summary>Fires a sound over whatever plays; it changes nothing this source reports.</summary>
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip == null)
-            {
-                throw new ArgumentNullException("clip", "PlayOneShot was called with a null AudioClip.");
-            }
         }
 
         public void Stop()
         {
             _playing = false;
-            _paused = false;
             _position = 0f;
-        }
-
-        public void Pause()
-        {
-            Settle();
-            _paused = _playing;
-        }
-
-        public void UnPause()
-        {
-            Settle();
-            _paused = false;
-            _clockStart = Time.realtimeSinceStartup;
         }
 
         private void Settle()
         {
             float now = Time.realtimeSinceStartup;
-            if (_playing && !_paused && _clip != null)
+            if (_playing && _clip != null)
             {
                 _position += Math.Max(0f, now - _clockStart) * Math.Abs(_pitch);
                 float length = _clip.length;

@@ -60,8 +60,6 @@ namespace UnityEngine
             }
         }
 
-        public static int allCamerasCount { get { return allCameras.Length; } }
-
         public bool orthographic { get { return _orthographic; } set { _orthographic = value; } }
         public float orthographicSize { get { return _orthographicSize; } set { _orthographicSize = value; } }
         public float fieldOfView { get { return _fieldOfView; } set { _fieldOfView = value; } }

@@ -9,8 +9,6 @@ namespace UnityEngine
 
         public bool enabled { get { return _enabled; } set { _enabled = value; } }
 
-        public bool isTrigger { get { return _isTrigger; } set { _isTrigger = value; } }
-
         public Rigidbody attachedRigidbody { get { return gameObject != null ? gameObject.GetComponentInParent<Rigidbody>() : null; } }
 
         public Bounds bounds

@@ -13,7 +13,6 @@ namespace UnityEngine
         public Collider2D collider { get { return m_Collider; } }
         public Collider2D otherCollider { get { return m_OtherCollider; } }
         public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-        public Rigidbody2D otherRigidbody { get { return m_OtherCollider != null ? m_OtherCollider.attachedRigidbody : null; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
         public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
         public ContactPoint2D[] contacts { get { return m_Contacts; } }

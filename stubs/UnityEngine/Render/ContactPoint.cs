@@ -12,8 +12,6 @@ namespace UnityEngine
 
         public Vector3 point { get { return m_Point; } }
         public Vector3 normal { get { return m_Normal; } }
-        public Collider thisCollider { get { return m_ThisCollider; } }
         public Collider otherCollider { get { return m_OtherCollider; } }
-        public float separation { get { return m_Separation; } }
     }
 }

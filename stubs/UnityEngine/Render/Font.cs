@@ -15,7 +15,5 @@ namespace UnityEngine
 
         /// <summary>The size text takes when a TextMesh's fontSize is 0.</summary>
         public int fontSize { get; set; } = 16;
-
-        public bool dynamic { get { return true; } }
     }
 }

@@ -6,10 +6,6 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
 
-        public static Color backgroundColor { get; set; } = Color.white;
-
-        public static Color contentColor { get; set; } = Color.white;
-
         public static void Label(Rect position, string text)
         {
         }

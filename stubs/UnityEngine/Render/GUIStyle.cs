@@ -14,7 +14,6 @@ namespace UnityEngine
             font = other.font;
             fontSize = other.fontSize;
             fontStyle = other.fontStyle;
-            wordWrap = other.wordWrap;
             normal = new GUIStyleState { background = other.normal.background, textColor = other.normal.textColor };
         }
 
@@ -25,8 +24,6 @@ namespace UnityEngine
         public int fontSize { get; set; }
 
         public FontStyle fontStyle { get; set; }
-
-        public bool wordWrap { get; set; }
 
         public GUIStyleState normal { get; set; } = new GUIStyleState();
     }

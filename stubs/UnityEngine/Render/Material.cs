@@ -13,7 +13,6 @@ namespace UnityEngine
         private Dictionary<string, Vector4> _vectors = new Dictionary<string, Vector4>();
         private Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
         private Dictionary<string, Vector2> _textureOffsets = new Dictionary<string, Vector2>();
-        private Dictionary<string, Vector2> _textureScales = new Dictionary<string, Vector2>();
 
         /// <summary>A material with no shader, the placeholder for a missing one.</summary>
         public Material()
@@ -41,18 +40,11 @@ namespace UnityEngine
 
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-
         /// <summary>The queue set on the material, or the shader's when none is set (-1).</summary>
         public int renderQueue
         {
             get { return _renderQueue >= 0 ? _renderQueue : (_shader != null ? _shader.renderQueue : 2000); }
             set { _renderQueue = value; }
-        }
-
-        public bool HasProperty(string propertyName)
-        {
-            return _colors.ContainsKey(propertyName) || _floats.ContainsKey(propertyName) || _vectors.ContainsKey(propertyName) || _textures.ContainsKey(propertyName);
         }
 
         public void SetColor(string propertyName, Color color)
@@ -130,24 +122,6 @@ namespace UnityEngine
             return _textureOffsets.TryGetValue(propertyName, out value) ? value : Vector2.zero;
         }
 
-        public void SetTextureScale(string propertyName, Vector2 scale)
-        {
-            _textureScales[propertyName] = scale;
-        }
-
-        public Vector2 GetTextureScale(string propertyName)
-        {
-            Vector2 value;
-            return _textureScales.TryGetValue(propertyName, out value) ? value : Vector2.one;
-        }
-
-        public void CopyPropertiesFromMaterial(Material source)
-        {
-            Shader keep = _shader;
-            CopyFrom(source);
-            _shader = keep;
-        }
-
         internal protected override Object CloneObject()
         {
             Material copy = (Material)base.CloneObject();
@@ -164,7 +138,6 @@ namespace UnityEngine
             _vectors = new Dictionary<string, Vector4>(source._vectors);
             _textures = new Dictionary<string, Texture>(source._textures);
             _textureOffsets = new Dictionary<string, Vector2>(source._textureOffsets);
-            _textureScales = new Dictionary<string, Vector2>(source._textureScales);
         }
     }
 }

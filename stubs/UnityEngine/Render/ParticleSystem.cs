@@ -6,7 +6,7 @@ namespace UnityEngine
     /// <summary>
     /// Draws no particles but keeps the system's clock as the engine does: Play runs it on game time scaled by
     /// playbackSpeed, a system that does not loop ends once duration plus startLifetime have passed, Simulate moves
-    /// the clock on and leaves the system paused, Stop and Clear end it. A system that plays on awake starts the
+    /// the clock on and leaves the system paused, Stop ends it. A system that plays on awake starts the
     /// first time it is looked at.
     /// </summary>
     public class ParticleSystem : Component
@@ -26,14 +26,12 @@ namespace UnityEngine
         private bool _playOnAwake = true;
         private float _duration = 5f;
         private float _startLifetime = 5f;
-        private float _startDelay;
         private float _playbackSpeed = 1f;
 
         public bool loop { get { return _loop; } set { _loop = value; } }
         public bool playOnAwake { get { return _playOnAwake; } set { _playOnAwake = value; } }
         public float duration { get { return _duration; } set { _duration = Math.Max(0.05f, value); } }
         public float startLifetime { get { return _startLifetime; } set { _startLifetime = value; } }
-        public float startDelay { get { return _startDelay; } set { _startDelay = value; } }
 
         public float playbackSpeed
         {
@@ -54,37 +52,18 @@ namespace UnityEngine
             }
         }
 
-        public bool isPaused
-        {
-            get
-            {
-                Settle();
-                return _state == State.Paused;
-            }
-        }
-
-        public bool isStopped
-        {
-            get
-            {
-                Settle();
-                return _state == State.Stopped;
-            }
-        }
-
         /// <summary>Time into the current cycle, from 0 to duration.</summary>
         public float time
         {
             get
             {
                 Settle();
-                float run = Math.Max(0f, _elapsed - _startDelay);
-                return _loop ? run % _duration : Math.Min(run, _duration);
+                return _loop ? _elapsed % _duration : Math.Min(_elapsed, _duration);
             }
             set
             {
                 Settle();
-                _elapsed = _startDelay + Math.Max(0f, value);
+                _elapsed = Math.Max(0f, value);
             }
         }
 
@@ -185,7 +164,7 @@ namespace UnityEngine
             {
                 _elapsed += Math.Max(0f, now - _clockStart) * _playbackSpeed;
                 _clockStart = now;
-                if (!_loop && _elapsed >= _startDelay + _duration + _startLifetime)
+                if (!_loop && _elapsed >= _duration + _startLifetime)
                 {
                     _state = State.Stopped;
                 }

@@ -12,14 +12,8 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
-
         private const int MaxSweepSteps = 2000;
         private const float UnboundedSweep = 100000f;
-
-        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
-
-        public static bool queriesHitTriggers { get; set; } = true;
 
         public static Collider2D OverlapPoint(Vector2 point)
         {
@@ -160,7 +154,7 @@ namespace UnityEngine
         {
             foreach (Collider2D collider in Object.FindObjectsOfType<Collider2D>())
             {
-                if (!collider.enabled || (!queriesHitTriggers && collider.isTrigger))
+                if (!collider.enabled)
                 {
                     continue;
                 }

@@ -9,7 +9,6 @@ namespace UnityEngine
         private static readonly List<RenderTexture> _temporaryPool = new List<RenderTexture>();
 
         private int _depth;
-        private bool _created;
 
         public RenderTexture(int width, int height, int depth)
         {
@@ -20,22 +19,6 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
 
         public int depth { get { return _depth; } set { _depth = value; } }
-
-        public bool Create()
-        {
-            _created = true;
-            return true;
-        }
-
-        public bool IsCreated()
-        {
-            return _created;
-        }
-
-        public void Release()
-        {
-            _created = false;
-        }
 
         public void DiscardContents()
         {
@@ -65,7 +48,6 @@ namespace UnityEngine
             _temporaryPool.RemoveAll(t => t == null);
             RenderTexture created = new RenderTexture(width, height, depthBuffer);
             created.name = "TempBuffer";
-            created.Create();
             return created;
         }
 

@@ -21,8 +21,6 @@ namespace UnityEngine
 
         public string sortingLayerName { get { return _sortingLayerName; } set { _sortingLayerName = value ?? "Default"; } }
 
-        public int sortingLayerID { get; set; }
-
         public Material sharedMaterial
         {
             get { return _materials.Length > 0 ? _materials[0] : null; }

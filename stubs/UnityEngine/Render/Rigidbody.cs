@@ -10,24 +10,12 @@ namespace UnityEngine
         private Vector3 _velocity;
         private Vector3 _angularVelocity;
         private float _mass = 1f;
-        private float _drag;
-        private float _angularDrag = 0.05f;
-        private bool _useGravity = true;
         private bool _isKinematic;
 
         public Vector3 velocity { get { return _velocity; } set { _velocity = value; } }
         public Vector3 angularVelocity { get { return _angularVelocity; } set { _angularVelocity = value; } }
         public float mass { get { return _mass; } set { _mass = Mathf.Max(1e-7f, value); } }
-        public float drag { get { return _drag; } set { _drag = value; } }
-        public float angularDrag { get { return _angularDrag; } set { _angularDrag = value; } }
-        public bool useGravity { get { return _useGravity; } set { _useGravity = value; } }
         public bool isKinematic { get { return _isKinematic; } set { _isKinematic = value; } }
-
-        public Vector3 position
-        {
-            get { return transform.position; }
-            set { transform.position = value; }
-        }
 
         public void AddForce(Vector3 force)
         {

@@ -11,10 +11,6 @@ namespace UnityEngine
 
         public Color color { get { return _color; } set { _color = value; } }
 
-        public bool flipX { get; set; }
-
-        public bool flipY { get; set; }
-
         internal override bool TryGetLocalBounds(out Bounds local)
         {
             if (_sprite == null)

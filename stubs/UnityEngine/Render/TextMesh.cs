@@ -7,7 +7,7 @@ namespace UnityEngine
     /// <summary>
     /// Keeps the text and its look; the text's bounds (read through the MeshRenderer) are laid out with fixed
     /// proportions: a line is lineSpacing em high, a letter half an em wide (bold a little wider), a space a
-    /// quarter em, with an em of fontSize / 10 * characterSize world units. Spaces at the ends of a line are not drawn.
+    /// quarter em, a tab one em, with an em of fontSize / 10 * characterSize world units. Spaces at the ends of a line are not drawn.
     /// </summary>
     public class TextMesh : Component
     {
@@ -19,9 +19,6 @@ namespace UnityEngine
         private FontStyle _fontStyle;
         private float _characterSize = 1f;
         private float _lineSpacing = 1f;
-        private float _offsetZ;
-        private float _tabSize = 4f;
-        private bool _richText = true;
         private TextAnchor _anchor = TextAnchor.UpperLeft;
         private TextAlignment _alignment = TextAlignment.Left;
         private Color _color = Color.white;
@@ -32,9 +29,6 @@ namespace UnityEngine
         public FontStyle fontStyle { get { return _fontStyle; } set { _fontStyle = value; } }
         public float characterSize { get { return _characterSize; } set { _characterSize = value; } }
         public float lineSpacing { get { return _lineSpacing; } set { _lineSpacing = value; } }
-        public float offsetZ { get { return _offsetZ; } set { _offsetZ = value; } }
-        public float tabSize { get { return _tabSize; } set { _tabSize = value; } }
-        public bool richText { get { return _richText; } set { _richText = value; } }
         public TextAnchor anchor { get { return _anchor; } set { _anchor = value; } }
         public TextAlignment alignment { get { return _alignment; } set { _alignment = value; } }
         public Color color { get { return _color; } set { _color = value; } }
@@ -43,7 +37,7 @@ namespace UnityEngine
         {
             int size = _fontSize > 0 ? _fontSize : (_font != null ? _font.fontSize : 16);
             float em = size / 10f * _characterSize;
-            string shown = _richText ? _richTextTag.Replace(_text, "") : _text;
+            string shown = _richTextTag.Replace(_text, "");
             string[] lines = shown.Replace("\r", "").Split('\n');
             float letter = (_fontStyle == FontStyle.Bold || _fontStyle == FontStyle.BoldAndItalic ? 0.55f : 0.5f) * em;
             float width = 0f;
@@ -53,7 +47,7 @@ namespace UnityEngine
                 float lineWidth = 0f;
                 foreach (char c in drawn)
                 {
-                    lineWidth += c == ' ' ? 0.25f * em : c == '\t' ? _tabSize * 0.25f * em : letter;
+                    lineWidth += c == ' ' ? 0.25f * em : c == '\t' ? em : letter;
                 }
                 width = Math.Max(width, lineWidth);
             }
@@ -62,7 +56,7 @@ namespace UnityEngine
             int row = (int)_anchor / 3;
             float left = column == 0 ? 0f : column == 1 ? -width / 2f : -width;
             float top = row == 0 ? 0f : row == 1 ? height / 2f : height;
-            return new Bounds(new Vector3(left + width / 2f, top - height / 2f, _offsetZ), new Vector3(width, height, 0f));
+            return new Bounds(new Vector3(left + width / 2f, top - height / 2f, 0f), new Vector3(width, height, 0f));
         }
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         private TextureFormat _format;
-        private bool _mipChain;
 
         /// <summary>A blank 1x1 texture, the placeholder for missing art.</summary>
         public Texture2D()
@@ -24,12 +23,9 @@ namespace UnityEngine
         {
             ResizeBuffer(width, height);
             _format = format;
-            _mipChain = mipmap;
         }
 
         public TextureFormat format { get { return _format; } }
-
-        public int mipmapCount { get { return _mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) : 1; } }
 
         public Color GetPixel(int x, int y)
         {
@@ -41,19 +37,6 @@ namespace UnityEngine
             x = ((x % m_Width) + m_Width) % m_Width;
             y = ((y % m_Height) + m_Height) % m_Height;
             return m_Pixels[y * m_Width + x];
-        }
-
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float x = u * m_Width - 0.5f;
-            float y = v * m_Height - 0.5f;
-            int x0 = Mathf.FloorToInt(x);
-            int y0 = Mathf.FloorToInt(y);
-            float fx = x - x0;
-            float fy = y - y0;
-            Color bottom = Color.LerpUnclamped(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);
-            Color top = Color.LerpUnclamped(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx);
-            return Color.LerpUnclamped(bottom, top, fy);
         }
 
         public void SetPixel(int x, int y, Color color)
@@ -109,14 +92,6 @@ namespace UnityEngine
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            ResizeBuffer(width, height);
-            _format = format;
-            _mipChain = hasMipMap;
-            return true;
         }
 
         /// <summary>Copies a block of the active render texture (black when none is active) to (destX, destY).</summary>
