@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Android bridge (AndroidJavaClass/Object), TouchScreenKeyboard, Profiler, the
 // UnityEngine.SocialPlatforms interfaces and a placeholder for the imported UnityEngine.UI namespace.
-// There is no Java VM and no on-screen keyboard here: Android calls do nothing and return default values.
+// There is no Java VM and no on-screen keyboard here: Android calls do nothing; a call asked for a Java object answers an
+// inert AndroidJavaObject (its raw handle is zero, its calls do nothing), any other answer is the type's default value.
 using System;
 
 namespace UnityEngine
@@ -8,7 +9,7 @@ namespace UnityEngine
     /// <summary>Code run on the Android UI thread; never run here.</summary>
     public delegate void AndroidJavaRunnable();
 
-    /// <summary>A Java object on Android. There is no Java VM here: calls do nothing and return default values.</summary>
+    /// <summary>A Java object on Android. There is no Java VM here: calls do nothing (see the file's top comment).</summary>
     public class AndroidJavaObject : IDisposable
     {
         readonly string m_ClassName;
@@ -24,17 +25,26 @@ namespace UnityEngine
 
         public ReturnType Call<ReturnType>(string methodName, params object[] args)
         {
-            return default(ReturnType);
+            return Answer<ReturnType>();
         }
 
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
         {
-            return default(ReturnType);
+            return Answer<ReturnType>();
         }
 
         public FieldType GetStatic<FieldType>(string fieldName)
         {
-            return default(FieldType);
+            return Answer<FieldType>();
+        }
+
+        static T Answer<T>()
+        {
+            if (typeof(T) == typeof(AndroidJavaObject))
+            {
+                return (T)(object)new AndroidJavaObject("java.lang.Object");
+            }
+            return default(T);
         }
 
         /// <summary>The Java object's handle: always zero (no Java object) here.</summary>
