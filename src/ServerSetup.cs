@@ -44,7 +44,8 @@ public static class ServerSetup
         {
             if (string.IsNullOrEmpty(apiToken))
             {
-                apiToken = Crypto.DecryptFromBase64String(encryptedApiToken);
+                // A token this build cannot decrypt (the placeholder) is sent empty; the server stand-in checks none.
+                Crypto.TryDecryptFromBase64String(encryptedApiToken, Crypto.ECryptoKey.DEFAULT_KEY, out apiToken);
             }
 
             return apiToken;

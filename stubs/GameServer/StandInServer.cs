@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -43,8 +44,18 @@ namespace GameServer
         /// </summary>
         public event Action<string> OnRequest = delegate { };
 
+        /// <summary>
+        /// Listens on the given port; 0 takes a free one (Port then tells which).
+        /// </summary>
         public void Start(int port)
         {
+            if (port == 0)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
             Port = port;
             _listener = new HttpListener();
             _listener.Prefixes.Add(BaseUrl + "/");

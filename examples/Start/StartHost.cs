@@ -1,0 +1,240 @@
+// The start's host part, usable by the start program and by tests: the game server stand-in in-process,
+// the setting that points the game at it, the first scene's objects (applicationStart), the objects the
+// engine scene ShareScene holds, and running the engine stand-in's frames until the game asks for mainScene.
+using System;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Start
+{
+    /// <summary>
+    /// Does what the Unity host does for the game's first scenes and no more.
+    /// </summary>
+    public class StartHost
+    {
+        /// <summary>
+        /// The scene the engine opens first (ScenesManager checks it by this name).
+        /// </summary>
+        public const string FirstSceneName = "applicationStart";
+
+        public StandInServer Server { get; private set; }
+
+        public ApplicationStart ApplicationStart { get; private set; }
+
+        /// <summary>
+        /// "mainScene" (or "whatsNewScene") once the game has asked for it and the engine loaded it; else null.
+        /// </summary>
+        public string RequestedScene { get; private set; }
+
+        /// <summary>
+        /// Written to for each step the host takes (the start program prints it).
+        /// </summary>
+        public event Action<string> OnStep = delegate { };
+
+        /// <summary>
+        /// Starts the game server stand-in on 127.0.0.1 (port 0: a free port) and returns its base URL.
+        /// </summary>
+        public string StartServer(int port = 0)
+        {
+            Server = new StandInServer();
+            Server.Start(port);
+            return Server.BaseUrl;
+        }
+
+        /// <summary>
+        /// Sets the game's hostname setting (environment variable GAME_SERVER_HOSTNAME) to the server stand-in.
+        /// </summary>
+        public void PointGameAtServer()
+        {
+            Environment.SetEnvironmentVariable(ServerSetup.HostnameSettingName, Server.BaseUrl);
+            OnStep(ServerSetup.HostnameSettingName + "=" + Server.BaseUrl);
+        }
+
+        /// <summary>
+        /// Resets the engine stand-in to an empty first scene and watches scene loads: ShareScene gets its
+        /// objects, mainScene / whatsNewScene is recorded as RequestedScene.
+        /// </summary>
+        public void ResetEngine()
+        {
+            RequestedScene = null;
+            EngineLoop.Reset(FirstSceneName);
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            SceneManager.sceneLoaded += OnSceneLoaded;
+        }
+
+        /// <summary>
+        /// The first scene: ApplicationStart with its three inspector references (the LoadingSceneLayout in
+        /// the scene, the Singleton prefab, the CallStateBridge prefab). Objects are built inactive and wired
+        /// before they wake, as a loaded scene is.
+        /// </summary>
+        public ApplicationStart CreateApplicationStartScene()
+        {
+            LoadingSceneLayout loadingLayout = CreateLoadingSceneLayout();
+
+            GameObject startObject = new GameObject("ApplicationStart");
+            startObject.SetActive(false);
+            ApplicationStart = startObject.AddComponent<ApplicationStart>();
+            ApplicationStart.loadingLayoutRef = loadingLayout;
+            ApplicationStart.SingletonGORef = EngineLoop.CreatePrefab("Singleton", typeof(Singleton));
+            ApplicationStart.CallStateBridgeGORef = EngineLoop.CreatePrefab("CallStateBridge", typeof(CallStateBridge));
+
+            loadingLayout.gameObject.SetActive(true);
+            startObject.SetActive(true);
+            OnStep("scene " + FirstSceneName + ": ApplicationStart, LoadingSceneLayout, Singleton and CallStateBridge prefabs");
+            return ApplicationStart;
+        }
+
+        /// <summary>
+        /// ShareScene is an engine scene that loads empty here; the host adds what it holds: the PopupManager
+        /// (with its background mask and its static BlockCurtain popup) and the SharedSceneContainer the game
+        /// finds by name.
+        /// </summary>
+        public void CreateShareSceneObjects(Scene scene)
+        {
+            GameObject popups = new GameObject("PopupManager");
+            popups.SetActive(false);
+            PopupManager popupManager = popups.AddComponent<PopupManager>();
+            popupManager.alignedControls = new GameObject[0];
+            popupManager.backgroundMask = Child(popups, "backgroundMask", typeof(MeshRenderer), typeof(tk2dSlicedSprite), typeof(BaseGraphicControl));
+
+            // The static popup every popup lookup starts from.
+            GameObject blockCurtainObject = Child(popups, "BlockCurtain");
+            BlockCurtain blockCurtain = blockCurtainObject.AddComponent<BlockCurtain>();
+            blockCurtain.popupType = PopupManager.EPopupType.BLOCK_CURTAIN;
+            blockCurtain.myButtons = new GameObject[0];
+            blockCurtain.alignedControls = new GameObject[0];
+            blockCurtain.infoLabel = Label(blockCurtainObject, "infoLabel", string.Empty);
+            blockCurtain.RotateCircle = Child(blockCurtainObject, "RotateCircle", typeof(MeshRenderer), typeof(tk2dSprite), typeof(RotateBehaviour));
+            SceneManager.MoveGameObjectToScene(popups, scene);
+
+            GameObject container = new GameObject("SharedSceneContainer");
+            container.SetActive(false);
+            container.AddComponent<SharedSceneContainer>();
+            SceneManager.MoveGameObjectToScene(container, scene);
+
+            popups.SetActive(true);
+            container.SetActive(true);
+            OnStep("scene ShareScene: PopupManager (background mask, BlockCurtain) and SharedSceneContainer");
+        }
+
+        /// <summary>
+        /// Runs frames until the game has asked for mainScene (true) or maxFrames ran out (false).
+        /// </summary>
+        public bool RunUntilMainSceneRequested(int maxFrames)
+        {
+            return EngineLoop.RunUntil(() => { ReportProgress(); return RequestedScene != null; }, maxFrames);
+        }
+
+        private int _reportedQuarter = -1;
+        private bool _reportedBalconomy;
+        private bool _reportedProfile;
+
+        /// <summary>
+        /// Reports, between frames, what the game shows and holds: the loading bar's fill by quarters, then
+        /// the installed balconomy and profile.
+        /// </summary>
+        private void ReportProgress()
+        {
+            ProgressBarControl bar = ApplicationStart != null && ApplicationStart.loadingLayoutRef != null ? ApplicationStart.loadingLayoutRef.LoadingProgressControl : null;
+            // The bar is drawn full until the game first sets it, a frame or two in.
+            if (bar != null && bar.ControlSize.x > 0f && Time.frameCount > 1)
+            {
+                float fill = bar.ProgressSprite.GetComponent<tk2dSlicedSprite>().dimensions.x / (bar.ControlSize.x - 2f * bar.progressBarFrameThickness);
+                int quarter = Mathf.Clamp((int)(fill * 4f + 0.001f), 0, 4);
+                if (quarter != _reportedQuarter)
+                {
+                    _reportedQuarter = quarter;
+                    OnStep("loading bar " + (quarter * 25) + "%");
+                }
+            }
+            if (!Singleton.IsValid)
+            {
+                return;
+            }
+            DataManager.BalconomyDataManager.BalconomyData balconomy = Singleton.DataManager.BalconomyManager.Data;
+            if (!_reportedBalconomy && balconomy != null)
+            {
+                _reportedBalconomy = true;
+                OnStep("balconomy installed: \"" + balconomy.name + "\" version " + balconomy.version + ", " + balconomy.config.roomsDefinitions.Count + " rooms, " + balconomy.config.projectilesDefinitions.Count + " projectiles");
+            }
+            PlayerJSONProfile profile = Singleton.DataManager.ProfileManager.JSONData;
+            if (!_reportedProfile && profile != null && profile.IsLogIn)
+            {
+                _reportedProfile = true;
+                OnStep("profile installed: " + profile.username + " (" + profile.userId + "), " + profile.trophies + " trophies, " + profile.castle.roomsList.Count + " rooms");
+            }
+        }
+
+        public void Stop()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            if (Server != null)
+            {
+                Server.Stop();
+            }
+        }
+
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            OnStep("scene loaded: " + scene.name + " (" + mode + ")");
+            if (scene.name == "ShareScene")
+            {
+                CreateShareSceneObjects(scene);
+            }
+            else if (scene.name == "mainScene" || scene.name == "whatsNewScene")
+            {
+                RequestedScene = scene.name;
+            }
+        }
+
+        /// <summary>
+        /// The loading screen: the full-screen picture, the progress bar and the loading label (inactive until
+        /// UpdateLoadingProgressBar adds it once the texts are loaded).
+        /// </summary>
+        private static LoadingSceneLayout CreateLoadingSceneLayout()
+        {
+            GameObject root = new GameObject("LoadingSceneLayout");
+            root.SetActive(false);
+            LoadingSceneLayout layout = root.AddComponent<LoadingSceneLayout>();
+            layout.myButtons = new GameObject[0];
+            layout.alignedControls = new GameObject[0];
+            layout.loadingSprite = Child(root, "loadingSprite", typeof(MeshRenderer), typeof(tk2dSprite));
+            layout.LoadingLabel = Label(root, "LoadingLabel", "LOADINGLABEL");
+            layout.LoadingLabel.AddComponent<BaseGraphicControl>();
+            layout.LoadingLabel.SetActive(false);
+
+            GameObject bar = Child(root, "LoadingProgressBar");
+            ProgressBarControl progress = bar.AddComponent<ProgressBarControl>();
+            progress.alignedControls = new GameObject[0];
+            progress.ControlSize = new Vector2(400f, 40f);
+            progress.ProgressFrame = Child(bar, "ProgressFrame", typeof(MeshRenderer), typeof(tk2dSlicedSprite));
+            progress.ProgressBackground = Child(bar, "ProgressBackground", typeof(MeshRenderer), typeof(tk2dSlicedSprite));
+            progress.ProgressSprite = Child(bar, "ProgressSprite", typeof(MeshRenderer), typeof(tk2dSlicedSprite));
+            progress.ProgressLabel = Label(bar, "ProgressLabel", string.Empty).GetComponent<TextFieldExtension>();
+            layout.LoadingProgressControl = progress;
+            return layout;
+        }
+
+        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            foreach (Type component in components)
+            {
+                child.AddComponent(component);
+            }
+            return child;
+        }
+
+        /// <summary>
+        /// A text label: TextMesh with the game's TextFieldExtension, showing the given text.
+        /// </summary>
+        private static GameObject Label(GameObject parent, string name, string text)
+        {
+            GameObject label = Child(parent, name, typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension));
+            label.GetComponent<TextMesh>().text = text;
+            return label;
+        }
+    }
+}
