@@ -56,11 +56,6 @@ namespace UnityEngine
             return m_GameObject.GetComponent(type);
         }
 
-        public T[] GetComponents<T>()
-        {
-            return m_GameObject.GetComponents<T>();
-        }
-
         public T GetComponentInChildren<T>()
         {
             return m_GameObject.GetComponentInChildren<T>();
@@ -79,31 +74,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             return m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            return m_GameObject.GetComponentInParent<T>();
-        }
-
-        public void SendMessage(string methodName)
-        {
-            m_GameObject.SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            m_GameObject.SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            m_GameObject.SendMessage(methodName, value, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            m_GameObject.BroadcastMessage(methodName, parameter, options);
         }
 
     }
@@ -127,10 +97,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled
-        {
-            get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy; }
-        }
     }
 
     /// <summary>Options for SendMessage.</summary>

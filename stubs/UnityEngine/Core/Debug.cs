@@ -10,11 +10,6 @@ namespace UnityEngine
         static readonly bool s_Quiet = Environment.GetEnvironmentVariable("UNITY_STANDIN_QUIET") == "1";
         static readonly object s_Lock = new object();
 
-        public static bool isDebugBuild
-        {
-            get { return true; }
-        }
-
         static void Write(LogType type, object message, string stackTrace)
         {
             string text = message == null ? "Null" : message.ToString();
@@ -54,11 +49,6 @@ namespace UnityEngine
             Write(LogType.Log, message, null);
         }
 
-        public static void LogFormat(string format, params object[] args)
-        {
-            Write(LogType.Log, string.Format(format, args), null);
-        }
-
         public static void LogWarning(object message)
         {
             Write(LogType.Warning, message, null);
@@ -74,54 +64,12 @@ namespace UnityEngine
             Write(LogType.Error, message, Trace());
         }
 
-        public static void LogError(object message, Object context)
-        {
-            Write(LogType.Error, message, Trace());
-        }
-
         public static void LogException(Exception exception)
         {
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
         }
 
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
-        }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, "Assertion failed", Trace());
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, message, Trace());
-            }
-        }
-
-        public static void Break()
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir)
         {
         }
 
@@ -129,8 +77,5 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
-        {
-        }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's GameObject, so the game's code runs here.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -12,7 +11,7 @@ namespace UnityEngine
         [NotCloned] internal Transform m_Transform;
         [NotCloned] internal bool m_Active = true;
         [NotCloned] internal bool m_IsTemplate;
-        [NotCloned] internal SceneData m_Scene;
+        [NotCloned] internal SceneManagement.SceneData m_Scene;
         [NotCloned] int m_Layer;
         [NotCloned] string m_Tag = "Untagged";
 
@@ -22,14 +21,6 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, false)
         {
-        }
-
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
         }
 
         internal GameObject(string name, bool template)
@@ -70,15 +61,6 @@ namespace UnityEngine
         public bool CompareTag(string tag)
         {
             return m_Tag == tag;
-        }
-
-        public Scene scene
-        {
-            get
-            {
-                SceneData s = transform.root.gameObject.m_Scene;
-                return s != null ? new Scene(s.handle) : default(Scene);
-            }
         }
 
         public bool activeSelf
@@ -242,16 +224,6 @@ namespace UnityEngine
 
         // ---- messages ----
 
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = Messages.Send(this, methodName, value);
@@ -259,29 +231,6 @@ namespace UnityEngine
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = Broadcast(this, methodName, parameter);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        static bool Broadcast(GameObject go, string methodName, object parameter)
-        {
-            if (!go.activeInHierarchy)
-            {
-                return false;
-            }
-            bool received = Messages.Send(go, methodName, parameter);
-            foreach (Transform child in go.m_Transform.m_Children.ToArray())
-            {
-                received |= Broadcast(child.m_GameObject, methodName, parameter);
-            }
-            return received;
         }
 
         // ---- finding ----
@@ -321,23 +270,5 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            GameObject[] all = FindGameObjectsWithTag(tag);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> found = new List<GameObject>();
-            foreach (GameObject go in EngineLoop.AllGameObjects())
-            {
-                if (go.activeInHierarchy && go.m_Tag == tag)
-                {
-                    found.Add(go);
-                }
-            }
-            return found.ToArray();
-        }
     }
 }

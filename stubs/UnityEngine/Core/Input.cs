@@ -18,7 +18,6 @@ namespace UnityEngine
         static Vector3 s_Acceleration = new Vector3(0f, 0f, -1f);
         static string s_InputString = "";
         static readonly Gyroscope s_Gyro = new Gyroscope();
-        static bool s_MultiTouchEnabled = true;
 
         internal static void ResetState()
         {
@@ -157,22 +156,6 @@ namespace UnityEngine
         public static int touchCount
         {
             get { return s_Touches.Count; }
-        }
-
-        public static Touch[] touches
-        {
-            get { return s_Touches.ToArray(); }
-        }
-
-        public static Touch GetTouch(int index)
-        {
-            return s_Touches[index];
-        }
-
-        public static bool multiTouchEnabled
-        {
-            get { return s_MultiTouchEnabled; }
-            set { s_MultiTouchEnabled = value; }
         }
 
         public static Vector3 acceleration

@@ -69,30 +69,6 @@ namespace UnityEngine
             m_Invokes.Add(new InvokeEntry(methodName, Time.time + Math.Max(0f, time), -1f));
         }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            m_Invokes.Add(new InvokeEntry(methodName, Time.time + Math.Max(0f, time), repeatRate));
-        }
-
-        public void CancelInvoke()
-        {
-            m_Invokes.Clear();
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            m_Invokes.RemoveAll(e => e.MethodName == methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return m_Invokes.Count > 0;
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return m_Invokes.Exists(e => e.MethodName == methodName);
-        }
     }
 
     /// <summary>A pending Invoke/InvokeRepeating call.</summary>
