@@ -87,8 +87,8 @@ namespace Start
 
         /// <summary>
         /// ShareScene is an engine scene that loads empty here; the host adds what it holds: the PopupManager
-        /// (with its background mask and its static BlockCurtain popup) and the SharedSceneContainer the game
-        /// finds by name.
+        /// (with its background mask and its static BlockCurtain popup) and the SharedSceneContainer (with its
+        /// MaterialContainer) the game finds by name.
         /// </summary>
         public void CreateShareSceneObjects(Scene scene)
         {
@@ -110,7 +110,8 @@ namespace Start
 
             GameObject container = new GameObject("SharedSceneContainer");
             container.SetActive(false);
-            container.AddComponent<SharedSceneContainer>();
+            // No greyscale atlas materials: there is no art here.
+            container.AddComponent<SharedSceneContainer>().materialContainer = container.AddComponent<MaterialContainer>();
             SceneManager.MoveGameObjectToScene(container, scene);
 
             popups.SetActive(true);
