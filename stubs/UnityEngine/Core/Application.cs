@@ -136,11 +136,6 @@ namespace UnityEngine
             set { s_TargetFrameRate = value; }
         }
 
-        public static string version
-        {
-            get { return "1.0"; }
-        }
-
         internal static string productName
         {
             get { return System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "Game"; }
@@ -191,20 +186,6 @@ namespace UnityEngine
         }
 
         public static int sleepTimeout { get; set; } = -2;
-
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-    }
-
-    /// <summary>Screen orientations.</summary>
-    public enum ScreenOrientation
-    {
-        Unknown = 0,
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5,
-        Landscape = 3,
     }
 
     /// <summary>Facts about the machine the game runs on.</summary>

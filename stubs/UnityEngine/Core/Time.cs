@@ -7,7 +7,6 @@ namespace UnityEngine
         static float s_Time;
         static float s_UnscaledTime;
         static float s_DeltaTime;
-        static float s_UnscaledDeltaTime;
         static float s_FixedDeltaTime = 0.02f;
         static float s_MaximumDeltaTime = 1f / 3f;
         static float s_TimeScale = 1f;
@@ -20,7 +19,6 @@ namespace UnityEngine
             s_Time = 0f;
             s_UnscaledTime = 0f;
             s_DeltaTime = 0f;
-            s_UnscaledDeltaTime = 0f;
             s_FixedDeltaTime = 0.02f;
             s_MaximumDeltaTime = 1f / 3f;
             s_TimeScale = 1f;
@@ -32,7 +30,6 @@ namespace UnityEngine
         internal static void BeginFrame(float step)
         {
             s_FrameCount++;
-            s_UnscaledDeltaTime = step;
             s_UnscaledTime += step;
             s_DeltaTime = System.Math.Min(step, s_MaximumDeltaTime) * s_TimeScale;
             s_Time += s_DeltaTime;
@@ -46,11 +43,6 @@ namespace UnityEngine
         public static float deltaTime
         {
             get { return s_InFixed ? s_FixedDeltaTime : s_DeltaTime; }
-        }
-
-        public static float unscaledDeltaTime
-        {
-            get { return s_UnscaledDeltaTime; }
         }
 
         public static float fixedDeltaTime
