@@ -226,7 +226,7 @@ namespace UnityEngine
                 case WaitKind.Routine:
                     return phase == WaitKind.NextFrame && ((Coroutine)c.m_WaitOn).m_Done;
                 case WaitKind.Operation:
-                    return phase == WaitKind.NextFrame && ((AsyncOperation)c.m_WaitOn).isDone;
+                    return phase == WaitKind.NextFrame && c.m_YieldFrame < Time.frameCount && ((AsyncOperation)c.m_WaitOn).isDone;
             }
             return false;
         }
