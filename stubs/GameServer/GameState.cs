@@ -438,8 +438,11 @@ namespace GameServer
         /// </summary>
         private Reply PostReplay(JsonObject body)
         {
-            string replayId = body.Where(p => p.Value is JsonValue value && value.TryGetValue(out string _))
-                .Select(p => (string)p.Value).FirstOrDefault() ?? ("replay-" + _nextId++);
+            string replayId = StringOf(body, "fightHistoryId");
+            if (string.IsNullOrEmpty(replayId))
+            {
+                replayId = "replay-" + _nextId++;
+            }
             _replays[replayId] = (JsonObject)body.DeepClone();
             JsonObject fight = _fights.FirstOrDefault(f => (string)f["_id"] == replayId) ?? _fights.LastOrDefault(IsMyAttack);
             if (fight != null)
