@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using GameServer;
+using Start;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Boots the game as the start does (server stand-in, first scene, frames until mainScene), with the
+    /// engine's data folder in a fresh temporary folder. Each test class that needs a running game makes one.
+    /// </summary>
+    public sealed class BootedGame : IDisposable
+    {
+        public StartHost Host { get; } = new StartHost();
+
+        public GameState Server { get { return Host.Server.State; } }
+
+        public string DataFolder { get; }
+
+        /// <summary>Every request the server stand-in answered, as "VERB /path?query".</summary>
+        public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
+
+        public BootedGame(bool boot = true)
+        {
+            DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataFolder);
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", DataFolder);
+            Host.StartServer(0);
+            Host.Server.OnRequest += line => Requests.Enqueue(line);
+            Host.PointGameAtServer();
+            Host.ResetEngine();
+            // Frames keep pace with the wall clock, so the server stand-in's answers arrive within the frames
+            // the game waits for them, as on a device.
+            EngineLoop.PaceInRealTime = true;
+            if (boot)
+            {
+                Host.CreateApplicationStartScene();
+                Assert.True(Host.RunUntilMainSceneRequested(1800), "the game did not ask for mainScene");
+            }
+        }
+
+        /// <summary>Runs frames until the condition holds; fails the test after maxFrames.</summary>
+        public void RunUntil(Func<bool> condition, int maxFrames = 600)
+        {
+            Assert.True(EngineLoop.RunUntil(condition, maxFrames), "condition not reached in " + maxFrames + " frames");
+        }
+
+        /// <summary>True once the server stand-in answered a request starting with this (e.g. "POST /v6/BuyRoom").</summary>
+        public bool ServerGot(string request)
+        {
+            return Requests.Any(line => line.StartsWith(request));
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Host.Stop();
+            try
+            {
+                Directory.Delete(DataFolder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
