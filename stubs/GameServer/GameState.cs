@@ -46,6 +46,7 @@ namespace GameServer
         private int _currentFightTrophies;
         private string _password = string.Empty;
         private int _nextId = 1;
+        private readonly Dictionary<string, Reply> _nextReplies = new Dictionary<string, Reply>();
 
         public GameState(JsonObject profile, JsonObject balconomy, List<JsonObject> players, List<JsonObject> fights)
         {
@@ -81,6 +82,11 @@ namespace GameServer
         public IReadOnlyList<JsonObject> Fights { get { return _fights; } }
         public IReadOnlyList<PostedBody> Posted { get { return _posted; } }
 
+        /// <summary>
+        /// Test switch: how far the server's clock runs ahead of this machine's (getServerTime answers with it).
+        /// </summary>
+        public TimeSpan ClockOffset { get; set; }
+
         public static Reply Ok(JsonNode body = null)
         {
             return new Reply(200, body ?? new JsonObject());
@@ -103,11 +109,28 @@ namespace GameServer
             });
         }
 
+        /// <summary>
+        /// Test switch: the next request to the route (e.g. "userActivity") gets this reply instead of its own,
+        /// once, as a real server answers an error (Error(503, "MAINTENANCE_MODE", ...)) or no body at all
+        /// (a reply with a null Body).
+        /// </summary>
+        public void AnswerNextWith(string route, Reply reply)
+        {
+            lock (this)
+            {
+                _nextReplies[route] = reply;
+            }
+        }
+
         public Reply Handle(string method, string route, string argument, Dictionary<string, string> query, JsonObject body, string uri)
         {
             if (method == "POST" || method == "PUT")
             {
                 _posted.Add(new PostedBody { Method = method, Route = route, Body = (JsonObject)body.DeepClone() });
+            }
+            if (_nextReplies.Remove(route, out Reply next))
+            {
+                return next;
             }
 
             switch (route)
@@ -206,9 +229,9 @@ namespace GameServer
         /// <summary>
         /// ServerTimeData: the UTC time as ISO-8601 text.
         /// </summary>
-        private static JsonObject ServerTime()
+        private JsonObject ServerTime()
         {
-            return new JsonObject { ["serverTime"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ") };
+            return new JsonObject { ["serverTime"] = (DateTime.UtcNow + ClockOffset).ToString("yyyy-MM-ddTHH:mm:ss.fffZ") };
         }
 
         /// <summary>

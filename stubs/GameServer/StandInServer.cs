@@ -116,7 +116,7 @@ namespace GameServer
                 reply = GameState.Error(500, "UNEXPECTED_SERVER_ERROR", e.Message, request.Url.AbsolutePath);
             }
 
-            byte[] bytes = Encoding.UTF8.GetBytes(reply.Body.ToJsonString());
+            byte[] bytes = reply.Body == null ? new byte[0] : Encoding.UTF8.GetBytes(reply.Body.ToJsonString());
             context.Response.StatusCode = reply.Status;
             context.Response.ContentType = "application/json; charset=utf-8";
             context.Response.ContentLength64 = bytes.Length;
