@@ -23,6 +23,8 @@ namespace Game.Tests
 
         public string DataFolder { get; }
 
+        private static int s_port;
+
         /// <summary>Every request the server stand-in answered, as "VERB /path?query".</summary>
         public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
@@ -31,7 +33,9 @@ namespace Game.Tests
             DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataFolder);
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", DataFolder);
-            Host.StartServer(0);
+            // The game reads its hostname setting once a process (ServerSetup keeps it), so every boot in
+            // this test run serves on the port the first one took.
+            s_port = new Uri(Host.StartServer(s_port)).Port;
             Host.Server.OnRequest += line => Requests.Enqueue(line);
             Host.PointGameAtServer();
             Host.ResetEngine();
