@@ -106,6 +106,9 @@ namespace Start
             blockCurtain.alignedControls = new GameObject[0];
             blockCurtain.infoLabel = Label(blockCurtainObject, "infoLabel", string.Empty);
             blockCurtain.RotateCircle = Child(blockCurtainObject, "RotateCircle", typeof(MeshRenderer), typeof(tk2dSprite), typeof(RotateBehaviour));
+            // Showing any popup reads its base controls (the close button, the window background).
+            blockCurtain.popupBaseControls = Child(blockCurtainObject, "popupBaseControls", typeof(PopupBaseControl));
+            blockCurtain.popupBaseControls.GetComponent<PopupBaseControl>().alignedControls = new GameObject[0];
             SceneManager.MoveGameObjectToScene(popups, scene);
 
             GameObject container = new GameObject("SharedSceneContainer");
