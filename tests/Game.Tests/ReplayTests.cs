@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.Json.Nodes;
+using Ionic.Zlib;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Jobs 29 and 30: recording and uploading a battle replay, getting it back and playing it.</summary>
+    public class ReplayTests
+    {
+        /// <summary>
+        /// Job 29, then 30: a recorded battle is saved (XML and gzip binary), uploaded to postReplay under the
+        /// battle's fight history id, and what getReplay gives back loads and plays the recorded score and star.
+        /// </summary>
+        [Fact]
+        public void RecordedBattleIsUploadedAndPlaysBackFromServer()
+        {
+            using (SceneHost host = new SceneHost())
+            {
+                BasicEnemyUserData enemy = BasicEnemyUserData.FabricateBaseEnemyUserData("standin-user-2", "player2", "Rowan", "No clan", "PLAYER", 120, 1000, 800, 1, 1);
+                Singleton.BattleManager.SetEnemyProfileData(enemy, 21, "fight-replay");
+                // As in a battle, the castle recorded is the one set as the enemy's (here the player's own).
+                Singleton.CastleManager.SetCastleSource(CastleManager.CastleSource.CASTLE_FROM_PROFILE);
+                Singleton.ReplayManager.StartRecording(120);
+                host.Game.RunUntil(() => Singleton.ReplayManager.CurrentFrame >= 5);
+                Singleton.ReplayManager.RegisterAndInitEvent(new ReplayManager.ScoreChangeEvent(50));
+                ReplayManager.BaseReplayEvent star = new ReplayManager.BaseReplayEvent();
+                star.EventType = ReplayManager.EventTypeEnum.STAR_GRANTED;
+                Singleton.ReplayManager.RegisterAndInitEvent(star);
+                host.Game.RunUntil(() => Singleton.ReplayManager.CurrentFrame >= 10);
+                Singleton.ReplayManager.StopRecording();
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postReplay") && host.Game.ServerGot("GET /v6/getFightHistory?timestamp=0") && host.Game.Requests.Count(r => r.StartsWith("GET /v6/getFightHistory")) >= 2);
+
+                Assert.True(File.Exists(DataManager.PathData.ReplayDataFilePath + ".xml"));
+                Assert.True(File.Exists(DataManager.PathData.ReplayDataFilePath + ".dat"));
+                JsonObject posted = host.Game.Server.Posted.Last(p => p.Route == "postReplay").Body;
+                Assert.Equal("fight-replay", (string)posted["fightHistoryId"]);
+                byte[] uploaded = posted["replay"].AsArray().Select(b => (byte)(int)b).ToArray();
+                Assert.Equal(File.ReadAllBytes(DataManager.PathData.ReplayDataFilePath + ".dat"), uploaded);
+
+                // Job 30: the replay comes back by its id and plays.
+                ReplayWebData downloaded = null;
+                Usefull.Request.GetReplay("fight-replay", request => downloaded = request.GetData<ReplayWebData>(), null);
+                host.Game.RunUntil(() => downloaded != null);
+                Assert.True(Singleton.ReplayManager.InitializeReplayFromByteArray(downloaded.replay));
+                Assert.Equal("Rowan", Singleton.ReplayManager.EnemyDisplayName);
+                int score = -1, stars = 0;
+                Singleton.ReplayManager.OnBattleDamageCountChange += value => score = value;
+                Singleton.ReplayManager.OnBattleStarsCountChange += value => stars = value;
+                Singleton.ReplayManager.StartReplaying();
+                host.Game.RunUntil(() => !Singleton.ReplayManager.IsPlaying);
+                Assert.Equal(50, score);
+                Assert.Equal(1, stars);
+                Assert.Equal(0f, Singleton.ReplayManager.GetReplayRemainingTimeInSeconds());
+            }
+        }
+
+        /// <summary>An event log type from outside the game's assembly.</summary>
+        [Serializable]
+        public class ForeignEventLog : DataManager.ReplayDataManager.BasicEventLog
+        {
+        }
+
+        private static byte[] GzipBinary(object data)
+        {
+            using (MemoryStream memory = new MemoryStream())
+            {
+                using (GZipStream zip = new GZipStream(memory, CompressionMode.Compress))
+                {
+                    new BinaryFormatter().Serialize(zip, data);
+                }
+                return memory.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Replay bytes are read through a binder that lets in only the game's own types, primitives, strings
+        /// and lists of them: a replay holding an event of any other type is refused, the same replay with the
+        /// game's own event loads.
+        /// </summary>
+        [Fact]
+        public void ReplayBinderRefusesTypesOutsideTheAllowList()
+        {
+            DataManager.ReplayDataManager.ReplayData replay = new DataManager.ReplayDataManager.ReplayData();
+            replay.EnemyDisplayName = "Rowan";
+            replay.EventsLogList = new System.Collections.Generic.List<DataManager.ReplayDataManager.BasicEventLog> { new DataManager.ReplayDataManager.ScoreChangeEventLog { Score = 50 } };
+            Assert.Equal("Rowan", new DataManager.ReplayDataManager().LoadReplayDataFromByteArray(GzipBinary(replay)).EnemyDisplayName);
+
+            replay.EventsLogList.Add(new ForeignEventLog());
+            Assert.ThrowsAny<Exception>(() => new DataManager.ReplayDataManager().LoadReplayDataFromByteArray(GzipBinary(replay)));
+        }
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The host's part of the engine scenes the map, PvP and replay jobs open (mapScene, scoutScene,
+    /// battleScene, replayScene): they load empty here, so the objects the game finds there by name or
+    /// type are made when the scene loads. Starts from a booted game in mainScene (MainSceneHost).
+    /// </summary>
+    public sealed class SceneHost : IDisposable
+    {
+        public MainSceneHost Main { get; }
+
+        public BootedGame Game { get { return Main.Game; } }
+
+        public SceneHost()
+        {
+            Main = new MainSceneHost();
+            SceneManager.sceneLoaded += OnSceneLoaded;
+        }
+
+        public void Dispose()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            Main.Dispose();
+        }
+
+        /// <summary>Runs frames until the game has changed to the scene and ended loading it.</summary>
+        public void RunUntilLoaded(ScenesManager.ESceneType scene)
+        {
+            Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == scene && !Singleton.ScenesManager.IsLoadInProgress());
+        }
+
+        private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            switch (scene.name)
+            {
+                case "mapScene":
+                    Cameras(scene, "mapSceneCameraOperator", typeof(MapCameraOperator));
+                    Map(scene);
+                    break;
+                case "scoutScene":
+                case "replayScene":
+                    Cameras(scene, "mainMenuSceneCameraOperator", typeof(MainMenuCameraOperator));
+                    CastleFrame(scene);
+                    break;
+                case "battleScene":
+                    Cameras(scene, "battleSceneCameraOperator", typeof(BattleCameraOperator));
+                    CastleFrame(scene);
+                    break;
+            }
+        }
+
+        /// <summary>The game camera (the main camera), the GUI camera and the scene's camera operator.</summary>
+        private static void Cameras(Scene scene, string operatorName, Type operatorType)
+        {
+            GameObject gameCamera = Root(scene, "_GameCamera", typeof(Camera), typeof(BaseCamera));
+            gameCamera.tag = "MainCamera";
+            gameCamera.GetComponent<Camera>().orthographic = true;
+            gameCamera.GetComponent<Camera>().orthographicSize = 15.36f;
+            GameObject guiCamera = Root(scene, "_GUICamera", typeof(Camera), typeof(BaseCamera));
+            guiCamera.GetComponent<Camera>().orthographic = true;
+            guiCamera.GetComponent<Camera>().orthographicSize = 15.36f;
+            Root(scene, operatorName, operatorType);
+        }
+
+        /// <summary>Number of slots (0 = the player's own castle) and clouds on the hosted map.</summary>
+        public const int MapSize = 6;
+
+        /// <summary>
+        /// The map: MapManager with its slots (slot index = location id) and clouds (cloud index = cloud id), and
+        /// the CloudContainer that sets the clouds up when the scene loads. Built inactive and woken together.
+        /// </summary>
+        private static void Map(Scene scene)
+        {
+            GameObject map = new GameObject("map");
+            map.SetActive(false);
+            SceneManager.MoveGameObjectToScene(map, scene);
+            map.AddComponent<MapManager>().alignedControls = new GameObject[0];
+            MapCloud[] clouds = new MapCloud[MapSize];
+            for (int i = 0; i < MapSize; i++)
+            {
+                GameObject slotObject = Child(map, "mapSlot" + i);
+                MapSlot slot = slotObject.AddComponent<MapSlot>();
+                slot.alignedControls = new GameObject[0];
+                slot.iSlotID = i;
+                slot.slotIco = Child(slotObject, "slotIco", typeof(MeshRenderer), typeof(tk2dSprite), typeof(DropBehaviour));
+                slot.slotNameControl = Child(slotObject, "slotNameControl", typeof(BaseGraphicControl));
+                slot.slotLabel = Child(slotObject, "slotLabel", typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension), typeof(BaseGraphicControl));
+                slot.slotLabelBackground = Child(slotObject, "slotLabelBackground", typeof(MeshRenderer), typeof(tk2dSlicedSprite));
+                slot.slotPagon = Child(slotObject, "slotPagon", typeof(PagonControl));
+
+                GameObject cloudObject = Child(map, "cloud" + i);
+                MapCloud cloud = cloudObject.AddComponent<MapCloud>();
+                cloud.alignedControls = new GameObject[0];
+                cloud.iCloudID = i;
+                cloud.cloudLabel = Child(cloudObject, "cloudLabel", typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension), typeof(BaseGraphicControl));
+                Child(cloudObject, "cloudSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+                clouds[i] = cloud;
+            }
+            GameObject cloudsOnMap = Child(map, "CloudsOnMap");
+            cloudsOnMap.AddComponent<CloudContainer>().clouds = clouds;
+            cloudsOnMap.GetComponent<CloudContainer>().alignedControls = new GameObject[0];
+            map.SetActive(true);
+        }
+
+        /// <summary>The castle the rooms are loaded into and the cache of destroyed pieces.</summary>
+        private static void CastleFrame(Scene scene)
+        {
+            Root(scene, "castle", typeof(Castle));
+            Root(scene, "DestroyCache", typeof(DestroyCache));
+        }
+
+        private static GameObject Root(Scene scene, string name, params Type[] components)
+        {
+            GameObject go = new GameObject(name);
+            SceneManager.MoveGameObjectToScene(go, scene);
+            foreach (Type component in components)
+            {
+                go.AddComponent(component);
+            }
+            return go;
+        }
+
+        internal static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            foreach (Type component in components)
+            {
+                child.AddComponent(component);
+            }
+            return child;
+        }
+    }
+}
