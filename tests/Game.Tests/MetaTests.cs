@@ -135,5 +135,162 @@ namespace Game.Tests
                 Assert.False(clans.SubscribeButton.GetComponent<BaseControl>().IsActive());
             }
         }
+
+        [Fact]
+        public void Job37_ARankChangeShowsThePromotionOrDemotionPopupWhenTheNextSceneLoads()
+        {
+            using (MainSceneHost main = OpenMainScene())
+            {
+                DataManager.ProfileDataManager.ProfileDataWriter writer = Singleton.DataManager.ProfileManager.Writer;
+                DataViewer.EconomyDataViewer economy = Singleton.DataViewer.EconomyData;
+                int trophies = Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies();
+                int rank = economy.GetPlayerRankByTrophies(trophies);
+
+                writer.ChangeYourTrophies(economy.GetRequiredTrophiesForRank(rank + 1) - trophies);
+                EngineLoop.RunFrames(5);
+                Assert.False(Singleton.GuiManager.Popups.PromotedPopup.IsShowOrShowInProgress());
+                Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAIN);
+                main.RunUntilLoaded();
+                PromotedPopup promoted = Shown<PromotedPopup>(main, PopupManager.EPopupType.PROMOTED_POPUP);
+                Assert.Equal(Singleton.TextManager.GetText("PROMOTED_POPUP_LABEL_UP"), promoted.popupLabel.realText);
+                Assert.Equal(economy.GetRankTitle(rank + 1), promoted.leagueNameLabel.GetComponent<TextFieldExtension>().realText);
+                main.ClickPopupButton(promoted, "okButton");
+                main.Game.RunUntil(() => promoted.IsHided(), 60);
+
+                writer.ChangeYourTrophies(-1);
+                Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAIN);
+                main.RunUntilLoaded();
+                promoted = Shown<PromotedPopup>(main, PopupManager.EPopupType.PROMOTED_POPUP);
+                Assert.Equal(Singleton.TextManager.GetText("PROMOTED_POPUP_LABEL_DOWN"), promoted.popupLabel.realText);
+                Assert.Equal(economy.GetRankTitle(rank), promoted.leagueNameLabel.GetComponent<TextFieldExtension>().realText);
+
+                // Trophies never fall below zero.
+                writer.ChangeYourTrophies(-1000000);
+                Assert.Equal(0, Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
+            }
+        }
+
+        [Fact]
+        public void Job36_SigningInToPlayGamesUnlocksTheRankAchievementOfEveryFourthThirdRank()
+        {
+            using (MainSceneHost main = OpenMainScene())
+            {
+                List<string> unlocked = new List<string>();
+                System.Action<string, bool> onUnlocked = (id, newlyUnlocked) => unlocked.Add(id);
+                GPGManager.unlockAchievementSucceededEvent += onUnlocked;
+                try
+                {
+                    DataViewer.EconomyDataViewer economy = Singleton.DataViewer.EconomyData;
+                    Singleton.DataManager.ProfileManager.Writer.ChangeYourTrophies(economy.GetRequiredTrophiesForRank(4) - Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
+
+                    SnapshotHelper.LogInUser();
+                    Assert.True(Singleton.SystemAchievementManager.IsServiceAuthenticated());
+                    Assert.Equal(new[] { "CgkItcaMmYoREAIQAQ" }, unlocked);
+
+                    // Rank -> achievement: WARLORD..DOMINATOR at ranks 4, 7, 10, 13, 16, 19 and no other rank.
+                    unlocked.Clear();
+                    for (int rank = 1; rank <= 21; rank++)
+                    {
+                        Singleton.SystemAchievementManager.CheckRankAchievementProgress(rank);
+                        Assert.Equal(new[] { 4, 7, 10, 13, 16, 19 }.Count(r => r <= rank), unlocked.Count);
+                    }
+                    Assert.Equal(new[] { "CgkItcaMmYoREAIQAQ", "CgkItcaMmYoREAIQAg", "CgkItcaMmYoREAIQAw", "CgkItcaMmYoREAIQBA", "CgkItcaMmYoREAIQBQ", "CgkItcaMmYoREAIQBg" }, unlocked);
+
+                    // Signed out: nothing is sent.
+                    Singleton.SystemAchievementManager.SignOut();
+                    Assert.False(Singleton.SystemAchievementManager.SetAchievementProgress(SystemAchievementManager.EAchievementType.WARLORD, 1));
+                    Assert.Equal(6, unlocked.Count);
+                }
+                finally
+                {
+                    GPGManager.unlockAchievementSucceededEvent -= onUnlocked;
+                }
+            }
+        }
+
+        [Fact]
+        public void Job35_AchievementRewardsAreClaimedStepByStepFromTheAchievementsWindow()
+        {
+            using (MainSceneHost main = OpenMainScene())
+            {
+                BootedGame game = main.Game;
+                AppAchievementManager achievements = Singleton.AppAchievementManager;
+                DataManager.ProfileDataManager.ProfileDataViewer profile = Singleton.DataManager.ProfileManager.Viewer;
+                AppAchievementManager.Achievements fortress = AppAchievementManager.Achievements.achivFortress;
+                Assert.Equal(fortress, Singleton.DataManager.BalconomyManager.Viewer.GetAppAchievementFromPosition(0));
+                Assert.False(achievements.IsRewardAvaliable(fortress));
+
+                // Steps 1 / 10 / 50 with rewards 5 / 10 / 25 (balconomy): progress 10 reaches the second step.
+                achievements.IncrementAchievementProgres(fortress, 10);
+                achievements.SetAchievementProgres(fortress, 3);
+                Assert.Equal(10, profile.GetAchievementData("achivFortress").currentProgress);
+                Assert.True(achievements.IsRewardAvaliable(fortress));
+                Assert.Equal(5, achievements.GetPlayerReward(fortress));
+
+                main.Click("buttonAchievements");
+                AchievementPopup popup = Shown<AchievementPopup>(main, PopupManager.EPopupType.ACHIEVEMENT_POPUP);
+                AchievementControl row = popup.SlideContainer.GetComponent<SlideControlsContainer>().slideButtons[0].GetComponent<AchievementControl>();
+                Assert.True(row.ClaimButton.GetComponent<BaseControl>().IsShowOrShowInProgress());
+                int gems = profile.GetHard() + profile.GetHardBonus();
+
+                main.Click(row.ClaimButton);
+                game.RunUntil(() => MetaTests.Count(game, "POST /v6/postCollectAchievement") == 1, 60);
+                JsonObject body = LastPosted(game, "postCollectAchievement");
+                Assert.Equal("achivFortress", (string)body["achievementId"]);
+                Assert.Equal(5, (int)body["reward"]);
+                Assert.Equal(0, (int)body["step"]);
+                Assert.Equal(gems + 5, profile.GetHard() + profile.GetHardBonus());
+
+                main.Click(row.ClaimButton);
+                game.RunUntil(() => MetaTests.Count(game, "POST /v6/postCollectAchievement") == 2, 60);
+                Assert.Equal(10, (int)LastPosted(game, "postCollectAchievement")["reward"]);
+                Assert.Equal(gems + 15, profile.GetHard() + profile.GetHardBonus());
+                Assert.False(achievements.IsRewardAvaliable(fortress));
+                Assert.False(row.ClaimButton.GetComponent<BaseControl>().IsShowOrShowInProgress());
+
+                // The last step: its reward once, then the achievement is complete.
+                achievements.SetAchievementProgres(fortress, 50);
+                Assert.Equal(25, achievements.GetPlayerReward(fortress));
+                achievements.SetAchievementLastCollectReward(fortress);
+                Assert.False(achievements.IsRewardAvaliable(fortress));
+                Assert.Equal(25, achievements.GetPlayerReward(fortress));
+            }
+        }
+
+        [Fact]
+        public void Job41_OptionsTogglesMusicAndSoundsAndKeepsThemInTheSavedTemporaryData()
+        {
+            using (MainSceneHost main = OpenMainScene())
+            {
+                DataManager.TemporaryDataManager.TemporaryDataViewer saved = Singleton.DataManager.TemporaryManager.Viewer;
+                main.Click("buttonSettings");
+                OptionsPopup options = Shown<OptionsPopup>(main, PopupManager.EPopupType.OPTIONS_POPUP);
+                OnOffButtonControl music = options.MusicMuteButton.GetComponent<OnOffButtonControl>();
+                OnOffButtonControl sfx = options.SFXMuteButton.GetComponent<OnOffButtonControl>();
+                Assert.True(music.State);
+                Assert.True(sfx.State);
+                Assert.True(options.HelpButton.GetComponent<BaseControl>().IsActive());
+
+                main.ClickPopupButton(options, "MusicOnOffButton");
+                Assert.True(saved.IsMusicMuted());
+                Assert.False(saved.IsSFXMuted());
+                Assert.False(music.State);
+                Assert.Equal(Singleton.TextManager.GetText("MAINBTNOFF"), music.buttonLabel.realText);
+
+                main.ClickPopupButton(options, "SFXOnOffButton");
+                Assert.True(saved.IsSFXMuted());
+                Assert.False(sfx.State);
+
+                // Written at once: the saved file gives the same flags.
+                DataManager.TemporaryDataManager reloaded = new DataManager.TemporaryDataManager();
+                reloaded.LazyLoadTemporaryData();
+                Assert.True(reloaded.Viewer.IsMusicMuted());
+                Assert.True(reloaded.Viewer.IsSFXMuted());
+
+                main.ClickPopupButton(options, "MusicOnOffButton");
+                Assert.False(saved.IsMusicMuted());
+                Assert.True(music.State);
+            }
+        }
     }
 }
