@@ -1,0 +1,206 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+using Projectile = ProjectileManager.BaseProjectileData;
+using Res = ResourceManager.ResourceType;
+
+namespace Game.Tests
+{
+    /// <summary>Jobs 19 (ammunition production and storage) and 20 (projectile research), in the home castle.</summary>
+    public class EconomyTests
+    {
+        /// <summary>Boots to mainScene, the server's profile first changed as the test needs (dispose main.Game too).</summary>
+        internal static MainSceneHost Boot(Action<JsonObject> editProfile = null)
+        {
+            BootedGame game = new BootedGame(false);
+            editProfile?.Invoke(game.Server.Profile);
+            game.Host.CreateApplicationStartScene();
+            Assert.True(game.Host.RunUntilMainSceneRequested(1800), "the game did not ask for mainScene");
+            return new MainSceneHost(game);
+        }
+
+        /// <summary>The body last posted to a route (e.g. "ProduceAmmo"), once the server has it.</summary>
+        internal static JsonObject Posted(BootedGame game, string route)
+        {
+            JsonObject body = null;
+            game.RunUntil(() =>
+            {
+                lock (game.Server)
+                {
+                    body = game.Server.Posted.LastOrDefault(p => p.Route == route)?.Body;
+                }
+                return body != null;
+            });
+            return body;
+        }
+
+        internal static int PostedCount(BootedGame game, string route)
+        {
+            lock (game.Server)
+            {
+                return game.Server.Posted.Count(p => p.Route == route);
+            }
+        }
+
+        private static int Gold()
+        {
+            return Singleton.ResourceManager.GetQuantityOfResourceOfType(Res.GOLD);
+        }
+
+        private static Projectile NewProjectile(string id, int amount = 1, int level = 1)
+        {
+            return new Projectile(id, amount, level, Singleton.DataManager.Credentials.Id);
+        }
+
+        private static DataManager.CastleDataManager.CastleDataViewer Castle
+        {
+            get { return Singleton.DataManager.CastleManager.Viewer; }
+        }
+
+        /// <summary>
+        /// Job 19: ordering a projectile charges its price, queues it and posts ProduceAmmo; once its production time
+        /// has passed it moves to storage (FinishProjectile); a cancelled order is refunded (CancelAmmoProduction);
+        /// a stored projectile can be thrown away (RemoveProjectile).
+        /// </summary>
+        [Fact]
+        public void AmmoIsProducedIntoStorageCancelledWithRefundAndRemoved()
+        {
+            using (MainSceneHost main = Boot())
+            using (BootedGame game = main.Game)
+            {
+                ProjectileManager projectiles = Singleton.ProjectileManager;
+                int gold = Gold();
+                int price = new PriceBonusData(NewProjectile("fast"), PriceBonusData.PBDType.PBD_PROJECTILE).Price;
+
+                projectiles.ProduceProjectile(NewProjectile("fast"));
+                Assert.Equal(gold - price, Gold());
+                Assert.Equal("fast", Assert.Single(Castle.GetAmmoProductionList()).projectileId);
+                JsonObject produce = Posted(game, "ProduceAmmo");
+                Assert.Equal("fast", (string)produce["projectileId"]);
+                Assert.Equal(1, (int)produce["projectileAmount"]);
+
+                // The production clock has run past one unit's time.
+                Singleton.DataManager.CastleManager.Writer.SetAmmoProductionStartTimestamp(Singleton.TimeMachine.GetRealUtcTime().AddSeconds(-projectiles.GetProductionQueue()[0].GetProductionTime() - 1));
+                game.RunUntil(() => projectiles.GetAmmoAmount("fast") == 1);
+                Assert.Empty(Castle.GetAmmoProductionList());
+                Assert.Equal("fast", (string)Posted(game, "FinishProjectile")["projectileId"]);
+
+                projectiles.ProduceProjectile(NewProjectile("big"));
+                Projectile queued = projectiles.GetProductionQueue()[0];
+                projectiles.CancelProducingProjectile(queued, projectiles.GetProjectilePositionInQueue(queued));
+                Assert.Equal(gold - price, Gold());
+                Assert.Empty(projectiles.GetProductionQueue());
+                JsonObject cancel = Posted(game, "CancelAmmoProduction");
+                Assert.Equal("big", (string)cancel["projectileId"]);
+                Assert.Equal(0, (int)cancel["indexInProductionQueue"]);
+
+                int big = projectiles.GetAmmoAmount("big");
+                projectiles.RemoveProjectileFromStorage("big");
+                Assert.Equal(big - 1, projectiles.GetAmmoAmount("big"));
+                Assert.Equal(big - 1, Castle.GetAmmoStoredList().Single(a => a.projectileId == "big").projectileAmount);
+                Assert.Equal("big", (string)Posted(game, "RemoveProjectile")["projectileId"]);
+            }
+        }
+
+        /// <summary>
+        /// Job 19 rules: an order for more than one fills exactly the free storage (storages' capacity minus stored
+        /// and queued ammo), one ProduceAmmo a unit; with no room left nothing is charged or queued; time passed is
+        /// turned into finished units head of queue first, the rest counting toward the next unit.
+        /// </summary>
+        [Fact]
+        public void FillOrderTakesTheFreeCapacityAndElapsedTimeFinishesUnitsInOrder()
+        {
+            using (MainSceneHost main = Boot())
+            using (BootedGame game = main.Game)
+            {
+                ProjectileManager projectiles = Singleton.ProjectileManager;
+                Assert.Equal(20, Castle.GetTotalAmmoCapacity());
+                Assert.Equal(5, Castle.GetAmmoCapacityInStorage());
+                int gold = Gold();
+
+                projectiles.ProduceProjectile(NewProjectile("fast", 99));
+                Assert.Equal(15, projectiles.GetProductionQueue().Sum(p => p.Amount));
+                Assert.Equal(20, Castle.GetAmmoCapacityInStorage() + Castle.GetAmmoCapacityInProduction());
+                Assert.Equal(gold - 15 * 25, Gold());
+                game.RunUntil(() => PostedCount(game, "ProduceAmmo") == 15);
+
+                projectiles.ProduceProjectile(NewProjectile("big", 99));
+                Assert.Equal(gold - 15 * 25, Gold());
+                Assert.Single(projectiles.GetProductionQueue());
+
+                // 2.5 units' time: two finish, the third has half its time left.
+                float unit = projectiles.GetProductionQueue()[0].GetProductionTime();
+                Singleton.DataManager.CastleManager.Writer.SetAmmoProductionStartTimestamp(Singleton.TimeMachine.GetRealUtcTime().AddSeconds(-2.5 * unit));
+                game.RunUntil(() => projectiles.GetAmmoAmount("fast") == 2);
+                Assert.Equal(13, projectiles.GetProductionQueue()[0].Amount);
+                Assert.InRange(projectiles.GetTotalProductionTime(), 12.5f * unit - 1f, 12.5f * unit);
+            }
+        }
+
+        /// <summary>
+        /// Job 20: research bought for the next level is charged, posted (ResearchProjectile) and runs; when its time
+        /// is up the projectile and the stored ammo of its type reach that level (FinishResearchProjectile).
+        /// </summary>
+        [Fact]
+        public void ResearchRaisesTheProjectileLevelWhenItsTimeIsUp()
+        {
+            using (MainSceneHost main = Boot(LaboratoryAtLevel2))
+            using (BootedGame game = main.Game)
+            {
+                ProjectileManager projectiles = Singleton.ProjectileManager;
+                Singleton.ResourceManager.AddResourceToStorage(Res.GOLD, 1000);
+                int gold = Gold();
+
+                // As the upgrade popup of the laboratory does it.
+                Assert.True(projectiles.GetResearchListForLabLevel(2).Single(p => p.projectileData.ID == "big").Productibility);
+                PriceBonusData research = new PriceBonusData(NewProjectile("big", 1, 2), PriceBonusData.PBDType.PBD_RESEARCH);
+                Assert.True(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(research));
+                projectiles.ResearchProjectileLevel("big");
+                Assert.Equal(gold - 2000, Gold());
+                Assert.True(projectiles.IsSomethingResearchingNow());
+                Assert.Equal(2, Castle.GetResearchData().projectileLevel);
+                Assert.Equal("big", (string)Posted(game, "ResearchProjectile")["projectileId"]);
+
+                EngineLoop.RunFrames(10);
+                Assert.Equal(1, Castle.GetProjectileLevel("big"));
+                Castle.GetResearchData().researchStartTimestamp = Singleton.TimeMachine.GetRealUtcTime().AddSeconds(-1201);
+                game.RunUntil(() => !projectiles.IsSomethingResearchingNow());
+                Assert.Equal(2, Castle.GetProjectileLevel("big"));
+                Assert.Equal(2, Castle.GetAmmoStoredList().Single(a => a.projectileId == "big").projectileLevel);
+                Assert.Equal(2, projectiles.GetProjectileDataById("big").Level);
+                Assert.NotNull(Posted(game, "FinishResearchProjectile"));
+            }
+        }
+
+        /// <summary>
+        /// Job 20 rules: a level is researchable only when the laboratory reaches the level's requirement, the armory
+        /// the projectile's, and a next level exists.
+        /// </summary>
+        [Fact]
+        public void ResearchNeedsTheLaboratoryArmoryAndANextLevel()
+        {
+            using (MainSceneHost main = Boot(profile =>
+            {
+                LaboratoryAtLevel2(profile);
+                ((JsonArray)profile["castle"]["ammoLevelsList"]).OfType<JsonObject>().Single(a => (string)a["projectileId"] == "fast")["projectileLevel"] = 5;
+            }))
+            using (main.Game)
+            {
+                Func<int, string, bool> researchable = (lab, id) => Singleton.ProjectileManager.GetResearchListForLabLevel(lab).Single(p => p.projectileData.ID == id).Productibility;
+                Assert.False(researchable(1, "big"));
+                Assert.True(researchable(2, "big"));
+                // The last level has no next one.
+                Assert.False(researchable(5, "fast"));
+                // Cluster needs an armory of level 2; this one is level 1.
+                Assert.False(researchable(2, "cluster"));
+            }
+        }
+
+        private static void LaboratoryAtLevel2(JsonObject profile)
+        {
+            ((JsonArray)profile["castle"]["roomsList"]).OfType<JsonObject>().Single(r => (string)r["roomType"] == "LABORATORY")["roomLevel"] = 2;
+        }
+    }
+}
