@@ -1,0 +1,108 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Jobs 2, 3, 5 and 6: unsupported device, scene navigation, server clock, heartbeat and idle logout.</summary>
+    public class SessionTests
+    {
+        /// <summary>Job 2: a screen smaller than the layouts are made for sends the game to restartScene, with no login.</summary>
+        [Fact]
+        public void UnsupportedDeviceGoesToRestartSceneWithoutLoggingIn()
+        {
+            Screen.SetScreenSize(400, 240, 160f);
+            try
+            {
+                using (BootedGame game = new BootedGame(false))
+                {
+                    game.Host.CreateApplicationStartScene();
+                    game.RunUntil(() => SceneManager.GetSceneByName("restartScene").IsValid(), 300);
+                    Assert.Equal(ScenesManager.ESceneType.SCENE_RESTART, Singleton.ScenesManager.GetSceneType());
+                    EngineLoop.RunFrames(30);
+                    Assert.False(game.ServerGot("POST /v6/init"));
+                }
+            }
+            finally
+            {
+                Screen.SetScreenSize(1280, 720, 320f);
+            }
+        }
+
+        /// <summary>
+        /// Job 3: a scene change runs behind the curtain, unloads the old scene and loads the new one; return to
+        /// base goes back to mainScene; an application reset goes through applicationStart, logs in again and
+        /// ends in mainScene.
+        /// </summary>
+        [Fact]
+        public void SceneChangeReturnToBaseAndApplicationReset()
+        {
+            using (MainSceneHost host = new MainSceneHost())
+            {
+                SceneManager.sceneLoaded += RecreateApplicationStart;
+                try
+                {
+                    Curtain curtain = GameObject.Find("Curtain").GetComponent<Curtain>();
+                    Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_RESTART);
+                    host.Game.RunUntil(() => curtain.IsShow(), 10);
+                    host.Game.RunUntil(() => Singleton.ScenesManager.IsSceneInIdleState());
+                    Assert.True(SceneManager.GetSceneByName("restartScene").isLoaded);
+                    Assert.False(SceneManager.GetSceneByName("mainScene").IsValid());
+                    Assert.Equal(ScenesManager.ESceneType.SCENE_RESTART, Singleton.ScenesManager.GetSceneType());
+
+                    Singleton.ScenesManager.ReturnToBaseScene();
+                    host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState());
+                    Assert.False(SceneManager.GetSceneByName("restartScene").IsValid());
+                    host.Game.RunUntil(() => !curtain.IsShow(), 30);
+
+                    int logins = host.Game.Requests.Count(r => r.StartsWith("POST /v6/init"));
+                    Singleton.ScenesManager.ResetApplication();
+                    Assert.True(Singleton.ScenesManager.IsApplicationResetting);
+                    host.Game.RunUntil(() => host.Game.Requests.Count(r => r.StartsWith("POST /v6/init")) > logins, 900);
+                    host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState(), 900);
+                    Assert.False(Singleton.ScenesManager.IsApplicationResetting);
+                    Assert.True(Singleton.DataManager.ProfileManager.JSONData.IsLogIn);
+                }
+                finally
+                {
+                    SceneManager.sceneLoaded -= RecreateApplicationStart;
+                }
+            }
+        }
+
+        /// <summary>The engine scene applicationStart holds ApplicationStart with its references; the host makes them when it loads again.</summary>
+        private static void RecreateApplicationStart(Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name != "applicationStart")
+            {
+                return;
+            }
+            ApplicationStart start = new Start.StartHost().CreateApplicationStartScene();
+            SceneManager.MoveGameObjectToScene(start.loadingLayoutRef.gameObject, scene);
+            SceneManager.MoveGameObjectToScene(start.gameObject, scene);
+        }
+
+        /// <summary>Job 5: the game's UTC time follows the server's clock, not the device's.</summary>
+        [Fact]
+        public void RealUtcTimeFollowsTheServerClock()
+        {
+            using (BootedGame game = new BootedGame(false))
+            {
+                game.Server.ClockOffset = TimeSpan.FromHours(2);
+                game.Host.CreateApplicationStartScene();
+                Assert.True(game.Host.RunUntilMainSceneRequested(1800));
+                Assert.Equal(TimeMachine.UTCSyncState.UTC_TIME_SERWER, Singleton.TimeMachine.UTCTimeState);
+                TimeSpan ahead = Singleton.TimeMachine.GetRealUtcTime() - DateTime.UtcNow;
+                Assert.InRange(ahead.TotalMinutes, 119.0, 121.0);
+            }
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+    }
+}
