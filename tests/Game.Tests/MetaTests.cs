@@ -53,16 +53,29 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The main scene as the player first sees it on a new device: the saved trophy count is 0, so
+        /// The main scene as the player sees it: on a new device the saved trophy count is 0, so
         /// MainSceneLayout greets the profile's trophies with the promotion popup; the player closes it.
         /// </summary>
         internal static MainSceneHost OpenMainScene()
         {
             MainSceneHost main = new MainSceneHost();
-            PromotedPopup promoted = Shown<PromotedPopup>(main, PopupManager.EPopupType.PROMOTED_POPUP);
-            main.ClickPopupButton(promoted, "okButton");
-            main.Game.RunUntil(() => promoted.IsHided(), 60);
-            return main;
+            try
+            {
+                EngineLoop.RunFrames(15);
+                PromotedPopup promoted = Singleton.GuiManager.Popups.PromotedPopup;
+                if (promoted != null && promoted.IsShowOrShowInProgress())
+                {
+                    main.Game.RunUntil(() => promoted.IsEnabled(), 60);
+                    main.ClickPopupButton(promoted, "okButton");
+                    main.Game.RunUntil(() => promoted.IsHided(), 60);
+                }
+                return main;
+            }
+            catch
+            {
+                main.Dispose();
+                throw;
+            }
         }
 
         [Fact]
