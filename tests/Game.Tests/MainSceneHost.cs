@@ -42,6 +42,24 @@ namespace Game.Tests
                 CreateObjects(mainScene);
             }
             RunUntilLoaded();
+            CloseShownPopups();
+        }
+
+        /// <summary>
+        /// Waits for the popups the scene opened by itself (e.g. the rank promotion on entering) to load and
+        /// closes them, as the player would before doing anything else.
+        /// </summary>
+        public void CloseShownPopups()
+        {
+            Game.RunUntil(() => Array.TrueForAll(UnityEngine.Object.FindObjectsOfType<BasePopupProxy>(), proxy => !proxy.IsShowOrShowInProgress()), 300);
+            foreach (BasePopup popup in UnityEngine.Object.FindObjectsOfType<BasePopup>())
+            {
+                if (popup.popupType != PopupManager.EPopupType.BLOCK_CURTAIN && popup.IsShowOrShowInProgress())
+                {
+                    popup.Hide(0f);
+                }
+            }
+            EngineLoop.RunFrame();
         }
 
         /// <summary>Runs frames until mainScene's castle is loaded and the scene change has ended.</summary>
@@ -57,9 +75,17 @@ namespace Game.Tests
             return Layout.GetChildByName(name);
         }
 
-        /// <summary>Clicks a button as the input does (its GUIWidgetInput), then runs a frame.</summary>
+        /// <summary>
+        /// Clicks a button as the input does (its GUIWidgetInput), once its control has faded in (as a player
+        /// waits for it), then runs a frame.
+        /// </summary>
         public void Click(GameObject button)
         {
+            BaseControl control = button.GetComponent<BaseControl>();
+            if (control != null)
+            {
+                EngineLoop.RunUntil(() => control.IsEnabled() && control.GetVisibilityState() == BaseControl.VisibilityState.SHOW, 60);
+            }
             button.GetComponent<GUIWidgetInput>().OnClick();
             EngineLoop.RunFrame();
         }
@@ -132,7 +158,7 @@ namespace Game.Tests
             LootCartBehavior cart = go.AddComponent<LootCartBehavior>();
             cart.locationLootCart = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             cart.v3OutsideLocalPoint = new Vector3(-30f, 0f, 0f);
-            cart.resources = Child(go, "resources", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            cart.resources = Child(go, "resources", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
             cart.notificationAnchor = Child(go, "notificationAnchor");
             cart.notificationPrefab = (GameObject)Resources.Load("Prefabs/Castle/Parts/LootCartNotification");
             go.SetActive(true);
@@ -178,13 +204,13 @@ namespace Game.Tests
             layout.UpgradeButton = Button(bar, "buttonUpgrade");
             GameObject upgradeContainer = Control(layout.UpgradeButton, "ButtonContainer", typeof(BaseControlContainer));
             Label(upgradeContainer, "buttonTextLabel");
-            Control(upgradeContainer, "buttonResourcesSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            Control(upgradeContainer, "buttonResourcesSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
             layout.OptionsButton = Button(bar, "buttonOptions");
             Label(layout.OptionsButton, "buttonTextLabel");
-            Control(layout.OptionsButton, "buttonIconSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            Control(layout.OptionsButton, "buttonIconSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
             layout.PremiumButton = CreatePremiumButton(bar);
             layout.CollectButton = Button(bar, "buttonCollect");
-            Control(layout.CollectButton, "buttonIconSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            Control(layout.CollectButton, "buttonIconSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
             layout.DestroyButton = Button(bar, "buttonDestroy");
             layout.FlipButton = Button(bar, "buttonFlip");
             layout.LootCartCollectButton = Button(bar, "buttonLootCartCollect");
@@ -240,7 +266,7 @@ namespace Game.Tests
             premium.ButtonLabel = Label(go, "premiumButtonLabel").GetComponent<TextFieldExtension>();
             premium.PriceContainer = Control(go, "PriceContainer", typeof(BaseControlContainer));
             Label(premium.PriceContainer, "premiumButtonTextLabel");
-            Control(premium.PriceContainer, "premiumButtonResourcesSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            Control(premium.PriceContainer, "premiumButtonResourcesSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
             go.SetActive(true);
             return go;
         }
@@ -249,10 +275,10 @@ namespace Game.Tests
         {
             GameObject go = Control(parent, "PlayerPagon", typeof(PagonControl));
             PagonControl pagon = go.GetComponent<PagonControl>();
-            pagon.pagonBackground = Control(go, "pagonBackground", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
-            pagon.ico1 = Control(go, "ico1", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
-            pagon.ico2 = Control(go, "ico2", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
-            pagon.ico3 = Control(go, "ico3", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            pagon.pagonBackground = Control(go, "pagonBackground", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
+            pagon.ico1 = Control(go, "ico1", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
+            pagon.ico2 = Control(go, "ico2", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
+            pagon.ico3 = Control(go, "ico3", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
             foreach (string slot in new[] { "icoSlot1", "icoSlot2a", "icoSlot2b", "icoSlot3a", "icoSlot3b", "icoSlot3c" })
             {
                 typeof(PagonControl).GetField(slot).SetValue(pagon, Child(go, slot));
