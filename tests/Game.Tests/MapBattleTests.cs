@@ -33,7 +33,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Job 27: scouting a map slot's player (MapSlotContextPopup's buttonScout request) loads the enemy and
-        /// opens scoutScene with the enemy's castle as the castle source.
+        /// opens scoutScene with the enemy's castle built in it.
         /// </summary>
         [Fact]
         public void ScoutLoadsEnemyAndOpensScoutScene()
@@ -41,33 +41,106 @@ namespace Game.Tests
             using (SceneHost host = new SceneHost())
             {
                 Usefull.Request.GetUserData("standin-user-3", BattleUserLogic.OnScoutUserDataComplete, BattleUserLogic.OnBattleUserDataError);
-                host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_SCOUT);
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_SCOUT);
 
                 Assert.True(host.Game.ServerGot("GET /v6/getUserData/standin-user-3"));
                 Assert.Equal("Edda", Singleton.BattleManager.ScoutEnemyPlayerData.username);
                 Assert.Equal(BattleManager.ScoutTypeEnum.MAP_SCOUT, Singleton.BattleManager.ScoutType);
                 Assert.Equal(CastleManager.CastleSource.CASTLE_FROM_CLOUD, Singleton.CastleManager.GetCastleSource());
+                Assert.Equal(new[] { "throneHall1", "treasuryVault2", "archerRoom3", "taxCollector4" }, Singleton.CastleManager.myCastle.Rooms.Select(r => r.GetComponent<BaseRoom>().GetRoomName()));
+            }
+        }
+
+        /// <summary>Starts an attack on the map slot player "standin-user-2" as MapSlotContextPopup's buttonAttack does.</summary>
+        private static void StartBattle(SceneHost host)
+        {
+            Singleton.BattleManager.BattleType = BattleManager.BattleTypeEnum.NORMAL;
+            Usefull.Request.PostStartBattle("standin-user-2", "", BattleUserLogic.OnBattleUserDataComplete, BattleUserLogic.OnBattleUserDataError);
+            host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+            host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_BATTLE);
+            Assert.True(Singleton.CastleManager.IsFullyInitialized());
+            Singleton.BattleManager.BeginBattle();
+            EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>Wrecks the enemy room of this type as projectile hits do: every tile is hit hard enough to break its joint.</summary>
+        private static void Wreck(SceneHost host, DataManager.CastleDataManager.CastleData.RoomType type)
+        {
+            GameObject room = Singleton.CastleManager.myCastle.Rooms.Find(r => r.GetComponent<BaseRoom>().RoomType == type);
+            foreach (GameObject tile in room.GetComponent<BaseRoom>().RoomGrid)
+            {
+                tile.GetComponent<BaseRoomTile>().ApplyDamageAndForce(1f, new Vector2(1000f, 0f));
+            }
+            EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>
+        /// Job 28: an attack posts postStartBattle for the slot's player and opens battleScene with the enemy's
+        /// castle; wrecking the throne and a vault (2 of 4 rooms) gives 50% damage and two stars; the battle's end
+        /// posts the result, wins trophiesToEarn + stars and uploads the replay.
+        /// </summary>
+        [Fact]
+        public void AttackWithThroneAndHalfTheCastleDownWinsTwoStars()
+        {
+            using (SceneHost host = new SceneHost())
+            {
+                int trophies = Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies();
+                StartBattle(host);
+                Assert.Equal("standin-user-2", (string)host.Game.Server.Posted.Last(p => p.Route == "postStartBattle").Body["defenderId"]);
+                Assert.Equal("Rowan", Singleton.BattleManager.GetEnemyPlayerName());
+
+                Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
+                Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
+                Singleton.BattleManager.EndBattle();
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postEndBattle") && host.Game.ServerGot("POST /v6/postReplay"));
+
+                Assert.Equal(2, (int)host.Game.Server.Posted.Last(p => p.Route == "postFightStars").Body["starsCount"]);
+                JsonObject end = host.Game.Server.Posted.Last(p => p.Route == "postEndBattle").Body;
+                Assert.Equal(2, (int)end["stars"]);
+                Assert.Equal(50, (int)end["percent"]);
+                // Server offer for 120 vs the player's trophies, plus one trophy a star.
+                int offered = 20 + (120 - trophies) / 20;
+                Assert.Equal(trophies + offered + 2, Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
+                Assert.Equal("fight-1", (string)host.Game.Server.Posted.Last(p => p.Route == "postReplay").Body["fightHistoryId"]);
             }
         }
 
         /// <summary>
-        /// Job 28: an attack from the map posts postStartBattle for the slot's player; the answer sets the enemy
-        /// and trophies at stake and opens battleScene.
+        /// Star and trophy rules: every room down is 100% and three stars (half, throne, all) and the vault's loot
+        /// is taken whole; a battle ended with no room down is a loss: no stars, no trophies, the win streak ends.
         /// </summary>
         [Fact]
-        public void AttackPostsStartBattleAndOpensBattleScene()
+        public void FullWreckWinsThreeStarsAndNoDamageLoses()
         {
             using (SceneHost host = new SceneHost())
             {
-                Singleton.BattleManager.BattleType = BattleManager.BattleTypeEnum.NORMAL;
-                Usefull.Request.PostStartBattle("standin-user-2", "", BattleUserLogic.OnBattleUserDataComplete, BattleUserLogic.OnBattleUserDataError);
-                host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_BATTLE);
+                int trophies = Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies();
+                StartBattle(host);
+                foreach (DataManager.CastleDataManager.CastleData.RoomType type in new[] { DataManager.CastleDataManager.CastleData.RoomType.TAX_COLLECTOR, DataManager.CastleDataManager.CastleData.RoomType.ARCHER, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT, DataManager.CastleDataManager.CastleData.RoomType.THRONE })
+                {
+                    Wreck(host, type);
+                }
+                Singleton.BattleManager.EndBattle();
+                host.Game.RunUntil(() => host.Game.Server.Posted.Count(p => p.Route == "postEndBattle") == 1);
+                JsonObject won = host.Game.Server.Posted.Last(p => p.Route == "postEndBattle").Body;
+                Assert.Equal(3, (int)won["stars"]);
+                Assert.Equal(100, (int)won["percent"]);
+                // The server hears the new star total: half down gives 1, the throne falling last gives the other two at once.
+                Assert.Equal(new[] { 1, 3 }, host.Game.Server.Posted.Where(p => p.Route == "postFightStars").Select(p => (int)p.Body["starsCount"]));
+                int offered = 20 + (120 - trophies) / 20;
+                trophies += offered + 3;
+                Assert.Equal(trophies, Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
+                Assert.Equal(1, Singleton.DataManager.ProfileManager.JSONData.stats.winsStreak);
 
-                GameServer.GameState.PostedBody start = host.Game.Server.Posted.Last(p => p.Route == "postStartBattle");
-                Assert.Equal("standin-user-2", (string)start.Body["defenderId"]);
-                Assert.Equal("Rowan", Singleton.BattleManager.GetEnemyPlayerName());
-                // Server offer for 120 vs 100 trophies: 20 + (120 - 100) / 20 = 21; a win adds up to 3 stars.
-                Assert.Equal(21 + 3, Singleton.BattleManager.GetMaxTrophiesToEarn());
+                StartBattle(host);
+                Singleton.BattleManager.EndBattle();
+                host.Game.RunUntil(() => host.Game.Server.Posted.Count(p => p.Route == "postEndBattle") == 2);
+                JsonObject lost = host.Game.Server.Posted.Last(p => p.Route == "postEndBattle").Body;
+                Assert.Equal(0, (int)lost["stars"]);
+                Assert.Equal(0, (int)lost["percent"]);
+                Assert.Equal(trophies, Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
+                Assert.Equal(0, Singleton.DataManager.ProfileManager.JSONData.stats.winsStreak);
             }
         }
 

@@ -49,6 +49,7 @@ namespace Game.Tests
                 case "battleScene":
                     Cameras(scene, "battleSceneCameraOperator", typeof(BattleCameraOperator));
                     CastleFrame(scene);
+                    Catapult(scene);
                     break;
             }
         }
@@ -109,8 +110,22 @@ namespace Game.Tests
         /// <summary>The castle the rooms are loaded into and the cache of destroyed pieces.</summary>
         private static void CastleFrame(Scene scene)
         {
-            Root(scene, "castle", typeof(Castle));
+            Root(scene, "castle", typeof(Castle), typeof(CastleHelper));
             Root(scene, "DestroyCache", typeof(DestroyCache));
+        }
+
+        /// <summary>The player's catapult the defending rooms aim at (its launcher point stays hidden until aimed).</summary>
+        private static void Catapult(Scene scene)
+        {
+            GameObject catapult = new GameObject("catapult");
+            catapult.SetActive(false);
+            SceneManager.MoveGameObjectToScene(catapult, scene);
+            catapult.AddComponent<BaseCatapultHelper>().spriteCollections = new System.Collections.Generic.List<tk2dSpriteCollectionData>();
+            BaseCatapultControl control = catapult.AddComponent<BaseCatapultControl>();
+            control.TouchPoint = Child(catapult, "TouchPoint");
+            control.Arm = Child(catapult, "Arm", typeof(GUIWidgetInput));
+            control.ProjectileSpawnPosition = Child(control.Arm, "ProjectileSpawnPosition").transform;
+            catapult.SetActive(true);
         }
 
         private static GameObject Root(Scene scene, string name, params Type[] components)
