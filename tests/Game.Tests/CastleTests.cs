@@ -1,0 +1,171 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+using RoomData = DataManager.CastleDataManager.CastleData.RoomData;
+using RoomType = DataManager.CastleDataManager.CastleData.RoomType;
+using Res = ResourceManager.ResourceType;
+
+namespace Game.Tests
+{
+    /// <summary>Jobs 13-18: the home castle in mainScene (edit, buy, build, premium, collect, fortifications).</summary>
+    public class CastleTests
+    {
+        private static int Held(Res type)
+        {
+            return Singleton.ResourceManager.GetQuantityOfResourceOfType(type);
+        }
+
+        private static RoomData Data(GameObject room)
+        {
+            return Singleton.DataManager.CastleManager.Viewer.GetRoomByName(room.GetComponent<BaseRoom>().GetRoomName());
+        }
+
+        /// <summary>The bodies the server stand-in was posted on this route.</summary>
+        private static JsonObject[] Posted(MainSceneHost main, string route)
+        {
+            return main.Game.Server.Posted.Where(p => p.Route == route).Select(p => p.Body).ToArray();
+        }
+
+        /// <summary>The one body posted on this route, once the server stand-in has it.</summary>
+        private static JsonObject PostedOnce(MainSceneHost main, string route)
+        {
+            main.Game.RunUntil(() => Posted(main, route).Length > 0, 90);
+            return Assert.Single(Posted(main, route));
+        }
+
+        /// <summary>Selects a room as the player does: a click on it (a second one when the first only deselected it).</summary>
+        private static void Select(MainSceneHost main, GameObject room)
+        {
+            main.Click(room);
+            if (Singleton.CastleManager.GetSelectedRoomGO() != room)
+            {
+                main.Click(room);
+            }
+            Assert.Same(room, Singleton.CastleManager.GetSelectedRoomGO());
+        }
+
+        /// <summary>Drags a room as the input does: start on it, move, drop at a world point.</summary>
+        private static void Drag(GameObject room, Vector3 to)
+        {
+            GUIWidgetInput input = room.GetComponent<GUIWidgetInput>();
+            foreach (GUIWidgetInput.DragDesc.DragState state in new[] { GUIWidgetInput.DragDesc.DragState.DRAG_START, GUIWidgetInput.DragDesc.DragState.DRAG, GUIWidgetInput.DragDesc.DragState.DROP })
+            {
+                input.onDragDrop(new GUIWidgetInput.DragDesc { go = room, dragState = state, v3ObjectDragPointPositionWithOffset = to });
+                EngineLoop.RunFrame();
+            }
+        }
+
+        /// <summary>Opens the shop from the layout, goes to a category and clicks a room's buy button.</summary>
+        private static ShopPopup BuyFromShop(MainSceneHost main, ShopPopup.EShopCategory category, RoomType room)
+        {
+            main.Click("buttonShop");
+            ShopPopup shop = main.ShownPopup<ShopPopup>(PopupManager.EPopupType.SHOP_POPUP);
+            main.ClickPopupButton(shop, "category_" + category);
+            main.Click(shop.GetChildByName("shopRoom_" + room));
+            return shop;
+        }
+
+        /// <summary>Job 13: select a room, drag it to a free spot (saved and posted), onto a taken one (snaps back), show its info.</summary>
+        [Fact]
+        public void SelectDragDropAndInfoEditTheCastle()
+        {
+            using (MainSceneHost main = new MainSceneHost())
+            {
+                GameObject vault = main.Room(RoomType.TREASURY_VAULT);
+                Vector3 start = vault.transform.localPosition;
+                Select(main, vault);
+                Assert.True(main.Layout.SelectedRoomOptionsBar.GetComponent<BaseControl>().IsShowOrShowInProgress());
+
+                // Onto the throne's cells: the room goes back where it was and nothing is saved.
+                Drag(vault, main.Room(RoomType.THRONE).transform.position);
+                Assert.Equal(start.x, vault.transform.localPosition.x);
+                Assert.Equal(start.y, vault.transform.localPosition.y);
+                Assert.Empty(Posted(main, "SetRoomPosition"));
+
+                // A free spot above the castle: kept, written to the layout and posted.
+                Select(main, vault);
+                Drag(vault, new Vector3(32f, 14f, 0f));
+                Assert.Equal(32f, vault.transform.localPosition.x);
+                Assert.Equal(14f, vault.transform.localPosition.y);
+                Vector2 saved;
+                DataManager.CastleDataManager.CastleData castle = Singleton.DataManager.CastleManager.Viewer.GetAllCastleDataForInit();
+                Assert.True(castle.Layouts[castle.activeLayout].TryGetRoomPosition(Data(vault).RoomLayoutID, out saved));
+                Assert.Equal(new Vector2(32f, 14f), saved);
+                JsonObject body = PostedOnce(main, "SetRoomPosition");
+                Assert.Equal("treasuryVault2", (string)body["roomId"]);
+                Assert.Equal(32f, (float)body["xPosition"]);
+                Assert.Equal(14f, (float)body["yPosition"]);
+
+                Select(main, vault);
+                main.Click("buttonInfo");
+                InfoPopup info = main.ShownPopup<InfoPopup>(PopupManager.EPopupType.INFO_POPUP);
+                Assert.Equal(RoomType.TREASURY_VAULT, info.CastleRoomRef.GetComponent<GuiRoom>().RoomType);
+            }
+        }
+
+        /// <summary>Job 14: shop, room button, placement on the castle, accept: gold charged, BuyRoom posted, the room builds.</summary>
+        [Fact]
+        public void BuyingARoomChargesPostsAndStartsConstruction()
+        {
+            using (MainSceneHost main = new MainSceneHost())
+            {
+                int gold = Held(Res.GOLD);
+                int rooms = main.Castle.Rooms.Count;
+                BuyFromShop(main, ShopPopup.EShopCategory.SHOP_FORTIFICATIONS, RoomType.FORTIFICATIONS_WALL_LEFT);
+                Assert.True(Singleton.CastleManager.IsNewRoomOnScene());
+                Assert.Equal(rooms + 1, main.Castle.Rooms.Count);
+                Assert.Equal(gold, Held(Res.GOLD));
+
+                main.Click("buttonAccept");
+                Assert.False(Singleton.CastleManager.IsNewRoomOnScene());
+                Assert.Equal(gold - 100, Held(Res.GOLD));
+                JsonObject body = PostedOnce(main, "BuyRoom");
+                Assert.Equal("FORTIFICATIONS_WALL_LEFT", (string)body["roomType"]);
+                Assert.Equal("GOLD", (string)body["resourceType"]);
+                Assert.Equal(100, (int)body["resourceQuantity"]);
+                RoomData wall = Data(main.Room(RoomType.FORTIFICATIONS_WALL_LEFT));
+                Assert.Equal(0, wall.Level);
+                Assert.True(wall.IsUnderConstruction);
+                Assert.Equal(0, Singleton.CastleManager.GetFreeBuildersCount());
+            }
+        }
+
+        /// <summary>
+        /// Job 15: upgrade through UpgradePopup (charged, posted, building), cancel (refunded in full, posted), and a
+        /// construction whose time has run out finishes by itself (level up, FinishBuilding posted).
+        /// </summary>
+        [Fact]
+        public void UpgradeCancelAndFinishConstruction()
+        {
+            using (MainSceneHost main = new MainSceneHost())
+            {
+                GameObject throne = main.Room(RoomType.THRONE);
+                int gold = Held(Res.GOLD);
+                Select(main, throne);
+                main.Click("buttonUpgrade");
+                main.ClickPopupButton(main.ShownPopup<UpgradePopup>(PopupManager.EPopupType.UPGRADE_POPUP), "BuyUpgrade");
+                Assert.Equal(gold - 400, Held(Res.GOLD));
+                Assert.True(Data(throne).IsUnderConstruction);
+                Assert.Equal("throneHall1", (string)PostedOnce(main, "UpgradeRoom")["roomId"]);
+
+                main.Click("buttonCancel");
+                main.ClickPopupButton(main.ShownPopup<MessagePopup>(PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
+                PostedOnce(main, "CancelBuildingRoom");
+                Assert.Equal(gold, Held(Res.GOLD));
+                Assert.False(Data(throne).IsUnderConstruction);
+                Assert.Equal(1, Data(throne).Level);
+
+                Select(main, throne);
+                main.Click("buttonUpgrade");
+                main.ClickPopupButton(main.ShownPopup<UpgradePopup>(PopupManager.EPopupType.UPGRADE_POPUP), "BuyUpgrade");
+                // As if the 240 s the balconomy gives for level 2 had passed.
+                Data(throne).BuildingStartTimestamp = Data(throne).BuildingStartTimestamp.AddSeconds(-241);
+                Assert.Equal("throneHall1", (string)PostedOnce(main, "FinishBuilding")["roomId"]);
+                Assert.Equal(2, Data(throne).Level);
+                Assert.False(Data(throne).IsUnderConstruction);
+            }
+        }
+    }
+}
