@@ -25,11 +25,18 @@ namespace Game.Tests
 
         private static int s_port;
 
+        private static BootedGame s_running;
+
+        private bool _disposed;
+
         /// <summary>Every request the server stand-in answered, as "VERB /path?query".</summary>
         public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
         public BootedGame(bool boot = true)
         {
+            // A test that failed before disposing its game leaves it running; it goes first.
+            s_running?.Dispose();
+            s_running = this;
             DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataFolder);
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", DataFolder);
@@ -63,6 +70,15 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            if (_disposed)
+            {
+                return;
+            }
+            _disposed = true;
+            if (s_running == this)
+            {
+                s_running = null;
+            }
             EngineLoop.Reset();
             Host.Stop();
             try
