@@ -92,7 +92,11 @@ public class ProfilePopup : BasePopup
     {
         base.ShowWindowInternal(fFadeTime);
 
-        InitWindow(profileData);    
+        // Opened by user id alone (map slot, notification): the window fills when getUserData answers.
+        if (profileData != null)
+        {
+            InitWindow(profileData);
+        }
     }
 
     #region ========================== INIT WINDOW ==========================
