@@ -164,5 +164,29 @@ namespace Game.Tests
                 Assert.False(defence.IsRevengeAlreadyDone);
             }
         }
+
+        /// <summary>
+        /// Job 32: a player's profile opened by id (as the map slot and notification "Player" buttons do) loads
+        /// the player from getUserData; buttonVisit scouts that player's castle as a visit.
+        /// </summary>
+        [Fact]
+        public void ProfileOfAnotherPlayerLoadsAndVisitOpensTheirCastle()
+        {
+            using (SceneHost host = new SceneHost())
+            {
+                Usefull.ShortCalls.ShowPopup(PopupManager.EPopupType.PROFILE_POPUP, new ProfilePopup.ProfilePopupParams(null, "player3", 0.2f), true);
+                ProfilePopup profile = host.Main.ShownPopup<ProfilePopup>(PopupManager.EPopupType.PROFILE_POPUP);
+                host.Game.RunUntil(() => profile.UserName.GetComponent<TextFieldExtension>().GetTextFromLabel() == "Edda");
+                Assert.True(host.Game.ServerGot("GET /v6/getUserData/player3"));
+                Assert.Equal("340", profile.UserTrophies.GetComponent<TextFieldExtension>().GetTextFromLabel());
+                Assert.True(profile.VisitButton.activeSelf);
+
+                host.Main.ClickPopupButton(profile, "buttonVisit");
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_SCOUT);
+                Assert.Equal(BattleManager.ScoutTypeEnum.VISIT_SCOUT, Singleton.BattleManager.ScoutType);
+                Assert.Equal("Edda", Singleton.BattleManager.ScoutEnemyPlayerData.username);
+            }
+        }
     }
 }

@@ -18,6 +18,9 @@ namespace Game.Tests
         public SceneHost()
         {
             Main = new MainSceneHost();
+            // The rank popup mainScene opens on entering may come a few frames after the scene loaded.
+            EngineLoop.RunFrames(10);
+            Main.CloseShownPopups();
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
 
