@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+using Res = ResourceManager.ResourceType;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Jobs 24 (shop: charge, redeem, refund through ShoppingMall), 25 (real-money in-app purchases) and 23 (rewarded
+    /// video ads: caps).
+    /// </summary>
+    public class ShopTests
+    {
+        private static int Held(Res type)
+        {
+            return Singleton.ResourceManager.GetQuantityOfResourceOfType(type);
+        }
+
+        /// <summary>
+        /// Job 24 through the shop: the shop opens on its main tab; a category button shows that tab (and the back
+        /// button, which returns to the main tab); an exchange offer there takes gems for gold, posts ExchangeResources
+        /// and closes the shop.
+        /// </summary>
+        [Fact]
+        public void ShopTabsSwitchAndAnExchangeOfferBuysGold()
+        {
+            using (MainSceneHost main = EconomyTests.Boot())
+            using (BootedGame game = main.Game)
+            {
+                main.Click("buttonShop");
+                ShopPopup shop = main.ShownPopup<ShopPopup>(PopupManager.EPopupType.SHOP_POPUP);
+                Func<string, bool> shown = tab => shop.transform.Find(tab).gameObject.activeSelf;
+                Assert.True(shown("tabMain"));
+                Assert.False(shown("tabResources"));
+
+                main.ClickPopupButton(shop, "category_SHOP_RESOURCES");
+                Assert.True(shown("tabResources"));
+                Assert.False(shown("tabMain"));
+                Assert.True(shown("_backButton"));
+                main.ClickPopupButton(shop, "_backButton");
+                Assert.True(shown("tabMain"));
+                Assert.False(shown("tabResources"));
+
+                main.ClickPopupButton(shop, "category_SHOP_RESOURCES");
+                int gold = Held(Res.GOLD), gems = Held(Res.RUBY);
+                main.Click(shop.transform.Find("tabResources/exchangeGold10").gameObject);
+                JsonObject exchange = EconomyTests.Posted(game, "ExchangeResources");
+                Assert.True((int)exchange["hardSpend"] > 0);
+                Assert.Equal(gems - (int)exchange["hardSpend"], Held(Res.RUBY));
+                Assert.Equal(gold + (int)exchange["resourceQuantity"], Held(Res.GOLD));
+                Assert.Equal("GOLD", (string)exchange["resourceType"]);
+                // A bought offer closes the shop.
+                game.RunUntil(() => !shop.IsShowOrShowInProgress());
+            }
+        }
+
+        /// <summary>Job 24: a local purchase charges its price, redeems its value and reports success; a refund pays back the share asked.</summary>
+        [Fact]
+        public void ShopPurchaseChargesRedeemsAndRefunds()
+        {
+            using (MainSceneHost main = EconomyTests.Boot())
+            using (BootedGame game = main.Game)
+            {
+                List<string> bought = new List<string>();
+                Singleton.ShoppingMall.OnBuyOperationComplete += (success, uid) => bought.Add(success + " " + uid);
+                int gold = Held(Res.GOLD), gems = Held(Res.RUBY);
+
+                // The resources tab's exchange: 10 gems for 200 gold.
+                PriceBonusData exchange = new PriceBonusData(10, "gems2gold", 200, PriceBonusData.ResourceType.GOLD);
+                Assert.True(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(exchange));
+                Assert.Equal(gems - 10, Held(Res.RUBY));
+                Assert.Equal(gold + 200, Held(Res.GOLD));
+                Assert.Equal(new[] { "True gems2gold" }, bought);
+                Assert.Equal(gems - 10, Singleton.DataManager.ProfileManager.JSONData.currency.hard);
+
+                // A bought room, cancelled: the refund is the price times the share, rounded.
+                PriceBonusData room = new PriceBonusData(DataManager.CastleDataManager.CastleData.RoomType.ARCHER, PriceBonusData.PBDType.PBD_ROOM, 1);
+                Assert.True(room.Price > 0);
+                Assert.True(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(room));
+                int afterRoom = Held(room.ResourceTypeOfPrice == PriceBonusData.ResourceType.GOLD ? Res.GOLD : Res.MANA);
+                Singleton.ShoppingMall.IDecideToReturnThisPreciousPriceBonusData(room, 0.5f);
+                Assert.Equal(afterRoom + (int)System.Math.Round(room.Price * 0.5f, System.MidpointRounding.ToEven),
+                    Held(room.ResourceTypeOfPrice == PriceBonusData.ResourceType.GOLD ? Res.GOLD : Res.MANA));
+            }
+        }
+
+        /// <summary>
+        /// Job 25: a gem pack goes through the server's health check to the store; the store here answers unpaid, so
+        /// no gems come and the purchase reports failure. Once the product is paid (a test-only switch of the billing
+        /// stand-in), the same purchase gives the pack's gems and reports success.
+        /// </summary>
+        [Fact]
+        public void InAppGemPackIsRefusedUnpaidAndRedeemedWhenPaid()
+        {
+            Prime31.GoogleIAB.TestOnlyReset();
+            using (MainSceneHost main = EconomyTests.Boot())
+            using (BootedGame game = main.Game)
+            {
+                List<string> results = new List<string>();
+                Singleton.ShoppingMall.OnBuyOperationComplete += (success, uid) => results.Add(success + " " + uid);
+                PriceBonusData pack = Singleton.DataManager.BalconomyManager.Viewer.GetPriceBonusDataByInAppID("gems_small");
+                int gems = Held(Res.RUBY);
+
+                Assert.True(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(pack));
+                game.RunUntil(() => results.Count == 1);
+                Assert.True(game.ServerGot("GET /_internal/server/health/"));
+                Assert.Equal("False gems_small", results[0]);
+                Assert.Equal(gems, Held(Res.RUBY));
+
+                Prime31.GoogleIAB.TestOnlyMakePurchasable("gems_small", "$0.99", 990000, "USD");
+                Assert.True(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(pack));
+                game.RunUntil(() => results.Count == 2);
+                Assert.Equal("True gems_small", results[1]);
+                Assert.Equal(gems + pack.Value, Held(Res.RUBY));
+            }
+            Prime31.GoogleIAB.TestOnlyReset();
+        }
+
+        /// <summary>
+        /// Job 25 rules: a paid bundle gives its value; a second purchase while one waits for the store is ignored.
+        /// </summary>
+        [Fact]
+        public void InAppBundleIsRedeemedAndAPurchaseInProgressBlocksAnother()
+        {
+            Prime31.GoogleIAB.TestOnlyReset();
+            using (MainSceneHost main = EconomyTests.Boot())
+            using (BootedGame game = main.Game)
+            {
+                List<string> results = new List<string>();
+                Singleton.ShoppingMall.OnBuyOperationComplete += (success, uid) => results.Add(success + " " + uid);
+                PriceBonusData bundle = Singleton.DataManager.BalconomyManager.Viewer.GetPriceBonusDataByInAppID("bundle_starter");
+                PriceBonusData pack = Singleton.DataManager.BalconomyManager.Viewer.GetPriceBonusDataByInAppID("gems_small");
+                Prime31.GoogleIAB.TestOnlyMakePurchasable("bundle_starter", "$4.99", 4990000, "USD");
+                Prime31.GoogleIAB.TestOnlyMakePurchasable("gems_small", "$0.99", 990000, "USD");
+                int gems = Held(Res.RUBY);
+
+                Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(bundle);
+                // Still waiting for the health check: this one is dropped.
+                Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(pack);
+                game.RunUntil(() => results.Count == 1);
+                EngineLoop.RunFrames(30);
+                Assert.Equal(new[] { "True bundle_starter" }, results);
+                Assert.Equal(gems + bundle.Value, Held(Res.RUBY));
+            }
+            Prime31.GoogleIAB.TestOnlyReset();
+        }
+
+        /// <summary>
+        /// Job 23: the ad network here never has a video, so no ad starts; the daily cap counts watches from the first
+        /// one and is reset once the configured hours have passed since it.
+        /// </summary>
+        [Fact]
+        public void VideoAdIsNotAvailableAndDailyCapResetsAfterTheConfiguredHours()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                AdsManager ads = Singleton.AdsManager;
+                PlayerJSONProfile.Ads profileAds = Singleton.DataManager.ProfileManager.JSONData.ads;
+                Assert.False(ads.TryToShowVideoAd(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION));
+                Assert.False(ads.IsVideoAdAvailable(AdsManager.VideoAdSourceEnum.VIDEO_AD_FREE_GEMS));
+
+                // The first watch stamps the window's start; later ones leave it.
+                ads.IncreaseVideoAdWatchedFromSource(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION);
+                string firstWatch = profileAds.adsFirstWatchTimestamp;
+                Assert.False(string.IsNullOrEmpty(firstWatch));
+                int limit = Singleton.DataManager.BalconomyManager.Viewer.GetVideoAdLimitPerDay();
+                for (int i = 1; i < limit; i++)
+                {
+                    Assert.False(ads.IsVideoAdLimitReached(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION));
+                    ads.IncreaseVideoAdWatchedFromSource(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION);
+                }
+                Assert.Equal(firstWatch, profileAds.adsFirstWatchTimestamp);
+                Assert.True(ads.IsVideoAdLimitReached(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION));
+                Assert.Equal(limit, profileAds.adsCounter);
+                // The free-gems tent counts on its own.
+                Assert.False(ads.IsVideoAdLimitReached(AdsManager.VideoAdSourceEnum.VIDEO_AD_FREE_GEMS));
+
+                int hours = Singleton.DataManager.BalconomyManager.Data.economy.adsSettings.adsHoursToResetLimit;
+                profileAds.adsFirstWatchTimestamp = Singleton.TimeMachine.GetRealUtcTime().AddHours(-hours).AddMinutes(-1).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                Assert.False(ads.IsVideoAdLimitReached(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION));
+                Assert.Equal(0, profileAds.adsCounter);
+            }
+        }
+    }
+}
