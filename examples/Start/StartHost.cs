@@ -87,7 +87,7 @@ namespace Start
 
         /// <summary>
         /// ShareScene is an engine scene that loads empty here; the host adds what it holds: the PopupManager
-        /// (with its background mask and its static BlockCurtain popup) and the SharedSceneContainer (with its
+        /// (with its background mask, its static BlockCurtain and MessagePopup, and the MessageManager) and the SharedSceneContainer (with its
         /// MaterialContainer) the game finds by name.
         /// </summary>
         public void CreateShareSceneObjects(Scene scene)
@@ -109,6 +109,12 @@ namespace Start
             // Showing any popup reads its base controls (the close button, the window background).
             blockCurtain.popupBaseControls = Child(blockCurtainObject, "popupBaseControls", typeof(PopupBaseControl));
             blockCurtain.popupBaseControls.GetComponent<PopupBaseControl>().alignedControls = new GameObject[0];
+            // The message popup is static too: callers subscribe to its answer before they show it.
+            UnityEngine.Object.Instantiate(Resources.Load("Prefabs/GUI/Popups/MessagePopup"), popups.transform).name = "MessagePopup";
+            // The short coloured messages (ShortCalls.ShowSimpleMessageText) stack under the message manager.
+            GameObject messages = Child(popups, "MessageManager", typeof(MessageManager));
+            messages.AddComponent<BaseControlContainer>().alignedControls = new GameObject[0];
+            messages.GetComponent<MessageManager>().MessagePrefab = (GameObject)Resources.Load("Prefabs/GUI/Controls/MessageText");
             SceneManager.MoveGameObjectToScene(popups, scene);
 
             GameObject container = new GameObject("SharedSceneContainer");
