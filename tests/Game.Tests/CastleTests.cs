@@ -102,6 +102,7 @@ namespace Game.Tests
                 main.Click("buttonInfo");
                 InfoPopup info = main.ShownPopup<InfoPopup>(PopupManager.EPopupType.INFO_POPUP);
                 Assert.Equal(RoomType.TREASURY_VAULT, info.CastleRoomRef.GetComponent<GuiRoom>().RoomType);
+                Assert.Empty(main.Exceptions);
             }
         }
 
@@ -129,6 +130,7 @@ namespace Game.Tests
                 Assert.Equal(0, wall.Level);
                 Assert.True(wall.IsUnderConstruction);
                 Assert.Equal(0, Singleton.CastleManager.GetFreeBuildersCount());
+                Assert.Empty(main.Exceptions);
             }
         }
 
@@ -165,6 +167,110 @@ namespace Game.Tests
                 Assert.Equal("throneHall1", (string)PostedOnce(main, "FinishBuilding")["roomId"]);
                 Assert.Equal(2, Data(throne).Level);
                 Assert.False(Data(throne).IsUnderConstruction);
+                Assert.Empty(main.Exceptions);
+            }
+        }
+        /// <summary>
+        /// Job 16: gems finish a construction at once (CantorPopup from the premium button: charged, posted, level up)
+        /// and buy gold in the shop's exchange (charged, gold added, posted).
+        /// </summary>
+        [Fact]
+        public void GemsFinishConstructionAndExchangeForGold()
+        {
+            using (MainSceneHost main = new MainSceneHost())
+            {
+                GameObject throne = main.Room(RoomType.THRONE);
+                Select(main, throne);
+                main.Click("buttonUpgrade");
+                main.ClickPopupButton(main.ShownPopup<UpgradePopup>(PopupManager.EPopupType.UPGRADE_POPUP), "BuyUpgrade");
+                int gems = Held(Res.RUBY);
+                main.Click("buttonPremium");
+                main.ClickPopupButton(main.ShownPopup<CantorPopup>(PopupManager.EPopupType.CANTOR_POPUP), "BuyResources");
+                JsonObject finish = PostedOnce(main, "FinishBuildingImmediately");
+                Assert.Equal("throneHall1", (string)finish["roomId"]);
+                Assert.True((int)finish["hardSpend"] > 0);
+                Assert.Equal(gems - (int)finish["hardSpend"], Held(Res.RUBY));
+                Assert.Equal(2, Data(throne).Level);
+                Assert.False(Data(throne).IsUnderConstruction);
+
+                gems = Held(Res.RUBY);
+                int gold = Held(Res.GOLD);
+                main.Click("buttonShop");
+                ShopPopup shop = main.ShownPopup<ShopPopup>(PopupManager.EPopupType.SHOP_POPUP);
+                main.ClickPopupButton(shop, "category_SHOP_RESOURCES");
+                main.Click(shop.GetChildByName("exchangeGold10"));
+                JsonObject exchange = PostedOnce(main, "ExchangeResources");
+                Assert.Equal("GOLD", (string)exchange["resourceType"]);
+                Assert.Equal(gold + (int)exchange["resourceQuantity"], Held(Res.GOLD));
+                Assert.Equal(gems - (int)exchange["hardSpend"], Held(Res.RUBY));
+                Assert.True((int)exchange["resourceQuantity"] > 0 && (int)exchange["hardSpend"] > 0);
+                Assert.Empty(main.Exceptions);
+            }
+        }
+
+        /// <summary>Job 17: the collect button takes what the tax collector and the alchemical workshop made (capped at their capacity).</summary>
+        [Fact]
+        public void CollectTakesProductionIntoStorage()
+        {
+            using (MainSceneHost main = new MainSceneHost())
+            {
+                int gold = Held(Res.GOLD), mana = Held(Res.MANA);
+                Select(main, main.Room(RoomType.TAX_COLLECTOR));
+                main.Click("buttonCollect");
+                JsonObject body = PostedOnce(main, "CollectResourceFromCollectors");
+                Assert.Equal("taxCollector4", (string)body["roomId"]);
+                Assert.Equal("GOLD", (string)body["resourceType"]);
+                // Produced since 2026-01-01 at 1 a second: the room's capacity, 200.
+                Assert.Equal(200, (int)body["resourceQuantity"]);
+                Assert.Equal(gold + 200, Held(Res.GOLD));
+
+                Select(main, main.Room(RoomType.ALCHEMICAL_WORKSHOP));
+                main.Click("buttonCollect");
+                main.Game.RunUntil(() => Posted(main, "CollectResourceFromCollectors").Length == 2, 90);
+                Assert.Equal("MANA", (string)Posted(main, "CollectResourceFromCollectors")[1]["resourceType"]);
+                Assert.Equal(mana + 200, Held(Res.MANA));
+                Assert.Empty(main.Exceptions);
+            }
+        }
+
+        /// <summary>Boots with one more built room in the server's profile, at a layout position.</summary>
+        private static BootedGame BootWithRoom(string roomType, string name, int layoutId, float x, float y)
+        {
+            BootedGame game = new BootedGame(false);
+            JsonObject castle = (JsonObject)game.Server.Profile["castle"];
+            ((JsonArray)castle["roomsList"]).Add(new JsonObject { ["name"] = name, ["roomType"] = roomType, ["roomLevel"] = 1, ["layoutID"] = layoutId, ["buildingStartTimestamp"] = "01/01/0001 00:00:00" });
+            JsonArray positions = (JsonArray)((JsonObject)((JsonArray)castle["layout"])[0])["rooms"];
+            positions.Add(new JsonObject { ["roomID"] = layoutId, ["position"] = new JsonObject { ["x"] = x, ["y"] = y } });
+            game.Host.CreateApplicationStartScene();
+            Assert.True(game.Host.RunUntilMainSceneRequested(1800), "the game did not ask for mainScene");
+            return game;
+        }
+
+        /// <summary>Job 18: a wall flips to its other side in place (posted), then is destroyed for a tenth of its price back (posted).</summary>
+        [Fact]
+        public void FortificationFlipsAndIsDestroyed()
+        {
+            using (BootedGame game = BootWithRoom("FORTIFICATIONS_WALL_LEFT", "fortificationsWall14", 14, 4f, 14f))
+            using (MainSceneHost main = new MainSceneHost(game))
+            {
+                Select(main, main.Room(RoomType.FORTIFICATIONS_WALL_LEFT));
+                main.Click("buttonFlip");
+                Assert.Equal("fortificationsWall14", (string)PostedOnce(main, "FlipFortification")["roomId"]);
+                main.Game.RunUntil(() => main.Room(RoomType.FORTIFICATIONS_WALL_LEFT) == null, 10);
+                GameObject wall = main.Room(RoomType.FORTIFICATIONS_WALL_RIGHT);
+                Assert.Equal(4f, wall.transform.localPosition.x);
+                Assert.Equal(14f, wall.transform.localPosition.y);
+                Assert.Equal(RoomType.FORTIFICATIONS_WALL_RIGHT, Data(wall).Type);
+
+                int gold = Held(Res.GOLD);
+                Select(main, wall);
+                main.Click("buttonDestroy");
+                main.ClickPopupButton(main.ShownPopup<MessagePopup>(PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
+                Assert.Equal("fortificationsWall14", (string)PostedOnce(main, "DestroyFortification")["roomId"]);
+                Assert.Equal(gold + 10, Held(Res.GOLD));
+                Assert.Null(Singleton.DataManager.CastleManager.Viewer.GetRoomByName("fortificationsWall14"));
+                main.Game.RunUntil(() => main.Room(RoomType.FORTIFICATIONS_WALL_RIGHT) == null, 10);
+                Assert.Empty(main.Exceptions);
             }
         }
     }

@@ -23,6 +23,9 @@ namespace Game.Tests
 
         public Castle Castle { get; private set; }
 
+        /// <summary>Exceptions the game logged (thrown in its frames) since this host was made, with their top frame.</summary>
+        public System.Collections.Generic.List<string> Exceptions { get; } = new System.Collections.Generic.List<string>();
+
         private readonly bool _ownsGame;
 
         /// <summary>Boots a game of its own (disposed with this host).</summary>
@@ -34,6 +37,7 @@ namespace Game.Tests
         public MainSceneHost(BootedGame game)
         {
             Game = game;
+            Application.logMessageReceived += OnLog;
             SceneManager.sceneLoaded += OnSceneLoaded;
             // The boot ends as mainScene has loaded, before the game's own load handlers ran for it.
             Scene mainScene = SceneManager.GetSceneByName("mainScene");
@@ -51,7 +55,10 @@ namespace Game.Tests
         /// </summary>
         public void CloseShownPopups()
         {
-            Game.RunUntil(() => Array.TrueForAll(UnityEngine.Object.FindObjectsOfType<BasePopupProxy>(), proxy => !proxy.IsShowOrShowInProgress()), 300);
+            // The scene asks for them at its load's end; they load over a few frames.
+            EngineLoop.RunFrames(10);
+            Game.RunUntil(() => Singleton.GuiManager.Popups.GetQueueLength() == 0
+                && Array.TrueForAll(UnityEngine.Object.FindObjectsOfType<BasePopupProxy>(), proxy => !proxy.IsShowOrShowInProgress()), 300);
             foreach (BasePopup popup in UnityEngine.Object.FindObjectsOfType<BasePopup>())
             {
                 if (popup.popupType != PopupManager.EPopupType.BLOCK_CURTAIN && popup.IsShowOrShowInProgress())
@@ -119,9 +126,18 @@ namespace Game.Tests
         public void Dispose()
         {
             SceneManager.sceneLoaded -= OnSceneLoaded;
+            Application.logMessageReceived -= OnLog;
             if (_ownsGame)
             {
                 Game.Dispose();
+            }
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception)
+            {
+                Exceptions.Add(condition + " " + (stackTrace ?? string.Empty).Split('\n')[0].Trim());
             }
         }
 
@@ -158,7 +174,7 @@ namespace Game.Tests
             LootCartBehavior cart = go.AddComponent<LootCartBehavior>();
             cart.locationLootCart = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             cart.v3OutsideLocalPoint = new Vector3(-30f, 0f, 0f);
-            cart.resources = Child(go, "resources", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
+            cart.resources = Child(go, "resources", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
             cart.notificationAnchor = Child(go, "notificationAnchor");
             cart.notificationPrefab = (GameObject)Resources.Load("Prefabs/Castle/Parts/LootCartNotification");
             go.SetActive(true);
@@ -303,7 +319,7 @@ namespace Game.Tests
             resource.CurrentAmountLabel = Label(go, "CurrentAmountLabel").GetComponent<TextFieldExtension>();
             resource.MaxAmountLabel = Label(go, "MaxAmountLabel").GetComponent<TextFieldExtension>();
             resource.CurrentFillRateSprite = Child(go, "CurrentFillRateSprite", typeof(MeshRenderer), typeof(tk2dTiledSprite));
-            resource.ResourceIconSprite = Child(go, "resourceIco", typeof(MeshRenderer), typeof(tk2dSprite), typeof(ShakeBehaviour), typeof(PulseBehaviour));
+            resource.ResourceIconSprite = Child(go, "resourceIco", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl), typeof(ShakeBehaviour), typeof(PulseBehaviour));
             return go;
         }
 
