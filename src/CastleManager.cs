@@ -2119,14 +2119,14 @@ public class CastleManager : BaseSingletonObject
 		{
 			Vector2 backupDesiredPosition = new Vector2(-1, -1);
 
-			for (int i = roomHeight / 2; i < GridHeight; ++i)
+			for (int i = roomHeight / 2; i <= GridHeight - roomHeight + roomHeight / 2; ++i)
 			{
-				for (int j = GridWidth - roomWidth / 2; j > 0; --j)
+				for (int j = GridWidth - roomWidth + roomWidth / 2; j >= roomWidth / 2; --j)
 				{
 					if (CheckIfSpotIsFree(j, i, roomHeight, roomWidth))
 					{
 						// CHECK IF ADJESCENT FROM LEFT
-						if (j - 1 > 0) // AVOID NEGATIVES
+						if (j - 1 >= roomWidth / 2) // AVOID NEGATIVES
 						{
 							if (!CheckIfSpotIsFree(j - 1, i, roomHeight, roomWidth))
 							{
