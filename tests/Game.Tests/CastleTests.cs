@@ -233,14 +233,17 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Boots with one more built room in the server's profile, at a layout position.</summary>
+        /// <summary>Boots with one more built room in the server's profile, at a layout position (none when x is NaN).</summary>
         private static BootedGame BootWithRoom(string roomType, string name, int layoutId, float x, float y)
         {
             BootedGame game = new BootedGame(false);
             JsonObject castle = (JsonObject)game.Server.Profile["castle"];
             ((JsonArray)castle["roomsList"]).Add(new JsonObject { ["name"] = name, ["roomType"] = roomType, ["roomLevel"] = 1, ["layoutID"] = layoutId, ["buildingStartTimestamp"] = "01/01/0001 00:00:00" });
-            JsonArray positions = (JsonArray)((JsonObject)((JsonArray)castle["layout"])[0])["rooms"];
-            positions.Add(new JsonObject { ["roomID"] = layoutId, ["position"] = new JsonObject { ["x"] = x, ["y"] = y } });
+            if (!float.IsNaN(x))
+            {
+                JsonArray positions = (JsonArray)((JsonObject)((JsonArray)castle["layout"])[0])["rooms"];
+                positions.Add(new JsonObject { ["roomID"] = layoutId, ["position"] = new JsonObject { ["x"] = x, ["y"] = y } });
+            }
             game.Host.CreateApplicationStartScene();
             Assert.True(game.Host.RunUntilMainSceneRequested(1800), "the game did not ask for mainScene");
             return game;
@@ -270,6 +273,27 @@ namespace Game.Tests
                 Assert.Equal(gold + 10, Held(Res.GOLD));
                 Assert.Null(Singleton.DataManager.CastleManager.Viewer.GetRoomByName("fortificationsWall14"));
                 main.Game.RunUntil(() => main.Room(RoomType.FORTIFICATIONS_WALL_RIGHT) == null, 10);
+                Assert.Empty(main.Exceptions);
+            }
+        }
+        /// <summary>
+        /// RoomGridData.FindProperPositionForRoomAdjacentToCastle: a room the layout has no position for is put, at
+        /// load, on the first free spot scanning rows up and columns right to left whose left neighbour spot is taken
+        /// (here above the castle, right of the roof), inside the grid; the spot is saved and posted.
+        /// </summary>
+        [Fact]
+        public void RoomWithoutPositionIsPlacedNextToTheCastle()
+        {
+            using (BootedGame game = BootWithRoom("BUILDER", "builder20", 20, float.NaN, 0f))
+            using (MainSceneHost main = new MainSceneHost(game))
+            {
+                GameObject builder = main.Castle.Rooms.Find(room => room.GetComponent<BaseRoom>().GetRoomName() == "builder20");
+                Assert.Equal(28f, builder.transform.localPosition.x);
+                Assert.Equal(14f, builder.transform.localPosition.y);
+                JsonObject body = PostedOnce(main, "SetRoomPosition");
+                Assert.Equal("builder20", (string)body["roomId"]);
+                Assert.Equal(28f, (float)body["xPosition"]);
+                Assert.Equal(14f, (float)body["yPosition"]);
                 Assert.Empty(main.Exceptions);
             }
         }
