@@ -692,41 +692,76 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Destroys the object and everything below it: first the scripts' OnDestroy, parents before
+        /// children, while the whole tree still exists (a parent's OnDestroy may still reach its children), then
+        /// every object and component of the tree compares equal to null.</summary>
         static void DestroyTree(GameObject go)
         {
+            List<GameObject> tree = new List<GameObject>();
+            CollectTree(go, tree);
+            foreach (GameObject g in tree)
+            {
+                foreach (Component c in g.m_Components.ToArray())
+                {
+                    ReleaseComponent(c);
+                }
+            }
+            foreach (GameObject g in tree)
+            {
+                if (g.m_Destroyed)
+                {
+                    continue;
+                }
+                foreach (Component c in g.m_Components.ToArray())
+                {
+                    MarkDestroyed(c);
+                }
+                g.m_Destroyed = true;
+                s_GameObjects.Remove(g);
+                g.OnObjectDestroyed();
+            }
+        }
+
+        static void CollectTree(GameObject go, List<GameObject> into)
+        {
+            into.Add(go);
             foreach (Transform child in go.transform.m_Children.ToArray())
             {
-                DestroyTree(child.m_GameObject);
+                CollectTree(child.m_GameObject, into);
             }
-            foreach (Component c in go.m_Components.ToArray())
-            {
-                DestroyComponent(c);
-            }
-            go.m_Destroyed = true;
-            s_GameObjects.Remove(go);
-            go.OnObjectDestroyed();
         }
 
         static void DestroyComponent(Component c)
         {
-            if (c.m_Destroyed)
+            ReleaseComponent(c);
+            MarkDestroyed(c);
+        }
+
+        /// <summary>OnDisable (if enabled) and OnDestroy (if it woke) of a script; its coroutines and Invokes stop.</summary>
+        static void ReleaseComponent(Component c)
+        {
+            if (c.m_Destroyed || !(c is MonoBehaviour mb))
             {
                 return;
             }
-            if (c is MonoBehaviour mb)
+            if (mb.m_OnEnableCalled)
             {
-                if (mb.m_OnEnableCalled)
-                {
-                    mb.m_OnEnableCalled = false;
-                    CallMessage(mb, MessageKind.OnDisable);
-                }
-                mb.StopAllCoroutines();
-                mb.m_Invokes.Clear();
-                if (mb.m_Awoken)
-                {
-                    CallMessage(mb, MessageKind.OnDestroy);
-                }
-                s_Behaviours.Remove(mb);
+                mb.m_OnEnableCalled = false;
+                CallMessage(mb, MessageKind.OnDisable);
+            }
+            mb.StopAllCoroutines();
+            mb.m_Invokes.Clear();
+            if (s_Behaviours.Remove(mb))
+            {
+                CallMessage(mb, MessageKind.OnDestroy);
+            }
+        }
+
+        static void MarkDestroyed(Component c)
+        {
+            if (c.m_Destroyed)
+            {
+                return;
             }
             c.m_Destroyed = true;
             c.OnObjectDestroyed();
