@@ -87,7 +87,7 @@ namespace Start
 
         /// <summary>
         /// ShareScene is an engine scene that loads empty here; the host adds what it holds: the PopupManager
-        /// (with its background mask, its static BlockCurtain and MessagePopup, and the MessageManager) and the SharedSceneContainer (with its
+        /// (with its background mask, its static BlockCurtain, MessagePopup and CantorPopup, and the MessageManager) and the SharedSceneContainer (with its
         /// MaterialContainer) the game finds by name.
         /// </summary>
         public void CreateShareSceneObjects(Scene scene)
@@ -109,8 +109,10 @@ namespace Start
             // Showing any popup reads its base controls (the close button, the window background).
             blockCurtain.popupBaseControls = Child(blockCurtainObject, "popupBaseControls", typeof(PopupBaseControl));
             blockCurtain.popupBaseControls.GetComponent<PopupBaseControl>().alignedControls = new GameObject[0];
-            // The message popup is static too: callers subscribe to its answer before they show it.
+            // The message and exchange popups are static too: callers subscribe to their answer, or ask whether
+            // they are up, right as they show them.
             UnityEngine.Object.Instantiate(Resources.Load("Prefabs/GUI/Popups/MessagePopup"), popups.transform).name = "MessagePopup";
+            UnityEngine.Object.Instantiate(Resources.Load("Prefabs/GUI/Popups/CantorPopup"), popups.transform).name = "CantorPopup";
             // The short coloured messages (ShortCalls.ShowSimpleMessageText) stack under the message manager.
             GameObject messages = Child(popups, "MessageManager", typeof(MessageManager));
             messages.AddComponent<BaseControlContainer>().alignedControls = new GameObject[0];
