@@ -297,5 +297,38 @@ namespace Game.Tests
                 Assert.Empty(main.Exceptions);
             }
         }
+        /// <summary>
+        /// Not enough gold for an upgrade: the gem exchange for the missing gold is offered (CantorPopup); taking it
+        /// posts the exchange and the upgrade goes on with the gold bought.
+        /// </summary>
+        [Fact]
+        public void NotEnoughGoldOffersTheExchangeThenUpgrades()
+        {
+            BootedGame game = new BootedGame(false);
+            JsonArray resources = (JsonArray)((JsonObject)game.Server.Profile["castle"])["resourcesList"];
+            resources.OfType<JsonObject>().First(r => (string)r["resourceType"] == "GOLD")["quantity"] = 100;
+            game.Host.CreateApplicationStartScene();
+            Assert.True(game.Host.RunUntilMainSceneRequested(1800), "the game did not ask for mainScene");
+            using (game)
+            using (MainSceneHost main = new MainSceneHost(game))
+            {
+                int gems = Held(Res.RUBY);
+                GameObject throne = main.Room(RoomType.THRONE);
+                Select(main, throne);
+                main.Click("buttonUpgrade");
+                main.ClickPopupButton(main.ShownPopup<UpgradePopup>(PopupManager.EPopupType.UPGRADE_POPUP), "BuyUpgrade");
+                Assert.False(Data(throne).IsUnderConstruction);
+                Assert.Equal(100, Held(Res.GOLD));
+
+                main.ClickPopupButton(main.ShownPopup<CantorPopup>(PopupManager.EPopupType.CANTOR_POPUP), "BuyResources");
+                JsonObject exchange = PostedOnce(main, "ExchangeResources");
+                Assert.Equal(300, (int)exchange["resourceQuantity"]);
+                Assert.Equal(gems - (int)exchange["hardSpend"], Held(Res.RUBY));
+                Assert.Equal("throneHall1", (string)PostedOnce(main, "UpgradeRoom")["roomId"]);
+                Assert.True(Data(throne).IsUnderConstruction);
+                Assert.Equal(0, Held(Res.GOLD));
+                Assert.Empty(main.Exceptions);
+            }
+        }
     }
 }
