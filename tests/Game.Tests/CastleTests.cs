@@ -330,5 +330,72 @@ namespace Game.Tests
                 Assert.Empty(main.Exceptions);
             }
         }
+        /// <summary>The texts of the short messages shown so far.</summary>
+        private static string[] Messages()
+        {
+            return Singleton.GuiManager.Messages.allMessages.Select(m => m.TextLabel.GetComponent<TextMesh>().text).ToArray();
+        }
+
+        /// <summary>
+        /// The shop places no room over the throne level's limit (one archer room owned; cannons need throne 2) and,
+        /// with every builder busy, offers to finish the nearest construction for gems instead.
+        /// </summary>
+        [Fact]
+        public void ShopRefusesRoomsOverTheLimitOrWithoutAFreeBuilder()
+        {
+            using (MainSceneHost main = new MainSceneHost())
+            {
+                int rooms = main.Castle.Rooms.Count;
+                ShopPopup shop = BuyFromShop(main, ShopPopup.EShopCategory.SHOP_DEFENCE, RoomType.ARCHER);
+                Assert.Contains(Singleton.TextManager.GetTextParametrized("UPGRADE_ROOM_REQUIREMENT", Singleton.DataManager.BalconomyManager.Viewer.GetRoomFullName("throneHall"), "2"), Messages());
+                main.Click(shop.GetChildByName("shopRoom_CANNON"));
+                Assert.Contains(Singleton.TextManager.GetText("SIMPLE_MESSAGE_TEXT_18"), Messages());
+                Assert.False(Singleton.CastleManager.IsNewRoomOnScene());
+                Assert.Equal(rooms, main.Castle.Rooms.Count);
+                shop.Hide(0f);
+
+                // The only builder goes to the throne.
+                Select(main, main.Room(RoomType.THRONE));
+                main.Click("buttonUpgrade");
+                main.ClickPopupButton(main.ShownPopup<UpgradePopup>(PopupManager.EPopupType.UPGRADE_POPUP), "BuyUpgrade");
+                BuyFromShop(main, ShopPopup.EShopCategory.SHOP_FORTIFICATIONS, RoomType.FORTIFICATIONS_WALL_LEFT);
+                CantorPopup cantor = main.ShownPopup<CantorPopup>(PopupManager.EPopupType.CANTOR_POPUP);
+                Assert.Equal(Singleton.TextManager.GetText("MESSAGEPOPUPTITLE_4"), cantor.TitleLabel.GetComponent<TextMesh>().text);
+                Assert.False(Singleton.CastleManager.IsNewRoomOnScene());
+                Assert.Equal(rooms, main.Castle.Rooms.Count);
+                Assert.Empty(main.Exceptions);
+            }
+        }
+        /// <summary>
+        /// Cancelling a bought room that is still being built for the first time (level 0) takes it off the castle,
+        /// its data and the layout, and pays back its whole price.
+        /// </summary>
+        [Fact]
+        public void CancellingANewRoomRemovesItAndRefunds()
+        {
+            using (MainSceneHost main = new MainSceneHost())
+            {
+                int gold = Held(Res.GOLD);
+                int rooms = main.Castle.Rooms.Count;
+                BuyFromShop(main, ShopPopup.EShopCategory.SHOP_FORTIFICATIONS, RoomType.FORTIFICATIONS_WALL_LEFT);
+                main.Click("buttonAccept");
+                GameObject wall = main.Room(RoomType.FORTIFICATIONS_WALL_LEFT);
+                RoomData data = Data(wall);
+                Assert.Equal(gold - 100, Held(Res.GOLD));
+
+                Select(main, wall);
+                main.Click("buttonCancel");
+                main.ClickPopupButton(main.ShownPopup<MessagePopup>(PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
+                Assert.Equal(data.Name, (string)PostedOnce(main, "CancelBuildingRoom")["roomId"]);
+                Assert.Equal(gold, Held(Res.GOLD));
+                Assert.Null(Singleton.DataManager.CastleManager.Viewer.GetRoomByName(data.Name));
+                DataManager.CastleDataManager.CastleData castle = Singleton.DataManager.CastleManager.Viewer.GetAllCastleDataForInit();
+                Vector2 position;
+                Assert.False(castle.Layouts[castle.activeLayout].TryGetRoomPosition(data.RoomLayoutID, out position));
+                main.Game.RunUntil(() => main.Castle.Rooms.Count == rooms, 10);
+                Assert.Equal(1, Singleton.CastleManager.GetFreeBuildersCount());
+                Assert.Empty(main.Exceptions);
+            }
+        }
     }
 }
