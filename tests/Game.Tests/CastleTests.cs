@@ -172,10 +172,10 @@ namespace Game.Tests
         }
         /// <summary>
         /// Job 16: gems finish a construction at once (CantorPopup from the premium button: charged, posted, level up)
-        /// and buy gold in the shop's exchange (charged, gold added, posted).
+        /// buy gold in the shop's exchange (charged, gold added, posted) and boost a production room for a day (posted).
         /// </summary>
         [Fact]
-        public void GemsFinishConstructionAndExchangeForGold()
+        public void GemsFinishConstructionExchangeForGoldAndBoost()
         {
             using (MainSceneHost main = new MainSceneHost())
             {
@@ -204,6 +204,18 @@ namespace Game.Tests
                 Assert.Equal(gold + (int)exchange["resourceQuantity"], Held(Res.GOLD));
                 Assert.Equal(gems - (int)exchange["hardSpend"], Held(Res.RUBY));
                 Assert.True((int)exchange["resourceQuantity"] > 0 && (int)exchange["hardSpend"] > 0);
+
+                // A production boost for a day.
+                shop.Hide(0f);
+                gems = Held(Res.RUBY);
+                GameObject collector = main.Room(RoomType.TAX_COLLECTOR);
+                Select(main, collector);
+                main.Click("buttonPremium");
+                main.ClickPopupButton(main.ShownPopup<CantorPopup>(PopupManager.EPopupType.CANTOR_POPUP), "BuyResources");
+                JsonObject boost = PostedOnce(main, "BoostProduction");
+                Assert.Equal("taxCollector4", (string)boost["roomId"]);
+                Assert.Equal(gems - (int)boost["hardSpend"], Held(Res.RUBY));
+                Assert.True(Singleton.CastleManager.IsProductionRoomAlreadyBoosted((DataManager.CastleDataManager.CastleData.ProductionRoomData)Data(collector)));
                 Assert.Empty(main.Exceptions);
             }
         }
@@ -229,6 +241,26 @@ namespace Game.Tests
                 main.Game.RunUntil(() => Posted(main, "CollectResourceFromCollectors").Length == 2, 90);
                 Assert.Equal("MANA", (string)Posted(main, "CollectResourceFromCollectors")[1]["resourceType"]);
                 Assert.Equal(mana + 200, Held(Res.MANA));
+                Assert.Empty(main.Exceptions);
+            }
+        }
+
+        /// <summary>With room in the storage for less than the room made, collecting takes what fits and leaves the rest in the room.</summary>
+        [Fact]
+        public void CollectIntoAlmostFullStorageKeepsTheRest()
+        {
+            using (MainSceneHost main = new MainSceneHost())
+            {
+                Singleton.ResourceManager.AddResourceToStorage(Res.GOLD, Singleton.ResourceManager.GetFreeSpaceOfResourceOfType(Res.GOLD) - 50);
+                int gold = Held(Res.GOLD);
+                GameObject collector = main.Room(RoomType.TAX_COLLECTOR);
+                Select(main, collector);
+                main.Click("buttonCollect");
+                Assert.Equal(50, (int)PostedOnce(main, "CollectResourceFromCollectors")["resourceQuantity"]);
+                Assert.Equal(gold + 50, Held(Res.GOLD));
+                Assert.Equal(0, Singleton.ResourceManager.GetFreeSpaceOfResourceOfType(Res.GOLD));
+                Assert.Equal(150, ((DataManager.CastleDataManager.CastleData.ProductionRoomData)Data(collector)).ResourceToCollect.Quantity);
+                Assert.Single(Messages());
                 Assert.Empty(main.Exceptions);
             }
         }
