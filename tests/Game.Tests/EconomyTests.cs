@@ -8,7 +8,7 @@ using Res = ResourceManager.ResourceType;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 19 (ammunition production and storage) and 20 (projectile research), in the home castle.</summary>
+    /// <summary>Jobs 19 (ammunition production and storage), 20 (projectile research), 21 (catapult workshop) and 22 (loot cart), in the home castle.</summary>
     public class EconomyTests
     {
         /// <summary>Boots to mainScene, the server's profile first changed as the test needs (dispose main.Game too).</summary>
@@ -196,6 +196,82 @@ namespace Game.Tests
                 // Cluster needs an armory of level 2; this one is level 1.
                 Assert.False(researchable(2, "cluster"));
             }
+        }
+
+        /// <summary>
+        /// Job 22: after a defeated enemy castle the loot cart drives up (ShowLootCart showed), the player opens its
+        /// notification and collects: the gold and mana made since the last collect go to storage (postLootCartCollect)
+        /// and the emptied cart leaves (ShowLootCart not showed).
+        /// </summary>
+        [Fact]
+        public void LootCartComesAfterADefeatAndIsCollected()
+        {
+            long hundredHoursAgo = DateTimeOffset.UtcNow.AddHours(-100).ToUnixTimeSeconds();
+            using (MainSceneHost main = Boot(profile =>
+            {
+                profile["map"][0]["defeated"] = true;
+                profile["lootCart"]["lastLootCartCollectedTimestamp"] = hundredHoursAgo;
+            }))
+            using (BootedGame game = main.Game)
+            {
+                // The cart's travel time, as its scene sets it, kept short here.
+                GameObject.Find("lootCart").GetComponent<LootCartBehavior>().fTravelTimeMax = 0.2f;
+                Assert.True((bool)Posted(game, "ShowLootCart")["showed"]);
+                game.RunUntil(() => UnityEngine.Object.FindObjectOfType<LootCartNotificationControl>() != null);
+                // The player presses the cart's notification (input reports a press to its widget).
+                LootCartNotificationControl notificationControl = UnityEngine.Object.FindObjectOfType<LootCartNotificationControl>();
+                GameObject notification = notificationControl.gameObject;
+                game.RunUntil(() => notificationControl.IsEnabled() && notificationControl.GetVisibilityState() == BaseControl.VisibilityState.SHOW);
+                notification.GetComponent<GUIWidgetInput>().onPress(new GUIWidgetInput.PressDesc { go = notification, pressState = GUIWidgetInput.PressDesc.PressState.PRESS });
+                int gold = Gold(), mana = Singleton.ResourceManager.GetQuantityOfResourceOfType(Res.MANA);
+
+                main.Click("buttonLootCartCollect");
+                JsonObject collect = Posted(game, "postLootCartCollect");
+                Assert.Equal(1, (int)collect["defeatedCastles"]);
+                Assert.InRange((int)collect["goldCollected"], 99, 100);
+                Assert.Equal(gold + (int)collect["goldCollected"], Gold());
+                Assert.Equal(mana + (int)collect["manaCollected"], Singleton.ResourceManager.GetQuantityOfResourceOfType(Res.MANA));
+                game.RunUntil(() => PostedCount(game, "ShowLootCart") == 2);
+                Assert.False((bool)Posted(game, "ShowLootCart")["showed"]);
+                Assert.False(Singleton.DataManager.ProfileManager.Viewer.IsLootCartShowed());
+            }
+        }
+
+        /// <summary>
+        /// Job 21: when the catapult workshop's upgrade is finished the catapult takes the looks of the workshop's
+        /// new level (frame and arm sprites of the level's collection).
+        /// </summary>
+        [Fact]
+        public void FinishedWorkshopUpgradeShowsTheCatapultOfTheNewLevel()
+        {
+            using (MainSceneHost main = Boot())
+            using (BootedGame game = main.Game)
+            {
+                // The catapult's art as its scene holds it: a frame and an arm, a sprite collection a level.
+                BaseCatapultHelper catapult = Singleton.CatapultManager.Catapult.GetComponent<BaseCatapultHelper>();
+                catapult.spriteCollections.Add(SpriteCollection("0_upgrade_1", "Rocket_frame_1", "Rocket_arm_1"));
+                catapult.spriteCollections.Add(SpriteCollection("0_upgrade_2", "Rocket_frame_2", "Rocket_arm_2"));
+                catapult.frame = new GameObject("frame").AddComponent<tk2dSprite>();
+                catapult.arm = new GameObject("arm").AddComponent<tk2dSprite>();
+                catapult.frame.SetSprite(catapult.spriteCollections[0], "Rocket_frame_1");
+                catapult.arm.SetSprite(catapult.spriteCollections[0], "Rocket_arm_1");
+
+                GameObject workshop = main.Room(DataManager.CastleDataManager.CastleData.RoomType.CATAPULT_WORKSHOP);
+                Singleton.CastleManager.UpgradeRoom(workshop);
+                DataManager.CastleDataManager.CastleData.RoomData workshopData = Castle.GetRoomByName(workshop.GetComponent<BaseRoom>().GetRoomName());
+                Singleton.CastleManager.CompleteRoomConstruction(workshopData);
+                game.RunUntil(() => catapult.frame.GetCurrentSpriteDef().name == "Rocket_frame_2");
+                Assert.Equal(2, Castle.GetCatapultWorkshopRoomLevel());
+                Assert.Equal("0_upgrade_2", catapult.frame.Collection.name);
+                Assert.Equal("Rocket_arm_2", catapult.arm.GetCurrentSpriteDef().name);
+            }
+        }
+
+        private static tk2dSpriteCollectionData SpriteCollection(string name, params string[] sprites)
+        {
+            tk2dSpriteCollectionData collection = new GameObject(name).AddComponent<tk2dSpriteCollectionData>();
+            collection.spriteDefinitions = sprites.Select(sprite => new tk2dSpriteDefinition { name = sprite }).ToArray();
+            return collection;
         }
 
         private static void LaboratoryAtLevel2(JsonObject profile)
