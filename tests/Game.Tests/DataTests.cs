@@ -69,6 +69,39 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Job 7, cloud restore: the account saved to the Play Games snapshot is offered back on a device that
+        /// holds another account; yes restores it and restarts the login. A snapshot of any other type is refused.
+        /// </summary>
+        [Fact]
+        public void SnapshotRestoresTheSavedAccountAndRefusesOtherTypes()
+        {
+            using (MainSceneHost host = new MainSceneHost())
+            {
+                BootedGame game = host.Game;
+                DataManager.CredentialsManager credentials = Singleton.DataManager.Credentials;
+                string id = credentials.Id, name = credentials.Name, password = credentials.Password;
+                SnapshotHelper.LogInUser();
+                SnapshotHelper.SaveCredentials();
+                credentials.SaveCloudCredentials("other-id", "other-name", string.Empty, "other-pass", false);
+
+                SnapshotHelper.Synchronize();
+                MessagePopup popup = Singleton.GuiManager.Popups.MessagePopup;
+                game.RunUntil(() => popup.IsShow(), 60);
+                popup.gameObject.transform.Find("buttonOk").GetComponent<GUIWidgetInput>().OnClick();
+                game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_APPLICATION_START, 300);
+                Assert.Equal(new[] { id, name, password }, new[] { credentials.Id, credentials.Name, credentials.Password });
+
+                using (MemoryStream stream = new MemoryStream())
+                {
+                    new BinaryFormatter().Serialize(stream, new System.Collections.Generic.List<string> { "not", "credentials" });
+                    PlayGameServices.saveSnapshot("snapshot_production", true, stream.ToArray(), string.Empty, GPGSnapshotConflictPolicy.LongestPlaytime);
+                }
+                Assert.Throws<SerializationException>(() => SnapshotHelper.LoadCredentials());
+                Assert.Equal(id, credentials.Id);
+            }
+        }
+
+        /// <summary>
         /// Job 8: a setting and a temporary preference (music muted, saved encrypted when the app pauses)
         /// are there again at the next launch.
         /// </summary>
@@ -129,55 +162,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 9: a device language without its own texts (German) loads the English texts, fills parameters,
-        /// and still names German in the language the requests carry.
-        /// </summary>
-        [Fact]
-        public void DeviceLanguageWithoutTextsFallsBackToEnglish()
-        {
-            System.Environment.SetEnvironmentVariable("UNITY_STANDIN_LANGUAGE", "German");
-            try
-            {
-                using (BootedGame game = new BootedGame())
-                {
-                    TextManager texts = Singleton.TextManager;
-                    Assert.Equal(TextManager.ELockKitLanguages.GERMAN, texts.LoadedLanguage);
-                    Assert.Equal("de", ServerApi.GetISO6391LanguageCode());
-                    Assert.Equal("Requires Radar level 3", texts.GetTextParametrized("RADAR_LVL_REQUIRED", "Radar", "3"));
-                    Assert.Equal("NO_SUCH_TEXT", texts.GetText("NO_SUCH_TEXT"));
-                }
-            }
-            finally
-            {
-                System.Environment.SetEnvironmentVariable("UNITY_STANDIN_LANGUAGE", null);
-            }
-        }
-
-        /// <summary>Job 10: the balconomy the server sent at login answers the game's queries.</summary>
-        [Fact]
-        public void BalconomyFromLoginAnswersQueries()
-        {
-            using (BootedGame game = new BootedGame())
-            {
-                DataManager.BalconomyDataManager.BalconomyDataViewer viewer = Singleton.DataManager.BalconomyManager.Viewer;
-                JsonObject sent = game.Server.Balconomy;
-                JsonObject limit = sent["balance"]["roomLimits"].AsArray().OfType<JsonObject>().First(l => (string)l["roomTypeId"] == "treasuryVault");
-                Assert.Equal((int)limit["throneLevelList"][1]["roomLimit"], viewer.GetRoomLimitForThroneAtLevel("treasuryVault", 2));
-                Assert.Equal(0, viewer.GetRoomLimitForThroneAtLevel("noSuchRoom", 2));
-                Assert.Equal((int)sent["balance"]["catapultParams"][0]["CatapultLevels"][1]["costValue"], viewer.GetCostOfThisUpgrade(2, (string)sent["balance"]["catapultParams"][0]["upgradeType"]));
-                Assert.Equal((int)sent["economy"]["builderCosts"][1]["nextBuilderGemsCost"], viewer.GetBuilderGemsCostByCurrentBuilderCount(2));
-                Assert.Equal((int)sent["economy"]["attackCosts"][2]["randomAttackCost"], viewer.GetRandomAttackCostByThroneRoomLevel(3));
-
-                Assert.Equal(PriceBonusData.PBDType.PBD_GEMS, viewer.GetPriceBonusDataByInAppID("gems_small").PriceBonusDataType);
-                Assert.Equal(PriceBonusData.PBDType.PBD_BUNDLE, viewer.GetPriceBonusDataByInAppID("bundle_starter").PriceBonusDataType);
-                Assert.Null(viewer.GetPriceBonusDataByInAppID("no_such_product"));
-
-                Singleton.DataManager.ProfileManager.Writer.SetAchievementProgress("achivFortress", 10);
-                Assert.Equal(1, viewer.GetAchievementCurrentProgressStep("achivFortress"));
-            }
-        }
-
-        /// <summary>
         /// Job 11: the profile is pushed to the server only with the profile-update switch on, and then carries
         /// the writer's changes: trophies never below 0, achievement progress only rising.
         /// </summary>
@@ -200,32 +184,6 @@ namespace Game.Tests
                 game.RunUntil(() => game.ServerGot("PUT /v6/userUpdate/me"), 120);
                 Assert.Equal(0, (int)game.Server.Profile["trophies"]);
                 Assert.Equal(5, (int)game.Server.Profile["achievements"].AsArray().First(a => (string)a["id"] == "achivFortress")["currentProgress"]);
-            }
-        }
-
-        /// <summary>
-        /// Job 12: a tablet-sized screen gets the tablet layout, chosen once for the session; a big and a small
-        /// phone get theirs.
-        /// </summary>
-        [Fact]
-        public void DeviceLayoutFollowsTheScreen()
-        {
-            Screen.SetScreenSize(2048, 1536, 264f);
-            try
-            {
-                using (BootedGame game = new BootedGame())
-                {
-                    Assert.IsType<DataManager.DeviceConfigDataManager.ConfigTablet>(Singleton.DataManager.DeviceConfigManager.Data);
-                    Screen.SetScreenSize(1920, 1080, 440f);
-                    Assert.IsType<DataManager.DeviceConfigDataManager.ConfigTablet>(Singleton.DataManager.DeviceConfigManager.Data);
-                    Assert.IsType<DataManager.DeviceConfigDataManager.ConfigPhoneBig>(new DataManager.DeviceConfigDataManager().Data);
-                    Screen.SetScreenSize(960, 540, 240f);
-                    Assert.IsType<DataManager.DeviceConfigDataManager.ConfigPhoneSmall>(new DataManager.DeviceConfigDataManager().Data);
-                }
-            }
-            finally
-            {
-                Screen.SetScreenSize(1280, 720, 320f);
             }
         }
 
@@ -269,6 +227,97 @@ namespace Game.Tests
         private static JsonObject LastLogin(BootedGame game)
         {
             return game.Server.Posted.Last(p => p.Route == "init").Body;
+        }
+    }
+
+    /// <summary>
+    /// One launch on a German tablet (device language and screen set before the game starts) for the jobs
+    /// that read what the launch set up: localization, balconomy, device layout.
+    /// </summary>
+    public sealed class GermanTabletLaunch : System.IDisposable
+    {
+        public BootedGame Game { get; }
+
+        public GermanTabletLaunch()
+        {
+            System.Environment.SetEnvironmentVariable("UNITY_STANDIN_LANGUAGE", "German");
+            Screen.SetScreenSize(2048, 1536, 264f);
+            Game = new BootedGame();
+        }
+
+        public void Dispose()
+        {
+            Game.Dispose();
+            System.Environment.SetEnvironmentVariable("UNITY_STANDIN_LANGUAGE", null);
+            Screen.SetScreenSize(1280, 720, 320f);
+        }
+    }
+
+    /// <summary>Jobs 9, 10 and 12 on one launch.</summary>
+    public class LaunchTests : IClassFixture<GermanTabletLaunch>
+    {
+        private readonly GermanTabletLaunch _launch;
+
+        public LaunchTests(GermanTabletLaunch launch)
+        {
+            _launch = launch;
+        }
+
+        /// <summary>
+        /// Job 9: a device language without its own texts (German) loads the English texts, fills parameters,
+        /// and still names German in the language the requests carry.
+        /// </summary>
+        [Fact]
+        public void DeviceLanguageWithoutTextsFallsBackToEnglish()
+        {
+            TextManager texts = Singleton.TextManager;
+            Assert.Equal(TextManager.ELockKitLanguages.GERMAN, texts.LoadedLanguage);
+            Assert.Equal("de", ServerApi.GetISO6391LanguageCode());
+            Assert.Equal("Requires Radar level 3", texts.GetTextParametrized("RADAR_LVL_REQUIRED", "Radar", "3"));
+            Assert.Equal("NO_SUCH_TEXT", texts.GetText("NO_SUCH_TEXT"));
+        }
+
+        /// <summary>Job 10: the balconomy the server sent at login answers the game's queries.</summary>
+        [Fact]
+        public void BalconomyFromLoginAnswersQueries()
+        {
+            DataManager.BalconomyDataManager.BalconomyDataViewer viewer = Singleton.DataManager.BalconomyManager.Viewer;
+            JsonObject sent = _launch.Game.Server.Balconomy;
+            JsonObject limit = sent["balance"]["roomLimits"].AsArray().OfType<JsonObject>().First(l => (string)l["roomTypeId"] == "treasuryVault");
+            Assert.Equal((int)limit["throneLevelList"][1]["roomLimit"], viewer.GetRoomLimitForThroneAtLevel("treasuryVault", 2));
+            Assert.Equal(0, viewer.GetRoomLimitForThroneAtLevel("noSuchRoom", 2));
+            Assert.Equal((int)sent["balance"]["catapultParams"][0]["CatapultLevels"][1]["costValue"], viewer.GetCostOfThisUpgrade(2, (string)sent["balance"]["catapultParams"][0]["upgradeType"]));
+            Assert.Equal((int)sent["economy"]["builderCosts"][1]["nextBuilderGemsCost"], viewer.GetBuilderGemsCostByCurrentBuilderCount(2));
+            Assert.Equal((int)sent["economy"]["attackCosts"][2]["randomAttackCost"], viewer.GetRandomAttackCostByThroneRoomLevel(3));
+
+            Assert.Equal(PriceBonusData.PBDType.PBD_GEMS, viewer.GetPriceBonusDataByInAppID("gems_small").PriceBonusDataType);
+            Assert.Equal(PriceBonusData.PBDType.PBD_BUNDLE, viewer.GetPriceBonusDataByInAppID("bundle_starter").PriceBonusDataType);
+            Assert.Null(viewer.GetPriceBonusDataByInAppID("no_such_product"));
+
+            Singleton.DataManager.ProfileManager.Writer.SetAchievementProgress("achivFortress", 10);
+            Assert.Equal(1, viewer.GetAchievementCurrentProgressStep("achivFortress"));
+        }
+
+        /// <summary>
+        /// Job 12: a tablet-sized screen gets the tablet layout, chosen once for the session; a big and a small
+        /// phone get theirs.
+        /// </summary>
+        [Fact]
+        public void DeviceLayoutFollowsTheScreen()
+        {
+            try
+            {
+                Assert.IsType<DataManager.DeviceConfigDataManager.ConfigTablet>(Singleton.DataManager.DeviceConfigManager.Data);
+                Screen.SetScreenSize(1920, 1080, 440f);
+                Assert.IsType<DataManager.DeviceConfigDataManager.ConfigTablet>(Singleton.DataManager.DeviceConfigManager.Data);
+                Assert.IsType<DataManager.DeviceConfigDataManager.ConfigPhoneBig>(new DataManager.DeviceConfigDataManager().Data);
+                Screen.SetScreenSize(960, 540, 240f);
+                Assert.IsType<DataManager.DeviceConfigDataManager.ConfigPhoneSmall>(new DataManager.DeviceConfigDataManager().Data);
+            }
+            finally
+            {
+                Screen.SetScreenSize(2048, 1536, 264f);
+            }
         }
     }
 }

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using GameServer;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -62,6 +64,82 @@ namespace Game.Tests
                 game.RunUntil(() => timeDone && answered, 120);
                 Assert.Single(game.Requests, l => l.StartsWith("POST /v6/userActivity"));
             }
+        }
+
+        /// <summary>
+        /// A server in maintenance stops the server manager and shows the maintenance message with its hours;
+        /// the player's OK resets the application, which logs in again and is back in mainScene.
+        /// </summary>
+        [Fact]
+        public void MaintenanceAnswerShowsMessageAndOkResetsTheApplication()
+        {
+            using (MainSceneHost host = new MainSceneHost())
+            {
+                BootedGame game = host.Game;
+                SceneManager.sceneLoaded += SessionTests.RecreateApplicationStart;
+                try
+                {
+                    game.Server.AnswerNextWith("userActivity", new GameState.Reply(503, JsonNode.Parse(
+                        "{\"error\":{\"type\":\"MAINTENANCE_MODE\",\"description\":\"\",\"uri\":\"\",\"data\":{\"lockit\":\"\",\"hours\":2,\"reason\":\"\"}}}")));
+                    Usefull.Request.PostUserActivity();
+                    MessagePopup popup = Singleton.GuiManager.Popups.MessagePopup;
+                    game.RunUntil(() => popup.IsShow(), 120);
+                    Assert.True(Singleton.ServerManager.IsReinitSet());
+                    Assert.Equal(Singleton.TextManager.GetText("MESSAGEPOPUPTITLE_20"), Label(popup.titleLabel));
+                    Assert.Equal(Singleton.TextManager.GetText("MESSAGEPOPUPMASSAGE_15") + 2 + Singleton.TextManager.GetText("SHORT_HOUR"), Label(popup.messageLabel));
+
+                    int logins = game.Requests.Count(l => l.StartsWith("POST /v6/init"));
+                    popup.transform.Find("buttonOk").GetComponent<GUIWidgetInput>().OnClick();
+                    game.RunUntil(() => game.Requests.Count(l => l.StartsWith("POST /v6/init")) > logins, 900);
+                    game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState(), 900);
+                    bool sent = false;
+                    Usefull.Request.PostUserActivity(r => sent = true);
+                    game.RunUntil(() => sent, 120);
+                }
+                finally
+                {
+                    SceneManager.sceneLoaded -= SessionTests.RecreateApplicationStart;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Error types the pipeline does not handle itself reach the caller's error handler and leave the
+        /// manager running; UNAUTHORIZED reaches the caller only from the init route, elsewhere it stops the
+        /// manager and shows the unauthorized message.
+        /// </summary>
+        [Fact]
+        public void ErrorTypesGoToTheCallerOrToTheGlobalMessage()
+        {
+            using (MainSceneHost host = new MainSceneHost())
+            {
+                BootedGame game = host.Game;
+                ErrorDataJSON.ErrorType? seen = null;
+                Usefull.Request.GetUserData("nobody", null, e => seen = e.GetGeneralType());
+                game.RunUntil(() => seen != null, 120);
+                Assert.Equal(ErrorDataJSON.ErrorType.RESOURCE_NOT_FOUND, seen);
+                Assert.False(Singleton.ServerManager.IsReinitSet());
+
+                seen = null;
+                game.Server.AnswerNextWith("init", GameState.Error(401, "UNAUTHORIZED", string.Empty, "/v6/init"));
+                Usefull.Request.PostInit("{}", null, e => seen = e.GetGeneralType());
+                game.RunUntil(() => seen != null, 120);
+                Assert.Equal(ErrorDataJSON.ErrorType.UNAUTHORIZED, seen);
+
+                seen = null;
+                game.Server.AnswerNextWith("userActivity", GameState.Error(401, "UNAUTHORIZED", string.Empty, "/v6/userActivity"));
+                Usefull.Request.PostUserActivity(null, e => seen = e.GetGeneralType());
+                MessagePopup popup = Singleton.GuiManager.Popups.MessagePopup;
+                game.RunUntil(() => popup.IsShow(), 120);
+                Assert.Equal(Singleton.TextManager.GetText("MESSAGEPOPUPTITLE_31"), Label(popup.titleLabel));
+                Assert.True(Singleton.ServerManager.IsReinitSet());
+                Assert.Null(seen);
+            }
+        }
+
+        private static string Label(GameObject label)
+        {
+            return label.GetComponent<TextMesh>().text;
         }
     }
 }

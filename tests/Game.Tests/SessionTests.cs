@@ -45,7 +45,7 @@ namespace Game.Tests
                 SceneManager.sceneLoaded += RecreateApplicationStart;
                 try
                 {
-                    Curtain curtain = GameObject.Find("Curtain").GetComponent<Curtain>();
+                    Curtain curtain = SceneManager.GetSceneByName("ShareScene").GetRootGameObjects().First(go => go.name == "Curtain").GetComponent<Curtain>();
                     Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_RESTART);
                     host.Game.RunUntil(() => curtain.IsShow(), 10);
                     host.Game.RunUntil(() => Singleton.ScenesManager.IsSceneInIdleState());
@@ -74,7 +74,7 @@ namespace Game.Tests
         }
 
         /// <summary>The engine scene applicationStart holds ApplicationStart with its references; the host makes them when it loads again.</summary>
-        private static void RecreateApplicationStart(Scene scene, LoadSceneMode mode)
+        internal static void RecreateApplicationStart(Scene scene, LoadSceneMode mode)
         {
             if (scene.name != "applicationStart")
             {
@@ -85,7 +85,7 @@ namespace Game.Tests
             SceneManager.MoveGameObjectToScene(start.gameObject, scene);
         }
 
-        /// <summary>Job 5: the game's UTC time follows the server's clock, not the device's.</summary>
+        /// <summary>Job 5: the game's UTC time follows the server's clock, not the device's, at login and again on resume.</summary>
         [Fact]
         public void RealUtcTimeFollowsTheServerClock()
         {
@@ -97,6 +97,36 @@ namespace Game.Tests
                 Assert.Equal(TimeMachine.UTCSyncState.UTC_TIME_SERWER, Singleton.TimeMachine.UTCTimeState);
                 TimeSpan ahead = Singleton.TimeMachine.GetRealUtcTime() - DateTime.UtcNow;
                 Assert.InRange(ahead.TotalMinutes, 119.0, 121.0);
+
+                // Back from the background, the game asks the server's time again.
+                game.Server.ClockOffset = TimeSpan.FromHours(3);
+                EngineLoop.Pause(true);
+                Assert.Equal(TimeMachine.UTCSyncState.UTC_TIME_LOCAL, Singleton.TimeMachine.UTCTimeState);
+                EngineLoop.Pause(false);
+                game.RunUntil(() => Singleton.TimeMachine.UTCTimeState == TimeMachine.UTCSyncState.UTC_TIME_SERWER, 120);
+                ahead = Singleton.TimeMachine.GetRealUtcTime() - DateTime.UtcNow;
+                Assert.InRange(ahead.TotalMinutes, 179.0, 181.0);
+            }
+        }
+
+        /// <summary>
+        /// Job 6: after a minute the game posts its activity; after five minutes without input it logs out
+        /// with the inactivity message and stops talking to the server.
+        /// </summary>
+        [Fact]
+        public void HeartbeatAndIdleLogout()
+        {
+            using (MainSceneHost host = new MainSceneHost())
+            {
+                // TimeMachine measures real time with a stopwatch: the idle minutes are put on the manager's clocks.
+                SetField(Singleton.ActivityManager, "fTimeFromLastHearthBeat", 59.9f);
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/userActivity"), 120);
+
+                SetField(Singleton.ActivityManager, "fTimeFromLastActivity", 299.9f);
+                host.Game.RunUntil(() => Singleton.ServerManager.IsReinitSet(), 30);
+                Assert.Equal(string.Empty, Singleton.ServerManager.UserAccessToken);
+                host.Game.RunUntil(() => Singleton.GuiManager.Popups.MessagePopup != null && Singleton.GuiManager.Popups.MessagePopup.IsShow(), 60);
+                Assert.Equal(Singleton.TextManager.GetText("ARE_YOU_THERE"), Singleton.GuiManager.Popups.MessagePopup.titleLabel.GetComponent<TextMesh>().text);
             }
         }
 
