@@ -161,7 +161,7 @@ namespace Game.Tests
 
                 writer.ChangeYourTrophies(economy.GetRequiredTrophiesForRank(rank + 1) - trophies);
                 EngineLoop.RunFrames(5);
-                Assert.False(Singleton.GuiManager.Popups.PromotedPopup.IsShowOrShowInProgress());
+                Assert.False(Singleton.GuiManager.Popups.PromotedPopup != null && Singleton.GuiManager.Popups.PromotedPopup.IsShowOrShowInProgress());
                 Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAIN);
                 main.RunUntilLoaded();
                 PromotedPopup promoted = Shown<PromotedPopup>(main, PopupManager.EPopupType.PROMOTED_POPUP);
@@ -303,6 +303,177 @@ namespace Game.Tests
                 main.ClickPopupButton(options, "MusicOnOffButton");
                 Assert.False(saved.IsMusicMuted());
                 Assert.True(music.State);
+            }
+        }
+
+        private static List<int> ReadNotificationIds()
+        {
+            List<int> ids = new List<int>();
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(DataManager.PathData.NotificationCachePath + "notificationCache.dat")))
+            {
+                while (reader.BaseStream.Position < reader.BaseStream.Length)
+                {
+                    ids.Add(reader.ReadInt32());
+                }
+            }
+            return ids;
+        }
+
+        [Fact]
+        public void Job40_PausingSchedulesRemindersAndKeepsTheirIdsResumingCancelsThem()
+        {
+            List<string> log = new List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);
+            Application.logMessageReceived += onLog;
+            try
+            {
+                using (MainSceneHost main = OpenMainScene())
+                {
+                    // Remote push: the player's object id is the OneSignal tag.
+                    Assert.Contains("OneSignal: tag UserObjectId = " + Singleton.DataManager.ProfileManager.JSONData._id, log);
+
+                    Dictionary<int, AndroidNotificationConfiguration> scheduled = (Dictionary<int, AndroidNotificationConfiguration>)typeof(EtceteraAndroid).GetField("_scheduled", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    EngineLoop.Pause(true);
+                    List<int> ids = ReadNotificationIds();
+                    Assert.NotEmpty(ids);
+                    Assert.All(ids, id => Assert.True(scheduled.ContainsKey(id)));
+                    Assert.Contains(ids, id => scheduled[id].secondsFromNow == 3600 && scheduled[id].title == Singleton.TextManager.GetText("COME_BACK_TITLE"));
+
+                    // Back in front: all cancelled; the next pause saves only the new set.
+                    EngineLoop.Pause(false);
+                    Assert.All(ids, id => Assert.False(scheduled.ContainsKey(id)));
+                    EngineLoop.Pause(true);
+                    List<int> next = ReadNotificationIds();
+                    Assert.Equal(ids.Count, next.Count);
+                    Assert.Empty(next.Intersect(ids));
+                    EngineLoop.Pause(false);
+                }
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+            }
+        }
+
+        [Fact]
+        public void Job41_42_HelpAndCrashReportEmailsCarryThePlayerAndTheError()
+        {
+            List<string> log = new List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);
+            Application.logMessageReceived += onLog;
+            try
+            {
+                using (MainSceneHost main = OpenMainScene())
+                {
+                    PlayerJSONProfile player = Singleton.DataManager.ProfileManager.JSONData;
+                    main.Click("buttonSettings");
+                    main.ClickPopupButton(Shown<OptionsPopup>(main, PopupManager.EPopupType.OPTIONS_POPUP), "buttonHelp");
+                    main.ClickPopupButton(Shown<MessagePopup>(main, PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
+                    string mail = log.Single(line => line.StartsWith("Mail composer: "));
+                    Assert.StartsWith("Mail composer: to support@castlegame.example, subject \"Help and support!\"", mail);
+                    Assert.Contains("Username: " + player.username, mail);
+                    Assert.Contains("UserId: " + player.userId, mail);
+
+                    // The first exception is written as a crash report e-mail, later ones as a short note.
+                    Debug.LogException(new System.InvalidOperationException("first failure"));
+                    Debug.LogException(new System.InvalidOperationException("second failure"));
+                    string written = File.ReadAllText(Path.Combine(DataManager.PathData.LogsPathName, "log.txt"));
+                    string nl = System.Environment.NewLine;
+                    Assert.Contains("CastleRevenge[Exception] to developers@castlegame.example" + nl + "InvalidOperationException: first failure" + nl + "Error message:", written);
+                    Assert.Contains(Singleton.DataViewer.SystemData.GetBuildDescription(), written);
+                    Assert.Contains("InvalidOperationException: second failure" + nl + "There was bug before, please restart application!", written);
+                }
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+            }
+        }
+
+        [Fact]
+        public void Job43_DebugMenuButtonsCallTheDebugRoutesAndChangeTheGame()
+        {
+            using (MainSceneHost main = OpenMainScene())
+            {
+                BootedGame game = main.Game;
+                DataManager.ProfileDataManager.ProfileDataViewer profile = Singleton.DataManager.ProfileManager.Viewer;
+                int gems = profile.GetHard() + profile.GetHardBonus();
+                int serverGems = (int)game.Server.Profile["currency"]["hard"];
+
+                // Nothing in the code opens it; the scene's wiring did, as this does.
+                Usefull.ShortCalls.ShowPopup(PopupManager.EPopupType.DEBUG_POPUP, new DebugPopup.DebugParams(0f), false);
+                DebugPopup debug = Shown<DebugPopup>(main, PopupManager.EPopupType.DEBUG_POPUP);
+
+                main.ClickPopupButton(debug, "CheatButton");
+                game.RunUntil(() => game.ServerGot("POST /debug/AddGems"), 60);
+                Assert.Equal(5000, (int)LastPosted(game, "debug/AddGems")["amount"]);
+                Assert.Equal(serverGems + 5000, (int)game.Server.Profile["currency"]["hard"]);
+                Assert.Equal(gems + 5000, profile.GetHard() + profile.GetHardBonus());
+
+                bool pushProfile = Singleton.ServerManager.debugUpdateProfile;
+                main.ClickPopupButton(debug, "UpdateServerButton");
+                Assert.Equal(!pushProfile, Singleton.ServerManager.debugUpdateProfile);
+
+                main.ClickPopupButton(debug, "SetMediumCastleButton");
+                game.RunUntil(() => game.ServerGot("POST /debug/changeCastle"), 60);
+                Assert.Equal("MIDRANGE", (string)LastPosted(game, "debug/changeCastle")["definitionType"]);
+                Assert.True(game.ServerGot("POST /v6/TutorialProgress"));
+                Assert.True(debug.IsHideOrHideInProgress());
+            }
+        }
+
+        [Fact]
+        public void Job39_AStoryHintAfterThreeBattlesAndTheRatePromptOnTheMap()
+        {
+            List<string> log = new List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);
+            Application.logMessageReceived += onLog;
+            try
+            {
+                using (SceneHost scenes = new SceneHost())
+                {
+                    BootedGame game = scenes.Game;
+                    MainSceneHost main = scenes.Main;
+                    DataManager.ProfileDataManager.ProfileDataViewer profile = Singleton.DataManager.ProfileManager.Viewer;
+
+                    // Three battles that were no starred win, with no projectile upgraded: counted on the server.
+                    BasicEnemyUserData enemy = BasicEnemyUserData.FabricateBaseEnemyUserData("e1", "enemy1", "Enemy", "No clan", "PLAYER", 100, 0, 0, 1, 1);
+                    for (int i = 0; i < 3; i++)
+                    {
+                        Singleton.StoryManager.BattleEnded(enemy, 0, BattleManager.BattleTypeEnum.NORMAL);
+                    }
+                    Assert.Equal(3, profile.GetStoryCounterValue(StoryManager.StoryEvent.NO_PROJECTILES_UPGRADED));
+                    game.RunUntil(() => MetaTests.Count(game, "POST /v6/StoryProgress") == 3, 60);
+                    Assert.Equal("NO_PROJECTILES_UPGRADED", (string)LastPosted(game, "StoryProgress")["eventId"]);
+
+                    // Back in the castle the smith's hint shows once.
+                    Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAIN);
+                    main.RunUntilLoaded();
+                    StoryCharacterTextPopup hint = Shown<StoryCharacterTextPopup>(main, PopupManager.EPopupType.STORY_CHARACTER_TEXT_POPUP);
+                    Assert.Equal(Singleton.TextManager.GetText("HINT_TEXT5"), hint.leftDialogBox.transform.Find("dialogTextLabel").GetComponent<TextFieldExtension>().realText);
+                    Assert.True(profile.HasStoryEventOccured(StoryManager.StoryEvent.NO_PROJECTILES_UPGRADED));
+                    main.ClickPopupButton(hint, "ExitClick");
+                    game.RunUntil(() => hint.IsHided(), 60);
+
+                    // A third win in a row asks for a rating on the next map visit: enjoying? yes; rate? yes.
+                    Singleton.DataManager.TemporaryManager.Writer.SetAskUserToRateThisApp(true);
+                    Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAP);
+                    scenes.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+                    MessagePopup question = Shown<MessagePopup>(main, PopupManager.EPopupType.MESSAGE_POPUP);
+                    Assert.Equal(Singleton.TextManager.GetText("RATE_ENJOYING"), question.messageLabel.GetComponent<TextFieldExtension>().realText);
+                    Assert.Equal(1, Singleton.DataManager.TemporaryManager.Viewer.GetAskUserToRateThisAppCounter());
+                    main.ClickPopupButton(question, "buttonOk");
+                    game.RunUntil(() => question.messageLabel.GetComponent<TextFieldExtension>().realText == Singleton.TextManager.GetText("RATE_FEEDBACK") && question.IsEnabled(), 120);
+                    main.ClickPopupButton(question, "buttonOk");
+                    game.RunUntil(() => game.ServerGot("POST /v6/postUserRateApp"), 60);
+                    Assert.Contains("Application.OpenURL: " + Singleton.StoryManager.GetReviewLink(), log);
+                    Assert.True(profile.DidUserRateThisApp());
+                    Assert.False(Singleton.DataManager.TemporaryManager.Viewer.AskUserToRateThisApp());
+                }
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
             }
         }
     }

@@ -1,0 +1,152 @@
+using System;
+using System.Text.Json.Nodes;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Job 38: tutorial and onboarding (the username window, the tutorial's resume check).</summary>
+    public class TutorialTests
+    {
+        private static void EnterName(MainSceneHost main, UsernamePopup popup, string name)
+        {
+            main.ClickPopupButton(popup, "createUserName");
+            MetaTests.Type(name);
+            main.ClickPopupButton(popup, "buttonStart");
+        }
+
+        [Fact]
+        public void UsernameWindowChecksTheNameThenHasTheServerScreenAndSaveIt()
+        {
+            using (MainSceneHost main = MetaTests.OpenMainScene())
+            {
+                BootedGame game = main.Game;
+                // The tutorial's LOGIN_WINDOW step opens it so.
+                Usefull.ShortCalls.ShowPopup(PopupManager.EPopupType.USERNAME_POPUP, new UsernamePopup.UsernamePopupParams(0.2f), false);
+                UsernamePopup popup = MetaTests.Shown<UsernamePopup>(main, PopupManager.EPopupType.USERNAME_POPUP);
+                TextFieldExtension message = popup.messageText.GetComponent<TextFieldExtension>();
+
+                // The first failing rule is the one shown.
+                string[,] rejected =
+                {
+                    { "", "MESSAGE_LOGIN_EMPTY_FIELD" },
+                    { "1a", "MESSAGE_LOGIN_STARTS_WITH_NON_LETTER" },
+                    { "ab", "MESSAGE_LOGIN_TO_SHORT" },
+                    { "Abcdefghijklmnop", "MESSAGE_USERNAME_TOO_LONG" },
+                    { "Sir Knight", "MESSAGE_LOGIN_CONTAINS_SPACES" },
+                    { "Sir..Knight", "MESSAGE_LOGIN_TWO_DOTS_NEXT_TO_EACH_OTHER" },
+                    { "Sir-Knight", "MESSAGE_LOGIN_MAY_CONTAIN_LETTERS_AND_NUMBERS_ONLY" },
+                };
+                for (int i = 0; i < rejected.GetLength(0); i++)
+                {
+                    EnterName(main, popup, rejected[i, 0]);
+                    Assert.True(popup.messageText.GetComponent<BaseControl>().IsActive(), rejected[i, 0]);
+                    Assert.Equal(Singleton.TextManager.GetText(rejected[i, 1]), message.realText);
+                }
+                EngineLoop.RunFrames(10);
+                Assert.False(game.ServerGot("POST /v6/postDisplayName"));
+
+                // The server's profanity screen turns a name down with its own text.
+                GameState.Reply profane = GameState.Error(400, "PROFANITY_CHECK", "Name not allowed", "/v6/postDisplayName");
+                profane.Body["error"]["data"]["lockit"] = "MESSAGE_LOGIN_EMPTY_FIELD";
+                game.Server.AnswerNextWith("postDisplayName", profane);
+                EnterName(main, popup, "Knave");
+                game.RunUntil(() => message.realText == Singleton.TextManager.GetText("MESSAGE_LOGIN_EMPTY_FIELD") && !Singleton.GuiManager.Popups.BlockCurtain.IsShowOrShowInProgress(), 120);
+                Assert.NotEqual("Knave", Singleton.DataManager.ProfileManager.JSONData.username);
+                Assert.True(popup.IsShowOrShowInProgress());
+
+                EnterName(main, popup, "Sir_Knight.15");
+                game.RunUntil(() => popup.IsHideOrHideInProgress(), 120);
+                Assert.Equal("Sir_Knight.15", (string)MetaTests.LastPosted(game, "postDisplayName")["display_name"]);
+                Assert.Equal("Sir_Knight.15", Singleton.DataManager.ProfileManager.JSONData.username);
+                Assert.Equal("Sir_Knight.15", (string)game.Server.Profile["username"]);
+            }
+        }
+
+        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            foreach (Type component in components)
+            {
+                child.AddComponent(component);
+            }
+            return child;
+        }
+
+        private static GameObject DialogBox(GameObject parent, string name)
+        {
+            GameObject box = Child(parent, name);
+            TutorialDialogBox dialog = box.AddComponent<TutorialDialogBox>();
+            dialog.alignedControls = new GameObject[0];
+            dialog.dialogLabel = Child(box, "dialogLabel", typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension), typeof(BaseGraphicControl));
+            dialog.dialogCharacter = Child(box, "dialogCharacter", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            return box;
+        }
+
+        /// <summary>
+        /// The TutorialManager mainScene holds (the host's part): its mask button, dialog boxes, arrow and hand,
+        /// built inactive, wired, then woken, as a loaded scene is.
+        /// </summary>
+        private static TutorialManager CreateTutorialManager()
+        {
+            GameObject root = new GameObject("TutorialManager");
+            root.SetActive(false);
+            SceneManager.MoveGameObjectToScene(root, SceneManager.GetSceneByName("mainScene"));
+            TutorialManager tutorial = root.AddComponent<TutorialManager>();
+            tutorial.alignedControls = new GameObject[0];
+            tutorial.maskButton = Child(root, "maskButton", typeof(MeshRenderer), typeof(tk2dSlicedSprite), typeof(GUIWidgetInput));
+            tutorial.maskButton.AddComponent<BaseButton>().alignedControls = new GameObject[0];
+            tutorial.dialogBox = DialogBox(root, "dialogBox");
+            tutorial.enemyDialogBox = DialogBox(root, "enemyDialogBox");
+            tutorial.arrowIco = Child(root, "arrowIco", typeof(UIScaler));
+            TutorialArrowControl arrow = tutorial.arrowIco.AddComponent<TutorialArrowControl>();
+            arrow.alignedControls = new GameObject[0];
+            arrow.ArrowLabel = Child(tutorial.arrowIco, "ArrowLabel", typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension), typeof(BaseGraphicControl), typeof(ComponentRenderPriorityOffset));
+            arrow.ArrowIcon = Child(tutorial.arrowIco, "ArrowIcon", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl), typeof(PointingBehaviour));
+            tutorial.handControl = Child(root, "handControl");
+            TutorialHandControl hand = tutorial.handControl.AddComponent<TutorialHandControl>();
+            hand.HandIcon = Child(tutorial.handControl, "HandIcon", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            hand.StartPos = Child(tutorial.handControl, "StartPos").transform;
+            hand.EndPos = Child(tutorial.handControl, "EndPos").transform;
+            tutorial.firstPlanNode = Child(root, "firstPlanNode");
+            tutorial.secondPlanNode = Child(root, "secondPlanNode");
+            tutorial.bottomAnchor = Child(root, "bottomAnchor");
+            root.SetActive(true);
+            return tutorial;
+        }
+
+        [Fact]
+        public void AReturningPlayerResumesTheTutorialWhereTheServerCheckSaysAndItsStepsAreSaved()
+        {
+            using (BootedGame game = new BootedGame(false))
+            {
+                // A player who left the tutorial at its fourth dialog, named already.
+                game.Server.Profile["currentTutorialState"] = (int)TutorialManager.ETutorialState.DIALOG_BOX_4;
+                game.Host.CreateApplicationStartScene();
+                Assert.True(game.Host.RunUntilMainSceneRequested(1800));
+                TutorialManager tutorial = CreateTutorialManager();
+                using (MainSceneHost main = new MainSceneHost(game))
+                {
+                    TutorialDialogBox dialog = tutorial.dialogBox.GetComponent<TutorialDialogBox>();
+                    game.RunUntil(() => game.ServerGot("GET /v6/tutorialCheck"), 120);
+                    // The section restarts at its first dialog: saved on the server, shown on the mask.
+                    game.RunUntil(() => game.ServerGot("POST /v6/TutorialProgress") && dialog.IsActive(), 120);
+                    Assert.Equal((int)TutorialManager.ETutorialState.DIALOG_BOX_3, (int)MetaTests.LastPosted(game, "TutorialProgress")["tutorialState"]);
+                    Assert.Equal(Singleton.TextManager.GetText("TUTORIALDIALOG_3"), dialog.dialogLabel.GetComponent<TextFieldExtension>().realText);
+                    Assert.True(Singleton.DataManager.ProfileManager.Viewer.IsTutorialInProgress());
+
+                    tutorial.maskButton.GetComponent<GUIWidgetInput>().OnClick();
+                    game.RunUntil(() => (int)MetaTests.LastPosted(game, "TutorialProgress")["tutorialState"] == (int)TutorialManager.ETutorialState.DIALOG_BOX_4, 60);
+                    // The enemy speaks the next one.
+                    TutorialDialogBox enemyDialog = tutorial.enemyDialogBox.GetComponent<TutorialDialogBox>();
+                    game.RunUntil(() => enemyDialog.dialogLabel.GetComponent<TextFieldExtension>().realText == Singleton.TextManager.GetText("TUTORIALDIALOG_4"), 60);
+                    Assert.False(dialog.IsActive());
+                    Assert.Equal((int)TutorialManager.ETutorialState.DIALOG_BOX_4, (int)game.Server.Profile["currentTutorialState"]);
+                }
+            }
+        }
+    }
+}
