@@ -467,7 +467,10 @@ namespace GameServer
                 replayId = "replay-" + _nextId++;
             }
             _replays[replayId] = (JsonObject)body.DeepClone();
-            JsonObject fight = _fights.FirstOrDefault(f => (string)f["_id"] == replayId) ?? _fights.LastOrDefault(IsMyAttack);
+            // The client sends the replay at once and the battle's end through its queue, so the replay may
+            // come while its fight is still the running one.
+            JsonObject running = _currentFight != null && (string)_currentFight["_id"] == replayId ? _currentFight : null;
+            JsonObject fight = _fights.FirstOrDefault(f => (string)f["_id"] == replayId) ?? running ?? _fights.LastOrDefault(IsMyAttack);
             if (fight != null)
             {
                 fight["replay"] = replayId;
