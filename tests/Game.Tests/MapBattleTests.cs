@@ -53,7 +53,7 @@ namespace Game.Tests
         }
 
         /// <summary>Starts an attack on the map slot player "standin-user-2" as MapSlotContextPopup's buttonAttack does.</summary>
-        private static void StartBattle(SceneHost host)
+        internal static void StartBattle(SceneHost host)
         {
             Singleton.BattleManager.BattleType = BattleManager.BattleTypeEnum.NORMAL;
             Usefull.Request.PostStartBattle("standin-user-2", "", BattleUserLogic.OnBattleUserDataComplete, BattleUserLogic.OnBattleUserDataError);
@@ -65,7 +65,7 @@ namespace Game.Tests
         }
 
         /// <summary>Wrecks the enemy room of this type as projectile hits do: every tile is hit hard enough to break its joint.</summary>
-        private static void Wreck(SceneHost host, DataManager.CastleDataManager.CastleData.RoomType type)
+        internal static void Wreck(SceneHost host, DataManager.CastleDataManager.CastleData.RoomType type)
         {
             GameObject room = Singleton.CastleManager.myCastle.Rooms.Find(r => r.GetComponent<BaseRoom>().RoomType == type);
             foreach (GameObject tile in room.GetComponent<BaseRoom>().RoomGrid)
@@ -186,6 +186,40 @@ namespace Game.Tests
                 host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_SCOUT);
                 Assert.Equal(BattleManager.ScoutTypeEnum.VISIT_SCOUT, Singleton.BattleManager.ScoutType);
                 Assert.Equal("Edda", Singleton.BattleManager.ScoutEnemyPlayerData.username);
+            }
+        }
+
+        /// <summary>
+        /// Job 31: buttonNotification opens the fight history on the attack tab (nothing to show yet) and tells
+        /// the server it was seen (LastNotificationVisible); the defence tab lists the fight the player
+        /// defended, and its revenge button starts a battle against the attacker for that notification.
+        /// </summary>
+        [Fact]
+        public void NotificationsShowDefenceReportAndRevengeStartsBattle()
+        {
+            using (SceneHost host = new SceneHost())
+            {
+                host.Main.Click("buttonNotification");
+                NotificationPopup popup = host.Main.ShownPopup<NotificationPopup>(PopupManager.EPopupType.NOTIFICATION_POPUP);
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/LastNotificationVisible"));
+                Assert.Equal(NotificationPopup.ENotificationCategory.NOTIFICATION_ATTACK, popup.GetCurrentTab());
+                Assert.True(popup.nothingToShowLabel.activeSelf);
+
+                host.Main.ClickPopupButton(popup, "buttonDefence");
+                Assert.False(popup.nothingToShowLabel.activeSelf);
+                NotificationControl row = popup.SlideContainerDefence.GetComponentsInChildren<NotificationControl>().First(r => r.gameObject.activeSelf);
+                Assert.Equal("Edda", row.PlayerNameLabel.GetTextFromLabel());
+                Assert.Equal("45%", row.ResultPrcentageLabel.GetTextFromLabel());
+                Assert.True(row.RevengeButton.activeSelf);
+                Assert.False(row.ReplayButton.activeSelf);
+
+                host.Main.Click(row.RevengeButton);
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_BATTLE);
+                JsonObject start = host.Game.Server.Posted.Last(p => p.Route == "postStartBattle").Body;
+                Assert.Equal("player3", (string)start["defenderId"]);
+                Assert.Equal("fight-defence-1", (string)start["notificationId"]);
+                Assert.Equal("Edda", Singleton.BattleManager.GetEnemyPlayerName());
             }
         }
     }

@@ -4,7 +4,9 @@ using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.Json.Nodes;
 using Ionic.Zlib;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -55,6 +57,51 @@ namespace Game.Tests
                 Assert.Equal(50, score);
                 Assert.Equal(1, stars);
                 Assert.Equal(0f, Singleton.ReplayManager.GetReplayRemainingTimeInSeconds());
+            }
+        }
+
+        /// <summary>
+        /// Job 30: after an attack, its row in the notifications' attack tab offers the replay; ReplayButton gets
+        /// it (getReplay) and opens replayScene with the attacked castle rebuilt from the replay; buttonPlay plays
+        /// it to the end, showing the battle's damage, and buttonQuit goes back.
+        /// </summary>
+        [Fact]
+        public void ReplayOfAnAttackIsWatchedFromTheNotifications()
+        {
+            using (SceneHost host = new SceneHost())
+            {
+                MapBattleTests.StartBattle(host);
+                MapBattleTests.Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
+                MapBattleTests.Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
+                Singleton.BattleManager.EndBattle();
+                host.Game.RunUntil(() => FightNotificationLogic.GetList(NotificationPopup.ENotificationCategory.NOTIFICATION_ATTACK).Exists(n => n.Replay == "fight-1"));
+                SummaryPopup summary = host.Main.ShownPopup<SummaryPopup>(PopupManager.EPopupType.SUMMARY_POPUP);
+                Assert.Equal("50%", summary.damageResult.GetTextFromLabel());
+                host.Main.ClickPopupButton(summary, "buttonOK");
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                host.Main.RunUntilLoaded();
+                host.Main.CloseShownPopups();
+
+                host.Main.Click("buttonNotification");
+                NotificationPopup popup = host.Main.ShownPopup<NotificationPopup>(PopupManager.EPopupType.NOTIFICATION_POPUP);
+                NotificationControl row = popup.SlideContainerAtack.GetComponentsInChildren<NotificationControl>().First(r => r.gameObject.activeSelf);
+                Assert.Equal("Rowan", row.PlayerNameLabel.GetTextFromLabel());
+                host.Main.Click(row.ReplayButton);
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_REPLAY);
+                Assert.True(host.Game.ServerGot("GET /v6/getReplay?replayId=fight-1"));
+                Assert.Equal(4, Singleton.CastleManager.myCastle.Rooms.Count);
+
+                ReplaySceneLayout layout = Object.FindObjectOfType<ReplaySceneLayout>();
+                Assert.Equal("Rowan", layout.EnemyBanner.GetComponent<BaseControlContainer>().GetChildByName("enemyName").GetComponent<TextFieldExtension>().GetTextFromLabel());
+                host.Main.Click(layout.buttonPlay);
+                Assert.True(Singleton.ReplayManager.IsPlaying);
+                host.Game.RunUntil(() => !Singleton.ReplayManager.IsPlaying, 3000);
+                Assert.Contains("50%", layout.DamageResult.GetTextFromLabel());
+
+                host.Main.Click(layout.myButtons[3]);
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                host.Main.RunUntilLoaded();
             }
         }
 

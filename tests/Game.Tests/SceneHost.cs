@@ -45,9 +45,13 @@ namespace Game.Tests
                     Map(scene);
                     break;
                 case "scoutScene":
+                    Cameras(scene, "mainMenuSceneCameraOperator", typeof(MainMenuCameraOperator));
+                    CastleFrame(scene);
+                    break;
                 case "replayScene":
                     Cameras(scene, "mainMenuSceneCameraOperator", typeof(MainMenuCameraOperator));
                     CastleFrame(scene);
+                    ReplayLayout(scene);
                     break;
                 case "battleScene":
                     Cameras(scene, "battleSceneCameraOperator", typeof(BattleCameraOperator));
@@ -115,6 +119,90 @@ namespace Game.Tests
         {
             Root(scene, "castle", typeof(Castle), typeof(CastleHelper));
             Root(scene, "DestroyCache", typeof(DestroyCache));
+        }
+
+        /// <summary>
+        /// The replay screen's layout: enemy banner, loot counters, damage and timer labels, stars and the play,
+        /// pause, restart and quit buttons.
+        /// </summary>
+        private static void ReplayLayout(Scene scene)
+        {
+            GameObject root = new GameObject("ReplaySceneLayout");
+            root.SetActive(false);
+            SceneManager.MoveGameObjectToScene(root, scene);
+            ReplaySceneLayout layout = root.AddComponent<ReplaySceneLayout>();
+            layout.alignedControls = new GameObject[0];
+            layout.FlyingResourcePrefabRef = Resources.Load("Prefabs/GUI/Controls/FlyingResourceControl") as GameObject;
+            layout.DamageResult = Label(root, "DamageResult").GetComponent<TextFieldExtension>();
+            layout.ReplayTimer = Label(root, "ReplayTimer").GetComponent<TextFieldExtension>();
+            layout.PlayerGold = Resource(root, "PlayerGold");
+            layout.PlayerMana = Resource(root, "PlayerMana");
+            layout.EnemyGold = Resource(root, "EnemyGold");
+            layout.EnemyMana = Resource(root, "EnemyMana");
+            layout.EnemyBanner = Child(root, "EnemyBanner", typeof(BaseControlContainer));
+            layout.EnemyBanner.GetComponent<BaseControlContainer>().alignedControls = new GameObject[0];
+            Label(layout.EnemyBanner, "enemyName");
+            Label(layout.EnemyBanner, "enemyTitle");
+            Pagon(layout.EnemyBanner, "enemyPagon");
+            layout.StarsContainer = Child(root, "StarsContainer", typeof(BaseControlContainer));
+            layout.StarsContainer.GetComponent<BaseControlContainer>().alignedControls = new GameObject[0];
+            for (int i = 1; i <= 3; i++)
+            {
+                Sprite(layout.StarsContainer, "Star_" + i);
+            }
+            layout.FlyingStarControl = Child(root, "FlyingStarControl", typeof(FlyingStarControl));
+            layout.FlyingStarControl.GetComponent<FlyingStarControl>().traceStar = Sprite(layout.FlyingStarControl, "traceStar");
+            layout.FlyingStarControl.GetComponent<FlyingStarControl>().traceStar.AddComponent<PulseBehaviour>();
+            layout.PlayButtonLabel = Label(root, "PlayButtonLabel");
+            layout.PlayButtonIco = Sprite(root, "PlayButtonIco");
+            layout.QuitButtonIco = Sprite(root, "QuitButtonIco");
+            layout.buttonPlay = Button(root, "buttonPlay");
+            layout.buttonPause = Button(root, "buttonPause");
+            layout.buttonRestart = Button(root, "buttonRestart");
+            layout.myButtons = new[] { layout.buttonPlay, layout.buttonPause, layout.buttonRestart, Button(root, "buttonQuit") };
+            root.SetActive(true);
+        }
+
+        private static GameObject Label(GameObject parent, string name)
+        {
+            return Child(parent, name, typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension), typeof(BaseGraphicControl));
+        }
+
+        private static GameObject Sprite(GameObject parent, string name)
+        {
+            return Child(parent, name, typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+        }
+
+        private static GameObject Button(GameObject parent, string name)
+        {
+            GameObject button = Child(parent, name, typeof(GUIWidgetInput), typeof(BaseButton));
+            button.GetComponent<BaseButton>().alignedControls = new GameObject[0];
+            return button;
+        }
+
+        private static ResourceControl Resource(GameObject parent, string name)
+        {
+            ResourceControl resource = Child(parent, name, typeof(ResourceControl), typeof(BaseControlContainer)).GetComponent<ResourceControl>();
+            resource.GetComponent<BaseControlContainer>().alignedControls = new GameObject[0];
+            Sprite(resource.gameObject, "resourceIco");
+            resource.CurrentAmountLabel = Label(resource.gameObject, "CurrentAmountLabel").GetComponent<TextFieldExtension>();
+            return resource;
+        }
+
+        private static void Pagon(GameObject parent, string name)
+        {
+            PagonControl pagon = Child(parent, name, typeof(PagonControl)).GetComponent<PagonControl>();
+            pagon.alignedControls = new GameObject[0];
+            pagon.pagonBackground = Sprite(pagon.gameObject, "pagonBackground");
+            pagon.ico1 = Sprite(pagon.gameObject, "ico1");
+            pagon.ico2 = Sprite(pagon.gameObject, "ico2");
+            pagon.ico3 = Sprite(pagon.gameObject, "ico3");
+            pagon.icoSlot1 = Child(pagon.gameObject, "icoSlot1");
+            pagon.icoSlot2a = Child(pagon.gameObject, "icoSlot2a");
+            pagon.icoSlot2b = Child(pagon.gameObject, "icoSlot2b");
+            pagon.icoSlot3a = Child(pagon.gameObject, "icoSlot3a");
+            pagon.icoSlot3b = Child(pagon.gameObject, "icoSlot3b");
+            pagon.icoSlot3c = Child(pagon.gameObject, "icoSlot3c");
         }
 
         /// <summary>The player's catapult the defending rooms aim at (its launcher point stays hidden until aimed).</summary>
