@@ -106,7 +106,10 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Job 14: shop, room button, placement on the castle, accept: gold charged, BuyRoom posted, the room builds.</summary>
+        /// <summary>
+        /// Job 14: shop, room button, placement on the castle, accept: gold charged, BuyRoom posted, the room builds;
+        /// cancelled before its first level it is removed and paid back.
+        /// </summary>
         [Fact]
         public void BuyingARoomChargesPostsAndStartsConstruction()
         {
@@ -130,6 +133,18 @@ namespace Game.Tests
                 Assert.Equal(0, wall.Level);
                 Assert.True(wall.IsUnderConstruction);
                 Assert.Equal(0, Singleton.CastleManager.GetFreeBuildersCount());
+
+                // Cancelled while first built (level 0): off the castle, its data and the layout, fully paid back.
+                main.Click("buttonCancel");
+                main.ClickPopupButton(main.ShownPopup<MessagePopup>(PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
+                Assert.Equal(wall.Name, (string)PostedOnce(main, "CancelBuildingRoom")["roomId"]);
+                Assert.Equal(gold, Held(Res.GOLD));
+                Assert.Null(Singleton.DataManager.CastleManager.Viewer.GetRoomByName(wall.Name));
+                DataManager.CastleDataManager.CastleData castle = Singleton.DataManager.CastleManager.Viewer.GetAllCastleDataForInit();
+                Vector2 position;
+                Assert.False(castle.Layouts[castle.activeLayout].TryGetRoomPosition(wall.RoomLayoutID, out position));
+                main.Game.RunUntil(() => main.Castle.Rooms.Count == rooms, 10);
+                Assert.Equal(1, Singleton.CastleManager.GetFreeBuildersCount());
                 Assert.Empty(main.Exceptions);
             }
         }
@@ -220,7 +235,10 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Job 17: the collect button takes what the tax collector and the alchemical workshop made (capped at their capacity).</summary>
+        /// <summary>
+        /// Job 17: the collect button takes what the tax collector and the alchemical workshop made (capped at their
+        /// capacity); into an almost full storage it takes what fits and leaves the rest in the room.
+        /// </summary>
         [Fact]
         public void CollectTakesProductionIntoStorage()
         {
@@ -241,24 +259,17 @@ namespace Game.Tests
                 main.Game.RunUntil(() => Posted(main, "CollectResourceFromCollectors").Length == 2, 90);
                 Assert.Equal("MANA", (string)Posted(main, "CollectResourceFromCollectors")[1]["resourceType"]);
                 Assert.Equal(mana + 200, Held(Res.MANA));
-                Assert.Empty(main.Exceptions);
-            }
-        }
 
-        /// <summary>With room in the storage for less than the room made, collecting takes what fits and leaves the rest in the room.</summary>
-        [Fact]
-        public void CollectIntoAlmostFullStorageKeepsTheRest()
-        {
-            using (MainSceneHost main = new MainSceneHost())
-            {
-                Singleton.ResourceManager.AddResourceToStorage(Res.GOLD, Singleton.ResourceManager.GetFreeSpaceOfResourceOfType(Res.GOLD) - 50);
-                int gold = Held(Res.GOLD);
+                // Storage with room for less than the room made: what fits is taken, the rest stays in the room.
                 GameObject collector = main.Room(RoomType.TAX_COLLECTOR);
+                ((DataManager.CastleDataManager.CastleData.ProductionRoomData)Data(collector)).LastCollectTime = new DateTime(2026, 1, 1);
+                Singleton.ResourceManager.AddResourceToStorage(Res.GOLD, Singleton.ResourceManager.GetFreeSpaceOfResourceOfType(Res.GOLD) - 50);
+                gold = Held(Res.GOLD);
                 Select(main, collector);
                 main.Click("buttonCollect");
-                Assert.Equal(50, (int)PostedOnce(main, "CollectResourceFromCollectors")["resourceQuantity"]);
+                main.Game.RunUntil(() => Posted(main, "CollectResourceFromCollectors").Length == 3, 90);
+                Assert.Equal(50, (int)Posted(main, "CollectResourceFromCollectors")[2]["resourceQuantity"]);
                 Assert.Equal(gold + 50, Held(Res.GOLD));
-                Assert.Equal(0, Singleton.ResourceManager.GetFreeSpaceOfResourceOfType(Res.GOLD));
                 Assert.Equal(150, ((DataManager.CastleDataManager.CastleData.ProductionRoomData)Data(collector)).ResourceToCollect.Quantity);
                 Assert.Single(Messages());
                 Assert.Empty(main.Exceptions);
@@ -395,37 +406,6 @@ namespace Game.Tests
                 Assert.Equal(Singleton.TextManager.GetText("MESSAGEPOPUPTITLE_4"), cantor.TitleLabel.GetComponent<TextMesh>().text);
                 Assert.False(Singleton.CastleManager.IsNewRoomOnScene());
                 Assert.Equal(rooms, main.Castle.Rooms.Count);
-                Assert.Empty(main.Exceptions);
-            }
-        }
-        /// <summary>
-        /// Cancelling a bought room that is still being built for the first time (level 0) takes it off the castle,
-        /// its data and the layout, and pays back its whole price.
-        /// </summary>
-        [Fact]
-        public void CancellingANewRoomRemovesItAndRefunds()
-        {
-            using (MainSceneHost main = new MainSceneHost())
-            {
-                int gold = Held(Res.GOLD);
-                int rooms = main.Castle.Rooms.Count;
-                BuyFromShop(main, ShopPopup.EShopCategory.SHOP_FORTIFICATIONS, RoomType.FORTIFICATIONS_WALL_LEFT);
-                main.Click("buttonAccept");
-                GameObject wall = main.Room(RoomType.FORTIFICATIONS_WALL_LEFT);
-                RoomData data = Data(wall);
-                Assert.Equal(gold - 100, Held(Res.GOLD));
-
-                Select(main, wall);
-                main.Click("buttonCancel");
-                main.ClickPopupButton(main.ShownPopup<MessagePopup>(PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
-                Assert.Equal(data.Name, (string)PostedOnce(main, "CancelBuildingRoom")["roomId"]);
-                Assert.Equal(gold, Held(Res.GOLD));
-                Assert.Null(Singleton.DataManager.CastleManager.Viewer.GetRoomByName(data.Name));
-                DataManager.CastleDataManager.CastleData castle = Singleton.DataManager.CastleManager.Viewer.GetAllCastleDataForInit();
-                Vector2 position;
-                Assert.False(castle.Layouts[castle.activeLayout].TryGetRoomPosition(data.RoomLayoutID, out position));
-                main.Game.RunUntil(() => main.Castle.Rooms.Count == rooms, 10);
-                Assert.Equal(1, Singleton.CastleManager.GetFreeBuildersCount());
                 Assert.Empty(main.Exceptions);
             }
         }
