@@ -682,7 +682,7 @@ public class BattleManager : BaseSingletonObject
                 Singleton.ResourceManager.AddResourceToStorage(ResourceManager.ResourceType.MANA, rankReward);
             }
 
-            Singleton.SystemAchievementManager.CheckRankAchievementProgress(Singleton.DataViewer.EconomyData.GetPlayerRankByTrophies(trophiesGained));
+            Singleton.SystemAchievementManager.CheckRankAchievementProgress(Singleton.DataViewer.EconomyData.GetPlayerRankByTrophies(Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies()));
 
             // Battle results reach the server only when the enemy has an id.
             if (!string.IsNullOrEmpty(enemyPlayerData._id))
