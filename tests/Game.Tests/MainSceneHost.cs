@@ -57,8 +57,9 @@ namespace Game.Tests
         {
             // The scene asks for them at its load's end; they load over a few frames.
             EngineLoop.RunFrames(10);
-            Game.RunUntil(() => Singleton.GuiManager.Popups.GetQueueLength() == 0
-                && Array.TrueForAll(UnityEngine.Object.FindObjectsOfType<BasePopupProxy>(), proxy => !proxy.IsShowOrShowInProgress()), 300);
+            // A popup whose load fails stays a loading proxy; the scene goes on without it.
+            EngineLoop.RunUntil(() => Singleton.GuiManager.Popups.GetQueueLength() == 0
+                && Array.TrueForAll(UnityEngine.Object.FindObjectsOfType<BasePopupProxy>(), proxy => !proxy.IsShowOrShowInProgress()), 120);
             foreach (BasePopup popup in UnityEngine.Object.FindObjectsOfType<BasePopup>())
             {
                 if (popup.popupType != PopupManager.EPopupType.BLOCK_CURTAIN && popup.IsShowOrShowInProgress())
