@@ -14,7 +14,6 @@ namespace UnityEngine
         static string s_Root;
         static NetworkReachability s_Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         static int s_TargetFrameRate = -1;
-        internal static bool s_IsQuitting;
 
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;

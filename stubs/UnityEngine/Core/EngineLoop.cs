@@ -64,13 +64,7 @@ namespace UnityEngine
         public static void Reset(string firstSceneName = "Untitled")
         {
             s_MainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
-            foreach (GameObject go in s_GameObjects.ToArray())
-            {
-                if (!go.m_Destroyed && go.transform.m_Parent is null)
-                {
-                    DestroyNow(go);
-                }
-            }
+            DestroyAllRoots();
             s_GameObjects.Clear();
             s_Behaviours.Clear();
             s_DestroyQueue.Clear();
@@ -184,15 +178,7 @@ namespace UnityEngine
         {
             QuitRequested = true;
             Broadcast("OnApplicationQuit", null);
-            Application.s_IsQuitting = true;
-            foreach (GameObject go in s_GameObjects.ToArray())
-            {
-                if (!go.m_Destroyed && go.transform.m_Parent is null)
-                {
-                    DestroyNow(go);
-                }
-            }
-            Application.s_IsQuitting = false;
+            DestroyAllRoots();
         }
 
         /// <summary>Makes a prefab template in code, like a prefab asset: in no scene, found by no Find, its scripts not
@@ -214,6 +200,20 @@ namespace UnityEngine
             go.transform.m_Parent = parent.transform;
             parent.transform.m_Children.Add(go.transform);
             return go;
+        }
+
+        /// <summary>Destroys every scene object, the newest first (later objects tend to lean on earlier ones,
+        /// such as the game's singletons, in their OnDestroy).</summary>
+        static void DestroyAllRoots()
+        {
+            GameObject[] all = s_GameObjects.ToArray();
+            for (int i = all.Length - 1; i >= 0; i--)
+            {
+                if (!all[i].m_Destroyed && all[i].transform.m_Parent is null)
+                {
+                    DestroyNow(all[i]);
+                }
+            }
         }
 
         /// <summary>Queues an action to run on the main thread at the start of the next frame (thread-safe).</summary>

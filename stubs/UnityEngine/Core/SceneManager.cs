@@ -329,9 +329,10 @@ namespace UnityEngine.SceneManagement
 
         static void Unload(SceneData data)
         {
-            foreach (GameObject root in new Scene(data.handle).GetRootGameObjects())
+            GameObject[] roots = new Scene(data.handle).GetRootGameObjects();
+            for (int i = roots.Length - 1; i >= 0; i--)
             {
-                EngineLoop.DestroyNow(root);
+                EngineLoop.DestroyNow(roots[i]);
             }
             data.isLoaded = false;
             s_Loaded.Remove(data);
