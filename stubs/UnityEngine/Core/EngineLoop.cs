@@ -59,8 +59,8 @@ namespace UnityEngine
 
         // ---- host entry ----
 
-        /// <summary>Destroys every object, clears scenes, time, input and caches, and opens an empty first scene
-        /// of the given name (the engine's first scene of the build).</summary>
+        /// <summary>Destroys every object, clears scenes (and SceneManager.sceneLoaded's handlers), time, input and
+        /// caches, and opens an empty first scene of the given name (the engine's first scene of the build).</summary>
         public static void Reset(string firstSceneName = "Untitled")
         {
             s_MainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;

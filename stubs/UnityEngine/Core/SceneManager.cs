@@ -123,6 +123,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void ResetScenes(string firstSceneName)
         {
+            sceneLoaded = null;
             s_All.Clear();
             s_Loaded.Clear();
             s_Pending.Clear();
