@@ -85,7 +85,10 @@ namespace Game.Tests
             SceneManager.MoveGameObjectToScene(start.gameObject, scene);
         }
 
-        /// <summary>Job 5: the game's UTC time follows the server's clock, not the device's, at login and again on resume.</summary>
+        /// <summary>
+        /// Job 5: the game's UTC time follows the server's clock, not the device's, at login and again on resume;
+        /// a long stay in the background resets the application instead.
+        /// </summary>
         [Fact]
         public void RealUtcTimeFollowsTheServerClock()
         {
@@ -106,6 +109,12 @@ namespace Game.Tests
                 game.RunUntil(() => Singleton.TimeMachine.UTCTimeState == TimeMachine.UTCSyncState.UTC_TIME_SERWER, 120);
                 ahead = Singleton.TimeMachine.GetRealUtcTime() - DateTime.UtcNow;
                 Assert.InRange(ahead.TotalMinutes, 179.0, 181.0);
+
+                // More than five minutes in the background (the time machine's stopwatch is moved back) resets the application.
+                EngineLoop.Pause(true);
+                SetField(Singleton.TimeMachine, "_timeBeforePause", Singleton.TimeMachine.timeSinceStartup - 301f);
+                EngineLoop.Pause(false);
+                Assert.True(Singleton.ScenesManager.IsApplicationResetting);
             }
         }
 
