@@ -88,6 +88,35 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Job 24 rules: not enough gems or more gold than storage can hold buys nothing; redeemed gold is capped by
+        /// storage; an in-app item is never refunded.
+        /// </summary>
+        [Fact]
+        public void ShopRefusesWhatCannotBePaidCapsStorageAndNeverRefundsInApps()
+        {
+            using (MainSceneHost main = EconomyTests.Boot())
+            using (BootedGame game = main.Game)
+            {
+                int gold = Held(Res.GOLD), gems = Held(Res.RUBY);
+                int goldCapacity = Singleton.ResourceManager.GetStorageCapacityOfResourceOfType(Res.GOLD);
+
+                Assert.False(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(new PriceBonusData(gems + 1, "x", 10, PriceBonusData.ResourceType.GOLD)));
+                Assert.False(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(new PriceBonusData(PriceBonusData.PBDType.PBD_ATTACK_RANDOM_PLAYER, goldCapacity + 1, PriceBonusData.ResourceType.GOLD)));
+                Assert.Equal(gold, Held(Res.GOLD));
+                Assert.Equal(gems, Held(Res.RUBY));
+                // The player is told why (not enough gems; storage too small).
+                Assert.Equal(2, Singleton.GuiManager.Messages.allMessages.Count);
+
+                Assert.True(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(new PriceBonusData(1, "x", goldCapacity, PriceBonusData.ResourceType.GOLD)));
+                Assert.Equal(goldCapacity, Held(Res.GOLD));
+
+                PriceBonusData inApp = Singleton.DataManager.BalconomyManager.Viewer.GetPriceBonusDataByInAppID("gems_small");
+                Singleton.ShoppingMall.IDecideToReturnThisPreciousPriceBonusData(inApp);
+                Assert.Equal(gems - 1, Held(Res.RUBY));
+            }
+        }
+
+        /// <summary>
         /// Job 25: a gem pack goes through the server's health check to the store; the store here answers unpaid, so
         /// no gems come and the purchase reports failure. Once the product is paid (a test-only switch of the billing
         /// stand-in), the same purchase gives the pack's gems and reports success.
