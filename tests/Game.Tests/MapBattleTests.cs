@@ -8,7 +8,10 @@ namespace Game.Tests
     /// <summary>Jobs 26-28 and 31: world map, scouting, starting an attack, the fight history.</summary>
     public class MapBattleTests
     {
-        /// <summary>Job 26: buttonMap opens the map, which asks the server for the map and shows its slots.</summary>
+        /// <summary>
+        /// Job 26: buttonMap opens the map, which asks the server for the map and shows its slots; a cloud in the
+        /// explorer's range is bought with gold.
+        /// </summary>
         [Fact]
         public void MapButtonOpensMapThatRefreshesSlotsFromServer()
         {
@@ -28,6 +31,20 @@ namespace Game.Tests
                 // A slot the server does not fill is hidden; slot 0 (the player's castle) never is.
                 Assert.False(slots[5].gameObject.activeSelf);
                 Assert.True(slots[0].gameObject.activeSelf);
+
+                // A cloud within the explorer's range shows its price; buying it (yes in the question) pays gold
+                // and uncovers it on the server.
+                MapCloud cloud = Object.FindObjectOfType<MapManager>().clouds.First(c => c.GetComponentInChildren<PriceControl>() != null);
+                int price = Singleton.DataViewer.EconomyData.GetCloudPrice(cloud.iCloudID);
+                int gold = Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.GOLD);
+                host.Main.Click(cloud.gameObject);
+                host.Main.ClickPopupButton(host.Main.ShownPopup<MessagePopup>(PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/uncoverCloud"));
+                JsonObject uncover = host.Game.Server.Posted.Last(p => p.Route == "uncoverCloud").Body;
+                Assert.Equal(cloud.iCloudID, (int)uncover["id"]);
+                Assert.Equal(price, (int)uncover["goldPrice"]);
+                Assert.Equal(gold - price, Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.GOLD));
+                Assert.True(Singleton.DataManager.ProfileManager.Viewer.IsCloudUncovered(cloud.iCloudID));
             }
         }
 

@@ -90,7 +90,7 @@ namespace Game.Tests
             MapCloud[] clouds = new MapCloud[MapSize];
             for (int i = 0; i < MapSize; i++)
             {
-                GameObject slotObject = Child(map, "mapSlot" + i);
+                GameObject slotObject = Child(map, "mapSlot" + i, typeof(GUIWidgetInput));
                 MapSlot slot = slotObject.AddComponent<MapSlot>();
                 slot.alignedControls = new GameObject[0];
                 slot.iSlotID = i;
@@ -100,7 +100,7 @@ namespace Game.Tests
                 slot.slotLabelBackground = Child(slotObject, "slotLabelBackground", typeof(MeshRenderer), typeof(tk2dSlicedSprite));
                 slot.slotPagon = Child(slotObject, "slotPagon", typeof(PagonControl));
 
-                GameObject cloudObject = Child(map, "cloud" + i);
+                GameObject cloudObject = Child(map, "cloud" + i, typeof(GUIWidgetInput));
                 MapCloud cloud = cloudObject.AddComponent<MapCloud>();
                 cloud.alignedControls = new GameObject[0];
                 cloud.iCloudID = i;
