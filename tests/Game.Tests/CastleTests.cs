@@ -107,8 +107,8 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 14: shop, room button, placement on the castle, accept: gold charged, BuyRoom posted, the room builds;
-        /// cancelled before its first level it is removed and paid back.
+        /// Job 14: shop, room button, placement on the castle (refused over another room), accept: gold charged, BuyRoom
+        /// posted, the room builds; cancelled before its first level it is removed and paid back.
         /// </summary>
         [Fact]
         public void BuyingARoomChargesPostsAndStartsConstruction()
@@ -122,6 +122,19 @@ namespace Game.Tests
                 Assert.Equal(rooms + 1, main.Castle.Rooms.Count);
                 Assert.Equal(gold, Held(Res.GOLD));
 
+                // Over the throne the placement is refused: accept is greyed and buys nothing.
+                GameObject placed = main.Room(RoomType.FORTIFICATIONS_WALL_LEFT);
+                Vector3 free = placed.transform.position;
+                Drag(placed, main.Room(RoomType.THRONE).transform.position);
+                Assert.True(main.Find("buttonAccept").GetComponent<BaseControl>().IsGrayedOut());
+                main.Find("buttonAccept").GetComponent<GUIWidgetInput>().OnClick();
+                EngineLoop.RunFrames(10);
+                Assert.True(Singleton.CastleManager.IsNewRoomOnScene());
+                Assert.Equal(gold, Held(Res.GOLD));
+                Assert.Empty(Posted(main, "BuyRoom"));
+
+                Drag(placed, free);
+                Assert.False(main.Find("buttonAccept").GetComponent<BaseControl>().IsGrayedOut());
                 main.Click("buttonAccept");
                 Assert.False(Singleton.CastleManager.IsNewRoomOnScene());
                 Assert.Equal(gold - 100, Held(Res.GOLD));
