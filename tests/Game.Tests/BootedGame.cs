@@ -25,6 +25,8 @@ namespace Game.Tests
 
         private static int s_port;
 
+        private static readonly string s_dataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
         private static BootedGame s_running;
 
         private bool _disposed;
@@ -37,7 +39,13 @@ namespace Game.Tests
             // A test that failed before disposing its game leaves it running; it goes first.
             s_running?.Dispose();
             s_running = this;
-            DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            // The game keeps the data paths it first reads (PathData), so a test run has one data folder,
+            // emptied at each boot.
+            DataFolder = s_dataFolder;
+            if (Directory.Exists(DataFolder))
+            {
+                Directory.Delete(DataFolder, true);
+            }
             Directory.CreateDirectory(DataFolder);
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", DataFolder);
             // The game reads its hostname setting once a process (ServerSetup keeps it), so every boot in
