@@ -49,6 +49,36 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Job 26: a slot with no reward to collect opens its context popup (after the player dismissed the rating
+        /// question the map asks on entering); buttonFindNew pays the search price in gems and asks the server for another player in that slot, whose answer becomes the map.
+        /// </summary>
+        [Fact]
+        public void MapSlotFindsANewPlayerForGems()
+        {
+            using (SceneHost host = new SceneHost())
+            {
+                host.Game.Server.Profile["map"][1]["rubies"] = 0;
+                host.Main.Click("buttonMap");
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+                host.Game.RunUntil(() => Singleton.DataManager.ProfileManager.JSONData.map[1].rubies == 0);
+                host.Main.CloseShownPopups();
+                MapSlot slot = Object.FindObjectOfType<MapManager>().mapSlots[2];
+                int price = Singleton.DataViewer.EconomyData.GetSearchNewPlayerPrice();
+                int gems = Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.RUBY);
+
+                host.Main.Click(slot.gameObject);
+                MapSlotContextPopup context = host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP);
+                Assert.Equal("Edda", context.userNameLabel.GetComponent<TextFieldExtension>().GetTextFromLabel());
+                host.Main.ClickPopupButton(context, "buttonFindNew");
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/findNewPlayer") && slot.IsEnabled());
+
+                Assert.Equal(2, (int)host.Game.Server.Posted.Last(p => p.Route == "findNewPlayer").Body["locationId"]);
+                Assert.Equal(gems - price, Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.RUBY));
+                Assert.Equal((string)host.Game.Server.Profile["map"][1]["user"]["_id"], Singleton.DataManager.ProfileManager.JSONData.map[1].user._id);
+            }
+        }
+
+        /// <summary>
         /// Job 27: scouting a map slot's player (MapSlotContextPopup's buttonScout request) loads the enemy and
         /// opens scoutScene with the enemy's castle built in it.
         /// </summary>
