@@ -49,11 +49,50 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 26: a slot with no reward to collect opens its context popup (after the player dismissed the rating
-        /// question the map asks on entering); buttonFindNew pays the search price in gems and asks the server for another player in that slot, whose answer becomes the map.
+        /// Job 26: a conquered slot's gem reward is collected with a click (postCollectReward); a slot with no
+        /// reward opens its context popup (after the player dismissed the rating question the map asks on
+        /// entering), whose buttonFindNew pays the search price in gems and asks the server for another player
+        /// in that slot, whose answer becomes the map.
         /// </summary>
         [Fact]
-        public void MapSlotFindsANewPlayerForGems()
+        public void MapSlotRewardIsCollectedAndAnotherSlotFindsANewPlayer()
+        {
+            using (SceneHost host = new SceneHost())
+            {
+                host.Game.Server.Profile["map"][0]["defeated"] = true;
+                host.Game.Server.Profile["map"][1]["rubies"] = 0;
+                host.Main.Click("buttonMap");
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+                host.Game.RunUntil(() => Singleton.DataManager.ProfileManager.JSONData.map[1].rubies == 0);
+                host.Main.CloseShownPopups();
+                MapSlot[] slots = Object.FindObjectOfType<MapManager>().mapSlots;
+                int gems = Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.RUBY);
+
+                host.Main.Click(slots[1].gameObject);
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postCollectReward"));
+                Assert.Equal(1, (int)host.Game.Server.Posted.Last(p => p.Route == "postCollectReward").Body["locationId"]);
+                Assert.Equal(gems + 5, Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.RUBY));
+                Assert.Equal(0, Singleton.DataManager.ProfileManager.JSONData.map[0].rubies);
+
+                int price = Singleton.DataViewer.EconomyData.GetSearchNewPlayerPrice();
+                host.Main.Click(slots[2].gameObject);
+                MapSlotContextPopup context = host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP);
+                Assert.Equal("Edda", context.userNameLabel.GetComponent<TextFieldExtension>().GetTextFromLabel());
+                host.Main.ClickPopupButton(context, "buttonFindNew");
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/findNewPlayer") && slots[2].IsEnabled());
+
+                Assert.Equal(2, (int)host.Game.Server.Posted.Last(p => p.Route == "findNewPlayer").Body["locationId"]);
+                Assert.Equal(gems + 5 - price, Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.RUBY));
+                Assert.Equal((string)host.Game.Server.Profile["map"][1]["user"]["_id"], Singleton.DataManager.ProfileManager.JSONData.map[1].user._id);
+            }
+        }
+
+        /// <summary>
+        /// Job 27: scouting a map slot's player (the slot's context popup, buttonScout) loads the enemy from
+        /// getUserData and opens scoutScene with the enemy's castle built in it.
+        /// </summary>
+        [Fact]
+        public void ScoutFromMapSlotOpensScoutSceneWithEnemyCastle()
         {
             using (SceneHost host = new SceneHost())
             {
@@ -62,32 +101,9 @@ namespace Game.Tests
                 host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
                 host.Game.RunUntil(() => Singleton.DataManager.ProfileManager.JSONData.map[1].rubies == 0);
                 host.Main.CloseShownPopups();
-                MapSlot slot = Object.FindObjectOfType<MapManager>().mapSlots[2];
-                int price = Singleton.DataViewer.EconomyData.GetSearchNewPlayerPrice();
-                int gems = Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.RUBY);
-
-                host.Main.Click(slot.gameObject);
+                host.Main.Click(Object.FindObjectOfType<MapManager>().mapSlots[2].gameObject);
                 MapSlotContextPopup context = host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP);
-                Assert.Equal("Edda", context.userNameLabel.GetComponent<TextFieldExtension>().GetTextFromLabel());
-                host.Main.ClickPopupButton(context, "buttonFindNew");
-                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/findNewPlayer") && slot.IsEnabled());
-
-                Assert.Equal(2, (int)host.Game.Server.Posted.Last(p => p.Route == "findNewPlayer").Body["locationId"]);
-                Assert.Equal(gems - price, Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.RUBY));
-                Assert.Equal((string)host.Game.Server.Profile["map"][1]["user"]["_id"], Singleton.DataManager.ProfileManager.JSONData.map[1].user._id);
-            }
-        }
-
-        /// <summary>
-        /// Job 27: scouting a map slot's player (MapSlotContextPopup's buttonScout request) loads the enemy and
-        /// opens scoutScene with the enemy's castle built in it.
-        /// </summary>
-        [Fact]
-        public void ScoutLoadsEnemyAndOpensScoutScene()
-        {
-            using (SceneHost host = new SceneHost())
-            {
-                Usefull.Request.GetUserData("standin-user-3", BattleUserLogic.OnScoutUserDataComplete, BattleUserLogic.OnBattleUserDataError);
+                host.Main.ClickPopupButton(context, "buttonScout");
                 host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
                 host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_SCOUT);
 

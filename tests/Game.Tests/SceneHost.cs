@@ -43,6 +43,7 @@ namespace Game.Tests
                 case "mapScene":
                     Cameras(scene, "mapSceneCameraOperator", typeof(MapCameraOperator));
                     Map(scene);
+                    MapLayout(scene);
                     break;
                 case "scoutScene":
                     Cameras(scene, "mainMenuSceneCameraOperator", typeof(MainMenuCameraOperator));
@@ -119,6 +120,45 @@ namespace Game.Tests
         {
             Root(scene, "castle", typeof(Castle), typeof(CastleHelper));
             Root(scene, "DestroyCache", typeof(DestroyCache));
+        }
+
+        /// <summary>
+        /// The map screen's layout: player banner, trophies, resource buttons (gems as radialButtonGems), the random
+        /// attack button with its price, and the buttons that leave the map.
+        /// </summary>
+        private static void MapLayout(Scene scene)
+        {
+            GameObject root = new GameObject("MapSceneLayout");
+            root.SetActive(false);
+            SceneManager.MoveGameObjectToScene(root, scene);
+            MapSceneLayout layout = root.AddComponent<MapSceneLayout>();
+            layout.alignedControls = new GameObject[0];
+            layout.ProfileButton = Button(root, "buttonProfile");
+            Label(layout.ProfileButton, "playerNameLabel");
+            Label(layout.ProfileButton, "playerTitleLabel");
+            layout.TrophiesButton = Button(root, "buttonTrophies");
+            Label(layout.TrophiesButton, "trophiesAmountLabel");
+            Pagon(root, "PlayerPagon");
+            layout.PlayerPagon = root.transform.Find("PlayerPagon").gameObject;
+            layout.GoldButton = Resource(root, "radialButtonGold").gameObject;
+            layout.ManaButton = Resource(root, "radialButtonMana").gameObject;
+            layout.RubyButton = Resource(root, "radialButtonGems").gameObject;
+            layout.NotificationButton = Button(root, "buttonNotification");
+            layout.MyCastleButton = Button(root, "buttonMyCastle");
+            layout.AchievementsButton = Button(root, "buttonAchievements");
+            layout.LeagueButton = Button(root, "buttonLeague");
+            GameObject battle = Button(root, "buttonBattle");
+            layout.RandomButtonPriceControl = Child(battle, "RandomButtonPriceControl", typeof(PriceControl));
+            layout.RandomButtonPriceControl.GetComponent<PriceControl>().alignedControls = new GameObject[0];
+            layout.RandomButtonPriceControl.GetComponent<PriceControl>().priceLabel = Label(layout.RandomButtonPriceControl, "priceLabel");
+            layout.RandomButtonPriceControl.GetComponent<PriceControl>().priceIco = Sprite(layout.RandomButtonPriceControl, "priceIco");
+            layout.ProjectileButtonsContainer = Child(root, "ProjectileButtonsContainer", typeof(BaseControlContainer));
+            layout.ProjectileButtonsContainer.GetComponent<BaseControlContainer>().alignedControls = new GameObject[0];
+            layout.ProjectilesLayoutDesc = Child(layout.ProjectileButtonsContainer, "ProjectilesLayoutDesc", typeof(ProjectileControlLayoutDesc));
+            layout.ProjectilesLayoutDesc.GetComponent<ProjectileControlLayoutDesc>().controlsCount = 0;
+            Label(root, "availableAmmoLabel");
+            layout.myButtons = new[] { layout.ProfileButton, layout.TrophiesButton, layout.RubyButton, layout.NotificationButton, layout.MyCastleButton, layout.AchievementsButton, layout.LeagueButton, battle };
+            root.SetActive(true);
         }
 
         /// <summary>
