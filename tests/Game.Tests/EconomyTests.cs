@@ -105,6 +105,57 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Job 19 through the armory: its options open the armory popup with a tile per projectile (cluster locked:
+        /// its armory level is higher); pressing the fast tile orders one (charged, queued, ProduceAmmo) and the
+        /// queue shows it; pressing its remove button cancels it (CancelAmmoProduction). No video ad is offered
+        /// (job 23: the ad network has none).
+        /// </summary>
+        [Fact]
+        public void ArmoryPopupOrdersAndCancelsAmmo()
+        {
+            using (MainSceneHost main = Boot())
+            using (BootedGame game = main.Game)
+            {
+                GameObject armory = main.Room(DataManager.CastleDataManager.CastleData.RoomType.ARMORY);
+                main.Click(armory);
+                if (Singleton.CastleManager.GetSelectedRoomGO() != armory)
+                {
+                    main.Click(armory);
+                }
+                main.Click("buttonOptions");
+                ArmoryPopup popup = main.ShownPopup<ArmoryPopup>(PopupManager.EPopupType.ARMORY_POPUP);
+                ProjectileControl[] tiles = popup.ProductionContainer.GetComponentsInChildren<ProjectileControl>();
+                Func<string, ProjectileControl> tile = id => tiles.Single(t => t.GetProjectileData().ID == id);
+                Assert.True(tile("cluster").IsGrayedOut());
+                Assert.False(tile("fast").IsGrayedOut());
+                int gold = Gold();
+
+                Press(tile("fast").gameObject);
+                Assert.Equal(gold - 25, Gold());
+                Assert.Equal("fast", (string)Posted(game, "ProduceAmmo")["projectileId"]);
+                ProjectileControl queued = popup.QueueContainer.GetComponentsInChildren<ProjectileControl>().Single(t => t.GetProjectileData() != null && t.gameObject.activeInHierarchy && t.GetProjectileData().ID == "fast");
+                Assert.False(popup.VideoButton.GetComponent<BaseControl>().IsShowOrShowInProgress());
+
+                Press(queued.DestroyProjectileButton);
+                Assert.Equal(gold, Gold());
+                Assert.Empty(Singleton.ProjectileManager.GetProductionQueue());
+                Assert.Equal("fast", (string)Posted(game, "CancelAmmoProduction")["projectileId"]);
+                Assert.Empty(main.Exceptions);
+            }
+        }
+
+        /// <summary>A press as input reports it to a widget, then a frame.</summary>
+        private static void Press(GameObject widget)
+        {
+            BaseControl control = widget.GetComponent<BaseControl>();
+            EngineLoop.RunUntil(() => control.IsEnabled() && control.GetVisibilityState() == BaseControl.VisibilityState.SHOW, 60);
+            widget.GetComponent<GUIWidgetInput>().onPress(new GUIWidgetInput.PressDesc { go = widget, pressState = GUIWidgetInput.PressDesc.PressState.PRESS });
+            EngineLoop.RunFrame();
+            widget.GetComponent<GUIWidgetInput>().onPress(new GUIWidgetInput.PressDesc { go = widget, pressState = GUIWidgetInput.PressDesc.PressState.RELEASE });
+            EngineLoop.RunFrame();
+        }
+
+        /// <summary>
         /// Job 19 rules: an order for more than one fills exactly the free storage (storages' capacity minus stored
         /// and queued ammo), one ProduceAmmo a unit; with no room left nothing is charged or queued; time passed is
         /// turned into finished units head of queue first, the rest counting toward the next unit.
