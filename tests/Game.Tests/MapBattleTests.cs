@@ -139,9 +139,10 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 28: an attack posts postStartBattle for the slot's player and opens battleScene with the enemy's
-        /// castle; wrecking the throne and a vault (2 of 4 rooms) gives 50% damage and two stars; the battle's end
-        /// posts the result, wins trophiesToEarn + stars and uploads the replay.
+        /// Job 28: an attack from a map slot (context popup, buttonAttack) posts postStartBattle for the slot's
+        /// player and opens battleScene with the enemy's castle; the battle begins (as StartBattleButton does);
+        /// wrecking the throne and a vault (2 of 4 rooms) gives 50% damage and two stars; the battle's end posts
+        /// the result, wins trophiesToEarn + stars and uploads the replay.
         /// </summary>
         [Fact]
         public void AttackWithThroneAndHalfTheCastleDownWinsTwoStars()
@@ -149,7 +150,17 @@ namespace Game.Tests
             using (SceneHost host = new SceneHost())
             {
                 int trophies = Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies();
-                StartBattle(host);
+                host.Game.Server.Profile["map"][0]["rubies"] = 0;
+                host.Main.Click("buttonMap");
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+                host.Game.RunUntil(() => Singleton.DataManager.ProfileManager.JSONData.map[0].rubies == 0);
+                host.Main.CloseShownPopups();
+                host.Main.Click(Object.FindObjectOfType<MapManager>().mapSlots[1].gameObject);
+                host.Main.ClickPopupButton(host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP), "buttonAttack");
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_BATTLE);
+                Singleton.BattleManager.BeginBattle();
+                EngineLoop.RunFrames(2);
                 Assert.Equal("standin-user-2", (string)host.Game.Server.Posted.Last(p => p.Route == "postStartBattle").Body["defenderId"]);
                 Assert.Equal("Rowan", Singleton.BattleManager.GetEnemyPlayerName());
 
