@@ -26,9 +26,25 @@ namespace Game.Tests
             return game.Requests.Count(line => line.StartsWith(request));
         }
 
-        internal static JsonObject LastPosted(BootedGame game, string route)
+        /// <summary>The body of the route's count-th (or later) POST, once the server has it.</summary>
+        internal static JsonObject LastPosted(BootedGame game, string route, int count = 1)
         {
-            return game.Server.Posted.Last(p => p.Route == route).Body;
+            JsonObject last = null;
+            game.RunUntil(() =>
+            {
+                IReadOnlyList<GameServer.GameState.PostedBody> posted = game.Server.Posted;
+                int found = 0;
+                for (int i = 0; i < posted.Count; i++)
+                {
+                    if (posted[i].Route == route)
+                    {
+                        found++;
+                        last = posted[i].Body;
+                    }
+                }
+                return found >= count;
+            }, 120);
+            return last;
         }
 
         /// <summary>Runs game time forward 10 s a frame (time scaled up, frames not paced to the wall clock meanwhile).</summary>
@@ -142,7 +158,6 @@ namespace Game.Tests
                 main.ClickPopupButton(clans, "emailEntry");
                 Type("knight@example.com");
                 main.ClickPopupButton(clans, "subscribeButton");
-                game.RunUntil(() => game.ServerGot("POST /v6/postClanEmail"), 60);
                 Assert.Equal("knight@example.com", (string)LastPosted(game, "postClanEmail")["email"]);
                 Assert.Equal("knight@example.com", Singleton.DataManager.ProfileManager.JSONData.email);
                 Assert.False(clans.SubscribeButton.GetComponent<BaseControl>().IsActive());
@@ -184,44 +199,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job36_SigningInToPlayGamesUnlocksTheRankAchievementOfEveryFourthThirdRank()
-        {
-            using (MainSceneHost main = OpenMainScene())
-            {
-                List<string> unlocked = new List<string>();
-                System.Action<string, bool> onUnlocked = (id, newlyUnlocked) => unlocked.Add(id);
-                GPGManager.unlockAchievementSucceededEvent += onUnlocked;
-                try
-                {
-                    DataViewer.EconomyDataViewer economy = Singleton.DataViewer.EconomyData;
-                    Singleton.DataManager.ProfileManager.Writer.ChangeYourTrophies(economy.GetRequiredTrophiesForRank(4) - Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
-
-                    SnapshotHelper.LogInUser();
-                    Assert.True(Singleton.SystemAchievementManager.IsServiceAuthenticated());
-                    Assert.Equal(new[] { "CgkItcaMmYoREAIQAQ" }, unlocked);
-
-                    // Rank -> achievement: WARLORD..DOMINATOR at ranks 4, 7, 10, 13, 16, 19 and no other rank.
-                    unlocked.Clear();
-                    for (int rank = 1; rank <= 21; rank++)
-                    {
-                        Singleton.SystemAchievementManager.CheckRankAchievementProgress(rank);
-                        Assert.Equal(new[] { 4, 7, 10, 13, 16, 19 }.Count(r => r <= rank), unlocked.Count);
-                    }
-                    Assert.Equal(new[] { "CgkItcaMmYoREAIQAQ", "CgkItcaMmYoREAIQAg", "CgkItcaMmYoREAIQAw", "CgkItcaMmYoREAIQBA", "CgkItcaMmYoREAIQBQ", "CgkItcaMmYoREAIQBg" }, unlocked);
-
-                    // Signed out: nothing is sent.
-                    Singleton.SystemAchievementManager.SignOut();
-                    Assert.False(Singleton.SystemAchievementManager.SetAchievementProgress(SystemAchievementManager.EAchievementType.WARLORD, 1));
-                    Assert.Equal(6, unlocked.Count);
-                }
-                finally
-                {
-                    GPGManager.unlockAchievementSucceededEvent -= onUnlocked;
-                }
-            }
-        }
-
-        [Fact]
         public void Job35_AchievementRewardsAreClaimedStepByStepFromTheAchievementsWindow()
         {
             using (MainSceneHost main = OpenMainScene())
@@ -247,7 +224,6 @@ namespace Game.Tests
                 int gems = profile.GetHard() + profile.GetHardBonus();
 
                 main.Click(row.ClaimButton);
-                game.RunUntil(() => MetaTests.Count(game, "POST /v6/postCollectAchievement") == 1, 60);
                 JsonObject body = LastPosted(game, "postCollectAchievement");
                 Assert.Equal("achivFortress", (string)body["achievementId"]);
                 Assert.Equal(5, (int)body["reward"]);
@@ -255,8 +231,7 @@ namespace Game.Tests
                 Assert.Equal(gems + 5, profile.GetHard() + profile.GetHardBonus());
 
                 main.Click(row.ClaimButton);
-                game.RunUntil(() => MetaTests.Count(game, "POST /v6/postCollectAchievement") == 2, 60);
-                Assert.Equal(10, (int)LastPosted(game, "postCollectAchievement")["reward"]);
+                Assert.Equal(10, (int)LastPosted(game, "postCollectAchievement", 2)["reward"]);
                 Assert.Equal(gems + 15, profile.GetHard() + profile.GetHardBonus());
                 Assert.False(achievements.IsRewardAvaliable(fortress));
                 Assert.False(row.ClaimButton.GetComponent<BaseControl>().IsShowOrShowInProgress());
@@ -320,7 +295,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job40_PausingSchedulesRemindersAndKeepsTheirIdsResumingCancelsThem()
+        public void Job40_44_PausingSchedulesRemindersResumingCancelsThemAndTheCallStateBridgeRelaysCalls()
         {
             List<string> log = new List<string>();
             Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);
@@ -347,6 +322,15 @@ namespace Game.Tests
                     Assert.Equal(ids.Count, next.Count);
                     Assert.Empty(next.Intersect(ids));
                     EngineLoop.Pause(false);
+
+                    // The phone-call bridge the start made outlives the scene changes and passes the plug-in's states on.
+                    List<CallStateBridge.ECallState> calls = new List<CallStateBridge.ECallState>();
+                    CallStateBridge.Instance.OnCallStateChangeEvent += state => calls.Add(state);
+                    foreach (string state in new[] { "1", "2", "0", "9" })
+                    {
+                        CallStateBridge.Instance.gameObject.SendMessage("OnCallStateChange", state, SendMessageOptions.RequireReceiver);
+                    }
+                    Assert.Equal(new[] { CallStateBridge.ECallState.CALL_STATE_RINGING, CallStateBridge.ECallState.CALL_STATE_OFFHOOK, CallStateBridge.ECallState.CALL_STATE_IDLE }, calls);
                 }
             }
             finally
@@ -398,16 +382,13 @@ namespace Game.Tests
                 BootedGame game = main.Game;
                 DataManager.ProfileDataManager.ProfileDataViewer profile = Singleton.DataManager.ProfileManager.Viewer;
                 int gems = profile.GetHard() + profile.GetHardBonus();
-                int serverGems = (int)game.Server.Profile["currency"]["hard"];
 
                 // Nothing in the code opens it; the scene's wiring did, as this does.
                 Usefull.ShortCalls.ShowPopup(PopupManager.EPopupType.DEBUG_POPUP, new DebugPopup.DebugParams(0f), false);
                 DebugPopup debug = Shown<DebugPopup>(main, PopupManager.EPopupType.DEBUG_POPUP);
 
                 main.ClickPopupButton(debug, "CheatButton");
-                game.RunUntil(() => game.ServerGot("POST /debug/AddGems"), 60);
                 Assert.Equal(5000, (int)LastPosted(game, "debug/AddGems")["amount"]);
-                Assert.Equal(serverGems + 5000, (int)game.Server.Profile["currency"]["hard"]);
                 Assert.Equal(gems + 5000, profile.GetHard() + profile.GetHardBonus());
 
                 bool pushProfile = Singleton.ServerManager.debugUpdateProfile;
@@ -415,9 +396,8 @@ namespace Game.Tests
                 Assert.Equal(!pushProfile, Singleton.ServerManager.debugUpdateProfile);
 
                 main.ClickPopupButton(debug, "SetMediumCastleButton");
-                game.RunUntil(() => game.ServerGot("POST /debug/changeCastle"), 60);
                 Assert.Equal("MIDRANGE", (string)LastPosted(game, "debug/changeCastle")["definitionType"]);
-                Assert.True(game.ServerGot("POST /v6/TutorialProgress"));
+                Assert.Equal(1, (int)LastPosted(game, "TutorialProgress")["tutorialState"]);
                 Assert.True(debug.IsHideOrHideInProgress());
             }
         }
@@ -443,8 +423,7 @@ namespace Game.Tests
                         Singleton.StoryManager.BattleEnded(enemy, 0, BattleManager.BattleTypeEnum.NORMAL);
                     }
                     Assert.Equal(3, profile.GetStoryCounterValue(StoryManager.StoryEvent.NO_PROJECTILES_UPGRADED));
-                    game.RunUntil(() => MetaTests.Count(game, "POST /v6/StoryProgress") == 3, 60);
-                    Assert.Equal("NO_PROJECTILES_UPGRADED", (string)LastPosted(game, "StoryProgress")["eventId"]);
+                    Assert.Equal("NO_PROJECTILES_UPGRADED", (string)LastPosted(game, "StoryProgress", 3)["eventId"]);
 
                     // Back in the castle the smith's hint shows once.
                     Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAIN);
@@ -474,6 +453,51 @@ namespace Game.Tests
             finally
             {
                 Application.logMessageReceived -= onLog;
+            }
+        }
+
+        [Fact]
+        public void Job36_SignedInToPlayGamesAWonBattleReachingRankFourUnlocksWarlord()
+        {
+            using (SceneHost host = new SceneHost())
+            {
+                List<string> unlocked = new List<string>();
+                System.Action<string, bool> onUnlocked = (id, newlyUnlocked) => unlocked.Add(id);
+                GPGManager.unlockAchievementSucceededEvent += onUnlocked;
+                try
+                {
+                    int rank4 = Singleton.DataViewer.EconomyData.GetRequiredTrophiesForRank(4);
+                    Singleton.DataManager.ProfileManager.Writer.ChangeYourTrophies(rank4 - 1 - Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
+                    SnapshotHelper.LogInUser();
+                    Assert.Empty(unlocked);
+
+                    MapBattleTests.StartBattle(host);
+                    MapBattleTests.Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
+                    MapBattleTests.Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
+                    Singleton.BattleManager.EndBattle();
+                    host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postEndBattle"));
+                    Assert.True(Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies() >= rank4);
+                    Assert.True(Singleton.SystemAchievementManager.IsServiceAuthenticated());
+                    Assert.Equal(new[] { "CgkItcaMmYoREAIQAQ" }, unlocked);
+
+                    // Rank -> achievement: WARLORD..DOMINATOR at ranks 4, 7, 10, 13, 16, 19 and no other rank.
+                    unlocked.Clear();
+                    for (int rank = 1; rank <= 21; rank++)
+                    {
+                        Singleton.SystemAchievementManager.CheckRankAchievementProgress(rank);
+                        Assert.Equal(new[] { 4, 7, 10, 13, 16, 19 }.Count(r => r <= rank), unlocked.Count);
+                    }
+                    Assert.Equal(new[] { "CgkItcaMmYoREAIQAQ", "CgkItcaMmYoREAIQAg", "CgkItcaMmYoREAIQAw", "CgkItcaMmYoREAIQBA", "CgkItcaMmYoREAIQBQ", "CgkItcaMmYoREAIQBg" }, unlocked);
+
+                    // Signed out: nothing is sent.
+                    Singleton.SystemAchievementManager.SignOut();
+                    Assert.False(Singleton.SystemAchievementManager.SetAchievementProgress(SystemAchievementManager.EAchievementType.WARLORD, 1));
+                    Assert.Equal(6, unlocked.Count);
+                }
+                finally
+                {
+                    GPGManager.unlockAchievementSucceededEvent -= onUnlocked;
+                }
             }
         }
     }

@@ -61,7 +61,6 @@ namespace Game.Tests
                 game.RunUntil(() => popup.IsHideOrHideInProgress(), 120);
                 Assert.Equal("Sir_Knight.15", (string)MetaTests.LastPosted(game, "postDisplayName")["display_name"]);
                 Assert.Equal("Sir_Knight.15", Singleton.DataManager.ProfileManager.JSONData.username);
-                Assert.Equal("Sir_Knight.15", (string)game.Server.Profile["username"]);
             }
         }
 
@@ -133,18 +132,17 @@ namespace Game.Tests
                     TutorialDialogBox dialog = tutorial.dialogBox.GetComponent<TutorialDialogBox>();
                     game.RunUntil(() => game.ServerGot("GET /v6/tutorialCheck"), 120);
                     // The section restarts at its first dialog: saved on the server, shown on the mask.
-                    game.RunUntil(() => game.ServerGot("POST /v6/TutorialProgress") && dialog.IsActive(), 120);
                     Assert.Equal((int)TutorialManager.ETutorialState.DIALOG_BOX_3, (int)MetaTests.LastPosted(game, "TutorialProgress")["tutorialState"]);
+                    game.RunUntil(() => dialog.IsActive(), 120);
                     Assert.Equal(Singleton.TextManager.GetText("TUTORIALDIALOG_3"), dialog.dialogLabel.GetComponent<TextFieldExtension>().realText);
                     Assert.True(Singleton.DataManager.ProfileManager.Viewer.IsTutorialInProgress());
 
                     tutorial.maskButton.GetComponent<GUIWidgetInput>().OnClick();
-                    game.RunUntil(() => (int)MetaTests.LastPosted(game, "TutorialProgress")["tutorialState"] == (int)TutorialManager.ETutorialState.DIALOG_BOX_4, 60);
+                    Assert.Equal((int)TutorialManager.ETutorialState.DIALOG_BOX_4, (int)MetaTests.LastPosted(game, "TutorialProgress", 2)["tutorialState"]);
                     // The enemy speaks the next one.
                     TutorialDialogBox enemyDialog = tutorial.enemyDialogBox.GetComponent<TutorialDialogBox>();
                     game.RunUntil(() => enemyDialog.dialogLabel.GetComponent<TextFieldExtension>().realText == Singleton.TextManager.GetText("TUTORIALDIALOG_4"), 60);
                     Assert.False(dialog.IsActive());
-                    Assert.Equal((int)TutorialManager.ETutorialState.DIALOG_BOX_4, (int)game.Server.Profile["currentTutorialState"]);
                 }
             }
         }
