@@ -108,7 +108,7 @@ namespace Game.Tests
         /// Job 19 through the armory: its options open the armory popup with a tile per projectile (cluster locked:
         /// its armory level is higher); pressing the fast tile orders one (charged, queued, ProduceAmmo) and the
         /// queue shows it; pressing its remove button cancels it (CancelAmmoProduction). No video ad is offered
-        /// (job 23: the ad network has none).
+        /// (job 23: the ad network has none). The storage popup, opened from there, throws a stored one away.
         /// </summary>
         [Fact]
         public void ArmoryPopupOrdersAndCancelsAmmo()
@@ -140,6 +140,16 @@ namespace Game.Tests
                 Assert.Equal(gold, Gold());
                 Assert.Empty(Singleton.ProjectileManager.GetProductionQueue());
                 Assert.Equal("fast", (string)Posted(game, "CancelAmmoProduction")["projectileId"]);
+
+                // The storage shows what is stored; its remove button throws one away (RemoveProjectile).
+                main.ClickPopupButton(popup, "StorageButton");
+                AmmoStoragePopup storage = main.ShownPopup<AmmoStoragePopup>(PopupManager.EPopupType.AMMO_STORAGE_POPUP);
+                ProjectileControl big = storage.AmmoTypesContainer.GetComponentsInChildren<ProjectileControl>().Single(t => t.GetProjectileData() != null && t.GetProjectileData().ID == "big");
+                Assert.Equal("5", big.ProjectileAmountTextLabel.GetComponent<TextMesh>().text);
+                Press(big.DestroyProjectileButton);
+                Assert.Equal("big", (string)Posted(game, "RemoveProjectile")["projectileId"]);
+                Assert.Equal(4, Singleton.ProjectileManager.GetAmmoAmount("big"));
+                Assert.Equal("4", big.ProjectileAmountTextLabel.GetComponent<TextMesh>().text);
                 Assert.Empty(main.Exceptions);
             }
         }
