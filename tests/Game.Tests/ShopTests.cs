@@ -117,9 +117,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 25: a gem pack goes through the server's health check to the store; the store here answers unpaid, so
-        /// no gems come and the purchase reports failure. Once the product is paid (a test-only switch of the billing
-        /// stand-in), the same purchase gives the pack's gems and reports success.
+        /// Job 25: the treasures tab's gem pack goes through the server's health check to the store; the store here
+        /// answers unpaid, so no gems come, the purchase reports failure and the shop stays open. Once the product is
+        /// paid (a test-only switch of the billing stand-in), the same button gives the pack's gems and closes the shop.
         /// </summary>
         [Fact]
         public void InAppGemPackIsRefusedUnpaidAndRedeemedWhenPaid()
@@ -130,20 +130,25 @@ namespace Game.Tests
             {
                 List<string> results = new List<string>();
                 Singleton.ShoppingMall.OnBuyOperationComplete += (success, uid) => results.Add(success + " " + uid);
-                PriceBonusData pack = Singleton.DataManager.BalconomyManager.Viewer.GetPriceBonusDataByInAppID("gems_small");
                 int gems = Held(Res.RUBY);
+                main.Click("buttonShop");
+                ShopPopup shop = main.ShownPopup<ShopPopup>(PopupManager.EPopupType.SHOP_POPUP);
+                main.ClickPopupButton(shop, "category_SHOP_TREASURES");
+                GameObject pack = shop.transform.Find("tabTreasures/inApp_gems_small").gameObject;
 
-                Assert.True(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(pack));
+                main.Click(pack);
                 game.RunUntil(() => results.Count == 1);
                 Assert.True(game.ServerGot("GET /_internal/server/health/"));
                 Assert.Equal("False gems_small", results[0]);
                 Assert.Equal(gems, Held(Res.RUBY));
+                Assert.True(shop.IsShowOrShowInProgress());
 
                 Prime31.GoogleIAB.TestOnlyMakePurchasable("gems_small", "$0.99", 990000, "USD");
-                Assert.True(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(pack));
+                main.Click(pack);
                 game.RunUntil(() => results.Count == 2);
                 Assert.Equal("True gems_small", results[1]);
-                Assert.Equal(gems + pack.Value, Held(Res.RUBY));
+                Assert.Equal(gems + 100, Held(Res.RUBY));
+                game.RunUntil(() => !shop.IsShowOrShowInProgress());
             }
             Prime31.GoogleIAB.TestOnlyReset();
         }
