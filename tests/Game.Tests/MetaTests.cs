@@ -245,42 +245,6 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void Job41_OptionsTogglesMusicAndSoundsAndKeepsThemInTheSavedTemporaryData()
-        {
-            using (MainSceneHost main = OpenMainScene())
-            {
-                DataManager.TemporaryDataManager.TemporaryDataViewer saved = Singleton.DataManager.TemporaryManager.Viewer;
-                main.Click("buttonSettings");
-                OptionsPopup options = Shown<OptionsPopup>(main, PopupManager.EPopupType.OPTIONS_POPUP);
-                OnOffButtonControl music = options.MusicMuteButton.GetComponent<OnOffButtonControl>();
-                OnOffButtonControl sfx = options.SFXMuteButton.GetComponent<OnOffButtonControl>();
-                Assert.True(music.State);
-                Assert.True(sfx.State);
-                Assert.True(options.HelpButton.GetComponent<BaseControl>().IsActive());
-
-                main.ClickPopupButton(options, "MusicOnOffButton");
-                Assert.True(saved.IsMusicMuted());
-                Assert.False(saved.IsSFXMuted());
-                Assert.False(music.State);
-                Assert.Equal(Singleton.TextManager.GetText("MAINBTNOFF"), music.buttonLabel.realText);
-
-                main.ClickPopupButton(options, "SFXOnOffButton");
-                Assert.True(saved.IsSFXMuted());
-                Assert.False(sfx.State);
-
-                // Written at once: the saved file gives the same flags.
-                DataManager.TemporaryDataManager reloaded = new DataManager.TemporaryDataManager();
-                reloaded.LazyLoadTemporaryData();
-                Assert.True(reloaded.Viewer.IsMusicMuted());
-                Assert.True(reloaded.Viewer.IsSFXMuted());
-
-                main.ClickPopupButton(options, "MusicOnOffButton");
-                Assert.False(saved.IsMusicMuted());
-                Assert.True(music.State);
-            }
-        }
-
         private static List<int> ReadNotificationIds()
         {
             List<int> ids = new List<int>();
@@ -340,7 +304,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job41_42_HelpAndCrashReportEmailsCarryThePlayerAndTheError()
+        public void Job41_42_OptionsSoundTogglesAreSavedAndHelpAndCrashReportEmailsCarryThePlayerAndTheError()
         {
             List<string> log = new List<string>();
             Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);
@@ -351,7 +315,38 @@ namespace Game.Tests
                 {
                     PlayerJSONProfile player = Singleton.DataManager.ProfileManager.JSONData;
                     main.Click("buttonSettings");
-                    main.ClickPopupButton(Shown<OptionsPopup>(main, PopupManager.EPopupType.OPTIONS_POPUP), "buttonHelp");
+                    OptionsPopup options = Shown<OptionsPopup>(main, PopupManager.EPopupType.OPTIONS_POPUP);
+                    DataManager.TemporaryDataManager.TemporaryDataViewer saved = Singleton.DataManager.TemporaryManager.Viewer;
+                    OnOffButtonControl music = options.MusicMuteButton.GetComponent<OnOffButtonControl>();
+                    OnOffButtonControl sfx = options.SFXMuteButton.GetComponent<OnOffButtonControl>();
+                    Assert.True(music.State);
+                    Assert.True(sfx.State);
+                    Assert.True(options.HelpButton.GetComponent<BaseControl>().IsActive());
+
+                    main.ClickPopupButton(options, "MusicOnOffButton");
+                    Assert.True(saved.IsMusicMuted());
+                    Assert.False(saved.IsSFXMuted());
+                    Assert.False(music.State);
+                    Assert.Equal(Singleton.TextManager.GetText("MAINBTNOFF"), music.buttonLabel.realText);
+
+                    main.ClickPopupButton(options, "SFXOnOffButton");
+                    Assert.True(saved.IsSFXMuted());
+                    Assert.False(sfx.State);
+
+                    // Written at once: the saved file gives the same flags.
+                    DataManager.TemporaryDataManager reloaded = new DataManager.TemporaryDataManager();
+                    reloaded.LazyLoadTemporaryData();
+                    Assert.True(reloaded.Viewer.IsMusicMuted());
+                    Assert.True(reloaded.Viewer.IsSFXMuted());
+
+                    main.ClickPopupButton(options, "MusicOnOffButton");
+                    main.ClickPopupButton(options, "SFXOnOffButton");
+                    Assert.False(saved.IsMusicMuted());
+                    Assert.False(saved.IsSFXMuted());
+                    Assert.True(music.State);
+
+                    // Help: a support e-mail with the player's name and id.
+                    main.ClickPopupButton(options, "buttonHelp");
                     main.ClickPopupButton(Shown<MessagePopup>(main, PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
                     string mail = log.Single(line => line.StartsWith("Mail composer: "));
                     Assert.StartsWith("Mail composer: to support@castlegame.example, subject \"Help and support!\"", mail);
