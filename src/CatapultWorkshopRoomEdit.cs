@@ -32,6 +32,27 @@ public class CatapultWorkshopRoomEdit : BaseRoomEdit
 		base.OnDestroy();
 	}
 
+	public override bool ShouldOptionsBeAvaliable()
+	{
+		return !_isUnderConstruction;
+	}
+
+	public override string GetOptionsButtonText()
+	{
+		return Singleton.TextManager.GetText("CATAPULT_WORKSHOP_OPTIONS");
+	}
+
+	public override string GetOptionsIconSpriteName()
+	{
+		return "catapult_workshop";
+	}
+
+	public override void RoomOptionsButtonHandler()
+	{
+		DataManager.CastleDataManager.CastleData.RoomData roomData = Singleton.DataManager.CastleManager.Viewer.GetRoomByName(_roomName);
+		Usefull.ShortCalls.ShowPopup(PopupManager.EPopupType.CATAPULT_WORKSHOP_POPUP, new CatapultWorkshopPopup.CatapultWorkshopPopupParams(roomData, 0.2f), false);
+	}
+
 	/// <summary>
 	/// Castle manager room event handler
 	/// </summary>
