@@ -63,6 +63,9 @@ public class CatapultWorkshopPopup : BasePopup
         // parentheses, built from two text keys.
         popupBaseControls.GetComponent<PopupBaseControl>().popupLabel.GetComponent<TextFieldExtension>()
             .SetTextOnLabel(Singleton.TextManager.GetText("ROOM_CATAPULTWORKSHOP") + "(" + Singleton.TextManager.GetText("LEVELINFO") + catapultWorkshopRef.Level + ")", true, false, false, false);
+        healthButton.GetComponent<CatapultUpgradeButton>().InitCatapultUpgradeButton(catapultWorkshopRef.Name);
+        rangeButton.GetComponent<CatapultUpgradeButton>().InitCatapultUpgradeButton(catapultWorkshopRef.Name);
+        capacityButton.GetComponent<CatapultUpgradeButton>().InitCatapultUpgradeButton(catapultWorkshopRef.Name);
         PrepareWindow();
     }
 
