@@ -155,7 +155,8 @@ namespace Game.Tests
             layout.ProjectileButtonsContainer = Child(root, "ProjectileButtonsContainer", typeof(BaseControlContainer));
             layout.ProjectileButtonsContainer.GetComponent<BaseControlContainer>().alignedControls = new GameObject[0];
             layout.ProjectilesLayoutDesc = Child(layout.ProjectileButtonsContainer, "ProjectilesLayoutDesc", typeof(ProjectileControlLayoutDesc));
-            layout.ProjectilesLayoutDesc.GetComponent<ProjectileControlLayoutDesc>().controlsCount = 0;
+            layout.ProjectilesLayoutDesc.GetComponent<ProjectileControlLayoutDesc>().controlsCount = 5;
+            layout.ProjectilesLayoutDesc.GetComponent<ProjectileControlLayoutDesc>().projectilesControlType = ProjectileControl.ProjectileControlMode.MAP_AND_SCOUT;
             Label(root, "availableAmmoLabel");
             layout.myButtons = new[] { layout.ProfileButton, layout.TrophiesButton, layout.RubyButton, layout.NotificationButton, layout.MyCastleButton, layout.AchievementsButton, layout.LeagueButton, battle };
             root.SetActive(true);
