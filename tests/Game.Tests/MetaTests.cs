@@ -60,6 +60,14 @@ namespace Game.Tests
             EngineLoop.PaceInRealTime = true;
         }
 
+        /// <summary>Goes to mainScene again (as coming back from elsewhere) and waits until it has loaded.</summary>
+        private static void ReloadMainScene(MainSceneHost main)
+        {
+            Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAIN);
+            main.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress(), 60);
+            main.RunUntilLoaded();
+        }
+
         /// <summary>The popup of this type once fully shown (its buttons answer only then).</summary>
         internal static T Shown<T>(MainSceneHost main, PopupManager.EPopupType type) where T : BasePopup
         {
@@ -177,8 +185,7 @@ namespace Game.Tests
                 writer.ChangeYourTrophies(economy.GetRequiredTrophiesForRank(rank + 1) - trophies);
                 EngineLoop.RunFrames(5);
                 Assert.False(Singleton.GuiManager.Popups.PromotedPopup != null && Singleton.GuiManager.Popups.PromotedPopup.IsShowOrShowInProgress());
-                Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAIN);
-                main.RunUntilLoaded();
+                ReloadMainScene(main);
                 PromotedPopup promoted = Shown<PromotedPopup>(main, PopupManager.EPopupType.PROMOTED_POPUP);
                 Assert.Equal(Singleton.TextManager.GetText("PROMOTED_POPUP_LABEL_UP"), promoted.popupLabel.realText);
                 Assert.Equal(economy.GetRankTitle(rank + 1), promoted.leagueNameLabel.GetComponent<TextFieldExtension>().realText);
@@ -186,8 +193,7 @@ namespace Game.Tests
                 main.Game.RunUntil(() => promoted.IsHided(), 60);
 
                 writer.ChangeYourTrophies(-1);
-                Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAIN);
-                main.RunUntilLoaded();
+                ReloadMainScene(main);
                 promoted = Shown<PromotedPopup>(main, PopupManager.EPopupType.PROMOTED_POPUP);
                 Assert.Equal(Singleton.TextManager.GetText("PROMOTED_POPUP_LABEL_DOWN"), promoted.popupLabel.realText);
                 Assert.Equal(economy.GetRankTitle(rank), promoted.leagueNameLabel.GetComponent<TextFieldExtension>().realText);
@@ -421,8 +427,7 @@ namespace Game.Tests
                     Assert.Equal("NO_PROJECTILES_UPGRADED", (string)LastPosted(game, "StoryProgress", 3)["eventId"]);
 
                     // Back in the castle the smith's hint shows once.
-                    Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAIN);
-                    main.RunUntilLoaded();
+                    ReloadMainScene(main);
                     StoryCharacterTextPopup hint = Shown<StoryCharacterTextPopup>(main, PopupManager.EPopupType.STORY_CHARACTER_TEXT_POPUP);
                     Assert.Equal(Singleton.TextManager.GetText("HINT_TEXT5"), hint.leftDialogBox.transform.Find("dialogTextLabel").GetComponent<TextFieldExtension>().realText);
                     Assert.True(profile.HasStoryEventOccured(StoryManager.StoryEvent.NO_PROJECTILES_UPGRADED));
