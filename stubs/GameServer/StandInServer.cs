@@ -91,7 +91,21 @@ namespace GameServer
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
+                catch (InvalidOperationException)
+                {
+                    return;
+                }
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    try
+                    {
+                        Answer(context);
+                    }
+                    catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is IOException || e is InvalidOperationException)
+                    {
+                        // The server was stopped while it answered: the connection is gone.
+                    }
+                });
             }
         }
 
