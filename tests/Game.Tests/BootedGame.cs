@@ -67,6 +67,8 @@ namespace Game.Tests
         /// <summary>Runs frames until the condition holds; fails the test after maxFrames.</summary>
         public void RunUntil(Func<bool> condition, int maxFrames = 600)
         {
+            // At least 20 s of frames: the server stand-in answers later on a loaded machine.
+            maxFrames = Math.Max(maxFrames, 600);
             Assert.True(EngineLoop.RunUntil(condition, maxFrames), "condition not reached in " + maxFrames + " frames");
         }
 

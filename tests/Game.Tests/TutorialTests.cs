@@ -10,6 +10,14 @@ namespace Game.Tests
     /// <summary>Job 38: tutorial and onboarding (first-time refill, account check, username window and its rules, resume after tutorialCheck).</summary>
     public class TutorialTests
     {
+        /// <summary>The device's Play Games account keeps no saved game (earlier tests in the run may have left one).</summary>
+        private static void ForgetCloudSave()
+        {
+            Prime31.PlayGameServices.authenticate();
+            Prime31.PlayGameServices.deleteSnapshot("snapshot_production");
+            Prime31.PlayGameServices.signOut();
+        }
+
         private static void EnterName(MainSceneHost main, UsernamePopup popup, string name)
         {
             main.ClickPopupButton(popup, "createUserName");
@@ -27,6 +35,7 @@ namespace Game.Tests
                 game.Server.Profile["username"] = string.Empty;
                 game.Host.CreateApplicationStartScene();
                 Assert.True(game.Host.RunUntilMainSceneRequested(1800));
+                ForgetCloudSave();
                 TutorialManager tutorial = CreateTutorialManager();
                 using (MainSceneHost main = new MainSceneHost(game))
                 {
@@ -143,6 +152,7 @@ namespace Game.Tests
                 game.Server.Profile["currentTutorialState"] = (int)TutorialManager.ETutorialState.DIALOG_BOX_4;
                 game.Host.CreateApplicationStartScene();
                 Assert.True(game.Host.RunUntilMainSceneRequested(1800));
+                ForgetCloudSave();
                 TutorialManager tutorial = CreateTutorialManager();
                 using (MainSceneHost main = new MainSceneHost(game))
                 {
