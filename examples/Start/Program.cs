@@ -1,6 +1,7 @@
 // The start: `dotnet run --project examples/Start [port] [--frames N]`. Starts the game server stand-in,
-// points the game at it, creates the first scene and runs the engine stand-in's frames until the game asks
-// for mainScene (or N frames, default 1800), printing the game's log and each server request.
+// points the game at it, creates the first scene and runs the engine stand-in's frames (at most N, default 1800)
+// into mainScene until the castle is loaded from the profile, printing the game's log, each server request and
+// what the player sees of the castle.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -29,14 +30,21 @@ namespace Start
             host.CreateApplicationStartScene();
 
             bool asked = host.RunUntilMainSceneRequested(maxFrames);
-            host.Stop();
             if (!asked)
             {
+                host.Stop();
                 Console.WriteLine("[start] the game did not ask for mainScene within " + maxFrames + " frames");
                 return 1;
             }
-            Console.WriteLine("[start] the game asked for " + host.RequestedScene + " at " + Time.time.ToString("0.0") + " s game time; stopping");
-            return 0;
+            Console.WriteLine("[start] the game asked for " + host.RequestedScene + " at " + Time.time.ToString("0.0") + " s game time");
+            bool loaded = host.RunUntilCastleLoaded(Math.Max(1, maxFrames - Time.frameCount));
+            if (loaded)
+            {
+                host.ReportCastle();
+            }
+            host.Stop();
+            Console.WriteLine(loaded ? "[start] castle loaded at " + Time.time.ToString("0.0") + " s game time; stopping" : "[start] the castle did not load within " + maxFrames + " frames");
+            return loaded ? 0 : 1;
         }
     }
 }

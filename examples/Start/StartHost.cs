@@ -1,10 +1,12 @@
 // The start's host part, usable by the start program and by tests: the game server stand-in in-process,
-// the setting that points the game at it, the first scene's objects (applicationStart), the objects the
-// engine scene ShareScene holds, and running the engine stand-in's frames until the game asks for mainScene.
+// the setting that points the game at it, the first scene's objects (applicationStart), and on every scene load
+// the objects that engine scene holds (ShareScene here; mainScene, mapScene and the castle scenes in their own
+// files); it runs the engine stand-in's frames until the game asks for mainScene and has loaded the castle.
 using System;
 using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using static Start.SceneParts;
 
 namespace Start
 {
@@ -52,7 +54,7 @@ namespace Start
         }
 
         /// <summary>
-        /// Resets the engine stand-in to an empty first scene and watches scene loads: ShareScene gets its
+        /// Resets the engine stand-in to an empty first scene and watches scene loads: each scene gets its
         /// objects, mainScene / whatsNewScene is recorded as RequestedScene.
         /// </summary>
         public void ResetEngine()
@@ -66,11 +68,18 @@ namespace Start
         /// <summary>
         /// The first scene: ApplicationStart with its three inspector references (the LoadingSceneLayout in
         /// the scene, the Singleton prefab, the CallStateBridge prefab). Objects are built inactive and wired
-        /// before they wake, as a loaded scene is.
+        /// before they wake, as a loaded scene is. Made in the active scene at the first start, and in the
+        /// applicationStart scene the game loads again (an application reset).
         /// </summary>
         public ApplicationStart CreateApplicationStartScene()
         {
+            return CreateApplicationStartScene(SceneManager.GetActiveScene());
+        }
+
+        private ApplicationStart CreateApplicationStartScene(Scene scene)
+        {
             LoadingSceneLayout loadingLayout = CreateLoadingSceneLayout();
+            SceneManager.MoveGameObjectToScene(loadingLayout.gameObject, scene);
 
             GameObject startObject = new GameObject("ApplicationStart");
             startObject.SetActive(false);
@@ -78,6 +87,7 @@ namespace Start
             ApplicationStart.loadingLayoutRef = loadingLayout;
             ApplicationStart.SingletonGORef = EngineLoop.CreatePrefab("Singleton", typeof(Singleton));
             ApplicationStart.CallStateBridgeGORef = EngineLoop.CreatePrefab("CallStateBridge", typeof(CallStateBridge));
+            SceneManager.MoveGameObjectToScene(startObject, scene);
 
             loadingLayout.gameObject.SetActive(true);
             startObject.SetActive(true);
@@ -127,7 +137,48 @@ namespace Start
 
             popups.SetActive(true);
             container.SetActive(true);
-            OnStep("scene ShareScene: PopupManager (background mask, BlockCurtain) and SharedSceneContainer");
+            CreateTutorialManager(scene);
+            OnStep("scene ShareScene: PopupManager (background mask, BlockCurtain), SharedSceneContainer and TutorialManager");
+        }
+
+        /// <summary>
+        /// The TutorialManager lives in ShareScene, the scene that stays loaded: it follows the main, map and battle
+        /// scene loads and resets itself when applicationStart loads. Its mask button, dialog boxes, arrow, hand,
+        /// plan nodes and bottom anchor.
+        /// </summary>
+        private static void CreateTutorialManager(Scene scene)
+        {
+            GameObject root = new GameObject("TutorialManager");
+            root.SetActive(false);
+            SceneManager.MoveGameObjectToScene(root, scene);
+            TutorialManager tutorial = root.AddComponent<TutorialManager>();
+            tutorial.alignedControls = new GameObject[0];
+            tutorial.maskButton = Control(root, "maskButton", typeof(MeshRenderer), typeof(tk2dSlicedSprite), typeof(GUIWidgetInput), typeof(BaseButton));
+            tutorial.dialogBox = DialogBox(root, "dialogBox");
+            tutorial.enemyDialogBox = DialogBox(root, "enemyDialogBox");
+            tutorial.arrowIco = Control(root, "arrowIco", typeof(UIScaler), typeof(TutorialArrowControl));
+            TutorialArrowControl arrow = tutorial.arrowIco.GetComponent<TutorialArrowControl>();
+            arrow.ArrowLabel = Label(tutorial.arrowIco, "ArrowLabel");
+            arrow.ArrowLabel.AddComponent<ComponentRenderPriorityOffset>();
+            arrow.ArrowIcon = Sprite(tutorial.arrowIco, "ArrowIcon", typeof(PointingBehaviour));
+            tutorial.handControl = Child(root, "handControl");
+            TutorialHandControl hand = tutorial.handControl.AddComponent<TutorialHandControl>();
+            hand.HandIcon = Sprite(tutorial.handControl, "HandIcon");
+            hand.StartPos = Child(tutorial.handControl, "StartPos").transform;
+            hand.EndPos = Child(tutorial.handControl, "EndPos").transform;
+            tutorial.firstPlanNode = Child(root, "firstPlanNode");
+            tutorial.secondPlanNode = Child(root, "secondPlanNode");
+            tutorial.bottomAnchor = Child(root, "bottomAnchor");
+            root.SetActive(true);
+        }
+
+        private static GameObject DialogBox(GameObject parent, string name)
+        {
+            GameObject box = Control(parent, name, typeof(TutorialDialogBox));
+            TutorialDialogBox dialog = box.GetComponent<TutorialDialogBox>();
+            dialog.dialogLabel = Label(box, "dialogLabel");
+            dialog.dialogCharacter = Sprite(box, "dialogCharacter");
+            return box;
         }
 
         /// <summary>
@@ -136,6 +187,43 @@ namespace Start
         public bool RunUntilMainSceneRequested(int maxFrames)
         {
             return EngineLoop.RunUntil(() => { ReportProgress(); return RequestedScene != null; }, maxFrames);
+        }
+
+        /// <summary>True once mainScene's castle is loaded from the profile and the scene change has ended.</summary>
+        public static bool IsCastleLoaded()
+        {
+            return Singleton.IsValid && Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN
+                && Singleton.CastleManager.IsFullyInitialized() && !Singleton.ScenesManager.IsLoadInProgress();
+        }
+
+        /// <summary>Runs frames until mainScene's castle is loaded (true) or maxFrames ran out (false).</summary>
+        public bool RunUntilCastleLoaded(int maxFrames)
+        {
+            return EngineLoop.RunUntil(IsCastleLoaded, maxFrames);
+        }
+
+        /// <summary>
+        /// Reports what the player sees in mainScene: each room of the castle with its type and level, and the gold,
+        /// mana, gems and builders the HUD shows.
+        /// </summary>
+        public void ReportCastle()
+        {
+            foreach (GameObject room in Singleton.CastleManager.myCastle.Rooms)
+            {
+                BaseRoom baseRoom = room.GetComponent<BaseRoom>();
+                DataManager.CastleDataManager.CastleData.RoomData data = Singleton.DataManager.CastleManager.Viewer.GetRoomByName(baseRoom.GetRoomName());
+                OnStep("room " + baseRoom.GetRoomName() + ": " + baseRoom.RoomType + " level " + data.Level);
+            }
+            MainSceneLayout layout = UnityEngine.Object.FindObjectOfType<MainSceneLayout>();
+            OnStep("gold " + Amount(layout.GoldButton) + ", mana " + Amount(layout.ManaButton) + ", gems " + Amount(layout.RubyButton)
+                + ", builders free/all " + layout.BuildersCountLabel.GetComponent<TextFieldExtension>().realText);
+        }
+
+        private static string Amount(GameObject resourceButton)
+        {
+            ResourceControl resource = resourceButton.GetComponent<ResourceControl>();
+            string max = resource.MaxAmountLabel.realText;
+            return resource.CurrentAmountLabel.realText + (string.IsNullOrEmpty(max) ? string.Empty : " of " + max);
         }
 
         private int _reportedQuarter = -1;
@@ -190,13 +278,33 @@ namespace Start
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             OnStep("scene loaded: " + scene.name + " (" + mode + ")");
-            if (scene.name == "ShareScene")
+            switch (scene.name)
             {
-                CreateShareSceneObjects(scene);
-            }
-            else if (scene.name == "mainScene" || scene.name == "whatsNewScene")
-            {
-                RequestedScene = scene.name;
+                case FirstSceneName:
+                    CreateApplicationStartScene(scene);
+                    break;
+                case "ShareScene":
+                    CreateShareSceneObjects(scene);
+                    break;
+                case "mainScene":
+                    MainScene.Create(scene);
+                    RequestedScene = scene.name;
+                    break;
+                case "whatsNewScene":
+                    RequestedScene = scene.name;
+                    break;
+                case "mapScene":
+                    MapScene.Create(scene);
+                    break;
+                case "scoutScene":
+                    CastleScenes.CreateScout(scene);
+                    break;
+                case "battleScene":
+                    CastleScenes.CreateBattle(scene);
+                    break;
+                case "replayScene":
+                    CastleScenes.CreateReplay(scene);
+                    break;
             }
         }
 
@@ -213,7 +321,6 @@ namespace Start
             layout.alignedControls = new GameObject[0];
             layout.loadingSprite = Child(root, "loadingSprite", typeof(MeshRenderer), typeof(tk2dSprite));
             layout.LoadingLabel = Label(root, "LoadingLabel", "LOADINGLABEL");
-            layout.LoadingLabel.AddComponent<BaseGraphicControl>();
             layout.LoadingLabel.SetActive(false);
 
             GameObject bar = Child(root, "LoadingProgressBar");
@@ -226,27 +333,6 @@ namespace Start
             progress.ProgressLabel = Label(bar, "ProgressLabel", string.Empty).GetComponent<TextFieldExtension>();
             layout.LoadingProgressControl = progress;
             return layout;
-        }
-
-        private static GameObject Child(GameObject parent, string name, params Type[] components)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            foreach (Type component in components)
-            {
-                child.AddComponent(component);
-            }
-            return child;
-        }
-
-        /// <summary>
-        /// A text label: TextMesh with the game's TextFieldExtension, showing the given text.
-        /// </summary>
-        private static GameObject Label(GameObject parent, string name, string text)
-        {
-            GameObject label = Child(parent, name, typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension));
-            label.GetComponent<TextMesh>().text = text;
-            return label;
         }
     }
 }

@@ -310,12 +310,7 @@ namespace Game.Tests
             {
                 // The catapult's art as its scene holds it: a frame and an arm, a sprite collection a level.
                 BaseCatapultHelper catapult = Singleton.CatapultManager.Catapult.GetComponent<BaseCatapultHelper>();
-                catapult.spriteCollections.Add(SpriteCollection("0_upgrade_1", "Rocket_frame_1", "Rocket_arm_1"));
-                catapult.spriteCollections.Add(SpriteCollection("0_upgrade_2", "Rocket_frame_2", "Rocket_arm_2"));
-                catapult.frame = new GameObject("frame").AddComponent<tk2dSprite>();
-                catapult.arm = new GameObject("arm").AddComponent<tk2dSprite>();
-                catapult.frame.SetSprite(catapult.spriteCollections[0], "Rocket_frame_1");
-                catapult.arm.SetSprite(catapult.spriteCollections[0], "Rocket_arm_1");
+                Assert.Equal("Rocket_frame_1", catapult.frame.GetCurrentSpriteDef().name);
 
                 GameObject workshop = main.Room(DataManager.CastleDataManager.CastleData.RoomType.CATAPULT_WORKSHOP);
                 Singleton.CastleManager.UpgradeRoom(workshop);
@@ -326,13 +321,6 @@ namespace Game.Tests
                 Assert.Equal("0_upgrade_2", catapult.frame.Collection.name);
                 Assert.Equal("Rocket_arm_2", catapult.arm.GetCurrentSpriteDef().name);
             }
-        }
-
-        private static tk2dSpriteCollectionData SpriteCollection(string name, params string[] sprites)
-        {
-            tk2dSpriteCollectionData collection = new GameObject(name).AddComponent<tk2dSpriteCollectionData>();
-            collection.spriteDefinitions = sprites.Select(sprite => new tk2dSpriteDefinition { name = sprite }).ToArray();
-            return collection;
         }
 
         private static void LaboratoryAtLevel2(JsonObject profile)

@@ -73,6 +73,9 @@ namespace Game.Tests
                 Assert.Equal(1, (int)host.Game.Server.Posted.Last(p => p.Route == "postCollectReward").Body["locationId"]);
                 Assert.Equal(gems + 5, Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.RUBY));
                 Assert.Equal(0, Singleton.DataManager.ProfileManager.JSONData.map[0].rubies);
+                // The map's gem counter shows the reward.
+                TextFieldExtension gemLabel = Object.FindObjectOfType<MapSceneLayout>().RubyButton.GetComponent<ResourceControl>().CurrentAmountLabel;
+                host.Game.RunUntil(() => gemLabel.realText == (gems + 5).ToString());
 
                 int price = Singleton.DataViewer.EconomyData.GetSearchNewPlayerPrice();
                 host.Main.Click(slots[2].gameObject);

@@ -76,30 +76,22 @@ namespace Game.Tests
             using (MainSceneHost host = new MainSceneHost())
             {
                 BootedGame game = host.Game;
-                SceneManager.sceneLoaded += SessionTests.RecreateApplicationStart;
-                try
-                {
-                    game.Server.AnswerNextWith("userActivity", new GameState.Reply(503, JsonNode.Parse(
-                        "{\"error\":{\"type\":\"MAINTENANCE_MODE\",\"description\":\"\",\"uri\":\"\",\"data\":{\"lockit\":\"\",\"hours\":2,\"reason\":\"\"}}}")));
-                    Usefull.Request.PostUserActivity();
-                    MessagePopup popup = Singleton.GuiManager.Popups.MessagePopup;
-                    game.RunUntil(() => popup.IsShow(), 120);
-                    Assert.True(Singleton.ServerManager.IsReinitSet());
-                    Assert.Equal(Singleton.TextManager.GetText("MESSAGEPOPUPTITLE_20"), Label(popup.titleLabel));
-                    Assert.Equal(Singleton.TextManager.GetText("MESSAGEPOPUPMASSAGE_15") + 2 + Singleton.TextManager.GetText("SHORT_HOUR"), Label(popup.messageLabel));
+                game.Server.AnswerNextWith("userActivity", new GameState.Reply(503, JsonNode.Parse(
+                    "{\"error\":{\"type\":\"MAINTENANCE_MODE\",\"description\":\"\",\"uri\":\"\",\"data\":{\"lockit\":\"\",\"hours\":2,\"reason\":\"\"}}}")));
+                Usefull.Request.PostUserActivity();
+                MessagePopup popup = Singleton.GuiManager.Popups.MessagePopup;
+                game.RunUntil(() => popup.IsShow(), 120);
+                Assert.True(Singleton.ServerManager.IsReinitSet());
+                Assert.Equal(Singleton.TextManager.GetText("MESSAGEPOPUPTITLE_20"), Label(popup.titleLabel));
+                Assert.Equal(Singleton.TextManager.GetText("MESSAGEPOPUPMASSAGE_15") + 2 + Singleton.TextManager.GetText("SHORT_HOUR"), Label(popup.messageLabel));
 
-                    int logins = game.Requests.Count(l => l.StartsWith("POST /v6/init"));
-                    popup.transform.Find("buttonOk").GetComponent<GUIWidgetInput>().OnClick();
-                    game.RunUntil(() => game.Requests.Count(l => l.StartsWith("POST /v6/init")) > logins, 900);
-                    game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState(), 900);
-                    bool sent = false;
-                    Usefull.Request.PostUserActivity(r => sent = true);
-                    game.RunUntil(() => sent, 120);
-                }
-                finally
-                {
-                    SceneManager.sceneLoaded -= SessionTests.RecreateApplicationStart;
-                }
+                int logins = game.Requests.Count(l => l.StartsWith("POST /v6/init"));
+                popup.transform.Find("buttonOk").GetComponent<GUIWidgetInput>().OnClick();
+                game.RunUntil(() => game.Requests.Count(l => l.StartsWith("POST /v6/init")) > logins, 900);
+                game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState(), 900);
+                bool sent = false;
+                Usefull.Request.PostUserActivity(r => sent = true);
+                game.RunUntil(() => sent, 120);
             }
         }
 

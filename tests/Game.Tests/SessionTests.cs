@@ -42,47 +42,27 @@ namespace Game.Tests
         {
             using (MainSceneHost host = new MainSceneHost())
             {
-                SceneManager.sceneLoaded += RecreateApplicationStart;
-                try
-                {
-                    Curtain curtain = SceneManager.GetSceneByName("ShareScene").GetRootGameObjects().First(go => go.name == "Curtain").GetComponent<Curtain>();
-                    Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_RESTART);
-                    host.Game.RunUntil(() => curtain.IsShow(), 10);
-                    host.Game.RunUntil(() => Singleton.ScenesManager.IsSceneInIdleState());
-                    Assert.True(SceneManager.GetSceneByName("restartScene").isLoaded);
-                    Assert.False(SceneManager.GetSceneByName("mainScene").IsValid());
-                    Assert.Equal(ScenesManager.ESceneType.SCENE_RESTART, Singleton.ScenesManager.GetSceneType());
+                Curtain curtain = SceneManager.GetSceneByName("ShareScene").GetRootGameObjects().First(go => go.name == "Curtain").GetComponent<Curtain>();
+                Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_RESTART);
+                host.Game.RunUntil(() => curtain.IsShow(), 10);
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsSceneInIdleState());
+                Assert.True(SceneManager.GetSceneByName("restartScene").isLoaded);
+                Assert.False(SceneManager.GetSceneByName("mainScene").IsValid());
+                Assert.Equal(ScenesManager.ESceneType.SCENE_RESTART, Singleton.ScenesManager.GetSceneType());
 
-                    Singleton.ScenesManager.ReturnToBaseScene();
-                    host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState());
-                    Assert.False(SceneManager.GetSceneByName("restartScene").IsValid());
-                    host.Game.RunUntil(() => !curtain.IsShow(), 30);
+                Singleton.ScenesManager.ReturnToBaseScene();
+                host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState());
+                Assert.False(SceneManager.GetSceneByName("restartScene").IsValid());
+                host.Game.RunUntil(() => !curtain.IsShow(), 30);
 
-                    int logins = host.Game.Requests.Count(r => r.StartsWith("POST /v6/init"));
-                    Singleton.ScenesManager.ResetApplication();
-                    Assert.True(Singleton.ScenesManager.IsApplicationResetting);
-                    host.Game.RunUntil(() => host.Game.Requests.Count(r => r.StartsWith("POST /v6/init")) > logins, 900);
-                    host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState(), 900);
-                    Assert.False(Singleton.ScenesManager.IsApplicationResetting);
-                    Assert.True(Singleton.DataManager.ProfileManager.JSONData.IsLogIn);
-                }
-                finally
-                {
-                    SceneManager.sceneLoaded -= RecreateApplicationStart;
-                }
+                int logins = host.Game.Requests.Count(r => r.StartsWith("POST /v6/init"));
+                Singleton.ScenesManager.ResetApplication();
+                Assert.True(Singleton.ScenesManager.IsApplicationResetting);
+                host.Game.RunUntil(() => host.Game.Requests.Count(r => r.StartsWith("POST /v6/init")) > logins, 900);
+                host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState(), 900);
+                Assert.False(Singleton.ScenesManager.IsApplicationResetting);
+                Assert.True(Singleton.DataManager.ProfileManager.JSONData.IsLogIn);
             }
-        }
-
-        /// <summary>The engine scene applicationStart holds ApplicationStart with its references; the host makes them when it loads again.</summary>
-        internal static void RecreateApplicationStart(Scene scene, LoadSceneMode mode)
-        {
-            if (scene.name != "applicationStart")
-            {
-                return;
-            }
-            ApplicationStart start = new Start.StartHost().CreateApplicationStartScene();
-            SceneManager.MoveGameObjectToScene(start.loadingLayoutRef.gameObject, scene);
-            SceneManager.MoveGameObjectToScene(start.gameObject, scene);
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace Game.Tests
                 game.Host.CreateApplicationStartScene();
                 Assert.True(game.Host.RunUntilMainSceneRequested(1800));
                 ForgetCloudSave();
-                TutorialManager tutorial = CreateTutorialManager();
+                TutorialManager tutorial = Tutorial();
                 using (MainSceneHost main = new MainSceneHost(game))
                 {
                     // Storages filled up and the server told to refill them; then the account check (no cloud save yet) and the first dialog.
@@ -90,57 +90,10 @@ namespace Game.Tests
             }
         }
 
-        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        /// <summary>The TutorialManager the host keeps in ShareScene.</summary>
+        private static TutorialManager Tutorial()
         {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            foreach (Type component in components)
-            {
-                child.AddComponent(component);
-            }
-            return child;
-        }
-
-        private static GameObject DialogBox(GameObject parent, string name)
-        {
-            GameObject box = Child(parent, name);
-            TutorialDialogBox dialog = box.AddComponent<TutorialDialogBox>();
-            dialog.alignedControls = new GameObject[0];
-            dialog.dialogLabel = Child(box, "dialogLabel", typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension), typeof(BaseGraphicControl));
-            dialog.dialogCharacter = Child(box, "dialogCharacter", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
-            return box;
-        }
-
-        /// <summary>
-        /// The TutorialManager mainScene holds (the host's part): its mask button, dialog boxes, arrow and hand,
-        /// built inactive, wired, then woken, as a loaded scene is.
-        /// </summary>
-        private static TutorialManager CreateTutorialManager()
-        {
-            GameObject root = new GameObject("TutorialManager");
-            root.SetActive(false);
-            SceneManager.MoveGameObjectToScene(root, SceneManager.GetSceneByName("mainScene"));
-            TutorialManager tutorial = root.AddComponent<TutorialManager>();
-            tutorial.alignedControls = new GameObject[0];
-            tutorial.maskButton = Child(root, "maskButton", typeof(MeshRenderer), typeof(tk2dSlicedSprite), typeof(GUIWidgetInput));
-            tutorial.maskButton.AddComponent<BaseButton>().alignedControls = new GameObject[0];
-            tutorial.dialogBox = DialogBox(root, "dialogBox");
-            tutorial.enemyDialogBox = DialogBox(root, "enemyDialogBox");
-            tutorial.arrowIco = Child(root, "arrowIco", typeof(UIScaler));
-            TutorialArrowControl arrow = tutorial.arrowIco.AddComponent<TutorialArrowControl>();
-            arrow.alignedControls = new GameObject[0];
-            arrow.ArrowLabel = Child(tutorial.arrowIco, "ArrowLabel", typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension), typeof(BaseGraphicControl), typeof(ComponentRenderPriorityOffset));
-            arrow.ArrowIcon = Child(tutorial.arrowIco, "ArrowIcon", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl), typeof(PointingBehaviour));
-            tutorial.handControl = Child(root, "handControl");
-            TutorialHandControl hand = tutorial.handControl.AddComponent<TutorialHandControl>();
-            hand.HandIcon = Child(tutorial.handControl, "HandIcon", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
-            hand.StartPos = Child(tutorial.handControl, "StartPos").transform;
-            hand.EndPos = Child(tutorial.handControl, "EndPos").transform;
-            tutorial.firstPlanNode = Child(root, "firstPlanNode");
-            tutorial.secondPlanNode = Child(root, "secondPlanNode");
-            tutorial.bottomAnchor = Child(root, "bottomAnchor");
-            root.SetActive(true);
-            return tutorial;
+            return UnityEngine.Object.FindObjectOfType<TutorialManager>();
         }
 
         [Fact]
@@ -153,7 +106,7 @@ namespace Game.Tests
                 game.Host.CreateApplicationStartScene();
                 Assert.True(game.Host.RunUntilMainSceneRequested(1800));
                 ForgetCloudSave();
-                TutorialManager tutorial = CreateTutorialManager();
+                TutorialManager tutorial = Tutorial();
                 using (MainSceneHost main = new MainSceneHost(game))
                 {
                     TutorialDialogBox dialog = tutorial.dialogBox.GetComponent<TutorialDialogBox>();

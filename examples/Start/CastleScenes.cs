@@ -1,0 +1,99 @@
+// The host's part for the engine scenes that show a castle other than the home one (scoutScene, battleScene,
+// replayScene): they load empty here, so the objects the game finds there by name or type are made on every load.
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Start.SceneParts;
+
+namespace Start
+{
+    /// <summary>
+    /// scoutScene's, battleScene's and replayScene's objects: cameras and camera operator, the castle the rooms are
+    /// loaded into, the player's catapult in battle, and the replay layout.
+    /// </summary>
+    public static class CastleScenes
+    {
+        public static void CreateScout(Scene scene)
+        {
+            Cameras(scene, "mainMenuSceneCameraOperator", typeof(MainMenuCameraOperator));
+            CastleFrame(scene);
+        }
+
+        public static void CreateBattle(Scene scene)
+        {
+            Cameras(scene, "battleSceneCameraOperator", typeof(BattleCameraOperator));
+            CastleFrame(scene);
+            // The player's catapult the defending rooms aim at (its launcher point stays hidden until aimed).
+            MainScene.Catapult(scene, catapult =>
+            {
+                BaseCatapultControl control = catapult.AddComponent<BaseCatapultControl>();
+                control.TouchPoint = Child(catapult, "TouchPoint");
+                control.Arm = Child(catapult, "Arm", typeof(GUIWidgetInput));
+                control.ProjectileSpawnPosition = Child(control.Arm, "ProjectileSpawnPosition").transform;
+            });
+        }
+
+        public static void CreateReplay(Scene scene)
+        {
+            Cameras(scene, "mainMenuSceneCameraOperator", typeof(MainMenuCameraOperator));
+            CastleFrame(scene);
+            ReplayLayout(scene);
+        }
+
+        /// <summary>The game camera (the main camera), the GUI camera and the scene's camera operator.</summary>
+        public static void Cameras(Scene scene, string operatorName, Type operatorType)
+        {
+            Camera(scene, "_GameCamera", "MainCamera", 15.36f);
+            Camera(scene, "_GUICamera", "Untagged", 15.36f);
+            Root(scene, operatorName, operatorType);
+        }
+
+        /// <summary>The castle the rooms are loaded into and the cache of destroyed pieces.</summary>
+        private static void CastleFrame(Scene scene)
+        {
+            Root(scene, "castle", typeof(Castle), typeof(CastleHelper));
+            Root(scene, "DestroyCache", typeof(DestroyCache));
+        }
+
+        /// <summary>
+        /// The replay screen's layout: enemy banner, loot counters, damage and timer labels, stars and the play,
+        /// pause, restart and quit buttons.
+        /// </summary>
+        private static void ReplayLayout(Scene scene)
+        {
+            GameObject root = new GameObject("ReplaySceneLayout");
+            root.SetActive(false);
+            SceneManager.MoveGameObjectToScene(root, scene);
+            ReplaySceneLayout layout = root.AddComponent<ReplaySceneLayout>();
+            layout.alignedControls = new GameObject[0];
+            layout.FlyingResourcePrefabRef = Resources.Load("Prefabs/GUI/Controls/FlyingResourceControl") as GameObject;
+            layout.DamageResult = Label(root, "DamageResult").GetComponent<TextFieldExtension>();
+            layout.ReplayTimer = Label(root, "ReplayTimer").GetComponent<TextFieldExtension>();
+            layout.PlayerGold = Resource(root, "PlayerGold");
+            layout.PlayerMana = Resource(root, "PlayerMana");
+            layout.EnemyGold = Resource(root, "EnemyGold");
+            layout.EnemyMana = Resource(root, "EnemyMana");
+            layout.EnemyBanner = Control(root, "EnemyBanner", typeof(BaseControlContainer));
+            Label(layout.EnemyBanner, "enemyName");
+            Label(layout.EnemyBanner, "enemyTitle");
+            Pagon(layout.EnemyBanner, "enemyPagon");
+            layout.StarsContainer = Control(root, "StarsContainer", typeof(BaseControlContainer));
+            for (int i = 1; i <= 3; i++)
+            {
+                Sprite(layout.StarsContainer, "Star_" + i);
+            }
+            layout.FlyingStarControl = Control(root, "FlyingStarControl", typeof(FlyingStarControl));
+            FlyingStarControl flyingStar = layout.FlyingStarControl.GetComponent<FlyingStarControl>();
+            flyingStar.traceProgress = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            flyingStar.traceStar = Sprite(layout.FlyingStarControl, "traceStar", typeof(PulseBehaviour));
+            layout.PlayButtonLabel = Label(root, "PlayButtonLabel");
+            layout.PlayButtonIco = Sprite(root, "PlayButtonIco");
+            layout.QuitButtonIco = Sprite(root, "QuitButtonIco");
+            layout.buttonPlay = Button(root, "buttonPlay");
+            layout.buttonPause = Button(root, "buttonPause");
+            layout.buttonRestart = Button(root, "buttonRestart");
+            layout.myButtons = new[] { layout.buttonPlay, layout.buttonPause, layout.buttonRestart, Button(root, "buttonQuit") };
+            root.SetActive(true);
+        }
+    }
+}

@@ -1,0 +1,127 @@
+// The host's building blocks for the objects an engine scene holds: each object is made inactive, gets its
+// components and references, and is woken afterwards, as a loaded scene wakes its objects.
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Start
+{
+    /// <summary>
+    /// Makes the scene objects the hosts of examples/Start put into a loaded scene.
+    /// </summary>
+    internal static class SceneParts
+    {
+        /// <summary>A root object of the scene with these components.</summary>
+        public static GameObject Root(Scene scene, string name, params Type[] components)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            SceneManager.MoveGameObjectToScene(go, scene);
+            AddComponents(go, components);
+            go.SetActive(true);
+            return go;
+        }
+
+        /// <summary>A plain child object (no aligned controls to set).</summary>
+        public static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            foreach (Type component in components)
+            {
+                child.AddComponent(component);
+            }
+            return child;
+        }
+
+        /// <summary>A control below parent: a BaseControlContainer among its components gets its (empty) alignedControls.</summary>
+        public static GameObject Control(GameObject parent, string name, params Type[] components)
+        {
+            GameObject go = Child(parent, name);
+            go.SetActive(false);
+            AddComponents(go, components);
+            go.SetActive(true);
+            return go;
+        }
+
+        /// <summary>A text label: TextMesh with the game's TextFieldExtension and its BaseGraphicControl.</summary>
+        public static GameObject Label(GameObject parent, string name, string text = "")
+        {
+            GameObject label = Control(parent, name, typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension), typeof(BaseGraphicControl));
+            label.GetComponent<TextMesh>().text = text;
+            return label;
+        }
+
+        /// <summary>A sprite with its BaseGraphicControl.</summary>
+        public static GameObject Sprite(GameObject parent, string name, params Type[] more)
+        {
+            GameObject sprite = Control(parent, name, typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            AddComponents(sprite, more);
+            return sprite;
+        }
+
+        /// <summary>A button the input clicks (GUIWidgetInput) with its BaseButton.</summary>
+        public static GameObject Button(GameObject parent, string name)
+        {
+            return Control(parent, name, typeof(BaseButton), typeof(GUIWidgetInput));
+        }
+
+        /// <summary>A resource counter: amount and maximum labels, fill bar and the icon it shakes and pulses.</summary>
+        public static ResourceControl Resource(GameObject parent, string name)
+        {
+            GameObject go = Button(parent, name);
+            ResourceControl resource = go.AddComponent<ResourceControl>();
+            resource.CurrentAmountLabel = Label(go, "CurrentAmountLabel").GetComponent<TextFieldExtension>();
+            resource.MaxAmountLabel = Label(go, "MaxAmountLabel").GetComponent<TextFieldExtension>();
+            resource.CurrentFillRateSprite = Child(go, "CurrentFillRateSprite", typeof(MeshRenderer), typeof(tk2dTiledSprite));
+            resource.ResourceIconSprite = Sprite(go, "resourceIco", typeof(ShakeBehaviour), typeof(PulseBehaviour));
+            return resource;
+        }
+
+        /// <summary>A rank banner (pagon) with its background, icons and icon slots.</summary>
+        public static GameObject Pagon(GameObject parent, string name)
+        {
+            GameObject go = Control(parent, name, typeof(PagonControl));
+            PagonControl pagon = go.GetComponent<PagonControl>();
+            pagon.pagonBackground = Sprite(go, "pagonBackground");
+            pagon.ico1 = Sprite(go, "ico1");
+            pagon.ico2 = Sprite(go, "ico2");
+            pagon.ico3 = Sprite(go, "ico3");
+            pagon.icoSlot1 = Child(go, "icoSlot1");
+            pagon.icoSlot2a = Child(go, "icoSlot2a");
+            pagon.icoSlot2b = Child(go, "icoSlot2b");
+            pagon.icoSlot3a = Child(go, "icoSlot3a");
+            pagon.icoSlot3b = Child(go, "icoSlot3b");
+            pagon.icoSlot3c = Child(go, "icoSlot3c");
+            return go;
+        }
+
+        /// <summary>An orthographic camera with the game's BaseCamera.</summary>
+        public static GameObject Camera(Scene scene, string name, string tag, float orthographicSize)
+        {
+            GameObject go = Root(scene, name, typeof(Camera), typeof(BaseCamera));
+            go.tag = tag;
+            go.GetComponent<Camera>().orthographic = true;
+            go.GetComponent<Camera>().orthographicSize = orthographicSize;
+            return go;
+        }
+
+        /// <summary>The buttons below a layout, for its myButtons (the layout hears their clicks).</summary>
+        public static GameObject[] ButtonsBelow(GameObject root)
+        {
+            return Array.ConvertAll(root.GetComponentsInChildren<BaseButton>(true), b => b.gameObject);
+        }
+
+        private static void AddComponents(GameObject go, Type[] components)
+        {
+            foreach (Type component in components)
+            {
+                Component added = go.AddComponent(component);
+                if (added is BaseControlContainer container && container.alignedControls == null)
+                {
+                    container.alignedControls = new GameObject[0];
+                }
+            }
+        }
+    }
+}
