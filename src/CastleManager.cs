@@ -1792,7 +1792,6 @@ public class CastleManager : BaseSingletonObject
 			{
 				case ProfileDataManager.ProfileDataPullUsage.BATTLE:
 
-						Singleton.BattleManager.BattleType = BattleManager.BattleTypeEnum.NORMAL;
 						Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_BATTLE);
 
 					break;

@@ -56,6 +56,7 @@ public class FindUserPopup : BasePopup
         if (sEditResult.bChanged)
         {
             Debug.Log("User Name = " + sEditResult.sLabelText);
+            Singleton.BattleManager.BattleType = BattleManager.BattleTypeEnum.NORMAL;
             // The typed text is sent as given, including an empty string if the field was cleared.
             Usefull.Request.PostStartBattle(sEditResult.sLabelText, string.Empty, BattleUserLogic.OnBattleUserDataComplete, BattleUserLogic.OnBattleUserDataError);
             Usefull.ShortCalls.HidePopup(PopupManager.EPopupType.FIND_USER_POPUP, 0.2f);

@@ -269,7 +269,8 @@ namespace Game.Tests
         /// <summary>
         /// Job 31: buttonNotification opens the fight history on the attack tab (nothing to show yet) and tells
         /// the server it was seen (LastNotificationVisible); the defence tab lists the fight the player
-        /// defended, and its revenge button starts a battle against the attacker for that notification.
+        /// defended, and its revenge button starts a battle against the attacker for that notification. A won
+        /// revenge stays a revenge: its summary's OK brings the notifications back.
         /// </summary>
         [Fact]
         public void NotificationsShowDefenceReportAndRevengeStartsBattle()
@@ -297,6 +298,18 @@ namespace Game.Tests
                 Assert.Equal("player3", (string)start["defenderId"]);
                 Assert.Equal("fight-defence-1", (string)start["notificationId"]);
                 Assert.Equal("Edda", Singleton.BattleManager.GetEnemyPlayerName());
+
+                Singleton.BattleManager.BeginBattle();
+                EngineLoop.RunFrames(2);
+                Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
+                Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
+                Singleton.BattleManager.EndBattle();
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postReplay"));
+                host.Main.ClickPopupButton(host.Main.ShownPopup<SummaryPopup>(PopupManager.EPopupType.SUMMARY_POPUP), "buttonOK");
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                host.Main.RunUntilLoaded();
+                popup = host.Main.ShownPopup<NotificationPopup>(PopupManager.EPopupType.NOTIFICATION_POPUP);
+                Assert.Equal(NotificationPopup.ENotificationCategory.NOTIFICATION_DEFENCE, popup.GetCurrentTab());
             }
         }
     }
