@@ -144,8 +144,8 @@ public class NotificationControl : BaseSlideControl
 				this.RightContainer.GetComponent<BaseControlContainer>().AlignControls(false);
 			}
 			// Overrides the revenge state set above when revenge was already taken and the current
-			// tab is attacks.
-			if(tempSingleNoti.IsRevengeAlreadyDone && Singleton.GuiManager.Popups.NotificationPopup.GetCurrentTab() == NotificationPopup.ENotificationCategory.NOTIFICATION_ATTACK)
+			// tab is defences.
+			if(tempSingleNoti.IsRevengeAlreadyDone && Singleton.GuiManager.Popups.NotificationPopup.GetCurrentTab() == NotificationPopup.ENotificationCategory.NOTIFICATION_DEFENCE)
 			{
 				this.RevengeButton.GetComponent<BaseControl>().Activate(false);
 				this.RevengeNotAvaliable.GetComponent<BaseControl>().Activate(true);

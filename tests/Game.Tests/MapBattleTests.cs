@@ -270,7 +270,8 @@ namespace Game.Tests
         /// Job 31: buttonNotification opens the fight history on the attack tab (nothing to show yet) and tells
         /// the server it was seen (LastNotificationVisible); the defence tab lists the fight the player
         /// defended, and its revenge button starts a battle against the attacker for that notification. A won
-        /// revenge stays a revenge: its summary's OK brings the notifications back.
+        /// revenge stays a revenge: its summary's OK brings the notifications back, where the avenged defence
+        /// offers no second revenge.
         /// </summary>
         [Fact]
         public void NotificationsShowDefenceReportAndRevengeStartsBattle()
@@ -310,6 +311,9 @@ namespace Game.Tests
                 host.Main.RunUntilLoaded();
                 popup = host.Main.ShownPopup<NotificationPopup>(PopupManager.EPopupType.NOTIFICATION_POPUP);
                 Assert.Equal(NotificationPopup.ENotificationCategory.NOTIFICATION_DEFENCE, popup.GetCurrentTab());
+                row = popup.SlideContainerDefence.GetComponentsInChildren<NotificationControl>().First(r => r.gameObject.activeSelf);
+                Assert.False(row.RevengeButton.activeSelf);
+                Assert.True(row.RevengeNotAvaliable.activeSelf);
             }
         }
     }
