@@ -56,6 +56,7 @@ public class TextManager: BaseSingletonObject
         }
         set
         {
+            Singleton.ApplicationSettings.SetString(ApplicationSettingsManager.Settings.m_language, value.ToString());
             // Changing language logs the user out first, so a session is never carried over into
             // the newly loaded text set.
             if (Singleton.IsValid)

@@ -400,6 +400,16 @@ namespace Game.Tests
                 Assert.Equal("MIDRANGE", (string)LastPosted(game, "debug/changeCastle")["definitionType"]);
                 Assert.Equal(1, (int)LastPosted(game, "TutorialProgress")["tutorialState"]);
                 Assert.True(debug.IsHideOrHideInProgress());
+
+                // A language button keeps the choice through the logout restart it starts.
+                main.Game.RunUntil(() => debug.IsHided(), 60);
+                Usefull.ShortCalls.ShowPopup(PopupManager.EPopupType.DEBUG_POPUP, new DebugPopup.DebugParams(0f), false);
+                main.ClickPopupButton(Shown<DebugPopup>(main, PopupManager.EPopupType.DEBUG_POPUP), "PolishButton");
+                Assert.Equal(TextManager.ELockKitLanguages.POLISH, Singleton.TextManager.LanguageSettings);
+                int logins = Count(game, "POST /v6/init");
+                main.ClickPopupButton(Shown<MessagePopup>(main, PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
+                game.RunUntil(() => Count(game, "POST /v6/init") > logins, 900);
+                Assert.Equal(TextManager.ELockKitLanguages.POLISH, Singleton.TextManager.LoadedLanguage);
             }
         }
 
