@@ -47,7 +47,7 @@ public class LootCartBehavior : MonoBehaviour
 
     /// <summary>
     /// This is only a default. Start overwrites it from balance data, and the OUTSIDE state
-    /// compares it with the hours since the cart was last seen.
+    /// compares it with the seconds since the cart was last seen.
     /// </summary>
     private float                   _fSecondsToShowLootCart = 30.0f;
 
@@ -176,7 +176,7 @@ public class LootCartBehavior : MonoBehaviour
                     // The cart appears only after enough time has passed since it was last seen
                     // and at least one enemy castle is defeated. The flag is saved and posted so
                     // the state outlives a restart.
-                    if (Singleton.DataManager.ProfileManager.Viewer.TimeBetweenNowAndLastLootCartSeen().TotalHours > _fSecondsToShowLootCart &&
+                    if (Singleton.DataManager.ProfileManager.Viewer.TimeBetweenNowAndLastLootCartSeen().TotalSeconds > _fSecondsToShowLootCart &&
                         Singleton.DataManager.ProfileManager.Viewer.IsAnyEnemyCastleDefeated() == true)
                     {
                         _lootCartState = LootCartState.MOVE_TO_CASTLE;
@@ -253,7 +253,7 @@ public class LootCartBehavior : MonoBehaviour
 
         System.TimeSpan diff = now.Subtract(Singleton.DataManager.ProfileManager.Viewer.GetLastLootCartCollectedTimestamp());
 
-        double secondsFromLastCollect = diff.TotalHours;
+        double secondsFromLastCollect = diff.TotalSeconds;
 
         // Leftover plus new production. For example, 20 + 10 × 3 × 2 = 80. That is below the 120
         // cap, so it is kept whole.

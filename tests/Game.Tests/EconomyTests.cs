@@ -260,18 +260,19 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 22: after a defeated enemy castle the loot cart drives up (ShowLootCart showed), the player opens its
-        /// notification and collects: the gold and mana made since the last collect go to storage (postLootCartCollect)
-        /// and the emptied cart leaves (ShowLootCart not showed).
+        /// Job 22: after a defeated enemy castle the loot cart drives up (ShowLootCart showed) once the balconomy's
+        /// seconds (600) since it was last seen have passed, the player opens its notification and collects: the gold
+        /// and mana made since the last collect (one a second) go to storage (postLootCartCollect) and the emptied
+        /// cart leaves (ShowLootCart not showed).
         /// </summary>
         [Fact]
         public void LootCartComesAfterADefeatAndIsCollected()
         {
-            long hundredHoursAgo = DateTimeOffset.UtcNow.AddHours(-100).ToUnixTimeSeconds();
             using (MainSceneHost main = Boot(profile =>
             {
                 profile["map"][0]["defeated"] = true;
-                profile["lootCart"]["lastLootCartCollectedTimestamp"] = hundredHoursAgo;
+                profile["lootCart"]["lastLootCartSeenTimestamp"] = DateTimeOffset.UtcNow.AddMinutes(-20).ToUnixTimeSeconds();
+                profile["lootCart"]["lastLootCartCollectedTimestamp"] = DateTimeOffset.UtcNow.AddMinutes(-5).ToUnixTimeSeconds();
             }))
             using (BootedGame game = main.Game)
             {
@@ -289,7 +290,7 @@ namespace Game.Tests
                 main.Click("buttonLootCartCollect");
                 JsonObject collect = Posted(game, "postLootCartCollect");
                 Assert.Equal(1, (int)collect["defeatedCastles"]);
-                Assert.InRange((int)collect["goldCollected"], 99, 100);
+                Assert.InRange((int)collect["goldCollected"], 300, 420);
                 Assert.Equal(gold + (int)collect["goldCollected"], Gold());
                 Assert.Equal(mana + (int)collect["manaCollected"], Singleton.ResourceManager.GetQuantityOfResourceOfType(Res.MANA));
                 game.RunUntil(() => PostedCount(game, "ShowLootCart") == 2);
