@@ -1265,8 +1265,8 @@ public class CastleManager : BaseSingletonObject
 	}
 
 	/// <summary>
-	/// Returns the under-construction room with the least time elapsed since
-	/// BuildingStartTimestamp, or null if nothing is being built.
+	/// Returns the under-construction room with the least construction time remaining, or null
+	/// if nothing is being built.
 	/// </summary>
 	public	DataManager.CastleDataManager.CastleData.RoomData	GetMostAdvancedInConstructionRoomData()
 	{
@@ -1283,7 +1283,7 @@ public class CastleManager : BaseSingletonObject
 		
 		for(int i = 0; i < u.Count; ++i)
 		{
-			TimeSpan currConstTimeSpan = Singleton.TimeMachine.GetRealUtcTime().Subtract(u[i].BuildingStartTimestamp);
+			TimeSpan currConstTimeSpan = GetRemainingRoomConstructionTime(u[i]);
 			if (currConstTimeSpan.TotalSeconds < maxConstructionTime)
 			{
 				maxConstructionTime = (float)currConstTimeSpan.TotalSeconds;

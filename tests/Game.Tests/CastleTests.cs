@@ -422,5 +422,33 @@ namespace Game.Tests
                 Assert.Empty(main.Exceptions);
             }
         }
+
+        /// <summary>
+        /// With both builders busy, the offer to free one finishes the construction nearest its end: the vault with
+        /// 120 s left (2 gems), not the mana storage just started (240 s left, 3 gems).
+        /// </summary>
+        [Fact]
+        public void NoFreeBuilderOfferFinishesTheConstructionNearestItsEnd()
+        {
+            using (BootedGame game = new BootedGame(false))
+            {
+                JsonArray rooms = (JsonArray)game.Server.Profile["castle"]["roomsList"];
+                rooms.Add(new JsonObject { ["name"] = "builder20", ["roomType"] = "BUILDER", ["roomLevel"] = 1, ["layoutID"] = 20, ["buildingStartTimestamp"] = "01/01/0001 00:00:00" });
+                JsonNode Room(string name) => rooms.First(r => (string)r["name"] == name);
+                Room("treasuryVault2")["buildingStartTimestamp"] = DateTime.UtcNow.AddSeconds(-120).ToString("dd/MM/yyyy HH:mm:ss");
+                Room("manaPotionStorage3")["buildingStartTimestamp"] = DateTime.UtcNow.ToString("dd/MM/yyyy HH:mm:ss");
+                game.Host.CreateApplicationStartScene();
+                Assert.True(game.Host.RunUntilMainSceneRequested(1800), "the game did not ask for mainScene");
+                using (MainSceneHost main = new MainSceneHost(game))
+                {
+                    BuyFromShop(main, ShopPopup.EShopCategory.SHOP_FORTIFICATIONS, RoomType.FORTIFICATIONS_WALL_LEFT);
+                    main.ClickPopupButton(main.ShownPopup<CantorPopup>(PopupManager.EPopupType.CANTOR_POPUP), "BuyResources");
+                    JsonObject finish = PostedOnce(main, "FinishBuildingImmediately");
+                    Assert.Equal("treasuryVault2", (string)finish["roomId"]);
+                    Assert.Equal(2, (int)finish["hardSpend"]);
+                    Assert.True(Singleton.DataManager.CastleManager.Viewer.GetRoomByName("manaPotionStorage3").IsUnderConstruction);
+                }
+            }
+        }
     }
 }
