@@ -307,6 +307,7 @@ public class ReplaySceneLayout : SceneGuiLayoutBase
 				// Stop is called before restart; true is passed only when quitting the screen.
 				Singleton.ReplayManager.StopReplaying(false);
 				Singleton.ReplayManager.RestartReplaying();
+				InitializeLayout();
 				break;
             case "buttonQuit":
                 Singleton.ReplayManager.StopReplaying(true);

@@ -63,7 +63,8 @@ namespace Game.Tests
         /// <summary>
         /// Job 30: after an attack, its row in the notifications' attack tab offers the replay; ReplayButton gets
         /// it (getReplay) and opens replayScene with the attacked castle rebuilt from the replay; buttonPlay plays
-        /// it to the end, showing the battle's damage, and buttonQuit goes back.
+        /// it to the end, showing the battle's damage; buttonRestart plays it again with play and pause back, and
+        /// buttonQuit goes back.
         /// </summary>
         [Fact]
         public void ReplayOfAnAttackIsWatchedFromTheNotifications()
@@ -96,6 +97,17 @@ namespace Game.Tests
                 Assert.Equal("Rowan", layout.EnemyBanner.GetComponent<BaseControlContainer>().GetChildByName("enemyName").GetComponent<TextFieldExtension>().GetTextFromLabel());
                 host.Main.Click(layout.buttonPlay);
                 Assert.True(Singleton.ReplayManager.IsPlaying);
+                host.Game.RunUntil(() => !Singleton.ReplayManager.IsPlaying, 3000);
+                Assert.Contains("50%", layout.DamageResult.GetTextFromLabel());
+
+                // Once over, only restart is offered; restarting plays it again with play and pause back.
+                host.Game.RunUntil(() => layout.buttonRestart.activeSelf && !layout.buttonPlay.activeSelf && !layout.buttonPause.activeSelf);
+                host.Main.Click(layout.buttonRestart);
+                Assert.True(Singleton.ReplayManager.IsPlaying);
+                Assert.True(layout.buttonPlay.activeSelf && layout.buttonPause.activeSelf && !layout.buttonRestart.activeSelf);
+                host.Main.Click(layout.buttonPause);
+                Assert.False(Singleton.ReplayManager.IsPlaying);
+                host.Main.Click(layout.buttonPlay);
                 host.Game.RunUntil(() => !Singleton.ReplayManager.IsPlaying, 3000);
                 Assert.Contains("50%", layout.DamageResult.GetTextFromLabel());
 
