@@ -111,11 +111,11 @@ public class LootCartNotificationControl : BaseButton
 		int maxGold = (int)(Singleton.DataManager.BalconomyManager.Viewer.GetLootCartGoldProductionRate() * numberOfDefeatedCastles * Singleton.DataManager.BalconomyManager.Viewer.GetLootCartTimeToFill());
 		int maxMana = (int)(Singleton.DataManager.BalconomyManager.Viewer.GetLootCartManaProductionRate() * numberOfDefeatedCastles * Singleton.DataManager.BalconomyManager.Viewer.GetLootCartTimeToFill());
 		DateTime realUtcTime = Singleton.TimeMachine.GetRealUtcTime();
-		double totalHours = realUtcTime.Subtract(Singleton.DataManager.ProfileManager.Viewer.GetLastLootCartCollectedTimestamp()).TotalHours;
-		// Stored amount plus production since the last collection, e.g. 50 + 10 × 3 × 2.5 hours
+		double totalSeconds = realUtcTime.Subtract(Singleton.DataManager.ProfileManager.Viewer.GetLastLootCartCollectedTimestamp()).TotalSeconds;
+		// Stored amount plus production since the last collection, e.g. 50 + 10 × 3 × 2.5 seconds
 		// gives 125.
-		int goldAmount = (int)(quantityOfResourcesInLootCart + Singleton.DataManager.BalconomyManager.Viewer.GetLootCartGoldProductionRate() * numberOfDefeatedCastles * totalHours);
-		int manaAmount = (int)(manaInLootCart + Singleton.DataManager.BalconomyManager.Viewer.GetLootCartManaProductionRate() * numberOfDefeatedCastles * totalHours);
+		int goldAmount = (int)(quantityOfResourcesInLootCart + Singleton.DataManager.BalconomyManager.Viewer.GetLootCartGoldProductionRate() * numberOfDefeatedCastles * totalSeconds);
+		int manaAmount = (int)(manaInLootCart + Singleton.DataManager.BalconomyManager.Viewer.GetLootCartManaProductionRate() * numberOfDefeatedCastles * totalSeconds);
 		// The cap holds even if the clock is far past the last collection; zero defeated castles
 		// caps both amounts at 0.
 		goldAmount = Mathf.Clamp(goldAmount, 0, maxGold);

@@ -286,6 +286,9 @@ namespace Game.Tests
                 game.RunUntil(() => notificationControl.IsEnabled() && notificationControl.GetVisibilityState() == BaseControl.VisibilityState.SHOW);
                 notification.GetComponent<GUIWidgetInput>().onPress(new GUIWidgetInput.PressDesc { go = notification, pressState = GUIWidgetInput.PressDesc.PressState.PRESS });
                 int gold = Gold(), mana = Singleton.ResourceManager.GetQuantityOfResourceOfType(Res.MANA);
+                // The opened notification shows what the cart holds now.
+                EngineLoop.RunFrame();
+                Assert.InRange(int.Parse(notificationControl.goldLabel.GetComponent<TextFieldExtension>().realText), 300, 420);
 
                 main.Click("buttonLootCartCollect");
                 JsonObject collect = Posted(game, "postLootCartCollect");
