@@ -285,7 +285,7 @@ public class InAppManager : BaseSingletonObject
             }
         }
 
-        return "PRICEBTN1";
+        return Singleton.TextManager.GetText("PRICEBTN1");
     }
     /// <summary>
     /// This overload keys on pbd.Name, not InAppID, and ignores null input.
