@@ -315,7 +315,7 @@ namespace GameServer
             JsonObject player = (free.Count > 0 ? free : _players)[_random.Next(free.Count > 0 ? free.Count : _players.Count)];
             if (slot == null)
             {
-                slot = new JsonObject { ["locationId"] = locationId, ["rubies"] = 5 };
+                slot = new JsonObject { ["locationId"] = locationId, ["rubies"] = 0 };
                 map.Add(slot);
             }
             slot["occupied"] = true;
