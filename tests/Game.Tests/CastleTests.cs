@@ -47,7 +47,7 @@ namespace Game.Tests
         }
 
         /// <summary>Drags a room as the input does: start on it, move, drop at a world point.</summary>
-        private static void Drag(GameObject room, Vector3 to)
+        internal static void Drag(GameObject room, Vector3 to)
         {
             GUIWidgetInput input = room.GetComponent<GUIWidgetInput>();
             foreach (GUIWidgetInput.DragDesc.DragState state in new[] { GUIWidgetInput.DragDesc.DragState.DRAG_START, GUIWidgetInput.DragDesc.DragState.DRAG, GUIWidgetInput.DragDesc.DragState.DROP })
@@ -354,8 +354,8 @@ namespace Game.Tests
             }
         }
         /// <summary>
-        /// Not enough gold for an upgrade: the gem exchange for the missing gold is offered (CantorPopup); taking it
-        /// posts the exchange and the upgrade goes on with the gold bought.
+        /// Not enough gold for an upgrade: the gem exchange for the missing gold is offered (CantorPopup); declined from
+        /// its X it buys nothing; taking it posts the exchange and the upgrade goes on with the gold bought.
         /// </summary>
         [Fact]
         public void NotEnoughGoldOffersTheExchangeThenUpgrades()
@@ -372,10 +372,18 @@ namespace Game.Tests
                 GameObject throne = main.Room(RoomType.THRONE);
                 Select(main, throne);
                 main.Click("buttonUpgrade");
-                main.ClickPopupButton(main.ShownPopup<UpgradePopup>(PopupManager.EPopupType.UPGRADE_POPUP), "BuyUpgrade");
+                UpgradePopup upgrade = main.ShownPopup<UpgradePopup>(PopupManager.EPopupType.UPGRADE_POPUP);
+                main.ClickPopupButton(upgrade, "BuyUpgrade");
                 Assert.False(Data(throne).IsUnderConstruction);
                 Assert.Equal(100, Held(Res.GOLD));
 
+                MetaTests.CloseFromX(main, main.ShownPopup<CantorPopup>(PopupManager.EPopupType.CANTOR_POPUP));
+                EngineLoop.RunFrames(10);
+                Assert.Empty(Posted(main, "ExchangeResources"));
+                Assert.Equal(gems, Held(Res.RUBY));
+                Assert.False(Data(throne).IsUnderConstruction);
+
+                main.ClickPopupButton(upgrade, "BuyUpgrade");
                 main.ClickPopupButton(main.ShownPopup<CantorPopup>(PopupManager.EPopupType.CANTOR_POPUP), "BuyResources");
                 JsonObject exchange = PostedOnce(main, "ExchangeResources");
                 Assert.Equal(300, (int)exchange["resourceQuantity"]);

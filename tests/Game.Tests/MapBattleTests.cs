@@ -49,10 +49,10 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 26: a conquered slot's gem reward is collected with a click (postCollectReward); a slot with no
-        /// reward opens its context popup (after the player dismissed the rating question the map asks on
-        /// entering), whose buttonFindNew pays the search price in gems and asks the server for another player
-        /// in that slot, whose answer becomes the map.
+        /// Job 26: a conquered slot's gem reward is collected with a click (postCollectReward); an enemy's slot (the
+        /// stand-in's data gives it no reward) opens its context popup (after the player dismissed the rating
+        /// question the map asks on entering), whose buttonFindNew pays the search price in gems and asks the server
+        /// for another player in that slot, whose answer becomes the map.
         /// </summary>
         [Fact]
         public void MapSlotRewardIsCollectedAndAnotherSlotFindsANewPlayer()
@@ -60,10 +60,10 @@ namespace Game.Tests
             using (SceneHost host = new SceneHost())
             {
                 host.Game.Server.Profile["map"][0]["defeated"] = true;
-                host.Game.Server.Profile["map"][1]["rubies"] = 0;
+                host.Game.Server.Profile["map"][0]["rubies"] = 5;
                 host.Main.Click("buttonMap");
                 host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
-                host.Game.RunUntil(() => Singleton.DataManager.ProfileManager.JSONData.map[1].rubies == 0);
+                host.Game.RunUntil(() => Singleton.DataManager.ProfileManager.JSONData.map[0].rubies == 5);
                 host.Main.CloseShownPopups();
                 MapSlot[] slots = Object.FindObjectOfType<MapManager>().mapSlots;
                 int gems = Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.RUBY);
@@ -99,10 +99,9 @@ namespace Game.Tests
         {
             using (SceneHost host = new SceneHost())
             {
-                host.Game.Server.Profile["map"][1]["rubies"] = 0;
                 host.Main.Click("buttonMap");
                 host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
-                host.Game.RunUntil(() => Singleton.DataManager.ProfileManager.JSONData.map[1].rubies == 0);
+                host.Game.RunUntil(() => host.Game.ServerGot("GET /v6/refreshMap"));
                 host.Main.CloseShownPopups();
                 host.Main.Click(Object.FindObjectOfType<MapManager>().mapSlots[2].gameObject);
                 MapSlotContextPopup context = host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP);
@@ -153,10 +152,9 @@ namespace Game.Tests
             using (SceneHost host = new SceneHost())
             {
                 int trophies = Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies();
-                host.Game.Server.Profile["map"][0]["rubies"] = 0;
                 host.Main.Click("buttonMap");
                 host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
-                host.Game.RunUntil(() => Singleton.DataManager.ProfileManager.JSONData.map[0].rubies == 0);
+                host.Game.RunUntil(() => host.Game.ServerGot("GET /v6/refreshMap"));
                 host.Main.CloseShownPopups();
                 host.Main.Click(Object.FindObjectOfType<MapManager>().mapSlots[1].gameObject);
                 host.Main.ClickPopupButton(host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP), "buttonAttack");

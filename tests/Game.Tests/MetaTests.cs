@@ -6,6 +6,7 @@ using System.Text.Json.Nodes;
 using Prime31;
 using UnityEngine;
 using Xunit;
+using RoomType = DataManager.CastleDataManager.CastleData.RoomType;
 
 namespace Game.Tests
 {
@@ -76,6 +77,13 @@ namespace Game.Tests
             return popup;
         }
 
+        /// <summary>Clicks the popup's X (its frame's close button) and waits until the popup has hidden.</summary>
+        internal static void CloseFromX(MainSceneHost main, BasePopup popup)
+        {
+            main.Click(popup.popupBaseControls.GetComponent<PopupBaseControl>().popupCloseButton);
+            main.Game.RunUntil(() => popup.IsHided(), 60);
+        }
+
         /// <summary>
         /// The main scene as the player sees it: on a new device the saved trophy count is 0, so
         /// MainSceneLayout greets the profile's trophies with the promotion popup; the player closes it.
@@ -114,7 +122,15 @@ namespace Game.Tests
                 Assert.Equal(1, Count(game, "GET /v6/getTopGlobalPlayers"));
                 LeaderboardList.LeaderboardPlayer first = Singleton.LeaderboardManager.GetLeaderboarPlayerFromTopGlobal(0);
                 Assert.False(string.IsNullOrEmpty(first.display_name));
-                Assert.Equal(first.display_name, top.SlideContainer.GetComponent<SlideControlsContainer>().slideButtons[0].GetComponent<LeaderboardPlayerControl>().playerName.GetComponent<TextFieldExtension>().realText);
+                LeaderboardPlayerControl row = top.SlideContainer.GetComponent<SlideControlsContainer>().slideButtons[0].GetComponent<LeaderboardPlayerControl>();
+                Assert.Equal(first.display_name, row.playerName.GetComponent<TextFieldExtension>().realText);
+
+                // The row opens its player's profile.
+                main.Click(row.myButtons[0]);
+                ProfilePopup profile = Shown<ProfilePopup>(main, PopupManager.EPopupType.PROFILE_POPUP);
+                game.RunUntil(() => profile.UserName.GetComponent<TextFieldExtension>().GetTextFromLabel() == first.display_name);
+                Assert.True(game.ServerGot("GET /v6/getUserData/" + first.userId));
+                CloseFromX(main, profile);
 
                 // Reopened at once: answered from the cache.
                 main.ClickPopupButton(top, "buttonTopPlayers");
@@ -150,6 +166,8 @@ namespace Game.Tests
                 main.Click("buttonLeague");
                 main.ClickPopupButton(Shown<TopPlayersPopup>(main, PopupManager.EPopupType.TOP_PLAYERS_POPUP), "buttonClans");
                 ClansPopup clans = Shown<ClansPopup>(main, PopupManager.EPopupType.CLANS_POPUP);
+                // No address yet (the server's placeholder): subscribing is offered.
+                Assert.True(clans.SubscribeButton.GetComponent<BaseControl>().IsActive());
                 BaseGraphicControl field = clans.EditLabelBackgroundSprite.GetComponent<BaseGraphicControl>();
 
                 foreach (string rejected in new[] { string.Empty, "knight.example.com" })
@@ -169,6 +187,15 @@ namespace Game.Tests
                 Assert.Equal("knight@example.com", (string)LastPosted(game, "postClanEmail")["email"]);
                 Assert.Equal("knight@example.com", Singleton.DataManager.ProfileManager.JSONData.email);
                 Assert.False(clans.SubscribeButton.GetComponent<BaseControl>().IsActive());
+                CloseFromX(main, Shown<MessagePopup>(main, PopupManager.EPopupType.MESSAGE_POPUP));
+
+                // The league tabs switch between the windows.
+                main.ClickPopupButton(clans, "buttonTopPlayers");
+                TopPlayersPopup top = Shown<TopPlayersPopup>(main, PopupManager.EPopupType.TOP_PLAYERS_POPUP);
+                Assert.True(clans.IsHided());
+                main.ClickPopupButton(top, "buttonClans");
+                Assert.Same(clans, Shown<ClansPopup>(main, PopupManager.EPopupType.CLANS_POPUP));
+                CloseFromX(main, clans);
             }
         }
 
@@ -248,6 +275,39 @@ namespace Game.Tests
                 achievements.SetAchievementLastCollectReward(fortress);
                 Assert.False(achievements.IsRewardAvaliable(fortress));
                 Assert.Equal(25, achievements.GetPlayerReward(fortress));
+            }
+        }
+
+        /// <summary>
+        /// The windows the main scene's buttons and the rooms' options and info buttons open each close from their X
+        /// (the frame's close button).
+        /// </summary>
+        [Fact]
+        public void WindowsCloseFromTheirX()
+        {
+            using (MainSceneHost main = OpenMainScene())
+            {
+                foreach ((string button, PopupManager.EPopupType type) in new[] { ("buttonShop", PopupManager.EPopupType.SHOP_POPUP),
+                    ("buttonLeague", PopupManager.EPopupType.TOP_PLAYERS_POPUP), ("buttonAchievements", PopupManager.EPopupType.ACHIEVEMENT_POPUP),
+                    ("buttonSettings", PopupManager.EPopupType.OPTIONS_POPUP), ("buttonNotification", PopupManager.EPopupType.NOTIFICATION_POPUP),
+                    ("buttonProfile", PopupManager.EPopupType.PROFILE_POPUP) })
+                {
+                    main.Click(button);
+                    CloseFromX(main, Shown<BasePopup>(main, type));
+                }
+                foreach ((RoomType room, string button, PopupManager.EPopupType type) in new[] { (RoomType.ARMORY, "buttonOptions", PopupManager.EPopupType.ARMORY_POPUP),
+                    (RoomType.AMMO_STORAGE, "buttonOptions", PopupManager.EPopupType.AMMO_STORAGE_POPUP), (RoomType.LABORATORY, "buttonOptions", PopupManager.EPopupType.LABORATORY_POPUP),
+                    (RoomType.CATAPULT_WORKSHOP, "buttonOptions", PopupManager.EPopupType.CATAPULT_WORKSHOP_POPUP), (RoomType.THRONE, "buttonInfo", PopupManager.EPopupType.INFO_POPUP) })
+                {
+                    main.Click(main.Room(room));
+                    if (Singleton.CastleManager.GetSelectedRoomGO() != main.Room(room))
+                    {
+                        main.Click(main.Room(room));
+                    }
+                    main.Click(button);
+                    CloseFromX(main, Shown<BasePopup>(main, type));
+                }
+                Assert.Empty(main.Exceptions);
             }
         }
 

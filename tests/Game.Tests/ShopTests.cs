@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -104,8 +105,9 @@ namespace Game.Tests
                 Assert.False(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(new PriceBonusData(PriceBonusData.PBDType.PBD_ATTACK_RANDOM_PLAYER, goldCapacity + 1, PriceBonusData.ResourceType.GOLD)));
                 Assert.Equal(gold, Held(Res.GOLD));
                 Assert.Equal(gems, Held(Res.RUBY));
-                // The player is told why (not enough gems; storage too small).
-                Assert.Equal(2, Singleton.GuiManager.Messages.allMessages.Count);
+                // The player is told why.
+                Assert.Equal(new[] { "Not enough gems.", "Your storage is too small for this price." },
+                    Singleton.GuiManager.Messages.allMessages.Select(m => m.TextLabel.GetComponent<TextMesh>().text));
 
                 Assert.True(Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(new PriceBonusData(1, "x", goldCapacity, PriceBonusData.ResourceType.GOLD)));
                 Assert.Equal(goldCapacity, Held(Res.GOLD));
@@ -135,6 +137,8 @@ namespace Game.Tests
                 ShopPopup shop = main.ShownPopup<ShopPopup>(PopupManager.EPopupType.SHOP_POPUP);
                 main.ClickPopupButton(shop, "category_SHOP_TREASURES");
                 GameObject pack = shop.transform.Find("tabTreasures/inApp_gems_small").gameObject;
+                // The store names no price for it.
+                Assert.Equal("Buy", pack.GetComponent<ShopInAppButton>().priceLabel.GetComponent<TextMesh>().text);
 
                 main.Click(pack);
                 game.RunUntil(() => results.Count == 1);
@@ -154,10 +158,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 25 rules: a paid bundle gives its value; a second purchase while one waits for the store is ignored.
+        /// Job 25 through the shop's own buttons: the treasures tab's paid bundle gives its value, and a second purchase
+        /// while one waits for the store is ignored; with one builder the main tab offers the first builder pack, which
+        /// once paid gives a builder besides its gems.
         /// </summary>
         [Fact]
-        public void InAppBundleIsRedeemedAndAPurchaseInProgressBlocksAnother()
+        public void InAppBundleAndBuilderPackAreRedeemedAndAPurchaseInProgressBlocksAnother()
         {
             Prime31.GoogleIAB.TestOnlyReset();
             using (MainSceneHost main = EconomyTests.Boot())
@@ -165,21 +171,58 @@ namespace Game.Tests
             {
                 List<string> results = new List<string>();
                 Singleton.ShoppingMall.OnBuyOperationComplete += (success, uid) => results.Add(success + " " + uid);
-                PriceBonusData bundle = Singleton.DataManager.BalconomyManager.Viewer.GetPriceBonusDataByInAppID("bundle_starter");
-                PriceBonusData pack = Singleton.DataManager.BalconomyManager.Viewer.GetPriceBonusDataByInAppID("gems_small");
-                Prime31.GoogleIAB.TestOnlyMakePurchasable("bundle_starter", "$4.99", 4990000, "USD");
-                Prime31.GoogleIAB.TestOnlyMakePurchasable("gems_small", "$0.99", 990000, "USD");
+                foreach (string product in new[] { "bundle_starter", "gems_small", "builderpack1" })
+                {
+                    Prime31.GoogleIAB.TestOnlyMakePurchasable(product, "$0.99", 990000, "USD");
+                }
                 int gems = Held(Res.RUBY);
+                main.Click("buttonShop");
+                ShopPopup shop = main.ShownPopup<ShopPopup>(PopupManager.EPopupType.SHOP_POPUP);
+                main.ClickPopupButton(shop, "category_SHOP_TREASURES");
 
-                Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(bundle);
+                shop.transform.Find("tabTreasures/inApp_bundle_starter").GetComponent<GUIWidgetInput>().OnClick();
                 // Still waiting for the health check: this one is dropped.
-                Singleton.ShoppingMall.IDecideToBuyThisPreciousPriceBonusData(pack);
+                shop.transform.Find("tabTreasures/inApp_gems_small").GetComponent<GUIWidgetInput>().OnClick();
                 game.RunUntil(() => results.Count == 1);
                 EngineLoop.RunFrames(30);
                 Assert.Equal(new[] { "True bundle_starter" }, results);
-                Assert.Equal(gems + bundle.Value, Held(Res.RUBY));
+                Assert.Equal(gems + 250, Held(Res.RUBY));
+                game.RunUntil(() => !shop.IsShowOrShowInProgress());
+
+                int builders = Singleton.DataManager.CastleManager.Viewer.GetBuildersCount();
+                main.Click("buttonShop");
+                main.ShownPopup<ShopPopup>(PopupManager.EPopupType.SHOP_POPUP);
+                Assert.False(shop.transform.Find("tabMain/column_1/inApp_builderpack2").GetComponent<BaseControl>().IsActive());
+                main.Click(shop.transform.Find("tabMain/column_1/inApp_builderpack1").gameObject);
+                game.RunUntil(() => results.Count == 2);
+                Assert.Equal("True builderpack1", results[1]);
+                Assert.Equal(builders + 1, Singleton.DataManager.CastleManager.Viewer.GetBuildersCount());
+                Assert.Equal(gems + 350, Held(Res.RUBY));
             }
             Prime31.GoogleIAB.TestOnlyReset();
+        }
+
+        /// <summary>Job 24: the resources tab's builder room is placed and paid in gems (BuyRoom).</summary>
+        [Fact]
+        public void BuilderRoomIsBoughtWithGemsFromTheResourcesTab()
+        {
+            using (MainSceneHost main = EconomyTests.Boot(profile => profile["currency"]["hard"] = 300))
+            using (BootedGame game = main.Game)
+            {
+                main.Click("buttonShop");
+                ShopPopup shop = main.ShownPopup<ShopPopup>(PopupManager.EPopupType.SHOP_POPUP);
+                main.ClickPopupButton(shop, "category_SHOP_RESOURCES");
+                main.Click(shop.transform.Find("tabResources/shopRoom_BUILDER").gameObject);
+                Assert.True(Singleton.CastleManager.IsNewRoomOnScene());
+                // Dropped on a free spot next to the castle.
+                CastleTests.Drag(main.Castle.Rooms.Last(), new Vector3(28f, 14f, 0f));
+                main.Click("buttonAccept");
+                JsonObject body = EconomyTests.Posted(game, "BuyRoom");
+                Assert.Equal("BUILDER", (string)body["roomType"]);
+                Assert.Equal("RUBY", (string)body["resourceType"]);
+                Assert.Equal(250, (int)body["resourceQuantity"]);
+                Assert.Equal(50, Held(Res.RUBY));
+            }
         }
 
         /// <summary>
