@@ -40,12 +40,16 @@ namespace Start
             ReplayLayout(scene);
         }
 
-        /// <summary>The game camera (the main camera), the GUI camera and the scene's camera operator.</summary>
+        /// <summary>
+        /// The game camera (the main camera), the GUI camera, the scene's camera operator and the particle container
+        /// every scene holds (ParticleManager finds it by name).
+        /// </summary>
         public static void Cameras(Scene scene, string operatorName, Type operatorType)
         {
             Camera(scene, "_GameCamera", "MainCamera", 15.36f);
             Camera(scene, "_GUICamera", "Untagged", 15.36f);
             Root(scene, operatorName, operatorType);
+            Root(scene, "particleContainer", typeof(ParticleContainer)).GetComponent<ParticleContainer>().particles = new GameObject[0];
         }
 
         /// <summary>The castle the rooms are loaded into and the cache of destroyed pieces.</summary>
