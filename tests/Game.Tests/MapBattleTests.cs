@@ -113,7 +113,7 @@ namespace Game.Tests
                 Assert.Equal("Edda", Singleton.BattleManager.ScoutEnemyPlayerData.username);
                 Assert.Equal(BattleManager.ScoutTypeEnum.MAP_SCOUT, Singleton.BattleManager.ScoutType);
                 Assert.Equal(CastleManager.CastleSource.CASTLE_FROM_CLOUD, Singleton.CastleManager.GetCastleSource());
-                Assert.Equal(new[] { "throneHall1", "treasuryVault2", "archerRoom3", "taxCollector4" }, Singleton.CastleManager.myCastle.Rooms.Select(r => r.GetComponent<BaseRoom>().GetRoomName()));
+                Assert.Equal(new[] { "throneHall1", "treasuryVault2", "archerRoom3", "taxCollector4", "cannonRoom5" }, Singleton.CastleManager.myCastle.Rooms.Select(r => r.GetComponent<BaseRoom>().GetRoomName()));
             }
         }
 
@@ -220,6 +220,39 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Job 28: every projectile the balconomy lists, once owned (the debug menu's add-all gives each type the
+        /// player has a level of), loads into the battle's catapult as its projectile button selects it.
+        /// </summary>
+        [Fact]
+        public void EveryBalconomyProjectileLoadsIntoTheCatapult()
+        {
+            string[] ids = { "big", "fast", "cluster", "sponge", "chain", "rocket", "delay", "fire", "boomerang", "carpet" };
+            using (SceneHost host = new SceneHost())
+            {
+                System.Collections.Generic.List<DataManager.CastleDataManager.CastleData.AmmoLevelsData> levels = Singleton.DataManager.CastleManager.Viewer.GetAmmoLevelsList();
+                foreach (string id in ids.Where(id => !levels.Exists(l => l.ProjectileId == id)))
+                {
+                    levels.Add(new DataManager.CastleDataManager.CastleData.AmmoLevelsData { ProjectileId = id, ProjectileLevel = 1 });
+                }
+                Singleton.ProjectileManager.DebugAddAllAmmo(1);
+                StartBattle(host);
+                GameObject loaded = null;
+                Object.FindObjectOfType<BaseCatapultControl>().OnCatapultLoadedWithProjectile += (projectile, data) => loaded = projectile;
+
+                foreach (string id in ids)
+                {
+                    loaded = null;
+                    Singleton.CatapultManager.ChangeCurrentlyUsedAmmoType(id);
+                    Assert.True(loaded != null, id + " was not loaded");
+                    Assert.StartsWith(Singleton.ProjectileManager.GetProjectileDataById(id).PrefabId, loaded.name);
+                    Assert.NotNull(loaded.GetComponent<AttributeProjectile>());
+                }
+                EngineLoop.RunFrames(2);
+                Assert.Empty(host.Main.Exceptions);
+            }
+        }
+
+        /// <summary>
         /// Job 31: the fight history got at login is split from the player's side: a fight the player defended
         /// goes to the defence list with the attacker as opponent; the attack list stays empty.
         /// </summary>
@@ -267,9 +300,9 @@ namespace Game.Tests
         /// <summary>
         /// Job 31: buttonNotification opens the fight history on the attack tab (nothing to show yet) and tells
         /// the server it was seen (LastNotificationVisible); the defence tab lists the fight the player
-        /// defended, and its revenge button starts a battle against the attacker for that notification. A won
-        /// revenge stays a revenge: its summary's OK brings the notifications back, where the avenged defence
-        /// offers no second revenge.
+        /// defended, and its revenge button starts a battle against the attacker for that notification, whose
+        /// castle loads in Battle mode with its archer and cannon. A won revenge stays a revenge: its summary's OK
+        /// brings the notifications back, where the avenged defence offers no second revenge.
         /// </summary>
         [Fact]
         public void NotificationsShowDefenceReportAndRevengeStartsBattle()
@@ -297,6 +330,9 @@ namespace Game.Tests
                 Assert.Equal("player3", (string)start["defenderId"]);
                 Assert.Equal("fight-defence-1", (string)start["notificationId"]);
                 Assert.Equal("Edda", Singleton.BattleManager.GetEnemyPlayerName());
+                Assert.Equal(5, Singleton.CastleManager.myCastle.Rooms.Count(r => r.GetComponent<BaseRoomBattle>() != null));
+                Assert.Contains(Singleton.CastleManager.myCastle.Rooms, r => r.GetComponent<ArcherRoomBattle>() != null);
+                Assert.Contains(Singleton.CastleManager.myCastle.Rooms, r => r.GetComponent<CannonRoomBattle>() != null);
 
                 Singleton.BattleManager.BeginBattle();
                 EngineLoop.RunFrames(2);
@@ -312,6 +348,7 @@ namespace Game.Tests
                 row = popup.SlideContainerDefence.GetComponentsInChildren<NotificationControl>().First(r => r.gameObject.activeSelf);
                 Assert.False(row.RevengeButton.activeSelf);
                 Assert.True(row.RevengeNotAvaliable.activeSelf);
+                Assert.Empty(host.Main.Exceptions);
             }
         }
     }

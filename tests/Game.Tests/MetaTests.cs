@@ -157,6 +157,38 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Job 33: buttonTrophies opens the league info (the trophies of each league); its my-league tab shows the
+        /// player's league title and the getLeague list; the clans' and top players' tabs lead back to both.
+        /// </summary>
+        [Fact]
+        public void Job33_TrophiesOpenTheLeagueInfoWhoseTabsOpenMyLeagueWithTheLeagueList()
+        {
+            using (MainSceneHost main = OpenMainScene())
+            {
+                BootedGame game = main.Game;
+                DataViewer.EconomyDataViewer economy = Singleton.DataViewer.EconomyData;
+                main.Click("buttonTrophies");
+                LeagueInfoPopup info = Shown<LeagueInfoPopup>(main, PopupManager.EPopupType.LEAGUE_INFO_POPUP);
+                Assert.Equal(economy.GetRequiredTrophiesForLeague(7) + "+", info.league7TrophiesRequiredLabel.GetComponent<TextFieldExtension>().realText);
+
+                main.ClickPopupButton(info, "buttonMyLeague");
+                MyLeaguePopup league = Shown<MyLeaguePopup>(main, PopupManager.EPopupType.MY_LEAGUE_POPUP);
+                SlideControlsContainer rows = league.SlideContainer.GetComponent<SlideControlsContainer>();
+                game.RunUntil(() => rows.slideButtons[0].IsActive(), 120);
+                Assert.Equal(1, Count(game, "GET /v6/getLeague"));
+                Assert.Equal(economy.GetRankTitleByTrophies(Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies()), league.leagueNameLabel.GetComponent<TextFieldExtension>().realText);
+                Assert.Equal(Singleton.LeaderboardManager.GetLeaderboarPlayerFromMyLeague(0).display_name, rows.slideButtons[0].GetComponent<LeaderboardPlayerControl>().playerName.GetComponent<TextFieldExtension>().realText);
+
+                main.ClickPopupButton(league, "buttonClans");
+                main.ClickPopupButton(Shown<ClansPopup>(main, PopupManager.EPopupType.CLANS_POPUP), "buttonLeagueInfo");
+                main.ClickPopupButton(Shown<LeagueInfoPopup>(main, PopupManager.EPopupType.LEAGUE_INFO_POPUP), "buttonTopPlayers");
+                main.ClickPopupButton(Shown<TopPlayersPopup>(main, PopupManager.EPopupType.TOP_PLAYERS_POPUP), "buttonMyLeague");
+                Shown<MyLeaguePopup>(main, PopupManager.EPopupType.MY_LEAGUE_POPUP);
+                Assert.Empty(main.Exceptions);
+            }
+        }
+
         [Fact]
         public void Job34_ClansSubscribePostsAnEmailWithAnAtSignOnly()
         {
@@ -470,6 +502,45 @@ namespace Game.Tests
                 main.ClickPopupButton(Shown<MessagePopup>(main, PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
                 game.RunUntil(() => Count(game, "POST /v6/init") > logins, 900);
                 Assert.Equal(TextManager.ELockKitLanguages.POLISH, Singleton.TextManager.LoadedLanguage);
+            }
+        }
+
+        /// <summary>
+        /// Job 43: the debug menu's find button opens the find-user window; the name typed there starts a battle
+        /// against that player (postStartBattle by name); once that attack has ended, the menu's report button
+        /// shows the report of the player's latest fight.
+        /// </summary>
+        [Fact]
+        public void Job43_DebugMenuFindsAPlayerByNameToAttackAndReportsTheLatestFight()
+        {
+            using (SceneHost host = new SceneHost())
+            {
+                MainSceneHost main = host.Main;
+                Usefull.ShortCalls.ShowPopup(PopupManager.EPopupType.DEBUG_POPUP, new DebugPopup.DebugParams(0f), false);
+                main.ClickPopupButton(Shown<DebugPopup>(main, PopupManager.EPopupType.DEBUG_POPUP), "buttonFind");
+                FindUserPopup find = Shown<FindUserPopup>(main, PopupManager.EPopupType.FIND_USER_POPUP);
+                main.ClickPopupButton(find, "enterUserName");
+                Type("Edda");
+                main.ClickPopupButton(find, "buttonFind");
+                Assert.Equal("Edda", (string)LastPosted(main.Game, "postStartBattle")["defenderId"]);
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_BATTLE);
+                Assert.Equal("Edda", Singleton.BattleManager.GetEnemyPlayerName());
+
+                Singleton.BattleManager.BeginBattle();
+                EngineLoop.RunFrames(2);
+                Singleton.BattleManager.EndBattle();
+                main.Game.RunUntil(() => FightNotificationLogic.GetList(NotificationPopup.ENotificationCategory.NOTIFICATION_ATTACK).Exists(n => n.PlayerName == "Edda"));
+                main.ClickPopupButton(main.ShownPopup<SummaryPopup>(PopupManager.EPopupType.SUMMARY_POPUP), "buttonOK");
+                main.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                main.RunUntilLoaded();
+                main.CloseShownPopups();
+
+                Usefull.ShortCalls.ShowPopup(PopupManager.EPopupType.DEBUG_POPUP, new DebugPopup.DebugParams(0f), false);
+                main.ClickPopupButton(Shown<DebugPopup>(main, PopupManager.EPopupType.DEBUG_POPUP), "DefenceRaportButton");
+                DefenceRaportPopup report = Shown<DefenceRaportPopup>(main, PopupManager.EPopupType.DEFENCE_RAPORT_POPUP);
+                Assert.Equal("Edda", report.PlayerNameLabel.realText);
+                Assert.Equal("0%", report.ResultPrcentageLabel.realText);
+                Assert.Empty(main.Exceptions);
             }
         }
 

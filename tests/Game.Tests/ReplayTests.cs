@@ -16,6 +16,8 @@ namespace Game.Tests
         /// <summary>
         /// Job 29, then 30: a recorded battle is saved (XML and gzip binary), uploaded to postReplay under the
         /// battle's fight history id, and what getReplay gives back loads and plays the recorded score and star.
+        /// Recorded on the player's own castle for the fight the player defended, it is that defence's replay: the
+        /// defence tab's ReplayButton opens replayScene with every room of the player's castle in Battle mode.
         /// </summary>
         [Fact]
         public void RecordedBattleIsUploadedAndPlaysBackFromServer()
@@ -23,7 +25,7 @@ namespace Game.Tests
             using (SceneHost host = new SceneHost())
             {
                 BasicEnemyUserData enemy = BasicEnemyUserData.FabricateBaseEnemyUserData("standin-user-2", "player2", "Rowan", "No clan", "PLAYER", 120, 1000, 800, 1, 1);
-                Singleton.BattleManager.SetEnemyProfileData(enemy, 21, "fight-replay");
+                Singleton.BattleManager.SetEnemyProfileData(enemy, 21, "fight-defence-1");
                 // As in a battle, the castle recorded is the one set as the enemy's (here the player's own).
                 Singleton.CastleManager.SetCastleSource(CastleManager.CastleSource.CASTLE_FROM_PROFILE);
                 Singleton.ReplayManager.StartRecording(120);
@@ -39,13 +41,13 @@ namespace Game.Tests
                 Assert.True(File.Exists(DataManager.PathData.ReplayDataFilePath + ".xml"));
                 Assert.True(File.Exists(DataManager.PathData.ReplayDataFilePath + ".dat"));
                 JsonObject posted = host.Game.Server.Posted.Last(p => p.Route == "postReplay").Body;
-                Assert.Equal("fight-replay", (string)posted["fightHistoryId"]);
+                Assert.Equal("fight-defence-1", (string)posted["fightHistoryId"]);
                 byte[] uploaded = posted["replay"].AsArray().Select(b => (byte)(int)b).ToArray();
                 Assert.Equal(File.ReadAllBytes(DataManager.PathData.ReplayDataFilePath + ".dat"), uploaded);
 
                 // Job 30: the replay comes back by its id and plays.
                 ReplayWebData downloaded = null;
-                Usefull.Request.GetReplay("fight-replay", request => downloaded = request.GetData<ReplayWebData>(), null);
+                Usefull.Request.GetReplay("fight-defence-1", request => downloaded = request.GetData<ReplayWebData>(), null);
                 host.Game.RunUntil(() => downloaded != null);
                 Assert.True(Singleton.ReplayManager.InitializeReplayFromByteArray(downloaded.replay));
                 Assert.Equal("Rowan", Singleton.ReplayManager.EnemyDisplayName);
@@ -57,6 +59,16 @@ namespace Game.Tests
                 Assert.Equal(50, score);
                 Assert.Equal(1, stars);
                 Assert.Equal(0f, Singleton.ReplayManager.GetReplayRemainingTimeInSeconds());
+
+                host.Main.Click("buttonNotification");
+                NotificationPopup popup = host.Main.ShownPopup<NotificationPopup>(PopupManager.EPopupType.NOTIFICATION_POPUP);
+                host.Main.ClickPopupButton(popup, "buttonDefence");
+                host.Main.Click(popup.SlideContainerDefence.GetComponentsInChildren<NotificationControl>().First(r => r.gameObject.activeSelf).ReplayButton);
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_REPLAY);
+                Assert.True(host.Game.ServerGot("GET /v6/getReplay?replayId=fight-defence-1"));
+                Assert.Equal(Singleton.DataManager.ProfileManager.JSONData.castle.roomsList.Count, Singleton.CastleManager.myCastle.Rooms.Count(r => r.GetComponent<BaseRoomBattle>() != null));
+                Assert.Empty(host.Main.Exceptions);
             }
         }
 
