@@ -301,8 +301,9 @@ namespace Game.Tests
         /// Job 31: buttonNotification opens the fight history on the attack tab (nothing to show yet) and tells
         /// the server it was seen (LastNotificationVisible); the defence tab lists the fight the player
         /// defended, and its revenge button starts a battle against the attacker for that notification, whose
-        /// castle loads in Battle mode with its archer and cannon. A won revenge stays a revenge: its summary's OK
-        /// brings the notifications back, where the avenged defence offers no second revenge.
+        /// castle loads in Battle mode with its archer and cannon, which hit the catapult once the battle begins. A
+        /// won revenge stays a revenge: its summary's OK brings the notifications back, where the avenged defence
+        /// offers no second revenge.
         /// </summary>
         [Fact]
         public void NotificationsShowDefenceReportAndRevengeStartsBattle()
@@ -334,8 +335,9 @@ namespace Game.Tests
                 Assert.Contains(Singleton.CastleManager.myCastle.Rooms, r => r.GetComponent<ArcherRoomBattle>() != null);
                 Assert.Contains(Singleton.CastleManager.myCastle.Rooms, r => r.GetComponent<CannonRoomBattle>() != null);
 
+                float health = Singleton.CatapultManager.GetHpLeft();
                 Singleton.BattleManager.BeginBattle();
-                EngineLoop.RunFrames(2);
+                host.Game.RunUntil(() => Singleton.CatapultManager.GetHpLeft() < health, 900);
                 Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
                 Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
                 Singleton.BattleManager.EndBattle();
