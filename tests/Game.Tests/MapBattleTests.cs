@@ -31,6 +31,11 @@ namespace Game.Tests
                 // A slot the server does not fill is hidden; slot 0 (the player's castle) never is.
                 Assert.False(slots[5].gameObject.activeSelf);
                 Assert.True(slots[0].gameObject.activeSelf);
+                // The level 1 boss of slot 5 (balconomy, within the explorer's next range) shows over the cloud there.
+                EnemyCastleOnMap boss = Object.FindObjectOfType<EnemyCastleOnMap>();
+                Assert.Equal("poking", boss.name);
+                Assert.NotNull(boss.transform.parent.GetComponent<MapCloud>());
+                Assert.Equal("boss_Castle_01_tower", boss.GetComponent<tk2dSprite>().GetCurrentSpriteDef().name);
 
                 // A cloud within the explorer's range shows its price; buying it (yes in the question) pays gold
                 // and uncovers it on the server.

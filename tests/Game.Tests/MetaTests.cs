@@ -277,6 +277,9 @@ namespace Game.Tests
 
                 // Steps 1 / 10 / 50 with rewards 5 / 10 / 25 (balconomy): progress 10 reaches the second step.
                 achievements.IncrementAchievementProgres(fortress, 10);
+                // Reaching a step shows the accomplished control with the achievement's name.
+                game.RunUntil(() => achievements.AccomplishedAchievementControl.IsShowOrShowInProgress(), 60);
+                Assert.Equal(Singleton.DataManager.BalconomyManager.Viewer.GetAppAchievementName("achivFortress"), achievements.AccomplishedAchievementControl.NameLabel.realText);
                 achievements.SetAchievementProgres(fortress, 3);
                 Assert.Equal(10, profile.GetAchievementData("achivFortress").currentProgress);
                 Assert.True(achievements.IsRewardAvaliable(fortress));
