@@ -46,7 +46,7 @@ namespace Start
                 slot.slotLabelBackground = Child(slotObject, "slotLabelBackground", typeof(MeshRenderer), typeof(tk2dSlicedSprite));
                 slot.slotPagon = Child(slotObject, "slotPagon", typeof(PagonControl));
 
-                GameObject cloudObject = Child(map, "cloud" + i, typeof(GUIWidgetInput));
+                GameObject cloudObject = Child(map, "cloud" + i, typeof(GUIWidgetInput), typeof(BoxCollider2D));
                 MapCloud cloud = cloudObject.AddComponent<MapCloud>();
                 cloud.alignedControls = new GameObject[0];
                 cloud.iCloudID = i;

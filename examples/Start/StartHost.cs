@@ -97,7 +97,8 @@ namespace Start
 
         /// <summary>
         /// ShareScene is an engine scene that loads empty here; the host adds what it holds: the PopupManager
-        /// (with its background mask, its static BlockCurtain, MessagePopup and CantorPopup, and the MessageManager) and the SharedSceneContainer (with its
+        /// (with its background mask, its static BlockCurtain, MessagePopup and CantorPopup, the achievement's
+        /// AchievementAccomplishedControl, and the MessageManager) and the SharedSceneContainer (with its
         /// MaterialContainer) the game finds by name.
         /// </summary>
         public void CreateShareSceneObjects(Scene scene)
@@ -123,6 +124,8 @@ namespace Start
             // they are up, right as they show them.
             UnityEngine.Object.Instantiate(Resources.Load("Prefabs/GUI/Popups/MessagePopup"), popups.transform).name = "MessagePopup";
             UnityEngine.Object.Instantiate(Resources.Load("Prefabs/GUI/Popups/CantorPopup"), popups.transform).name = "CantorPopup";
+            // The control shown when an achievement is reached registers itself with AppAchievementManager.
+            UnityEngine.Object.Instantiate(Resources.Load("Prefabs/GUI/Controls/AchievementAccomplishedControl"), popups.transform).name = "AchievementAccomplishedControl";
             // The short coloured messages (ShortCalls.ShowSimpleMessageText) stack under the message manager.
             GameObject messages = Child(popups, "MessageManager", typeof(MessageManager));
             messages.AddComponent<BaseControlContainer>().alignedControls = new GameObject[0];
