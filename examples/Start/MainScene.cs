@@ -10,7 +10,8 @@ namespace Start
 {
     /// <summary>
     /// mainScene's objects: MainSceneLayout with the buttons and labels it reads, castle, DestroyCache,
-    /// particleContainer, _GameCamera, _GUICamera, mainMenuSceneCameraOperator, the catapult and the loot cart.
+    /// particleContainer, _GameCamera, _GUICamera, mainMenuSceneCameraOperator, the catapult, the loot cart and
+    /// the video tent.
     /// Room prefabs load from src/Resources/Prefabs/Castle/Rooms/Edit.
     /// </summary>
     public static class MainScene
@@ -28,6 +29,7 @@ namespace Start
             Catapult(scene);
             Root(scene, "castle", typeof(Castle), typeof(CastleHelper));
             CreateLootCart(scene);
+            CreateVideoTent(scene);
             CreateLayout(scene);
         }
 
@@ -77,8 +79,32 @@ namespace Start
         }
 
         /// <summary>
+        /// The free-gems video tent beside the castle, clicked as a whole (GUIWidgetInput), with the parts
+        /// VideoTentControl reads: the tent, the anchor its character (blank) stands on, the anchor of its
+        /// notification and the point the off-screen indicator traces, and the prefabs of both.
+        /// </summary>
+        private static void CreateVideoTent(Scene scene)
+        {
+            GameObject go = new GameObject("videoTent");
+            go.SetActive(false);
+            SceneManager.MoveGameObjectToScene(go, scene);
+            go.AddComponent<GUIWidgetInput>();
+            VideoTentControl tent = go.AddComponent<VideoTentControl>();
+            tent.alignedControls = new GameObject[0];
+            tent.TentObject = Sprite(go, "tent");
+            tent.characterAnchor = Control(go, "characterAnchor", typeof(BaseControlContainer));
+            tent.characterAnimatorPrefab = EngineLoop.CreatePrefab("character");
+            tent.notificationAnchor = Child(go, "notificationAnchor");
+            tent.VisibilityCheckTransform = Child(go, "visibilityCheck").transform;
+            tent.notificationPrefab = (GameObject)Resources.Load("Prefabs/Castle/Parts/VideoTentNotification");
+            tent.IndicatorPrefab = (GameObject)Resources.Load("Prefabs/Castle/Parts/VideoTentIndicator");
+            go.SetActive(true);
+        }
+
+        /// <summary>
         /// MainSceneLayout: the room options bar with its buttons, the new room accept/reject buttons, the
-        /// HUD buttons and labels RefreshLayout reads, the room info label and the move arrows.
+        /// HUD buttons and labels RefreshLayout reads, the room info label, the move arrows and the screen's corner
+        /// anchors (off-screen indicators keep between them).
         /// </summary>
         private static MainSceneLayout CreateLayout(Scene scene)
         {
@@ -141,6 +167,9 @@ namespace Start
             {
                 Button(layout.MoveArrowsContainer, arrow);
             }
+
+            layout.bottomLefAnchor = Child(root, "bottomLefAnchor");
+            layout.topRightAnchor = Child(root, "topRightAnchor");
 
             layout.myButtons = ButtonsBelow(root);
             root.SetActive(true);
