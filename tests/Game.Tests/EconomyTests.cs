@@ -107,8 +107,8 @@ namespace Game.Tests
         /// <summary>
         /// Job 19 through the armory: its options open the armory popup with a tile per projectile (cluster locked:
         /// its armory level is higher); pressing the fast tile orders one (charged, queued, ProduceAmmo) and the
-        /// queue shows it; pressing its remove button cancels it (CancelAmmoProduction). No video ad is offered
-        /// (job 23: the ad network has none). The storage popup, opened from there, throws a stored one away.
+        /// queue shows it; pressing its remove button cancels it (CancelAmmoProduction). The storage popup, opened
+        /// from there, throws a stored one away.
         /// </summary>
         [Fact]
         public void ArmoryPopupOrdersAndCancelsAmmo()
@@ -116,14 +116,7 @@ namespace Game.Tests
             using (MainSceneHost main = Boot())
             using (BootedGame game = main.Game)
             {
-                GameObject armory = main.Room(DataManager.CastleDataManager.CastleData.RoomType.ARMORY);
-                main.Click(armory);
-                if (Singleton.CastleManager.GetSelectedRoomGO() != armory)
-                {
-                    main.Click(armory);
-                }
-                main.Click("buttonOptions");
-                ArmoryPopup popup = main.ShownPopup<ArmoryPopup>(PopupManager.EPopupType.ARMORY_POPUP);
+                ArmoryPopup popup = OpenArmory(main);
                 ProjectileControl[] tiles = popup.ProductionContainer.GetComponentsInChildren<ProjectileControl>();
                 Func<string, ProjectileControl> tile = id => tiles.Single(t => t.GetProjectileData().ID == id);
                 Assert.True(tile("cluster").IsGrayedOut());
@@ -134,7 +127,6 @@ namespace Game.Tests
                 Assert.Equal(gold - 25, Gold());
                 Assert.Equal("fast", (string)Posted(game, "ProduceAmmo")["projectileId"]);
                 ProjectileControl queued = popup.QueueContainer.GetComponentsInChildren<ProjectileControl>().Single(t => t.GetProjectileData() != null && t.gameObject.activeInHierarchy && t.GetProjectileData().ID == "fast");
-                Assert.False(popup.VideoButton.GetComponent<BaseControl>().IsShowOrShowInProgress());
 
                 Press(queued.DestroyProjectileButton);
                 Assert.Equal(gold, Gold());
@@ -154,8 +146,21 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The armory's popup, opened as the player does: the armory selected, then its options button.</summary>
+        internal static ArmoryPopup OpenArmory(MainSceneHost main)
+        {
+            GameObject armory = main.Room(DataManager.CastleDataManager.CastleData.RoomType.ARMORY);
+            main.Click(armory);
+            if (Singleton.CastleManager.GetSelectedRoomGO() != armory)
+            {
+                main.Click(armory);
+            }
+            main.Click("buttonOptions");
+            return main.ShownPopup<ArmoryPopup>(PopupManager.EPopupType.ARMORY_POPUP);
+        }
+
         /// <summary>A press as input reports it to a widget, then a frame.</summary>
-        private static void Press(GameObject widget)
+        internal static void Press(GameObject widget)
         {
             BaseControl control = widget.GetComponent<BaseControl>();
             EngineLoop.RunUntil(() => control.IsEnabled() && control.GetVisibilityState() == BaseControl.VisibilityState.SHOW, 60);

@@ -11,7 +11,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// Jobs 24 (shop: charge, redeem, refund through ShoppingMall), 25 (real-money in-app purchases) and 23 (rewarded
-    /// video ads: caps).
+    /// video ads: the video tent and the armory, each with its daily cap).
     /// </summary>
     public class ShopTests
     {
@@ -226,40 +226,99 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 23: the ad network here never has a video, so no ad starts; the daily cap counts watches from the first
-        /// one and is reset once the configured hours have passed since it.
+        /// Job 23 through the video tent: the player has one free-gems video left today (counted from a watch an hour
+        /// ago); the tent offers it (VideoPopup), the played video's reward brings the story character's thanks, and
+        /// closing that gives the balconomy's gems (postFreeGemsCommercial). The cap is then reached: the tent goes
+        /// and takes no click. Once the configured hours have passed since that first watch, the castle shows it again.
         /// </summary>
         [Fact]
-        public void VideoAdIsNotAvailableAndDailyCapResetsAfterTheConfiguredHours()
+        public void VideoTentGivesGemsUntilTheDailyCapWhichResetsAfterTheConfiguredHours()
         {
-            using (BootedGame game = new BootedGame())
+            using (MainSceneHost main = EconomyTests.Boot(profile => WatchedToday(profile, "freeGemsAdsCounter", "freeGemsAdsFirstWatchTimestamp", 2)))
+            using (BootedGame game = main.Game)
             {
-                AdsManager ads = Singleton.AdsManager;
-                PlayerJSONProfile.Ads profileAds = Singleton.DataManager.ProfileManager.JSONData.ads;
-                Assert.False(ads.TryToShowVideoAd(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION));
-                Assert.False(ads.IsVideoAdAvailable(AdsManager.VideoAdSourceEnum.VIDEO_AD_FREE_GEMS));
+                int gems = Held(Res.RUBY);
+                main.Click(GameObject.Find("videoTent"));
+                VideoPopup offer = main.ShownPopup<VideoPopup>(PopupManager.EPopupType.VIDEO_POPUP);
+                Assert.Equal("Watch a video to get 5 Gems?", offer.MessageLabel.GetComponent<TextMesh>().text);
+                main.ClickPopupButton(offer, "PlayVideoButton");
+                StoryCharacterTextPopup thanks = main.ShownPopup<StoryCharacterTextPopup>(PopupManager.EPopupType.STORY_CHARACTER_TEXT_POPUP);
+                game.RunUntil(() => thanks.IsEnabled(), 60);
+                main.ClickPopupButton(thanks, "ExitClick");
+                EconomyTests.Posted(game, "postFreeGemsCommercial");
+                Assert.Equal(gems + 5, Held(Res.RUBY));
 
-                // The first watch stamps the window's start; later ones leave it.
-                ads.IncreaseVideoAdWatchedFromSource(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION);
-                string firstWatch = profileAds.adsFirstWatchTimestamp;
-                Assert.False(string.IsNullOrEmpty(firstWatch));
-                int limit = Singleton.DataManager.BalconomyManager.Viewer.GetVideoAdLimitPerDay();
-                for (int i = 1; i < limit; i++)
-                {
-                    Assert.False(ads.IsVideoAdLimitReached(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION));
-                    ads.IncreaseVideoAdWatchedFromSource(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION);
-                }
-                Assert.Equal(firstWatch, profileAds.adsFirstWatchTimestamp);
-                Assert.True(ads.IsVideoAdLimitReached(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION));
-                Assert.Equal(limit, profileAds.adsCounter);
-                // The free-gems tent counts on its own.
-                Assert.False(ads.IsVideoAdLimitReached(AdsManager.VideoAdSourceEnum.VIDEO_AD_FREE_GEMS));
+                VideoTentControl tent = GameObject.Find("videoTent").GetComponent<VideoTentControl>();
+                game.RunUntil(() => tent.TentObject.GetComponent<BaseControl>().IsHided());
+                main.Click(tent.gameObject);
+                EngineLoop.RunFrames(30);
+                Assert.Null(Singleton.GuiManager.Popups.currentPopup);
 
-                int hours = Singleton.DataManager.BalconomyManager.Data.economy.adsSettings.adsHoursToResetLimit;
-                profileAds.adsFirstWatchTimestamp = Singleton.TimeMachine.GetRealUtcTime().AddHours(-hours).AddMinutes(-1).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                Assert.False(ads.IsVideoAdLimitReached(AdsManager.VideoAdSourceEnum.VIDEO_AD_ARMORY_PRODUCTION));
-                Assert.Equal(0, profileAds.adsCounter);
+                int hours = Singleton.DataManager.BalconomyManager.Data.economy.adsSettings.freeGemsAdsHoursToResetLimit;
+                Singleton.DataManager.ProfileManager.JSONData.ads.freeGemsAdsFirstWatchTimestamp = Stamp(Singleton.TimeMachine.GetRealUtcTime().AddHours(-hours));
+                main.Click("buttonMap");
+                game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAP && !Singleton.ScenesManager.IsLoadInProgress());
+                main.CloseShownPopups();
+                main.Click(UnityEngine.Object.FindObjectOfType<MapSceneLayout>().MyCastleButton);
+                game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress(), 60);
+                main.RunUntilLoaded();
+                main.Click(GameObject.Find("videoTent"));
+                main.ShownPopup<VideoPopup>(PopupManager.EPopupType.VIDEO_POPUP);
+                Assert.Equal(0, Singleton.DataManager.ProfileManager.JSONData.ads.freeGemsAdsCounter);
+                Assert.Empty(main.Exceptions);
             }
+        }
+
+        /// <summary>
+        /// Job 23 through the armory: with ammo in production and one armory video left today, the armory's
+        /// watch-video button (labelled with the balconomy's cut) plays the video, whose reward cuts that share off
+        /// the production time left (postFinishAmmoCommercial with the seconds). The cap is then reached: the armory
+        /// offers no video until the configured hours have passed since the day's first watch.
+        /// </summary>
+        [Fact]
+        public void ArmoryVideoCutsProductionTimeUntilTheDailyCapWhichResetsAfterTheConfiguredHours()
+        {
+            using (MainSceneHost main = EconomyTests.Boot(profile => WatchedToday(profile, "adsCounter", "adsFirstWatchTimestamp", 4)))
+            using (BootedGame game = main.Game)
+            {
+                ArmoryPopup armory = EconomyTests.OpenArmory(main);
+                ProjectileControl fast = armory.ProductionContainer.GetComponentsInChildren<ProjectileControl>().Single(t => t.GetProjectileData().ID == "fast");
+                for (int i = 0; i < 3; i++)
+                {
+                    EconomyTests.Press(fast.gameObject);
+                }
+                WatchVideoButton video = armory.VideoButton.GetComponent<WatchVideoButton>();
+                game.RunUntil(() => video.IsShow());
+                Assert.Equal("Reduce 25%", video.ButtonLabel.GetComponent<TextMesh>().text);
+
+                float left = Singleton.ProjectileManager.GetTotalProductionTime();
+                main.ClickPopupButton(armory, "buttonVideo");
+                int cut = (int)EconomyTests.Posted(game, "postFinishAmmoCommercial")["reducedTime"];
+                Assert.InRange(cut, (int)(left * 0.25f) - 1, (int)(left * 0.25f));
+                Assert.True(Singleton.ProjectileManager.GetTotalProductionTime() <= left - cut);
+
+                // The next order refreshes the offer: capped, then offered again once the hours have passed.
+                EconomyTests.Press(fast.gameObject);
+                Assert.True(video.IsHideOrHideInProgress());
+                int hours = Singleton.DataManager.BalconomyManager.Data.economy.adsSettings.adsHoursToResetLimit;
+                Singleton.DataManager.ProfileManager.JSONData.ads.adsFirstWatchTimestamp = Stamp(Singleton.TimeMachine.GetRealUtcTime().AddHours(-hours));
+                EconomyTests.Press(fast.gameObject);
+                Assert.True(video.IsShowOrShowInProgress());
+                Assert.Empty(main.Exceptions);
+            }
+        }
+
+        /// <summary>The profile's ads: this many videos of a source watched today, the first an hour ago.</summary>
+        private static void WatchedToday(JsonObject profile, string counter, string firstWatch, int watched)
+        {
+            profile["ads"][counter] = watched;
+            profile["ads"][firstWatch] = Stamp(DateTime.UtcNow.AddHours(-1));
+        }
+
+        /// <summary>A time as the profile keeps a first watch.</summary>
+        private static string Stamp(DateTime time)
+        {
+            return time.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -2,12 +2,18 @@
 using UnityEngine;
 
 /// <summary>
-/// An ad network with no ads: no interstitial or rewarded video is ever ready, loading reports a
-/// load failure and showing reports a show failure, through IronSourceEvents before the call returns.
+/// A plain ad network with a rewarded video always ready: showing it plays the video at once, and
+/// IronSourceEvents raises what a watched video raises (opened, started, ended, rewarded with the
+/// placement, closed) on the main thread in the next frame, as the SDK delivers its callbacks. It has
+/// no interstitial: loading reports a load failure and showing a show failure, the same way.
 /// </summary>
 public class IronSource
 {
     private const int NoFill = 509;
+
+    /// <summary>What every placement rewards; the ad network's dashboard sets it for a real app.</summary>
+    private const string RewardName = "reward";
+    private const int RewardAmount = 1;
 
     private static readonly IronSource _agent = new IronSource();
 
@@ -23,7 +29,7 @@ public class IronSource
     public void init(string appKey)
     {
         _appKey = appKey;
-        Debug.Log("IronSource: initialized, no ads will be available");
+        Debug.Log("IronSource: initialized, a rewarded video is ready, no interstitials");
     }
 
     public void reportAppStarted()
@@ -63,12 +69,13 @@ public class IronSource
 
     public bool isRewardedVideoAvailable()
     {
-        return false;
+        return true;
     }
 
+    /// <summary>Plays the video through to its end; the player watches it and closes it.</summary>
     public void showRewardedVideo(string placementName)
     {
-        IronSourceEvents.RewardedVideoAdShowFailed(new IronSourceError(NoFill, "No ads to show for placement " + placementName));
+        IronSourceEvents.RewardedVideoWatched(new IronSourcePlacement(placementName, RewardName, RewardAmount));
     }
 
     public void onApplicationPause(bool isPaused)

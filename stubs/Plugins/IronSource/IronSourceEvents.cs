@@ -1,7 +1,11 @@
 // Stand-in for the IronSource ads plug-in's IronSourceEvents, so the game's code runs here.
 using System;
+using UnityEngine;
 
-/// <summary>What the ad network reports. With no ads, only the failure events are ever raised.</summary>
+/// <summary>
+/// What the ad network reports. As the SDK's native callbacks are, each event is raised on the main
+/// thread at the start of the next frame, one callback each.
+/// </summary>
 public static class IronSourceEvents
 {
     public static event Action onInterstitialAdReadyEvent;
@@ -11,6 +15,8 @@ public static class IronSourceEvents
     public static event Action onInterstitialAdClickedEvent;
     public static event Action onInterstitialAdOpenedEvent;
     public static event Action onInterstitialAdClosedEvent;
+    public static event Action onRewardedVideoAdOpenedEvent;
+    public static event Action onRewardedVideoAdStartedEvent;
     public static event Action onRewardedVideoAdClosedEvent;
     public static event Action<bool> onRewardedVideoAvailabilityChangedEvent;
     public static event Action onRewardedVideoAdEndedEvent;
@@ -19,16 +25,21 @@ public static class IronSourceEvents
 
     internal static void InterstitialAdLoadFailed(IronSourceError error)
     {
-        if (onInterstitialAdLoadFailedEvent != null) onInterstitialAdLoadFailedEvent(error);
+        EngineLoop.RunOnMainThread(() => onInterstitialAdLoadFailedEvent?.Invoke(error));
     }
 
     internal static void InterstitialAdShowFailed(IronSourceError error)
     {
-        if (onInterstitialAdShowFailedEvent != null) onInterstitialAdShowFailedEvent(error);
+        EngineLoop.RunOnMainThread(() => onInterstitialAdShowFailedEvent?.Invoke(error));
     }
 
-    internal static void RewardedVideoAdShowFailed(IronSourceError error)
+    /// <summary>A rewarded video was shown and watched to its end: opened, started, ended, rewarded, closed.</summary>
+    internal static void RewardedVideoWatched(IronSourcePlacement placement)
     {
-        if (onRewardedVideoAdShowFailedEvent != null) onRewardedVideoAdShowFailedEvent(error);
+        EngineLoop.RunOnMainThread(() => onRewardedVideoAdOpenedEvent?.Invoke());
+        EngineLoop.RunOnMainThread(() => onRewardedVideoAdStartedEvent?.Invoke());
+        EngineLoop.RunOnMainThread(() => onRewardedVideoAdEndedEvent?.Invoke());
+        EngineLoop.RunOnMainThread(() => onRewardedVideoAdRewardedEvent?.Invoke(placement));
+        EngineLoop.RunOnMainThread(() => onRewardedVideoAdClosedEvent?.Invoke());
     }
 }
