@@ -9,6 +9,15 @@ namespace UnityEngine
         internal Collider2D m_OtherCollider;
         internal ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
 
+        /// <summary>Host: the contact a collision message tells of (the stand-in runs no collisions to fill one).</summary>
+        public Collision2D(Collider2D collider, Collider2D otherCollider, Vector2 relativeVelocity, params ContactPoint2D[] contacts)
+        {
+            m_Collider = collider;
+            m_OtherCollider = otherCollider;
+            m_RelativeVelocity = relativeVelocity;
+            m_Contacts = contacts;
+        }
+
         public Vector2 relativeVelocity { get { return m_RelativeVelocity; } }
         public Collider2D collider { get { return m_Collider; } }
         public Collider2D otherCollider { get { return m_OtherCollider; } }

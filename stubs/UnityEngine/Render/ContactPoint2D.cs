@@ -9,6 +9,15 @@ namespace UnityEngine
         internal Collider2D m_Collider;
         internal Collider2D m_OtherCollider;
 
+        /// <summary>Host: a contact for a Collision2D the host delivers.</summary>
+        public ContactPoint2D(Vector2 point, Vector2 normal, Collider2D collider, Collider2D otherCollider)
+        {
+            m_Point = point;
+            m_Normal = normal;
+            m_Collider = collider;
+            m_OtherCollider = otherCollider;
+        }
+
         public Vector2 point { get { return m_Point; } }
         public Vector2 normal { get { return m_Normal; } }
         public Collider2D collider { get { return m_Collider; } }
