@@ -12,6 +12,19 @@ public abstract class tk2dBaseSprite : MonoBehaviour
     [SerializeField] private Color _color = Color.white;
     [SerializeField] private Vector3 _scale = Vector3.one;
 
+    /// <summary>
+    /// The renderer draws with the collection's atlas material; there is no art here, so a blank placeholder
+    /// atlas: a material with a blank texture (the code that greys sprites out looks atlases up by texture).
+    /// </summary>
+    protected virtual void Awake()
+    {
+        MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
+        if (meshRenderer != null && meshRenderer.sharedMaterial == null)
+        {
+            meshRenderer.sharedMaterial = new Material(Shader.Find("tk2d/BlendVertexColor")) { name = "atlas", mainTexture = new Texture2D { name = "atlas" } };
+        }
+    }
+
     public tk2dSpriteCollectionData Collection
     {
         get { return collection; }
