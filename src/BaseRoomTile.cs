@@ -77,7 +77,8 @@ public class BaseRoomTile : BaseDestructibleControl
             _owner.OnRoomDamage(damage);
         }
 
-        float forceMagnitude = force.magnitude;
+        // A collision passes no force: the impact it deals as damage is what strains the joints then.
+        float forceMagnitude = force == Vector3.zero ? damage : force.magnitude;
         foreach (TileJoint joint in gameObject.GetComponents<TileJoint>())
         {
             joint.ApplyForce(forceMagnitude);
