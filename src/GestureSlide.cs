@@ -103,8 +103,8 @@ namespace Gestures.Slide
         }
 
         /// <summary>
-        /// The GUI object under the screen point: one marked as a gesture collider if any,
-        /// otherwise the first hit, or null.
+        /// The GUI object under the screen point, else the world object: one marked as a gesture
+        /// collider if any, otherwise the first hit, or null.
         /// </summary>
         private static GameObject FindGestureObject(Vector2 screenPosition)
         {
@@ -119,6 +119,11 @@ namespace Gestures.Slide
             }
 
             Collider2D[] hits = Physics2D.OverlapPointAll(camera.ScreenToWorldPoint(screenPosition));
+            // No GUI object there: a world object the game camera shows (the catapult's arm).
+            if (hits.Length == 0 && Singleton.CameraManager.GameCamera != null)
+            {
+                hits = Physics2D.OverlapPointAll(Singleton.CameraManager.GameCamera.ScreenToWorldPosition(screenPosition));
+            }
             foreach (Collider2D hit in hits)
             {
                 GUIWidgetInput widgetInput = hit.gameObject.GetComponent<GUIWidgetInput>();
