@@ -17,6 +17,7 @@ namespace Start
         {
             Cameras(scene, "mainMenuSceneCameraOperator", typeof(MainMenuCameraOperator));
             CastleFrame(scene);
+            ScoutLayout(scene);
         }
 
         public static void CreateBattle(Scene scene)
@@ -57,6 +58,47 @@ namespace Start
         {
             Root(scene, "castle", typeof(Castle), typeof(CastleHelper));
             Root(scene, "DestroyCache", typeof(DestroyCache));
+        }
+
+        /// <summary>
+        /// The scout screen's layout: the player's and the enemy's resources, the enemy banner, the room info label,
+        /// the projectile buttons, the attack, random (with its price) and quit buttons and the random scout's
+        /// countdown.
+        /// </summary>
+        private static void ScoutLayout(Scene scene)
+        {
+            GameObject root = new GameObject("ScoutSceneLayout");
+            root.SetActive(false);
+            SceneManager.MoveGameObjectToScene(root, scene);
+            ScoutSceneLayout layout = root.AddComponent<ScoutSceneLayout>();
+            layout.alignedControls = new GameObject[0];
+            layout.PlayerResourcesContainer = Control(root, "PlayerResourcesContainer", typeof(BaseControlContainer));
+            Resource(layout.PlayerResourcesContainer, "radialButtonGold");
+            Resource(layout.PlayerResourcesContainer, "radialButtonMana");
+            layout.EnemyResourcesContainer = Control(root, "EnemyResourcesContainer", typeof(BaseControlContainer));
+            Resource(layout.EnemyResourcesContainer, "resourceGold");
+            Resource(layout.EnemyResourcesContainer, "resourceMana");
+            layout.EnemyBanner = Control(root, "EnemyBanner", typeof(BaseControlContainer));
+            Label(layout.EnemyBanner, "enemyName");
+            Label(layout.EnemyBanner, "enemyTitle");
+            Pagon(layout.EnemyBanner, "enemyPagon");
+            layout.RoomAnchor = Child(root, "RoomAnchor");
+            layout.InfoLabel = MainScene.InfoLabel(root);
+            layout.ProjectileButtonsContainer = Control(root, "ProjectileButtonsContainer", typeof(BaseControlContainer));
+            layout.ProjectilesLayoutDesc = Child(layout.ProjectileButtonsContainer, "ProjectilesLayoutDesc", typeof(ProjectileControlLayoutDesc));
+            layout.ProjectilesLayoutDesc.GetComponent<ProjectileControlLayoutDesc>().controlsCount = 5;
+            layout.ProjectilesLayoutDesc.GetComponent<ProjectileControlLayoutDesc>().projectilesControlType = ProjectileControl.ProjectileControlMode.MAP_AND_SCOUT;
+            layout.battleButton = Button(root, "buttonBattle");
+            layout.randomButton = Button(root, "buttonRandom");
+            GameObject price = Control(layout.randomButton, "PriceControl", typeof(PriceControl));
+            price.GetComponent<PriceControl>().priceLabel = Label(price, "priceLabel");
+            price.GetComponent<PriceControl>().priceIco = Sprite(price, "priceIco");
+            layout.QuitButton = Button(root, "buttonQuit");
+            layout.QuitButtonIco = Sprite(layout.QuitButton, "QuitButtonIco");
+            layout.TimerContainer = Control(root, "TimerContainer", typeof(BaseControlContainer));
+            layout.TimerLabel = Label(layout.TimerContainer, "TimerLabel").GetComponent<TextFieldExtension>();
+            layout.myButtons = new[] { layout.battleButton, layout.randomButton, layout.QuitButton };
+            root.SetActive(true);
         }
 
         /// <summary>

@@ -146,7 +146,7 @@ namespace Start
             layout.RoomAnchor = Child(root, "RoomAnchor");
             layout.AcceptButton = Button(root, "buttonAccept");
             layout.RejectButton = Button(root, "buttonReject");
-            layout.InfoLabel = CreateInfoLabel(root);
+            layout.InfoLabel = InfoLabel(root);
 
             layout.MapButton = Button(root, "buttonMap");
             layout.ShopButton = Button(root, "buttonShop");
@@ -191,7 +191,8 @@ namespace Start
             return go;
         }
 
-        private static GameObject CreateInfoLabel(GameObject parent)
+        /// <summary>The label naming a selected room and its level (the scout screen has one too).</summary>
+        public static GameObject InfoLabel(GameObject parent)
         {
             GameObject go = Control(parent, "InfoLabel", typeof(MainSceneRoomInfoLabel));
             MainSceneRoomInfoLabel info = go.GetComponent<MainSceneRoomInfoLabel>();
