@@ -24,14 +24,27 @@ namespace Start
         {
             Cameras(scene, "battleSceneCameraOperator", typeof(BattleCameraOperator));
             CastleFrame(scene);
-            // The player's catapult the defending rooms aim at (its launcher point stays hidden until aimed).
+            // The player's catapult the defending rooms aim at: the arm the finger pulls (a collider the input picks),
+            // the pivot the pull is mirrored through (and the touch field's centre), the aim point below it, the
+            // launcher point shown while aiming, the trajectory preview and the release force curve.
             MainScene.Catapult(scene, catapult =>
             {
                 BaseCatapultControl control = catapult.AddComponent<BaseCatapultControl>();
                 control.TouchPoint = Child(catapult, "TouchPoint");
-                control.Arm = Child(catapult, "Arm", typeof(GUIWidgetInput));
+                control.Arm = Child(catapult, "Arm", typeof(GUIWidgetInput), typeof(BoxCollider2D));
+                control.Arm.GetComponent<GUIWidgetInput>().blockGestures = true;
+                control.Arm.transform.localPosition = new Vector3(0f, 1f, 0f);
                 control.ProjectileSpawnPosition = Child(control.Arm, "ProjectileSpawnPosition").transform;
+                control.ProjectileSpawnPosition.localPosition = new Vector3(0f, 1f, 0f);
+                control.PivotPosition = Child(catapult, "PivotPosition").transform;
+                control.PivotPosition.localPosition = new Vector3(0f, 2f, 0f);
+                control.TouchFieldPivot = control.PivotPosition;
+                control.ShootingDirection = Child(control.PivotPosition.gameObject, "ShootingDirection").transform;
+                control.Trajectory = Child(catapult, "Trajectory", typeof(BaseTrajectoryLineControl)).GetComponent<BaseTrajectoryLineControl>();
+                control.Trajectory.NodeObjectRef = EngineLoop.CreatePrefab("TrajectoryNode", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+                control.ReleaseForceCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             });
+            BattleLayout(scene);
         }
 
         public static void CreateReplay(Scene scene)
@@ -48,7 +61,9 @@ namespace Start
         public static void Cameras(Scene scene, string operatorName, Type operatorType)
         {
             Camera(scene, "_GameCamera", "MainCamera", 15.36f);
-            Camera(scene, "_GUICamera", "Untagged", 15.36f);
+            // The GUI camera draws the GUI layer only: the input picks world objects (the catapult's arm) through
+            // the game camera.
+            Camera(scene, "_GUICamera", "Untagged", 15.36f).GetComponent<Camera>().cullingMask = LayerMask.GetMask("GUI_MENU");
             Root(scene, operatorName, operatorType);
             Root(scene, "particleContainer", typeof(ParticleContainer)).GetComponent<ParticleContainer>().particles = new GameObject[0];
         }
@@ -58,6 +73,74 @@ namespace Start
         {
             Root(scene, "castle", typeof(Castle), typeof(CastleHelper));
             Root(scene, "DestroyCache", typeof(DestroyCache));
+        }
+
+        /// <summary>
+        /// The battle screen's layout: before the battle the start button (with the tutorial arrow on it), the
+        /// countdown and the score points; in it the results (damage, time left, stars), the selected projectile
+        /// (its button repeats the last shot), the return-to-catapult button; always the projectile buttons
+        /// (ten, with empty slots), the loot counters, the enemy banner and the end battle button. The screen's
+        /// corners bound the projectile indicators.
+        /// </summary>
+        private static void BattleLayout(Scene scene)
+        {
+            GameObject root = new GameObject("BattleSceneLayout");
+            root.SetActive(false);
+            SceneManager.MoveGameObjectToScene(root, scene);
+            BattleSceneLayout layout = root.AddComponent<BattleSceneLayout>();
+            layout.alignedControls = new GameObject[0];
+            layout.bottomLefAnchor = Child(root, "bottomLefAnchor");
+            layout.topRightAnchor = Child(root, "topRightAnchor");
+            layout.StartButtonContainer = Control(root, "StartButtonContainer", typeof(BaseControlContainer));
+            GameObject start = Button(layout.StartButtonContainer, "StartBattleButton");
+            layout.ArrowControl = Control(root, "ArrowControl", typeof(UIScaler), typeof(TutorialArrowControl));
+            TutorialArrowControl arrow = layout.ArrowControl.GetComponent<TutorialArrowControl>();
+            arrow.ArrowLabel = Label(layout.ArrowControl, "ArrowLabel");
+            arrow.ArrowLabel.AddComponent<ComponentRenderPriorityOffset>();
+            arrow.ArrowIcon = Sprite(layout.ArrowControl, "ArrowIcon", typeof(PointingBehaviour));
+            GameObject counter = Control(root, "CounterToBattleStart", typeof(BaseControlContainer));
+            layout.CounterToBeginBattle = Label(counter, "CounterToBeginBattle").GetComponent<TextFieldExtension>();
+            Control(root, "scorePoints", typeof(BaseControlContainer));
+            GameObject results = Control(root, "battleResults", typeof(BaseControlContainer));
+            layout.DamageResult = Label(results, "DamageResult").GetComponent<TextFieldExtension>();
+            layout.CounterToBattleEnd = Label(results, "CounterToBattleEnd").GetComponent<TextFieldExtension>();
+            layout.StarsContainer = Control(results, "StarsContainer", typeof(BaseControlContainer));
+            for (int i = 1; i <= 3; i++)
+            {
+                Sprite(layout.StarsContainer, "Star_" + i, typeof(PulseBehaviour));
+            }
+            layout.FlyingStarControl = Control(root, "FlyingStarControl", typeof(FlyingStarControl));
+            FlyingStarControl flyingStar = layout.FlyingStarControl.GetComponent<FlyingStarControl>();
+            flyingStar.traceProgress = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            flyingStar.traceStar = Sprite(layout.FlyingStarControl, "traceStar", typeof(PulseBehaviour));
+            layout.ProjectileSelectorContainer = Control(root, "ProjectileSelectorContainer", typeof(BaseControlContainer));
+            Sprite(layout.ProjectileSelectorContainer, "ProjectileSprite");
+            Label(layout.ProjectileSelectorContainer, "SelectProjectileLabel");
+            GameObject selected = Button(layout.ProjectileSelectorContainer, "SelectedProjectile");
+            layout.ReturnToCatapultButton = Button(root, "buttonReturn");
+            layout.ProjectileButtonsContainer = Control(root, "ProjectileButtonsContainer", typeof(BaseControlContainer));
+            layout.BattleProjectilesLayoutDesc = Child(layout.ProjectileButtonsContainer, "BattleProjectilesLayoutDesc", typeof(ProjectileControlLayoutDesc));
+            layout.BattleProjectilesLayoutDesc.GetComponent<ProjectileControlLayoutDesc>().controlsCount = 10;
+            layout.BattleProjectilesLayoutDesc.GetComponent<ProjectileControlLayoutDesc>().projectilesControlType = ProjectileControl.ProjectileControlMode.BATTLE_SCENE_PROJECTILE_BUTTON;
+            layout.EmptyAmmoSlotSpritePrefab = EngineLoop.CreatePrefab("EmptyAmmoSlotSprite", typeof(MeshRenderer), typeof(tk2dSlicedSprite));
+            layout.PlayerGold = Resource(root, "PlayerGold");
+            layout.PlayerMana = Resource(root, "PlayerMana");
+            layout.EnemyGold = Resource(root, "EnemyGold");
+            layout.EnemyMana = Resource(root, "EnemyMana");
+            layout.FlyingResourcePrefabRef = Resources.Load("Prefabs/GUI/Controls/FlyingResourceControl") as GameObject;
+            layout.EnemyBanner = Control(root, "EnemyBanner", typeof(BaseControlContainer));
+            Label(layout.EnemyBanner, "enemyName");
+            Label(layout.EnemyBanner, "enemyTitle");
+            Pagon(layout.EnemyBanner, "enemyPagon");
+            layout.QuitButton = Button(root, "buttonEndBattle");
+            layout.EndBattleButtonIco = Sprite(layout.QuitButton, "EndBattleButtonIco");
+            layout.EndBattleButtonText = Label(layout.QuitButton, "EndBattleButtonText").GetComponent<TextFieldExtension>();
+            layout.ProjectileIndicatorPrefabRef = EngineLoop.CreatePrefab("ProjectileIndicator", typeof(ProjectileIndicatorControl));
+            ProjectileIndicatorControl indicator = layout.ProjectileIndicatorPrefabRef.GetComponent<ProjectileIndicatorControl>();
+            indicator.alignedControls = new GameObject[0];
+            indicator.IndicatorSprite = EngineLoop.CreatePrefabChild(layout.ProjectileIndicatorPrefabRef, "IndicatorSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            layout.myButtons = new[] { start, layout.QuitButton, layout.ReturnToCatapultButton, selected };
+            root.SetActive(true);
         }
 
         /// <summary>
