@@ -96,13 +96,16 @@ namespace Start
             return go;
         }
 
-        /// <summary>An orthographic camera with the game's BaseCamera.</summary>
+        /// <summary>An orthographic camera with the game's BaseCamera and its move curves.</summary>
         public static GameObject Camera(Scene scene, string name, string tag, float orthographicSize)
         {
             GameObject go = Root(scene, name, typeof(Camera), typeof(BaseCamera));
             go.tag = tag;
             go.GetComponent<Camera>().orthographic = true;
             go.GetComponent<Camera>().orthographicSize = orthographicSize;
+            // The curves the camera moves along (linear, accelerate, slowdown, both): straight ramps.
+            BaseCamera camera = go.GetComponent<BaseCamera>();
+            camera.linearCurve = camera.accelerateCurve = camera.slowdownCurve = camera.acceleratedSlowdownCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             return go;
         }
 
