@@ -95,130 +95,264 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Opens the map from mainScene once the server's map (refreshMap) is in, and closes what it shows on entering.</summary>
+        internal static MapSlot[] OpenMap(SceneHost host)
+        {
+            host.Main.Click("buttonMap");
+            host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+            host.Game.RunUntil(() => host.Game.ServerGot("GET /v6/refreshMap"));
+            host.Main.CloseShownPopups();
+            return Object.FindObjectOfType<MapManager>().mapSlots;
+        }
+
+        /// <summary>Runs frames until the scene change the last click started has ended in this scene.</summary>
+        private static void RunUntilChangedTo(SceneHost host, ScenesManager.ESceneType scene)
+        {
+            host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+            host.RunUntilLoaded(scene);
+        }
+
         /// <summary>
-        /// Job 27: scouting a map slot's player (the slot's context popup, buttonScout) loads the enemy from
-        /// getUserData and opens scoutScene with the enemy's castle built in it.
+        /// Job 27: the map's buttonBattle pays the random attack's shown price in gold and scouts a random rival
+        /// (getUserData "random") with a countdown; the scout's buttonRandom pays it again for another rival; with
+        /// too little gold it is refused as the shop refuses (the exchange offer, no search) and the countdown's end
+        /// goes back to the map. With no ammunition in storage the map's buttonBattle does nothing; a slot's
+        /// buttonScout still shows that player's castle (no countdown, no reroll), where buttonBattle does nothing
+        /// either, and buttonQuit goes back to the map.
         /// </summary>
         [Fact]
-        public void ScoutFromMapSlotOpensScoutSceneWithEnemyCastle()
+        public void RandomScoutsArePaidInGoldUntilTheCountdownEndsAndNoAmmunitionAttacksNobody()
         {
-            using (SceneHost host = new SceneHost())
+            using (SceneHost host = new SceneHost(server =>
             {
-                host.Main.Click("buttonMap");
-                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
-                host.Game.RunUntil(() => host.Game.ServerGot("GET /v6/refreshMap"));
-                host.Main.CloseShownPopups();
-                host.Main.Click(Object.FindObjectOfType<MapManager>().mapSlots[2].gameObject);
-                MapSlotContextPopup context = host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP);
-                host.Main.ClickPopupButton(context, "buttonScout");
-                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
-                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_SCOUT);
+                server.Balconomy["config"]["scoutTime"] = 6f;
+                server.Profile["castle"]["resourcesList"][0]["quantity"] = 120;
+            }))
+            {
+                OpenMap(host);
+                MapSceneLayout map = Object.FindObjectOfType<MapSceneLayout>();
+                Assert.Equal("50", map.RandomButtonPriceControl.GetComponent<PriceControl>().priceLabel.GetComponent<TextFieldExtension>().GetTextFromLabel());
+                host.Main.Click(map.GetChildByName("buttonBattle"));
+                RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_SCOUT);
+                Assert.Equal(70, Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.GOLD));
+                Assert.Equal(BattleManager.ScoutTypeEnum.RANDOM_USER_SCOUT, Singleton.BattleManager.ScoutType);
+                ScoutSceneLayout scout = Object.FindObjectOfType<ScoutSceneLayout>();
+                Assert.True(scout.TimerContainer.GetComponent<BaseControl>().IsActive());
+                Assert.Equal("50", scout.randomButton.GetComponent<BaseControlContainer>().GetChildByName("priceLabel").GetComponent<TextFieldExtension>().GetTextFromLabel());
 
+                host.Main.Click(scout.randomButton);
+                RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_SCOUT);
+                Assert.Equal(20, Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.GOLD));
+                Assert.Equal(2, host.Game.Requests.Count(r => r.StartsWith("GET /v6/getUserData/random")));
+                scout = Object.FindObjectOfType<ScoutSceneLayout>();
+                Assert.Equal(Singleton.BattleManager.ScoutEnemyPlayerData.username, scout.EnemyBanner.GetComponent<BaseControlContainer>().GetChildByName("enemyName").GetComponent<TextFieldExtension>().GetTextFromLabel());
+                host.Main.Click(scout.randomButton);
+                MetaTests.CloseFromX(host.Main, host.Main.ShownPopup<CantorPopup>(PopupManager.EPopupType.CANTOR_POPUP));
+                Assert.Equal(20, Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.GOLD));
+                Assert.Equal(2, host.Game.Requests.Count(r => r.StartsWith("GET /v6/getUserData/random")));
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+                Assert.Empty(host.Main.Exceptions);
+            }
+
+            using (SceneHost host = new SceneHost(server => server.Profile["castle"]["ammoStoredList"] = new JsonArray()))
+            {
+                MapSlot[] slots = OpenMap(host);
+                int gold = Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.GOLD);
+                host.Main.Click(Object.FindObjectOfType<MapSceneLayout>().GetChildByName("buttonBattle"));
+                EngineLoop.RunFrames(30);
+                Assert.Equal(gold, Singleton.ResourceManager.GetQuantityOfResourceOfType(ResourceManager.ResourceType.GOLD));
+                Assert.False(host.Game.ServerGot("GET /v6/getUserData/random"));
+
+                host.Main.Click(slots[2].gameObject);
+                host.Main.ClickPopupButton(host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP), "buttonScout");
+                RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_SCOUT);
                 Assert.True(host.Game.ServerGot("GET /v6/getUserData/standin-user-3"));
-                Assert.Equal("Edda", Singleton.BattleManager.ScoutEnemyPlayerData.username);
                 Assert.Equal(BattleManager.ScoutTypeEnum.MAP_SCOUT, Singleton.BattleManager.ScoutType);
-                Assert.Equal(CastleManager.CastleSource.CASTLE_FROM_CLOUD, Singleton.CastleManager.GetCastleSource());
                 Assert.Equal(new[] { "throneHall1", "treasuryVault2", "archerRoom3", "taxCollector4", "cannonRoom5" }, Singleton.CastleManager.myCastle.Rooms.Select(r => r.GetComponent<BaseRoom>().GetRoomName()));
+                ScoutSceneLayout scout = Object.FindObjectOfType<ScoutSceneLayout>();
+                Assert.Equal("Edda", scout.EnemyBanner.GetComponent<BaseControlContainer>().GetChildByName("enemyName").GetComponent<TextFieldExtension>().GetTextFromLabel());
+                Assert.False(scout.TimerContainer.GetComponent<BaseControl>().IsActive() || scout.randomButton.GetComponent<BaseControl>().IsActive());
+                host.Main.Click(scout.battleButton);
+                EngineLoop.RunFrames(30);
+                Assert.False(host.Game.ServerGot("POST /v6/postStartBattle"));
+                host.Main.Click(scout.QuitButton);
+                RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_MAP);
+                Assert.Empty(host.Main.Exceptions);
             }
         }
 
-        /// <summary>Starts an attack on the map slot player "standin-user-2" as MapSlotContextPopup's buttonAttack does.</summary>
-        internal static void StartBattle(SceneHost host)
+        /// <summary>
+        /// Attacks the map slot's player from its context popup (buttonAttack) and begins the battle with
+        /// StartBattleButton.
+        /// </summary>
+        internal static BattleSceneLayout Attack(SceneHost host, MapSlot slot)
         {
-            Singleton.BattleManager.BattleType = BattleManager.BattleTypeEnum.NORMAL;
-            Usefull.Request.PostStartBattle("standin-user-2", "", BattleUserLogic.OnBattleUserDataComplete, BattleUserLogic.OnBattleUserDataError);
-            host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
-            host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_BATTLE);
-            Assert.True(Singleton.CastleManager.IsFullyInitialized());
-            Singleton.BattleManager.BeginBattle();
-            EngineLoop.RunFrames(2);
+            host.Main.Click(slot.gameObject);
+            host.Main.ClickPopupButton(host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP), "buttonAttack");
+            RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_BATTLE);
+            return Begin(host);
         }
 
-        /// <summary>Wrecks the enemy room of this type as projectile hits do: every tile is hit hard enough to break its joint.</summary>
-        internal static void Wreck(SceneHost host, DataManager.CastleDataManager.CastleData.RoomType type)
+        /// <summary>Begins the battle loaded now with the battle screen's StartBattleButton.</summary>
+        internal static BattleSceneLayout Begin(SceneHost host)
+        {
+            BattleSceneLayout layout = Object.FindObjectOfType<BattleSceneLayout>();
+            host.Main.Click(layout.GetChildByName("StartBattleButton"));
+            Assert.True(Singleton.BattleManager.isBattleInProgress());
+            return layout;
+        }
+
+        /// <summary>
+        /// Pulls the loaded catapult's arm back and lets go as a finger does (the input's press, drag and release
+        /// over the arm, through the game camera) and returns the stone the catapult throws.
+        /// </summary>
+        internal static GameObject Shoot(SceneHost host)
+        {
+            BaseCatapultControl catapult = Singleton.CatapultManager.Catapult.GetComponent<BaseCatapultControl>();
+            host.Game.RunUntil(() => catapult.GetCatapultState() == BaseCatapultControl.CatapultState.LOADED);
+            GameObject thrown = Singleton.CatapultManager.Projectile;
+            BaseCamera camera = Singleton.CameraManager.GameCamera;
+            Input.SetMousePosition(camera.WorldToScreenPosition(catapult.Arm.transform.position));
+            Input.SetMouseButton(0, true);
+            EngineLoop.RunFrame();
+            Input.SetMousePosition(camera.WorldToScreenPosition(catapult.PivotPosition.position + new Vector3(-3f, -2f, 0f)));
+            EngineLoop.RunFrames(2);
+            Input.SetMouseButton(0, false);
+            EngineLoop.RunFrame();
+            host.Game.RunUntil(() => Singleton.CatapultManager.Projectile != thrown);
+            return Singleton.CatapultManager.Projectile;
+        }
+
+        /// <summary>
+        /// The hit the engine would raise when the stone strikes a tile head-on: OnCollisionEnter2D on the tile's
+        /// body, with the stone's collider, body and velocity, and on the stone, with the tile's.
+        /// </summary>
+        private static void Hit(GameObject stone, GameObject tile)
+        {
+            Collider2D stoneCollider = stone.GetComponent<Collider2D>();
+            Collider2D tileCollider = tile.GetComponentInChildren<Collider2D>();
+            Vector2 velocity = stoneCollider.attachedRigidbody.velocity;
+            ContactPoint2D contact = new ContactPoint2D(tile.transform.position, -velocity.normalized, tileCollider, stoneCollider);
+            tile.SendMessage("OnCollisionEnter2D", new Collision2D(stoneCollider, tileCollider, velocity, contact), SendMessageOptions.DontRequireReceiver);
+            stone.SendMessage("OnCollisionEnter2D", new Collision2D(tileCollider, stoneCollider, -velocity, contact), SendMessageOptions.DontRequireReceiver);
+        }
+
+        /// <summary>The stone strikes every tile of the enemy room of this type.</summary>
+        internal static void Wreck(SceneHost host, GameObject stone, DataManager.CastleDataManager.CastleData.RoomType type)
         {
             GameObject room = Singleton.CastleManager.myCastle.Rooms.Find(r => r.GetComponent<BaseRoom>().RoomType == type);
             foreach (GameObject tile in room.GetComponent<BaseRoom>().RoomGrid)
             {
-                tile.GetComponent<BaseRoomTile>().ApplyDamageAndForce(1f, new Vector2(1000f, 0f));
+                Hit(stone, tile);
             }
             EngineLoop.RunFrames(2);
         }
 
+        /// <summary>Ends the battle with buttonEndBattle and returns the summary it shows.</summary>
+        internal static SummaryPopup EndBattle(SceneHost host, BattleSceneLayout layout)
+        {
+            host.Main.Click(layout.GetChildByName("buttonEndBattle"));
+            return host.Main.ShownPopup<SummaryPopup>(PopupManager.EPopupType.SUMMARY_POPUP);
+        }
+
         /// <summary>
-        /// Job 28: an attack from a map slot (context popup, buttonAttack) posts postStartBattle for the slot's
-        /// player and opens battleScene with the enemy's castle; the battle begins (as StartBattleButton does);
-        /// wrecking the throne and a vault (2 of 4 rooms) gives 50% damage and two stars; the battle's end posts
-        /// the result, wins trophiesToEarn + stars and uploads the replay.
+        /// Job 28, the player's run: a map slot's player is scouted (buttonScout) and attacked from the scout screen
+        /// (buttonBattle, postStartBattle); StartBattleButton begins the fight; ProjectileControl0 loads the stone,
+        /// the arm is pulled and let go (postFightShootProjectile) and the stone's hits wreck the throne;
+        /// SelectedProjectile repeats the shot, whose hits wreck the vault: 2 of 4 rooms, 50% and two stars (throne,
+        /// half). buttonEndBattle ends the fight: the summary shows the damage, loot and trophies (trophiesToEarn +
+        /// stars) the game posted (postEndBattle, postReplay), and its buttonOK goes back to the map.
         /// </summary>
         [Fact]
-        public void AttackWithThroneAndHalfTheCastleDownWinsTwoStars()
+        public void ScoutAttackShotsAndHitsWinTwoStarsShownInTheSummary()
         {
             using (SceneHost host = new SceneHost())
             {
                 int trophies = Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies();
-                host.Main.Click("buttonMap");
-                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
-                host.Game.RunUntil(() => host.Game.ServerGot("GET /v6/refreshMap"));
-                host.Main.CloseShownPopups();
-                host.Main.Click(Object.FindObjectOfType<MapManager>().mapSlots[1].gameObject);
-                host.Main.ClickPopupButton(host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP), "buttonAttack");
-                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
-                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_BATTLE);
-                Singleton.BattleManager.BeginBattle();
-                EngineLoop.RunFrames(2);
-                Assert.Equal("standin-user-2", (string)host.Game.Server.Posted.Last(p => p.Route == "postStartBattle").Body["defenderId"]);
-                Assert.Equal("Rowan", Singleton.BattleManager.GetEnemyPlayerName());
+                host.Main.Click(OpenMap(host)[1].gameObject);
+                host.Main.ClickPopupButton(host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP), "buttonScout");
+                RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_SCOUT);
+                host.Main.Click(Object.FindObjectOfType<ScoutSceneLayout>().battleButton);
+                RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_BATTLE);
+                Assert.Equal("player2", (string)host.Game.Server.Posted.Last(p => p.Route == "postStartBattle").Body["defenderId"]);
+                BattleSceneLayout layout = Begin(host);
+                Assert.Equal("Rowan", layout.EnemyBanner.GetComponent<BaseControlContainer>().GetChildByName("enemyName").GetComponent<TextFieldExtension>().GetTextFromLabel());
 
-                Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
-                Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
-                Singleton.BattleManager.EndBattle();
+                host.Main.Click(layout.GetChildByName("ProjectileControl0"));
+                GameObject stone = Shoot(host);
+                Assert.True(stone.GetComponent<Rigidbody2D>().velocity.x > 0f);
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postFightShootProjectile"));
+                Assert.Equal("big", (string)host.Game.Server.Posted.Last(p => p.Route == "postFightShootProjectile").Body["shootedProjectile"][0]["projectileId"]);
+                Wreck(host, stone, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
+                Assert.Contains("25%", layout.DamageResult.GetTextFromLabel());
+
+                BaseCatapultControl catapult = Singleton.CatapultManager.Catapult.GetComponent<BaseCatapultControl>();
+                host.Game.RunUntil(() => catapult.GetCatapultState() == BaseCatapultControl.CatapultState.LOADED);
+                host.Main.Click(layout.GetChildByName("SelectedProjectile"));
+                host.Game.RunUntil(() => Singleton.CatapultManager.Projectile != stone);
+                Wreck(host, Singleton.CatapultManager.Projectile, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
+                Assert.Contains("50%", layout.DamageResult.GetTextFromLabel());
+
+                SummaryPopup summary = EndBattle(host, layout);
                 host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postEndBattle") && host.Game.ServerGot("POST /v6/postReplay"));
-
-                Assert.Equal(2, (int)host.Game.Server.Posted.Last(p => p.Route == "postFightStars").Body["starsCount"]);
                 JsonObject end = host.Game.Server.Posted.Last(p => p.Route == "postEndBattle").Body;
                 Assert.Equal(2, (int)end["stars"]);
                 Assert.Equal(50, (int)end["percent"]);
+                Assert.Equal(new[] { 1, 2 }, host.Game.Server.Posted.Where(p => p.Route == "postFightStars").Select(p => (int)p.Body["starsCount"]));
+                Assert.Equal(2, host.Game.Server.Posted.Count(p => p.Route == "postFightShootProjectile"));
+                Assert.True(host.Game.ServerGot("POST /v6/postFightDealedDamage") && host.Game.ServerGot("POST /v6/postFightStealResources"));
+                Assert.Equal("50%", summary.damageResult.GetTextFromLabel());
+                Assert.Equal(end["resourcesList"][0]["quantity"].ToString(), summary.goldLabel.GetTextFromLabel());
+                Assert.NotEqual("0", summary.goldLabel.GetTextFromLabel());
                 // Server offer for 120 vs the player's trophies, plus one trophy a star.
                 int offered = 20 + (120 - trophies) / 20;
+                Assert.Equal((offered + 2).ToString(), summary.trophiesLabel.GetTextFromLabel());
+
+                host.Main.ClickPopupButton(summary, "buttonOK");
+                RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_MAP);
                 Assert.Equal(trophies + offered + 2, Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
-                Assert.Equal("fight-1", (string)host.Game.Server.Posted.Last(p => p.Route == "postReplay").Body["fightHistoryId"]);
+                Assert.True(host.Main.Exceptions.Count == 0, string.Join("\n", host.Main.Exceptions));
             }
         }
 
         /// <summary>
-        /// Star and trophy rules: every room down is 100% and three stars (half, throne, all) and the vault's loot
-        /// is taken whole; a battle ended with no room down is a loss: no stars, no trophies, the win streak ends.
+        /// Star, damage and trophy rules, reached by the stone's hits: every room down is 100% and three stars (half
+        /// down gives one, the throne falling last the other two at once), trophiesToEarn + 3 and a win in the
+        /// streak; an attack ended with no hit is a loss: no stars, no damage, no trophies, the streak ends.
         /// </summary>
         [Fact]
-        public void FullWreckWinsThreeStarsAndNoDamageLoses()
+        public void FullWreckWinsThreeStarsAndNoHitLoses()
         {
             using (SceneHost host = new SceneHost())
             {
                 int trophies = Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies();
-                StartBattle(host);
+                BattleSceneLayout layout = Attack(host, OpenMap(host)[1]);
+                GameObject stone = Shoot(host);
                 foreach (DataManager.CastleDataManager.CastleData.RoomType type in new[] { DataManager.CastleDataManager.CastleData.RoomType.TAX_COLLECTOR, DataManager.CastleDataManager.CastleData.RoomType.ARCHER, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT, DataManager.CastleDataManager.CastleData.RoomType.THRONE })
                 {
-                    Wreck(host, type);
+                    Wreck(host, stone, type);
                 }
-                Singleton.BattleManager.EndBattle();
-                host.Game.RunUntil(() => host.Game.Server.Posted.Count(p => p.Route == "postEndBattle") == 1);
+                SummaryPopup summary = EndBattle(host, layout);
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postEndBattle"));
                 JsonObject won = host.Game.Server.Posted.Last(p => p.Route == "postEndBattle").Body;
                 Assert.Equal(3, (int)won["stars"]);
                 Assert.Equal(100, (int)won["percent"]);
-                // The server hears the new star total: half down gives 1, the throne falling last gives the other two at once.
                 Assert.Equal(new[] { 1, 3 }, host.Game.Server.Posted.Where(p => p.Route == "postFightStars").Select(p => (int)p.Body["starsCount"]));
                 int offered = 20 + (120 - trophies) / 20;
                 trophies += offered + 3;
                 Assert.Equal(trophies, Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
                 Assert.Equal(1, Singleton.DataManager.ProfileManager.JSONData.stats.winsStreak);
+                host.Main.ClickPopupButton(summary, "buttonOK");
+                RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_MAP);
+                host.Main.CloseShownPopups();
 
-                StartBattle(host);
-                Singleton.BattleManager.EndBattle();
+                summary = EndBattle(host, Attack(host, Object.FindObjectOfType<MapManager>().mapSlots[2]));
                 host.Game.RunUntil(() => host.Game.Server.Posted.Count(p => p.Route == "postEndBattle") == 2);
                 JsonObject lost = host.Game.Server.Posted.Last(p => p.Route == "postEndBattle").Body;
                 Assert.Equal(0, (int)lost["stars"]);
                 Assert.Equal(0, (int)lost["percent"]);
+                Assert.Equal(Singleton.TextManager.GetText("BATTLELOSE"), summary.battleResultLabel.GetComponent<TextFieldExtension>().GetTextFromLabel());
+                Assert.Equal("0", summary.trophiesLabel.GetTextFromLabel());
                 Assert.Equal(trophies, Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
                 Assert.Equal(0, Singleton.DataManager.ProfileManager.JSONData.stats.winsStreak);
             }
@@ -226,7 +360,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Job 28: every projectile the balconomy lists, once owned (the debug menu's add-all gives each type the
-        /// player has a level of), loads into the battle's catapult as its projectile button selects it.
+        /// player has a level of), has a battle projectile button that loads it into the catapult.
         /// </summary>
         [Fact]
         public void EveryBalconomyProjectileLoadsIntoTheCatapult()
@@ -240,18 +374,23 @@ namespace Game.Tests
                     levels.Add(new DataManager.CastleDataManager.CastleData.AmmoLevelsData { ProjectileId = id, ProjectileLevel = 1 });
                 }
                 Singleton.ProjectileManager.DebugAddAllAmmo(1);
-                StartBattle(host);
+                BattleSceneLayout layout = Attack(host, OpenMap(host)[1]);
                 GameObject loaded = null;
                 Object.FindObjectOfType<BaseCatapultControl>().OnCatapultLoadedWithProjectile += (projectile, data) => loaded = projectile;
 
-                foreach (string id in ids)
+                System.Collections.Generic.List<string> selected = new System.Collections.Generic.List<string>();
+                for (int i = 0; i < ids.Length; i++)
                 {
+                    ProjectileControl button = layout.GetChildByName("ProjectileControl" + i).GetComponent<ProjectileControl>();
+                    string id = Singleton.ProjectileManager.GetRawProjectileID(button.GetProjectileData().ID);
                     loaded = null;
-                    Singleton.CatapultManager.ChangeCurrentlyUsedAmmoType(id);
+                    host.Main.Click(button.gameObject);
                     Assert.True(loaded != null, id + " was not loaded");
                     Assert.StartsWith(Singleton.ProjectileManager.GetProjectileDataById(id).PrefabId, loaded.name);
                     Assert.NotNull(loaded.GetComponent<AttributeProjectile>());
+                    selected.Add(id);
                 }
+                Assert.Equal(ids.OrderBy(id => id), selected.OrderBy(id => id));
                 EngineLoop.RunFrames(2);
                 Assert.Empty(host.Main.Exceptions);
             }
@@ -341,13 +480,14 @@ namespace Game.Tests
                 Assert.Contains(Singleton.CastleManager.myCastle.Rooms, r => r.GetComponent<CannonRoomBattle>() != null);
 
                 float health = Singleton.CatapultManager.GetHpLeft();
-                Singleton.BattleManager.BeginBattle();
+                BattleSceneLayout layout = Begin(host);
                 host.Game.RunUntil(() => Singleton.CatapultManager.GetHpLeft() < health, 900);
-                Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
-                Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
-                Singleton.BattleManager.EndBattle();
+                GameObject stone = Shoot(host);
+                Wreck(host, stone, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
+                Wreck(host, stone, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
+                SummaryPopup summary = EndBattle(host, layout);
                 host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postReplay"));
-                host.Main.ClickPopupButton(host.Main.ShownPopup<SummaryPopup>(PopupManager.EPopupType.SUMMARY_POPUP), "buttonOK");
+                host.Main.ClickPopupButton(summary, "buttonOK");
                 host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
                 host.Main.RunUntilLoaded();
                 popup = host.Main.ShownPopup<NotificationPopup>(PopupManager.EPopupType.NOTIFICATION_POPUP);

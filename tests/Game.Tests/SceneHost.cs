@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -13,9 +14,20 @@ namespace Game.Tests
 
         public BootedGame Game { get { return Main.Game; } }
 
-        public SceneHost()
+        private readonly BootedGame _game;
+
+        public SceneHost() : this(null)
         {
-            Main = new MainSceneHost();
+        }
+
+        /// <summary>Boots with the server stand-in's data first changed as the test needs (null: as it is).</summary>
+        public SceneHost(Action<GameServer.GameState> editServer)
+        {
+            _game = new BootedGame(false);
+            editServer?.Invoke(_game.Server);
+            _game.Host.CreateApplicationStartScene();
+            Assert.True(_game.Host.RunUntilMainSceneRequested(1800), "the game did not ask for mainScene");
+            Main = new MainSceneHost(_game);
             // The rank popup mainScene opens on entering may come a few frames after the scene loaded.
             EngineLoop.RunFrames(10);
             Main.CloseShownPopups();
@@ -24,6 +36,7 @@ namespace Game.Tests
         public void Dispose()
         {
             Main.Dispose();
+            _game.Dispose();
         }
 
         /// <summary>Runs frames until the game has changed to the scene and ended loading it.</summary>
