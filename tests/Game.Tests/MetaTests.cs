@@ -529,11 +529,9 @@ namespace Game.Tests
                 host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_BATTLE);
                 Assert.Equal("Edda", Singleton.BattleManager.GetEnemyPlayerName());
 
-                Singleton.BattleManager.BeginBattle();
-                EngineLoop.RunFrames(2);
-                Singleton.BattleManager.EndBattle();
+                SummaryPopup summary = MapBattleTests.EndBattle(host, MapBattleTests.Begin(host));
                 main.Game.RunUntil(() => FightNotificationLogic.GetList(NotificationPopup.ENotificationCategory.NOTIFICATION_ATTACK).Exists(n => n.PlayerName == "Edda"));
-                main.ClickPopupButton(main.ShownPopup<SummaryPopup>(PopupManager.EPopupType.SUMMARY_POPUP), "buttonOK");
+                main.ClickPopupButton(summary, "buttonOK");
                 main.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
                 main.RunUntilLoaded();
                 main.CloseShownPopups();
@@ -615,10 +613,11 @@ namespace Game.Tests
                     SnapshotHelper.LogInUser();
                     Assert.Empty(unlocked);
 
-                    MapBattleTests.StartBattle(host);
-                    MapBattleTests.Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
-                    MapBattleTests.Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
-                    Singleton.BattleManager.EndBattle();
+                    BattleSceneLayout layout = MapBattleTests.Attack(host, MapBattleTests.OpenMap(host)[1]);
+                    GameObject stone = MapBattleTests.Shoot(host);
+                    MapBattleTests.Wreck(host, stone, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
+                    MapBattleTests.Wreck(host, stone, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
+                    MapBattleTests.EndBattle(host, layout);
                     host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postEndBattle"));
                     Assert.True(Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies() >= rank4);
                     Assert.True(Singleton.SystemAchievementManager.IsServiceAuthenticated());

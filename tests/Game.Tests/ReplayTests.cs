@@ -73,29 +73,29 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 30: after an attack, its row in the notifications' attack tab offers the replay; ReplayButton gets
-        /// it (getReplay) and opens replayScene with the attacked castle rebuilt from the replay; buttonPlay plays
-        /// it to the end, showing the battle's damage; buttonRestart plays it again with play and pause back, and
-        /// buttonQuit goes back.
+        /// Job 30: after an attack from the map, its row in the notifications' attack tab offers the replay;
+        /// ReplayButton gets it (getReplay) and opens replayScene with the attacked castle rebuilt from the replay;
+        /// buttonPlay plays it to the end, showing the battle's damage; buttonRestart plays it again with play and
+        /// pause back, and buttonQuit goes back to the map.
         /// </summary>
         [Fact]
         public void ReplayOfAnAttackIsWatchedFromTheNotifications()
         {
             using (SceneHost host = new SceneHost())
             {
-                MapBattleTests.StartBattle(host);
-                MapBattleTests.Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
-                MapBattleTests.Wreck(host, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
-                Singleton.BattleManager.EndBattle();
+                BattleSceneLayout battle = MapBattleTests.Attack(host, MapBattleTests.OpenMap(host)[1]);
+                GameObject stone = MapBattleTests.Shoot(host);
+                MapBattleTests.Wreck(host, stone, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
+                MapBattleTests.Wreck(host, stone, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
+                SummaryPopup summary = MapBattleTests.EndBattle(host, battle);
                 host.Game.RunUntil(() => FightNotificationLogic.GetList(NotificationPopup.ENotificationCategory.NOTIFICATION_ATTACK).Exists(n => n.Replay == "fight-1"));
-                SummaryPopup summary = host.Main.ShownPopup<SummaryPopup>(PopupManager.EPopupType.SUMMARY_POPUP);
                 Assert.Equal("50%", summary.damageResult.GetTextFromLabel());
                 host.Main.ClickPopupButton(summary, "buttonOK");
                 host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
-                host.Main.RunUntilLoaded();
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
                 host.Main.CloseShownPopups();
 
-                host.Main.Click("buttonNotification");
+                host.Main.Click(Object.FindObjectOfType<MapSceneLayout>().NotificationButton);
                 NotificationPopup popup = host.Main.ShownPopup<NotificationPopup>(PopupManager.EPopupType.NOTIFICATION_POPUP);
                 NotificationControl row = popup.SlideContainerAtack.GetComponentsInChildren<NotificationControl>().First(r => r.gameObject.activeSelf);
                 Assert.Equal("Rowan", row.PlayerNameLabel.GetTextFromLabel());
@@ -125,7 +125,7 @@ namespace Game.Tests
 
                 host.Main.Click(layout.myButtons[3]);
                 host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
-                host.Main.RunUntilLoaded();
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
             }
         }
 
