@@ -181,8 +181,8 @@ namespace Game.Tests
 
                 Singleton.ServerManager.debugUpdateProfile = true;
                 profile.PushImmediatelyProfileData();
-                game.RunUntil(() => game.ServerGot("PUT /v6/userUpdate/me"), 120);
-                Assert.Equal(0, (int)game.Server.Profile["trophies"]);
+                // The server logs the request before it applies the body.
+                game.RunUntil(() => game.ServerGot("PUT /v6/userUpdate/me") && (int)game.Server.Profile["trophies"] == 0, 120);
                 Assert.Equal(5, (int)game.Server.Profile["achievements"].AsArray().First(a => (string)a["id"] == "achivFortress")["currentProgress"]);
             }
         }
