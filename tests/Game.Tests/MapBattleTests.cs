@@ -266,7 +266,8 @@ namespace Game.Tests
         [Fact]
         public void ScoutAttackShotsAndHitsWinTwoStarsShownInTheSummary()
         {
-            using (SceneHost host = new SceneHost())
+            // A few trophies short of rank 3 (230), so the won battle promotes the player.
+            using (SceneHost host = new SceneHost(server => server.Profile["trophies"] = 220))
             {
                 int trophies = Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies();
                 host.Main.Click(OpenMap(host)[1].gameObject);
@@ -311,6 +312,9 @@ namespace Game.Tests
                 host.Main.ClickPopupButton(summary, "buttonOK");
                 RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_MAP);
                 Assert.Equal(trophies + offered + 2, Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
+                // The map shows the promotion the won trophies brought.
+                PromotedPopup promoted = host.Main.ShownPopup<PromotedPopup>(PopupManager.EPopupType.PROMOTED_POPUP);
+                Assert.Equal(Singleton.TextManager.GetText("PROMOTED_POPUP_LABEL_UP"), promoted.popupLabel.realText);
                 Assert.True(host.Main.Exceptions.Count == 0, string.Join("\n", host.Main.Exceptions));
             }
         }
