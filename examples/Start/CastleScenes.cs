@@ -80,7 +80,7 @@ namespace Start
         /// countdown and the score points; in it the results (damage, time left, stars), the selected projectile
         /// (its button repeats the last shot), the return-to-catapult button; always the projectile buttons
         /// (ten, with empty slots), the loot counters, the enemy banner and the end battle button. The screen's
-        /// corners bound the projectile indicators.
+        /// corners bound the projectile indicators. The start button and the repeat carry the tutorial's TutorialControl.
         /// </summary>
         private static void BattleLayout(Scene scene)
         {
@@ -139,6 +139,9 @@ namespace Start
             ProjectileIndicatorControl indicator = layout.ProjectileIndicatorPrefabRef.GetComponent<ProjectileIndicatorControl>();
             indicator.alignedControls = new GameObject[0];
             indicator.IndicatorSprite = EngineLoop.CreatePrefabChild(layout.ProjectileIndicatorPrefabRef, "IndicatorSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
+            // The tutorial's battle: its start button and its quick shot (the selected projectile's repeat).
+            Tutorial(start, TutorialManager.ETutorialControlType.TUT_BATTLE_START_BUTTON);
+            Tutorial(selected, TutorialManager.ETutorialControlType.TUT_BATTLE_QUICK_SHOT_BUTTON);
             layout.myButtons = new[] { start, layout.QuitButton, layout.ReturnToCatapultButton, selected };
             root.SetActive(true);
         }

@@ -104,7 +104,7 @@ namespace Start
         /// <summary>
         /// MainSceneLayout: the room options bar with its buttons, the new room accept/reject buttons, the
         /// HUD buttons and labels RefreshLayout reads, the room info label, the move arrows and the screen's corner
-        /// anchors (off-screen indicators keep between them).
+        /// anchors (off-screen indicators keep between them); the buttons the tutorial points at carry its TutorialControl.
         /// </summary>
         private static MainSceneLayout CreateLayout(Scene scene)
         {
@@ -170,6 +170,15 @@ namespace Start
 
             layout.bottomLefAnchor = Child(root, "bottomLefAnchor");
             layout.topRightAnchor = Child(root, "topRightAnchor");
+
+            // The controls the tutorial points at in mainScene.
+            Tutorial(layout.ShopButton, TutorialManager.ETutorialControlType.TUT_SHOP_BUTTON);
+            Tutorial(layout.AcceptButton, TutorialManager.ETutorialControlType.TUT_ACCEPT_ROOM_PLACEMENT_BUTTON);
+            Tutorial(layout.PremiumButton, TutorialManager.ETutorialControlType.TUT_BOOST_ROOM_CONSTRUCTION_BUTTON);
+            Tutorial(layout.OptionsButton, TutorialManager.ETutorialControlType.TUT_ARMORY_BUTTON);
+            Tutorial(layout.MapButton, TutorialManager.ETutorialControlType.TUT_MAP_BUTTON);
+            Tutorial(layout.UpgradeButton, TutorialManager.ETutorialControlType.TUT_UPGRADE_ROOM_BUTTON);
+            Tutorial(layout.AchievementsButton, TutorialManager.ETutorialControlType.TUT_ACHIEVEMENTS_BUTTON);
 
             layout.myButtons = ButtonsBelow(root);
             root.SetActive(true);

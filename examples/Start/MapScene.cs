@@ -25,7 +25,8 @@ namespace Start
 
         /// <summary>
         /// The map: MapManager with its slots (slot index = location id) and clouds (cloud index = cloud id), and
-        /// the CloudContainer that sets the clouds up when the scene loads. Built inactive and woken together.
+        /// the CloudContainer that sets the clouds up when the scene loads; slot 1 is the tutorial's enemy. Built inactive and
+        /// woken together.
         /// </summary>
         private static void Map(Scene scene)
         {
@@ -54,6 +55,8 @@ namespace Start
                 Child(cloudObject, "cloudSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseGraphicControl));
                 clouds[i] = cloud;
             }
+            // The tutorial's first enemy is the one in slot 1.
+            Tutorial(map.transform.Find("mapSlot1").gameObject, TutorialManager.ETutorialControlType.TUT_MAP_ENEMY_BUTTON);
             GameObject cloudsOnMap = Child(map, "CloudsOnMap");
             cloudsOnMap.AddComponent<CloudContainer>().clouds = clouds;
             cloudsOnMap.GetComponent<CloudContainer>().alignedControls = new GameObject[0];
@@ -62,7 +65,8 @@ namespace Start
 
         /// <summary>
         /// The map screen's layout: player banner, trophies, resource buttons (gems as radialButtonGems), the random
-        /// attack button with its price, the projectile buttons and the buttons that leave the map.
+        /// attack button with its price, the projectile buttons and the buttons that leave the map (my castle's carries the
+        /// tutorial's TutorialControl).
         /// </summary>
         private static void Layout(Scene scene)
         {
@@ -82,6 +86,7 @@ namespace Start
             layout.RubyButton = Resource(root, "radialButtonGems").gameObject;
             layout.NotificationButton = Button(root, "buttonNotification");
             layout.MyCastleButton = Button(root, "buttonMyCastle");
+            Tutorial(layout.MyCastleButton, TutorialManager.ETutorialControlType.TUT_MAP_MY_CASTLE_BUTTON);
             layout.AchievementsButton = Button(root, "buttonAchievements");
             layout.LeagueButton = Button(root, "buttonLeague");
             GameObject battle = Button(root, "buttonBattle");

@@ -96,7 +96,7 @@ namespace Start
             return go;
         }
 
-        /// <summary>An orthographic camera with the game's BaseCamera and its move curves.</summary>
+        /// <summary>An orthographic camera with the game's BaseCamera and its move and shake curves.</summary>
         public static GameObject Camera(Scene scene, string name, string tag, float orthographicSize)
         {
             GameObject go = Root(scene, name, typeof(Camera), typeof(BaseCamera));
@@ -106,7 +106,16 @@ namespace Start
             // The curves the camera moves along (linear, accelerate, slowdown, both): straight ramps.
             BaseCamera camera = go.GetComponent<BaseCamera>();
             camera.linearCurve = camera.accelerateCurve = camera.slowdownCurve = camera.acceleratedSlowdownCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            // A shake fades out (the tutorial's shots shake the camera as they land).
+            camera.shakeCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f);
             return go;
+        }
+
+        /// <summary>Marks a control the tutorial points at and lets through its mask (its TutorialControl of this type).</summary>
+        public static GameObject Tutorial(GameObject control, TutorialManager.ETutorialControlType type)
+        {
+            control.AddComponent<TutorialControl>().tutorialControlType = type;
+            return control;
         }
 
         /// <summary>The buttons below a layout, for its myButtons (the layout hears their clicks).</summary>
