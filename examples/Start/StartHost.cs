@@ -147,7 +147,7 @@ namespace Start
         /// <summary>
         /// The TutorialManager lives in ShareScene, the scene that stays loaded: it follows the main, map and battle
         /// scene loads and resets itself when applicationStart loads. Its mask button, dialog boxes, arrow, hand,
-        /// plan nodes and bottom anchor.
+        /// plan nodes and bottom anchor, and the prefabs of the scripted siege.
         /// </summary>
         private static void CreateTutorialManager(Scene scene)
         {
@@ -160,6 +160,8 @@ namespace Start
             tutorial.dialogBox = DialogBox(root, "dialogBox");
             tutorial.enemyDialogBox = DialogBox(root, "enemyDialogBox");
             tutorial.arrowIco = Control(root, "arrowIco", typeof(UIScaler), typeof(TutorialArrowControl));
+            // The arrow keeps its size over the zoom range while its scaler is on.
+            tutorial.arrowIco.GetComponent<UIScaler>().scaleMultiplierCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
             TutorialArrowControl arrow = tutorial.arrowIco.GetComponent<TutorialArrowControl>();
             arrow.ArrowLabel = Label(tutorial.arrowIco, "ArrowLabel");
             arrow.ArrowLabel.AddComponent<ComponentRenderPriorityOffset>();
@@ -172,6 +174,10 @@ namespace Start
             tutorial.firstPlanNode = Child(root, "firstPlanNode");
             tutorial.secondPlanNode = Child(root, "secondPlanNode");
             tutorial.bottomAnchor = Child(root, "bottomAnchor");
+            // The scripted siege's enemy catapult and the shots the enemy and the crossbow room fire in it.
+            tutorial.EnemyCatapultPrefab = (GameObject)Resources.Load("Prefabs/Castle/Parts/TutorialEnemyCatapult");
+            tutorial.TutoriaEnemyFastProjectilePrefab = (GameObject)Resources.Load("Prefabs/Castle/Projectiles/TutorialEnemyProjectile");
+            tutorial.TutorialCrossbowBoltPrefab = (GameObject)Resources.Load("Prefabs/Castle/Projectiles/TutorialCrossbowBolt");
             root.SetActive(true);
         }
 
