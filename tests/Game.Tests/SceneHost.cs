@@ -16,7 +16,7 @@ namespace Game.Tests
 
         private readonly BootedGame _game;
 
-        public SceneHost() : this(null)
+        public SceneHost() : this((Action<GameServer.GameState>)null)
         {
         }
 
@@ -31,6 +31,13 @@ namespace Game.Tests
             // The rank popup mainScene opens on entering may come a few frames after the scene loaded.
             EngineLoop.RunFrames(10);
             Main.CloseShownPopups();
+        }
+
+        /// <summary>Drives the scenes of a game the test booted itself, from its mainScene (disposed with this host).</summary>
+        public SceneHost(MainSceneHost main)
+        {
+            Main = main;
+            _game = main.Game;
         }
 
         public void Dispose()
