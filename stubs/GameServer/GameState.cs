@@ -79,6 +79,7 @@ namespace GameServer
 
         public JsonObject Profile { get { return _profile; } }
         public JsonObject Balconomy { get { return _balconomy; } }
+        public IReadOnlyList<JsonObject> Players { get { return _players; } }
         public IReadOnlyList<JsonObject> Fights { get { return _fights; } }
         public IReadOnlyList<PostedBody> Posted { get { return _posted; } }
 

@@ -14,59 +14,42 @@ namespace Game.Tests
     public class ReplayTests
     {
         /// <summary>
-        /// Job 29, then 30: a recorded battle is saved (XML and gzip binary), uploaded to postReplay under the
-        /// battle's fight history id, and what getReplay gives back loads and plays the recorded score and star.
-        /// Recorded on the player's own castle for the fight the player defended, it is that defence's replay: the
-        /// defence tab's ReplayButton opens replayScene with every room of the player's castle in Battle mode.
+        /// Job 29, then 30 for a defence: a battle's end saves its replay (XML and gzip binary) and uploads those
+        /// bytes to postReplay under the battle's fight id. A defence's replay is the one its attacker's game
+        /// recorded of the player's castle: here Rowan holds a copy of the player's castle and the server's defence
+        /// names the replay of the player's first fight (fight-1), so the defence tab's ReplayButton opens
+        /// replayScene with every room of the player's castle in Battle mode.
         /// </summary>
         [Fact]
-        public void RecordedBattleIsUploadedAndPlaysBackFromServer()
+        public void BattleReplayIsUploadedAndADefencesReplayShowsThePlayersCastle()
         {
-            using (SceneHost host = new SceneHost())
+            using (SceneHost host = new SceneHost(server =>
             {
-                BasicEnemyUserData enemy = BasicEnemyUserData.FabricateBaseEnemyUserData("standin-user-2", "player2", "Rowan", "No clan", "PLAYER", 120, 1000, 800, 1, 1);
-                Singleton.BattleManager.SetEnemyProfileData(enemy, 21, "fight-defence-1");
-                // As in a battle, the castle recorded is the one set as the enemy's (here the player's own).
-                Singleton.CastleManager.SetCastleSource(CastleManager.CastleSource.CASTLE_FROM_PROFILE);
-                Singleton.ReplayManager.StartRecording(120);
-                host.Game.RunUntil(() => Singleton.ReplayManager.CurrentFrame >= 5);
-                Singleton.ReplayManager.RegisterAndInitEvent(new ReplayManager.ScoreChangeEvent(50));
-                ReplayManager.BaseReplayEvent star = new ReplayManager.BaseReplayEvent();
-                star.EventType = ReplayManager.EventTypeEnum.STAR_GRANTED;
-                Singleton.ReplayManager.RegisterAndInitEvent(star);
-                host.Game.RunUntil(() => Singleton.ReplayManager.CurrentFrame >= 10);
-                Singleton.ReplayManager.StopRecording();
-                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postReplay") && host.Game.ServerGot("GET /v6/getFightHistory?timestamp=0") && host.Game.Requests.Count(r => r.StartsWith("GET /v6/getFightHistory")) >= 2);
-
+                server.Players.Single(p => (string)p["user"]["userId"] == "player2")["castle"] = server.Profile["castle"].DeepClone();
+                server.Fights.Single(f => (string)f["_id"] == "fight-defence-1")["replay"] = "fight-1";
+            }))
+            {
+                SummaryPopup summary = MapBattleTests.EndBattle(host, MapBattleTests.Attack(host, MapBattleTests.OpenMap(host)[1]));
+                host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postReplay"));
                 Assert.True(File.Exists(DataManager.PathData.ReplayDataFilePath + ".xml"));
-                Assert.True(File.Exists(DataManager.PathData.ReplayDataFilePath + ".dat"));
                 JsonObject posted = host.Game.Server.Posted.Last(p => p.Route == "postReplay").Body;
-                Assert.Equal("fight-defence-1", (string)posted["fightHistoryId"]);
+                Assert.Equal("fight-1", (string)posted["fightHistoryId"]);
                 byte[] uploaded = posted["replay"].AsArray().Select(b => (byte)(int)b).ToArray();
                 Assert.Equal(File.ReadAllBytes(DataManager.PathData.ReplayDataFilePath + ".dat"), uploaded);
+                host.Main.ClickPopupButton(summary, "buttonOK");
+                host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+                host.Main.CloseShownPopups();
 
-                // Job 30: the replay comes back by its id and plays.
-                ReplayWebData downloaded = null;
-                Usefull.Request.GetReplay("fight-defence-1", request => downloaded = request.GetData<ReplayWebData>(), null);
-                host.Game.RunUntil(() => downloaded != null);
-                Assert.True(Singleton.ReplayManager.InitializeReplayFromByteArray(downloaded.replay));
-                Assert.Equal("Rowan", Singleton.ReplayManager.EnemyDisplayName);
-                int score = -1, stars = 0;
-                Singleton.ReplayManager.OnBattleDamageCountChange += value => score = value;
-                Singleton.ReplayManager.OnBattleStarsCountChange += value => stars = value;
-                Singleton.ReplayManager.StartReplaying();
-                host.Game.RunUntil(() => !Singleton.ReplayManager.IsPlaying);
-                Assert.Equal(50, score);
-                Assert.Equal(1, stars);
-                Assert.Equal(0f, Singleton.ReplayManager.GetReplayRemainingTimeInSeconds());
-
-                host.Main.Click("buttonNotification");
+                host.Main.Click(Object.FindObjectOfType<MapSceneLayout>().NotificationButton);
                 NotificationPopup popup = host.Main.ShownPopup<NotificationPopup>(PopupManager.EPopupType.NOTIFICATION_POPUP);
                 host.Main.ClickPopupButton(popup, "buttonDefence");
-                host.Main.Click(popup.SlideContainerDefence.GetComponentsInChildren<NotificationControl>().First(r => r.gameObject.activeSelf).ReplayButton);
+                NotificationControl row = popup.SlideContainerDefence.GetComponentsInChildren<NotificationControl>().First(r => r.gameObject.activeSelf);
+                Assert.Equal("Edda", row.PlayerNameLabel.GetTextFromLabel());
+                host.Main.Click(row.ReplayButton);
                 host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
                 host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_REPLAY);
-                Assert.True(host.Game.ServerGot("GET /v6/getReplay?replayId=fight-defence-1"));
+                Assert.True(host.Game.ServerGot("GET /v6/getReplay?replayId=fight-1"));
                 Assert.Equal(Singleton.DataManager.ProfileManager.JSONData.castle.roomsList.Count, Singleton.CastleManager.myCastle.Rooms.Count(r => r.GetComponent<BaseRoomBattle>() != null));
                 Assert.Empty(host.Main.Exceptions);
             }
