@@ -149,14 +149,20 @@ namespace Game.Tests
         /// <summary>The armory's popup, opened as the player does: the armory selected, then its options button.</summary>
         internal static ArmoryPopup OpenArmory(MainSceneHost main)
         {
-            GameObject armory = main.Room(DataManager.CastleDataManager.CastleData.RoomType.ARMORY);
-            main.Click(armory);
-            if (Singleton.CastleManager.GetSelectedRoomGO() != armory)
-            {
-                main.Click(armory);
-            }
+            Select(main, DataManager.CastleDataManager.CastleData.RoomType.ARMORY);
             main.Click("buttonOptions");
             return main.ShownPopup<ArmoryPopup>(PopupManager.EPopupType.ARMORY_POPUP);
+        }
+
+        /// <summary>Selects the room of this type as the player does (a second click when the first deselected it).</summary>
+        private static void Select(MainSceneHost main, DataManager.CastleDataManager.CastleData.RoomType type)
+        {
+            GameObject room = main.Room(type);
+            main.Click(room);
+            if (Singleton.CastleManager.GetSelectedRoomGO() != room)
+            {
+                main.Click(room);
+            }
         }
 
         /// <summary>A press as input reports it to a widget, then a frame.</summary>
@@ -212,11 +218,14 @@ namespace Game.Tests
         [Fact]
         public void ResearchRaisesTheProjectileLevelWhenItsTimeIsUp()
         {
-            using (MainSceneHost main = Boot(LaboratoryAtLevel2))
+            using (MainSceneHost main = Boot(profile =>
+            {
+                LaboratoryAtLevel2(profile);
+                profile["castle"]["resourcesList"][0]["quantity"] = 2500;
+            }))
             using (BootedGame game = main.Game)
             {
                 ProjectileManager projectiles = Singleton.ProjectileManager;
-                Singleton.ResourceManager.AddResourceToStorage(Res.GOLD, 1000);
                 int gold = Gold();
 
                 // As the upgrade popup of the laboratory does it.
@@ -308,23 +317,27 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 21: when the catapult workshop's upgrade is finished the catapult takes the looks of the workshop's
-        /// new level (frame and arm sprites of the level's collection).
+        /// Job 21: when the catapult workshop's upgrade (buttonUpgrade, the upgrade popup's BuyUpgrade) is finished
+        /// (buttonPremium, paid in gems) the catapult takes the looks of the workshop's new level (frame and arm
+        /// sprites of the level's collection).
         /// </summary>
         [Fact]
         public void FinishedWorkshopUpgradeShowsTheCatapultOfTheNewLevel()
         {
-            using (MainSceneHost main = Boot())
+            // A workshop of level 2 needs a throne of level 2.
+            using (MainSceneHost main = Boot(profile => ((JsonArray)profile["castle"]["roomsList"]).OfType<JsonObject>().Single(r => (string)r["roomType"] == "THRONE")["roomLevel"] = 2))
             using (BootedGame game = main.Game)
             {
                 // The catapult's art as its scene holds it: a frame and an arm, a sprite collection a level.
                 BaseCatapultHelper catapult = Singleton.CatapultManager.Catapult.GetComponent<BaseCatapultHelper>();
                 Assert.Equal("Rocket_frame_1", catapult.frame.GetCurrentSpriteDef().name);
 
-                GameObject workshop = main.Room(DataManager.CastleDataManager.CastleData.RoomType.CATAPULT_WORKSHOP);
-                Singleton.CastleManager.UpgradeRoom(workshop);
-                DataManager.CastleDataManager.CastleData.RoomData workshopData = Castle.GetRoomByName(workshop.GetComponent<BaseRoom>().GetRoomName());
-                Singleton.CastleManager.CompleteRoomConstruction(workshopData);
+                // The workshop selected, its upgrade bought and finished at once with gems (the premium button).
+                Select(main, DataManager.CastleDataManager.CastleData.RoomType.CATAPULT_WORKSHOP);
+                main.Click("buttonUpgrade");
+                main.ClickPopupButton(main.ShownPopup<UpgradePopup>(PopupManager.EPopupType.UPGRADE_POPUP), "BuyUpgrade");
+                main.Click("buttonPremium");
+                main.ClickPopupButton(main.ShownPopup<CantorPopup>(PopupManager.EPopupType.CANTOR_POPUP), "BuyResources");
                 game.RunUntil(() => catapult.frame.GetCurrentSpriteDef().name == "Rocket_frame_2");
                 Assert.Equal(2, Castle.GetCatapultWorkshopRoomLevel());
                 Assert.Equal("0_upgrade_2", catapult.frame.Collection.name);
