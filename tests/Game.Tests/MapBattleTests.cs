@@ -363,21 +363,20 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 28: every projectile the balconomy lists, once owned (the debug menu's add-all gives each type the
-        /// player has a level of), has a battle projectile button that loads it into the catapult.
+        /// Job 28: every projectile the balconomy lists, once owned, has a battle projectile button that loads it
+        /// into the catapult.
         /// </summary>
         [Fact]
         public void EveryBalconomyProjectileLoadsIntoTheCatapult()
         {
             string[] ids = { "big", "fast", "cluster", "sponge", "chain", "rocket", "delay", "fire", "boomerang", "carpet" };
-            using (SceneHost host = new SceneHost())
+            // The server's profile holds a level 1 and one stored shot of each.
+            using (SceneHost host = new SceneHost(server =>
             {
-                System.Collections.Generic.List<DataManager.CastleDataManager.CastleData.AmmoLevelsData> levels = Singleton.DataManager.CastleManager.Viewer.GetAmmoLevelsList();
-                foreach (string id in ids.Where(id => !levels.Exists(l => l.ProjectileId == id)))
-                {
-                    levels.Add(new DataManager.CastleDataManager.CastleData.AmmoLevelsData { ProjectileId = id, ProjectileLevel = 1 });
-                }
-                Singleton.ProjectileManager.DebugAddAllAmmo(1);
+                server.Profile["castle"]["ammoLevelsList"] = new JsonArray(ids.Select(id => (JsonNode)new JsonObject { ["projectileId"] = id, ["projectileLevel"] = 1 }).ToArray());
+                server.Profile["castle"]["ammoStoredList"] = new JsonArray(ids.Select(id => (JsonNode)new JsonObject { ["projectileId"] = id, ["projectileLevel"] = 1, ["projectileAmount"] = 1, ["ownerId"] = "standin-user-1" }).ToArray());
+            }))
+            {
                 BattleSceneLayout layout = Attack(host, OpenMap(host)[1]);
                 GameObject loaded = null;
                 Object.FindObjectOfType<BaseCatapultControl>().OnCatapultLoadedWithProjectile += (projectile, data) => loaded = projectile;

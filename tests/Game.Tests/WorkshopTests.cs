@@ -35,10 +35,13 @@ namespace Game.Tests
         [Fact]
         public void LaboratoryStartsAResearchFromItsPopup()
         {
-            using (MainSceneHost main = EconomyTests.Boot(profile => ((JsonArray)profile["castle"]["roomsList"]).OfType<JsonObject>().Single(r => (string)r["roomType"] == "LABORATORY")["roomLevel"] = 2))
+            using (MainSceneHost main = EconomyTests.Boot(profile =>
+            {
+                ((JsonArray)profile["castle"]["roomsList"]).OfType<JsonObject>().Single(r => (string)r["roomType"] == "LABORATORY")["roomLevel"] = 2;
+                profile["castle"]["resourcesList"][0]["quantity"] = 2500;
+            }))
             using (BootedGame game = main.Game)
             {
-                Singleton.ResourceManager.AddResourceToStorage(ResourceManager.ResourceType.GOLD, 1000);
                 OpenOptions(main, RoomType.LABORATORY);
                 LaboratoryPopup lab = main.ShownPopup<LaboratoryPopup>(PopupManager.EPopupType.LABORATORY_POPUP);
                 ProjectileControl big = lab.ProductionContainer.GetComponentsInChildren<ProjectileControl>().Single(t => t.GetProjectileData() != null && t.GetProjectileData().ID == "big");
