@@ -421,15 +421,16 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 32: a player's profile opened by id (as the map slot and notification "Player" buttons do) loads
-        /// the player from getUserData; buttonVisit scouts that player's castle as a visit.
+        /// Job 32: a map slot's buttonProfile opens its player's profile, loaded from getUserData; buttonVisit scouts
+        /// that player's castle as a visit.
         /// </summary>
         [Fact]
         public void ProfileOfAnotherPlayerLoadsAndVisitOpensTheirCastle()
         {
             using (SceneHost host = new SceneHost())
             {
-                Usefull.ShortCalls.ShowPopup(PopupManager.EPopupType.PROFILE_POPUP, new ProfilePopup.ProfilePopupParams(null, "player3", 0.2f), true);
+                host.Main.Click(OpenMap(host)[2].gameObject);
+                host.Main.ClickPopupButton(host.Main.ShownPopup<MapSlotContextPopup>(PopupManager.EPopupType.MAP_SLOT_CONTEXT_POPUP), "buttonProfile");
                 ProfilePopup profile = host.Main.ShownPopup<ProfilePopup>(PopupManager.EPopupType.PROFILE_POPUP);
                 host.Game.RunUntil(() => profile.UserName.GetComponent<TextFieldExtension>().GetTextFromLabel() == "Edda");
                 Assert.True(host.Game.ServerGot("GET /v6/getUserData/player3"));
