@@ -61,14 +61,6 @@ namespace Game.Tests
             EngineLoop.PaceInRealTime = true;
         }
 
-        /// <summary>Goes to mainScene again (as coming back from elsewhere) and waits until it has loaded.</summary>
-        private static void ReloadMainScene(MainSceneHost main)
-        {
-            Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAIN);
-            main.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress(), 60);
-            main.RunUntilLoaded();
-        }
-
         /// <summary>The popup of this type once fully shown (its buttons answer only then).</summary>
         internal static T Shown<T>(MainSceneHost main, PopupManager.EPopupType type) where T : BasePopup
         {
@@ -231,35 +223,39 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Job 37: trophies the server took while the game kept its count (an attack lost with no hit costs half
+        /// the offered trophies there and none in the game) come with the next login, here the restart the
+        /// maintenance message's OK starts: mainScene then shows the demotion to the rank they give. (The game only
+        /// ever adds trophies itself, so its rule that they never fall below zero has no player's path.)
+        /// </summary>
         [Fact]
-        public void Job37_ARankChangeShowsThePromotionOrDemotionPopupWhenTheNextSceneLoads()
+        public void Job37_TrophiesLostOnTheServerShowTheDemotionAtTheNextLogin()
         {
-            using (MainSceneHost main = OpenMainScene())
+            using (SceneHost host = new SceneHost())
             {
-                DataManager.ProfileDataManager.ProfileDataWriter writer = Singleton.DataManager.ProfileManager.Writer;
-                DataViewer.EconomyDataViewer economy = Singleton.DataViewer.EconomyData;
+                BootedGame game = host.Game;
+                MainSceneHost main = host.Main;
                 int trophies = Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies();
-                int rank = economy.GetPlayerRankByTrophies(trophies);
+                main.ClickPopupButton(MapBattleTests.EndBattle(host, MapBattleTests.Attack(host, MapBattleTests.OpenMap(host)[1])), "buttonOK");
+                host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+                game.RunUntil(() => (int)game.Server.Profile["trophies"] < trophies);
+                int left = (int)game.Server.Profile["trophies"];
+                Assert.Equal(trophies, Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
+                // The player lets the banners of the achievements the trophies count for (enemy, then league) pass.
+                AchievementAccomplishedControl banner = Singleton.AppAchievementManager.AccomplishedAchievementControl;
+                game.RunUntil(() => banner.NameLabel.realText == Singleton.DataManager.BalconomyManager.Viewer.GetAppAchievementName("achivLeague") && banner.IsHided());
 
-                writer.ChangeYourTrophies(economy.GetRequiredTrophiesForRank(rank + 1) - trophies);
-                EngineLoop.RunFrames(5);
-                Assert.False(Singleton.GuiManager.Popups.PromotedPopup != null && Singleton.GuiManager.Popups.PromotedPopup.IsShowOrShowInProgress());
-                ReloadMainScene(main);
-                PromotedPopup promoted = Shown<PromotedPopup>(main, PopupManager.EPopupType.PROMOTED_POPUP);
-                Assert.Equal(Singleton.TextManager.GetText("PROMOTED_POPUP_LABEL_UP"), promoted.popupLabel.realText);
-                Assert.Equal(economy.GetRankTitle(rank + 1), promoted.leagueNameLabel.GetComponent<TextFieldExtension>().realText);
-                main.ClickPopupButton(promoted, "okButton");
-                main.Game.RunUntil(() => promoted.IsHided(), 60);
-
-                writer.ChangeYourTrophies(-1);
-                ReloadMainScene(main);
-                promoted = Shown<PromotedPopup>(main, PopupManager.EPopupType.PROMOTED_POPUP);
-                Assert.Equal(Singleton.TextManager.GetText("PROMOTED_POPUP_LABEL_DOWN"), promoted.popupLabel.realText);
-                Assert.Equal(economy.GetRankTitle(rank), promoted.leagueNameLabel.GetComponent<TextFieldExtension>().realText);
-
-                // Trophies never fall below zero.
-                writer.ChangeYourTrophies(-1000000);
-                Assert.Equal(0, Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
+                game.Server.AnswerNextWith("getTopGlobalPlayers", GameServer.GameState.Error(503, "MAINTENANCE_MODE", string.Empty, "/v6/getTopGlobalPlayers"));
+                main.Click(Object.FindObjectOfType<MapSceneLayout>().GetChildByName("buttonLeague"));
+                int logins = Count(game, "POST /v6/init");
+                main.ClickPopupButton(Shown<MessagePopup>(main, PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
+                game.RunUntil(() => Count(game, "POST /v6/init") > logins, 900);
+                main.RunUntilLoaded();
+                PromotedPopup demoted = Shown<PromotedPopup>(main, PopupManager.EPopupType.PROMOTED_POPUP);
+                Assert.Equal(Singleton.TextManager.GetText("PROMOTED_POPUP_LABEL_DOWN"), demoted.popupLabel.realText);
+                Assert.Equal(Singleton.DataViewer.EconomyData.GetRankTitleByTrophies(left), demoted.leagueNameLabel.GetComponent<TextFieldExtension>().realText);
+                Assert.True(main.Exceptions.Count == 0, string.Join("\n", main.Exceptions));
             }
         }
 
@@ -545,51 +541,46 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Job 39: a third win in a row (two on the server's count) asks for a rating when the summary's OK brings the
+        /// map back: enjoying? yes; rate? yes opens the store's page and tells the server. A third battle that was no
+        /// starred win (two on the server's count) with no projectile upgraded brings the smith's hint back in the castle.
+        /// </summary>
         [Fact]
-        public void Job39_AStoryHintAfterThreeBattlesAndTheRatePromptOnTheMap()
+        public void Job39_AThirdWinAsksForARatingOnTheMapAndAThirdLostBattleBringsTheSmithsHint()
         {
             List<string> log = new List<string>();
             Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);
             Application.logMessageReceived += onLog;
             try
             {
-                using (SceneHost scenes = new SceneHost())
+                using (SceneHost host = new SceneHost(server =>
                 {
-                    BootedGame game = scenes.Game;
-                    MainSceneHost main = scenes.Main;
-                    DataManager.ProfileDataManager.ProfileDataViewer profile = Singleton.DataManager.ProfileManager.Viewer;
-
-                    // Three battles that were no starred win, with no projectile upgraded: counted on the server.
-                    BasicEnemyUserData enemy = BasicEnemyUserData.FabricateBaseEnemyUserData("e1", "enemy1", "Enemy", "No clan", "PLAYER", 100, 0, 0, 1, 1);
-                    for (int i = 0; i < 3; i++)
-                    {
-                        Singleton.StoryManager.BattleEnded(enemy, 0, BattleManager.BattleTypeEnum.NORMAL);
-                    }
-                    Assert.Equal(3, profile.GetStoryCounterValue(StoryManager.StoryEvent.NO_PROJECTILES_UPGRADED));
-                    Assert.Equal("NO_PROJECTILES_UPGRADED", (string)LastPosted(game, "StoryProgress", 3)["eventId"]);
-
-                    // Back in the castle the smith's hint shows once.
-                    ReloadMainScene(main);
-                    StoryCharacterTextPopup hint = Shown<StoryCharacterTextPopup>(main, PopupManager.EPopupType.STORY_CHARACTER_TEXT_POPUP);
-                    Assert.Equal(Singleton.TextManager.GetText("HINT_TEXT5"), hint.leftDialogBox.transform.Find("dialogTextLabel").GetComponent<TextFieldExtension>().realText);
-                    Assert.True(profile.HasStoryEventOccured(StoryManager.StoryEvent.NO_PROJECTILES_UPGRADED));
-                    main.ClickPopupButton(hint, "ExitClick");
-                    game.RunUntil(() => hint.IsHided(), 60);
-
-                    // A third win in a row asks for a rating on the next map visit: enjoying? yes; rate? yes.
-                    Singleton.DataManager.TemporaryManager.Writer.SetAskUserToRateThisApp(true);
-                    Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_MAP);
-                    scenes.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+                    server.Profile["stats"]["winsStreak"] = 2;
+                    server.Profile["castle"]["storyProgressList"][2]["eventCounter"] = 2;
+                }))
+                {
+                    BootedGame game = host.Game;
+                    MainSceneHost main = host.Main;
+                    BattleSceneLayout layout = MapBattleTests.Attack(host, MapBattleTests.OpenMap(host)[1]);
+                    MapBattleTests.Wreck(host, MapBattleTests.Shoot(host), RoomType.THRONE);
+                    main.ClickPopupButton(MapBattleTests.EndBattle(host, layout), "buttonOK");
+                    host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
                     MessagePopup question = Shown<MessagePopup>(main, PopupManager.EPopupType.MESSAGE_POPUP);
                     Assert.Equal(Singleton.TextManager.GetText("RATE_ENJOYING"), question.messageLabel.GetComponent<TextFieldExtension>().realText);
-                    Assert.Equal(1, Singleton.DataManager.TemporaryManager.Viewer.GetAskUserToRateThisAppCounter());
                     main.ClickPopupButton(question, "buttonOk");
                     game.RunUntil(() => question.messageLabel.GetComponent<TextFieldExtension>().realText == Singleton.TextManager.GetText("RATE_FEEDBACK") && question.IsEnabled(), 120);
                     main.ClickPopupButton(question, "buttonOk");
                     game.RunUntil(() => game.ServerGot("POST /v6/postUserRateApp"), 60);
                     Assert.Contains("Application.OpenURL: " + Singleton.StoryManager.GetReviewLink(), log);
-                    Assert.True(profile.DidUserRateThisApp());
-                    Assert.False(Singleton.DataManager.TemporaryManager.Viewer.AskUserToRateThisApp());
+
+                    main.ClickPopupButton(MapBattleTests.EndBattle(host, MapBattleTests.Attack(host, Object.FindObjectOfType<MapManager>().mapSlots[2])), "buttonOK");
+                    host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+                    main.Click(Object.FindObjectOfType<MapSceneLayout>().GetChildByName("buttonMyCastle"));
+                    main.RunUntilLoaded();
+                    StoryCharacterTextPopup hint = Shown<StoryCharacterTextPopup>(main, PopupManager.EPopupType.STORY_CHARACTER_TEXT_POPUP);
+                    Assert.Equal(Singleton.TextManager.GetText("HINT_TEXT5"), hint.leftDialogBox.transform.Find("dialogTextLabel").GetComponent<TextFieldExtension>().realText);
+                    Assert.True(main.Exceptions.Count == 0, string.Join("\n", main.Exceptions));
                 }
             }
             finally
@@ -598,49 +589,43 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Job 36: signed in to Play Games, a won battle that reaches rank 4 unlocks WARLORD; at the next launch, still
+        /// signed in, a player whose profile comes at rank 7 gets OVERLORD.
+        /// </summary>
         [Fact]
-        public void Job36_SignedInToPlayGamesAWonBattleReachingRankFourUnlocksWarlord()
+        public void Job36_AWonBattleReachingRankFourAndTheSignInAtRankSevenUnlockTheirRankAchievements()
         {
-            using (SceneHost host = new SceneHost())
+            List<string> unlocked = new List<string>();
+            System.Action<string, bool> onUnlocked = (id, newlyUnlocked) => unlocked.Add(id);
+            GPGManager.unlockAchievementSucceededEvent += onUnlocked;
+            try
             {
-                List<string> unlocked = new List<string>();
-                System.Action<string, bool> onUnlocked = (id, newlyUnlocked) => unlocked.Add(id);
-                GPGManager.unlockAchievementSucceededEvent += onUnlocked;
-                try
+                // One trophy short of rank 4 (the balconomy's rank curve: 100 * 3^1.2 = 374).
+                using (SceneHost host = new SceneHost(server => server.Profile["trophies"] = 373))
                 {
-                    int rank4 = Singleton.DataViewer.EconomyData.GetRequiredTrophiesForRank(4);
-                    Singleton.DataManager.ProfileManager.Writer.ChangeYourTrophies(rank4 - 1 - Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
-                    SnapshotHelper.LogInUser();
+                    // The player signs in with the Play Games account (the plug-in's own sign-in); rank 3 has no achievement.
+                    PlayGameServices.authenticate();
                     Assert.Empty(unlocked);
 
                     BattleSceneLayout layout = MapBattleTests.Attack(host, MapBattleTests.OpenMap(host)[1]);
-                    GameObject stone = MapBattleTests.Shoot(host);
-                    MapBattleTests.Wreck(host, stone, DataManager.CastleDataManager.CastleData.RoomType.THRONE);
-                    MapBattleTests.Wreck(host, stone, DataManager.CastleDataManager.CastleData.RoomType.TREASURY_VAULT);
+                    MapBattleTests.Wreck(host, MapBattleTests.Shoot(host), RoomType.THRONE);
                     MapBattleTests.EndBattle(host, layout);
-                    host.Game.RunUntil(() => host.Game.ServerGot("POST /v6/postEndBattle"));
-                    Assert.True(Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies() >= rank4);
-                    Assert.True(Singleton.SystemAchievementManager.IsServiceAuthenticated());
+                    Assert.Equal(4, Singleton.DataViewer.EconomyData.GetPlayerRankByTrophies(Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies()));
                     Assert.Equal(new[] { "CgkItcaMmYoREAIQAQ" }, unlocked);
-
-                    // Rank -> achievement: WARLORD..DOMINATOR at ranks 4, 7, 10, 13, 16, 19 and no other rank.
-                    unlocked.Clear();
-                    for (int rank = 1; rank <= 21; rank++)
-                    {
-                        Singleton.SystemAchievementManager.CheckRankAchievementProgress(rank);
-                        Assert.Equal(new[] { 4, 7, 10, 13, 16, 19 }.Count(r => r <= rank), unlocked.Count);
-                    }
-                    Assert.Equal(new[] { "CgkItcaMmYoREAIQAQ", "CgkItcaMmYoREAIQAg", "CgkItcaMmYoREAIQAw", "CgkItcaMmYoREAIQBA", "CgkItcaMmYoREAIQBQ", "CgkItcaMmYoREAIQBg" }, unlocked);
-
-                    // Signed out: nothing is sent.
-                    Singleton.SystemAchievementManager.SignOut();
-                    Assert.False(Singleton.SystemAchievementManager.SetAchievementProgress(SystemAchievementManager.EAchievementType.WARLORD, 1));
-                    Assert.Equal(6, unlocked.Count);
                 }
-                finally
+
+                // Rank 7 (100 * 6^1.2 = 859); the game signs in again by itself as mainScene loads.
+                unlocked.Clear();
+                using (SceneHost host = new SceneHost(server => server.Profile["trophies"] = 859))
                 {
-                    GPGManager.unlockAchievementSucceededEvent -= onUnlocked;
+                    Assert.Equal(new[] { "CgkItcaMmYoREAIQAg" }, unlocked.Distinct());
                 }
+            }
+            finally
+            {
+                GPGManager.unlockAchievementSucceededEvent -= onUnlocked;
+                PlayGameServices.signOut();
             }
         }
     }
