@@ -33,35 +33,26 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 3: a scene change runs behind the curtain, unloads the old scene and loads the new one; return to
-        /// base goes back to mainScene; an application reset goes through applicationStart, logs in again and
-        /// ends in mainScene.
+        /// Job 3: buttonMap changes the scene behind the curtain, unloading mainScene and loading mapScene; the map's
+        /// buttonMyCastle goes back to mainScene and the curtain lifts. (The application reset the player reaches, the
+        /// OK of a maintenance message, is ServerPipelineTests'.)
         /// </summary>
         [Fact]
-        public void SceneChangeReturnToBaseAndApplicationReset()
+        public void MapAndMyCastleButtonsChangeTheSceneBehindTheCurtain()
         {
             using (MainSceneHost host = new MainSceneHost())
             {
                 Curtain curtain = SceneManager.GetSceneByName("ShareScene").GetRootGameObjects().First(go => go.name == "Curtain").GetComponent<Curtain>();
-                Singleton.ScenesManager.ChangeScene(ScenesManager.ESceneType.SCENE_RESTART);
+                host.Click("buttonMap");
                 host.Game.RunUntil(() => curtain.IsShow(), 10);
-                host.Game.RunUntil(() => Singleton.ScenesManager.IsSceneInIdleState());
-                Assert.True(SceneManager.GetSceneByName("restartScene").isLoaded);
+                host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAP && Singleton.ScenesManager.IsSceneInIdleState());
+                Assert.True(SceneManager.GetSceneByName("mapScene").isLoaded);
                 Assert.False(SceneManager.GetSceneByName("mainScene").IsValid());
-                Assert.Equal(ScenesManager.ESceneType.SCENE_RESTART, Singleton.ScenesManager.GetSceneType());
 
-                Singleton.ScenesManager.ReturnToBaseScene();
+                host.Click(UnityEngine.Object.FindObjectOfType<MapSceneLayout>().GetChildByName("buttonMyCastle"));
                 host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState());
-                Assert.False(SceneManager.GetSceneByName("restartScene").IsValid());
+                Assert.False(SceneManager.GetSceneByName("mapScene").IsValid());
                 host.Game.RunUntil(() => !curtain.IsShow(), 30);
-
-                int logins = host.Game.Requests.Count(r => r.StartsWith("POST /v6/init"));
-                Singleton.ScenesManager.ResetApplication();
-                Assert.True(Singleton.ScenesManager.IsApplicationResetting);
-                host.Game.RunUntil(() => host.Game.Requests.Count(r => r.StartsWith("POST /v6/init")) > logins, 900);
-                host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState(), 900);
-                Assert.False(Singleton.ScenesManager.IsApplicationResetting);
-                Assert.True(Singleton.DataManager.ProfileManager.JSONData.IsLogIn);
             }
         }
 
