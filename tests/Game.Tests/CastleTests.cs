@@ -107,55 +107,57 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 14: shop, room button, placement on the castle (refused over another room), accept: gold charged, BuyRoom
-        /// posted, the room builds; cancelled before its first level it is removed and paid back.
+        /// Job 14: shop, room button, placement on the castle (refused over another room), accept: mana charged, BuyRoom
+        /// posted, the room builds; cancelled before its first level it is removed and paid back. A throne of level 2 allows
+        /// a second tax collector, which makes nothing while it builds.
         /// </summary>
         [Fact]
         public void BuyingARoomChargesPostsAndStartsConstruction()
         {
-            using (MainSceneHost main = new MainSceneHost())
+            using (MainSceneHost main = EconomyTests.Boot(profile => ((JsonArray)profile["castle"]["roomsList"]).OfType<JsonObject>().Single(r => (string)r["roomType"] == "THRONE")["roomLevel"] = 2))
+            using (main.Game)
             {
-                int gold = Held(Res.GOLD);
+                int mana = Held(Res.MANA);
                 int rooms = main.Castle.Rooms.Count;
-                BuyFromShop(main, ShopPopup.EShopCategory.SHOP_FORTIFICATIONS, RoomType.FORTIFICATIONS_WALL_LEFT);
+                BuyFromShop(main, ShopPopup.EShopCategory.SHOP_RESOURCES, RoomType.TAX_COLLECTOR);
                 Assert.True(Singleton.CastleManager.IsNewRoomOnScene());
                 Assert.Equal(rooms + 1, main.Castle.Rooms.Count);
-                Assert.Equal(gold, Held(Res.GOLD));
+                Assert.Equal(mana, Held(Res.MANA));
 
                 // Over the throne the placement is refused: accept is greyed and buys nothing.
-                GameObject placed = main.Room(RoomType.FORTIFICATIONS_WALL_LEFT);
-                Vector3 free = placed.transform.position;
+                GameObject placed = main.Castle.Rooms.Last();
                 Drag(placed, main.Room(RoomType.THRONE).transform.position);
                 Assert.True(main.Find("buttonAccept").GetComponent<BaseControl>().IsGrayedOut());
                 main.Find("buttonAccept").GetComponent<GUIWidgetInput>().OnClick();
                 EngineLoop.RunFrames(10);
                 Assert.True(Singleton.CastleManager.IsNewRoomOnScene());
-                Assert.Equal(gold, Held(Res.GOLD));
+                Assert.Equal(mana, Held(Res.MANA));
                 Assert.Empty(Posted(main, "BuyRoom"));
 
-                Drag(placed, free);
+                // A free spot above the castle.
+                Drag(placed, new Vector3(28f, 14f, 0f));
                 Assert.False(main.Find("buttonAccept").GetComponent<BaseControl>().IsGrayedOut());
                 main.Click("buttonAccept");
                 Assert.False(Singleton.CastleManager.IsNewRoomOnScene());
-                Assert.Equal(gold - 100, Held(Res.GOLD));
+                Assert.Equal(mana - 100, Held(Res.MANA));
                 JsonObject body = PostedOnce(main, "BuyRoom");
-                Assert.Equal("FORTIFICATIONS_WALL_LEFT", (string)body["roomType"]);
-                Assert.Equal("GOLD", (string)body["resourceType"]);
+                Assert.Equal("TAX_COLLECTOR", (string)body["roomType"]);
+                Assert.Equal("MANA", (string)body["resourceType"]);
                 Assert.Equal(100, (int)body["resourceQuantity"]);
-                RoomData wall = Data(main.Room(RoomType.FORTIFICATIONS_WALL_LEFT));
-                Assert.Equal(0, wall.Level);
-                Assert.True(wall.IsUnderConstruction);
+                RoomData collector = Data(placed);
+                Assert.Equal(0, collector.Level);
+                Assert.True(collector.IsUnderConstruction);
                 Assert.Equal(0, Singleton.CastleManager.GetFreeBuildersCount());
 
                 // Cancelled while first built (level 0): off the castle, its data and the layout, fully paid back.
                 main.Click("buttonCancel");
                 main.ClickPopupButton(main.ShownPopup<MessagePopup>(PopupManager.EPopupType.MESSAGE_POPUP), "buttonOk");
-                Assert.Equal(wall.Name, (string)PostedOnce(main, "CancelBuildingRoom")["roomId"]);
-                Assert.Equal(gold, Held(Res.GOLD));
-                Assert.Null(Singleton.DataManager.CastleManager.Viewer.GetRoomByName(wall.Name));
+                Assert.Equal(collector.Name, (string)PostedOnce(main, "CancelBuildingRoom")["roomId"]);
+                Assert.Equal(mana, Held(Res.MANA));
+                Assert.Null(Singleton.DataManager.CastleManager.Viewer.GetRoomByName(collector.Name));
                 DataManager.CastleDataManager.CastleData castle = Singleton.DataManager.CastleManager.Viewer.GetAllCastleDataForInit();
                 Vector2 position;
-                Assert.False(castle.Layouts[castle.activeLayout].TryGetRoomPosition(wall.RoomLayoutID, out position));
+                Assert.False(castle.Layouts[castle.activeLayout].TryGetRoomPosition(collector.RoomLayoutID, out position));
                 main.Game.RunUntil(() => main.Castle.Rooms.Count == rooms, 10);
                 Assert.Equal(1, Singleton.CastleManager.GetFreeBuildersCount());
                 Assert.Empty(main.Exceptions);
