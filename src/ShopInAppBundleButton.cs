@@ -67,7 +67,7 @@ public class ShopInAppBundleButton : BaseButton
 
         // Room name comes from roomType, independent of the in-app pack.
         DataManager.BalconomyDataManager.RoomDefinition roomDef = Singleton<DataManager>.Instance.BalconomyManager.Viewer.GetRoomDefinition(DataManager.CastleDataManager.GetRoomId(roomType));
-        roomNameLabel.SetTextOnLabel(roomDef.name);
+        roomNameLabel.SetTextOnLabel(roomDef.name, true);
 	}
 
 	/// <summary>

@@ -85,7 +85,7 @@ public class ShopRoomButton : BaseButton
 
         priceLabel.transform.parent.GetComponent<BaseControlContainer>().AlignControls();
 
-        roomLabel.GetComponent<TextFieldExtension>().SetTextOnLabel(roomDef.name);
+        roomLabel.GetComponent<TextFieldExtension>().SetTextOnLabel(roomDef.name, true);
 
         int currentRoomLimitCastleCount = Singleton<DataManager>.Instance.CastleManager.Viewer.GetRoomTypeCountInCastle(roomType);
         int roomLimit = Singleton<DataManager>.Instance.BalconomyManager.Viewer.GetRoomLimitForThroneAtLevel(DataManager.CastleDataManager.GetRoomId(roomType),

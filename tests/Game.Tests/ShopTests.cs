@@ -179,6 +179,7 @@ namespace Game.Tests
                 main.Click("buttonShop");
                 ShopPopup shop = main.ShownPopup<ShopPopup>(PopupManager.EPopupType.SHOP_POPUP);
                 main.ClickPopupButton(shop, "category_SHOP_TREASURES");
+                Assert.Equal("Builder", shop.transform.Find("tabTreasures/inApp_bundle_starter/roomNameLabel").GetComponent<TextMesh>().text);
 
                 shop.transform.Find("tabTreasures/inApp_bundle_starter").GetComponent<GUIWidgetInput>().OnClick();
                 // Still waiting for the health check: this one is dropped.
@@ -212,6 +213,8 @@ namespace Game.Tests
                 main.Click("buttonShop");
                 ShopPopup shop = main.ShownPopup<ShopPopup>(PopupManager.EPopupType.SHOP_POPUP);
                 main.ClickPopupButton(shop, "category_SHOP_RESOURCES");
+                // The tile names the room in the player's language.
+                Assert.Equal("Builder", shop.transform.Find("tabResources/shopRoom_BUILDER").GetComponent<ShopRoomButton>().roomLabel.GetComponent<TextMesh>().text);
                 main.Click(shop.transform.Find("tabResources/shopRoom_BUILDER").gameObject);
                 Assert.True(Singleton.CastleManager.IsNewRoomOnScene());
                 // Dropped on a free spot next to the castle.
