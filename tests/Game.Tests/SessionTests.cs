@@ -107,6 +107,7 @@ namespace Game.Tests
                 Assert.Equal(string.Empty, Singleton.ServerManager.UserAccessToken);
                 host.Game.RunUntil(() => Singleton.GuiManager.Popups.MessagePopup != null && Singleton.GuiManager.Popups.MessagePopup.IsShow(), 60);
                 Assert.Equal(Singleton.TextManager.GetText("ARE_YOU_THERE"), Singleton.GuiManager.Popups.MessagePopup.titleLabel.GetComponent<TextMesh>().text);
+                Assert.Equal("You were logged out after a long time without any activity.", Singleton.GuiManager.Popups.MessagePopup.messageLabel.GetComponent<TextFieldExtension>().realText);
             }
         }
 
