@@ -28,9 +28,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 20: the laboratory's options open the laboratory popup; the player picks a projectile whose next
-        /// level the lab allows, buys its research in the upgrade popup (ResearchProjectile) and the laboratory
-        /// shows the research running.
+        /// Job 20: the laboratory's options open the laboratory popup; a projectile at its last level offers no
+        /// upgrade; the player picks a projectile whose next level the lab allows, buys its research in the upgrade
+        /// popup (ResearchProjectile) and the laboratory shows the research running.
         /// </summary>
         [Fact]
         public void LaboratoryStartsAResearchFromItsPopup()
@@ -39,13 +39,19 @@ namespace Game.Tests
             {
                 ((JsonArray)profile["castle"]["roomsList"]).OfType<JsonObject>().Single(r => (string)r["roomType"] == "LABORATORY")["roomLevel"] = 2;
                 profile["castle"]["resourcesList"][0]["quantity"] = 2500;
+                ((JsonArray)profile["castle"]["ammoLevelsList"]).OfType<JsonObject>().Single(a => (string)a["projectileId"] == "fast")["projectileLevel"] = 5;
             }))
             using (BootedGame game = main.Game)
             {
+                // The story's hint on the first upgraded projectile comes first.
+                main.CloseShownPopups();
                 OpenOptions(main, RoomType.LABORATORY);
                 LaboratoryPopup lab = main.ShownPopup<LaboratoryPopup>(PopupManager.EPopupType.LABORATORY_POPUP);
                 ProjectileControl big = lab.ProductionContainer.GetComponentsInChildren<ProjectileControl>().Single(t => t.GetProjectileData() != null && t.GetProjectileData().ID == "big");
                 Assert.False(big.IsGrayedOut());
+                // The fast shot is at its last level: the player is told there is no upgrade.
+                main.Click(lab.ProductionContainer.GetComponentsInChildren<ProjectileControl>().Single(t => t.GetProjectileData() != null && t.GetProjectileData().ID == "fast").gameObject);
+                Assert.Equal("This upgrade is not available.", Singleton.GuiManager.Messages.allMessages.Last().TextLabel.GetComponent<TextMesh>().text);
 
                 main.Click(big.gameObject);
                 UpgradePopup upgrade = main.ShownPopup<UpgradePopup>(PopupManager.EPopupType.UPGRADE_POPUP);
