@@ -65,6 +65,12 @@ namespace Game.Tests
             {
                 Assert.True(tutorial.arrowIco.GetComponent<BaseControl>().IsActive(), pointed.name + " without the arrow");
             }
+            else
+            {
+                // The dialog says its text, not its key.
+                GameObject box = tutorial.dialogBox.GetComponent<BaseControl>().IsActive() ? tutorial.dialogBox : tutorial.enemyDialogBox;
+                Assert.DoesNotContain("TUTORIALDIALOG_", box.GetComponent<TutorialDialogBox>().dialogLabel.GetComponent<TextFieldExtension>().realText);
+            }
             main.Click(pointed ?? tutorial.maskButton);
             WaitSaved(main, next);
         }
