@@ -2793,11 +2793,11 @@ public class TutorialManager : BaseControlContainer
 			
 			if( Singleton.DataManager.CastleManager.Viewer.GetAmmoCapacityInStorage() < PROJECTILES_TO_PRODUCE )
 			{
-				return ETutorialState.DIALOG_BOX_15;
+				return ETutorialState.DIALOG_BOX_12;
 			}
 			else
 			{
-				return ETutorialState.DIALOG_BOX_12;
+				return ETutorialState.DIALOG_BOX_15;
 			}	
 			
 		// The server's tutorial-fight flag decides between replaying the map and battle section

@@ -165,12 +165,17 @@ namespace Game.Tests
                 WaitSaved(main, ETutorialState.DIALOG_BOX_8);
                 Next(main, tutorial, ETutorialState.ENEMY_CATAPULT);
                 WaitSaved(main, ETutorialState.DIALOG_BOX_9);
+                Next(main, tutorial, ETutorialState.DIALOG_BOX_10);
+                Next(main, tutorial, ETutorialState.DIALOG_BOX_11);
+                Next(main, tutorial, ETutorialState.DIALOG_BOX_12);
+                Next(main, tutorial, ETutorialState.DIALOG_BOX_13);
                 Assert.Empty(main.Exceptions);
                 kept = (JsonObject)host.Game.Server.Profile.DeepClone();
             }
 
             // A restart: the server keeps the profile it holds (the step and the name it was posted; the rooms bought are not
-            // kept by the stand-in); the tutorial asks tutorialCheck and resumes at the saved step.
+            // kept by the stand-in); the tutorial asks tutorialCheck and resumes the ammo section at its first dialog, as
+            // fewer than twenty shots are stored.
             using (SceneHost host = Boot(profile =>
             {
                 foreach (string field in kept.Select(f => f.Key).ToList())
@@ -183,13 +188,10 @@ namespace Game.Tests
                 BootedGame game = host.Game;
                 TutorialManager tutorial = Tutorial();
                 game.RunUntil(() => game.ServerGot("GET /v6/tutorialCheck"), 120);
-                Assert.Equal((int)ETutorialState.DIALOG_BOX_9, (int)MetaTests.LastPosted(game, "TutorialProgress")["tutorialState"]);
+                Assert.Equal((int)ETutorialState.DIALOG_BOX_12, (int)MetaTests.LastPosted(game, "TutorialProgress")["tutorialState"]);
                 TextFieldExtension dialogText = tutorial.dialogBox.GetComponent<TutorialDialogBox>().dialogLabel.GetComponent<TextFieldExtension>();
-                // (Dialog 9 says the eighth text: the dialogs from 8 on say other numbers.)
-                game.RunUntil(() => dialogText.realText == Singleton.TextManager.GetText("TUTORIALDIALOG_8"), 120);
-                Next(main, tutorial, ETutorialState.DIALOG_BOX_10);
-                Next(main, tutorial, ETutorialState.DIALOG_BOX_11);
-                Next(main, tutorial, ETutorialState.DIALOG_BOX_12);
+                // (Dialog 12 says the eleventh text: the dialogs from 8 on say other numbers.)
+                game.RunUntil(() => dialogText.realText == Singleton.TextManager.GetText("TUTORIALDIALOG_11"), 120);
                 Next(main, tutorial, ETutorialState.DIALOG_BOX_13);
                 Next(main, tutorial, ETutorialState.DIALOG_BOX_14);
 
