@@ -153,8 +153,9 @@ namespace GameServer
                 case "getReplay":
                     return GetReplay(query, uri);
                 case "getTopGlobalPlayers":
+                    return Ok(Leaderboard(user => true));
                 case "getLeague":
-                    return Ok(Leaderboard());
+                    return Ok(Leaderboard(user => League((int)user["trophies"]) == League((int)_profile["trophies"])));
                 case "tutorialCheck":
                     return Ok(new JsonObject { ["tutorialFinished"] = (int)_profile["currentTutorialState"] == 1 || _fights.Any(IsMyAttack) });
                 case "postStartBattle":
@@ -325,11 +326,11 @@ namespace GameServer
             return Ok(new JsonObject { ["map"] = map.DeepClone() });
         }
 
-        private JsonObject Leaderboard()
+        private JsonObject Leaderboard(Func<JsonObject, bool> onBoard)
         {
             List<JsonObject> everyone = _players.Select(p => PublicProfile(p)).Append(_profile).ToList();
             JsonArray board = new JsonArray();
-            foreach (JsonObject user in everyone.OrderByDescending(u => (int)u["trophies"]))
+            foreach (JsonObject user in everyone.Where(onBoard).OrderByDescending(u => (int)u["trophies"]))
             {
                 board.Add(new JsonObject
                 {
@@ -341,6 +342,21 @@ namespace GameServer
                 });
             }
             return new JsonObject { ["leaderboard"] = board };
+        }
+
+        /// <summary>
+        /// The league (1 to 7) as the game's DataViewer.EconomyDataViewer counts it: the highest of 21 ranks whose
+        /// required trophies (rank r: the balconomy's rankLevelsSettings curve at r - 1) the count reaches, three ranks a league.
+        /// </summary>
+        private int League(int trophies)
+        {
+            JsonNode curve = _balconomy["economy"]["rankLevelsSettings"];
+            int rank = 1;
+            while (rank < 21 && trophies >= (int)Math.Round((float)curve["powerFunctionParamA"] * (float)Math.Pow(rank, (float)curve["powerFunctionParamB"]) + (float)curve["powerFunctionParamC"]))
+            {
+                rank++;
+            }
+            return (rank - 1) / 3 + 1;
         }
 
         /// <summary>

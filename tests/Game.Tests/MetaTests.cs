@@ -102,6 +102,12 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The trophies on a leaderboard's shown rows.</summary>
+        private static List<int> ShownTrophies(SlideControlsContainer rows)
+        {
+            return rows.slideButtons.Where(row => row.IsActive()).Select(row => int.Parse(row.GetComponent<LeaderboardPlayerControl>().playerTrophies.GetComponent<TextFieldExtension>().realText)).ToList();
+        }
+
         [Fact]
         public void Job33_TopPlayersFromTheLeagueButtonAreCachedUntilTrophiesChangeOr300Seconds()
         {
@@ -151,7 +157,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Job 33: buttonTrophies opens the league info (the trophies of each league); its my-league tab shows the
-        /// player's league title and the getLeague list; the clans' and top players' tabs lead back to both.
+        /// player's league title and the getLeague list, the players of that league only; the clans' and top players' tabs
+        /// lead back to both.
         /// </summary>
         [Fact]
         public void Job33_TrophiesOpenTheLeagueInfoWhoseTabsOpenMyLeagueWithTheLeagueList()
@@ -171,11 +178,18 @@ namespace Game.Tests
                 Assert.Equal(1, Count(game, "GET /v6/getLeague"));
                 Assert.Equal(economy.GetRankTitleByTrophies(Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies()), league.leagueNameLabel.GetComponent<TextFieldExtension>().realText);
                 Assert.Equal(Singleton.LeaderboardManager.GetLeaderboarPlayerFromMyLeague(0).display_name, rows.slideButtons[0].GetComponent<LeaderboardPlayerControl>().playerName.GetComponent<TextFieldExtension>().realText);
+                // Only the players of the player's league; the top players board shows one of another league too.
+                int myLeague = economy.GetPlayerLeagueByTrophies(Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies());
+                Assert.All(ShownTrophies(rows), trophies => Assert.Equal(myLeague, economy.GetPlayerLeagueByTrophies(trophies)));
 
                 main.ClickPopupButton(league, "buttonClans");
                 main.ClickPopupButton(Shown<ClansPopup>(main, PopupManager.EPopupType.CLANS_POPUP), "buttonLeagueInfo");
                 main.ClickPopupButton(Shown<LeagueInfoPopup>(main, PopupManager.EPopupType.LEAGUE_INFO_POPUP), "buttonTopPlayers");
-                main.ClickPopupButton(Shown<TopPlayersPopup>(main, PopupManager.EPopupType.TOP_PLAYERS_POPUP), "buttonMyLeague");
+                TopPlayersPopup top = Shown<TopPlayersPopup>(main, PopupManager.EPopupType.TOP_PLAYERS_POPUP);
+                SlideControlsContainer topRows = top.SlideContainer.GetComponent<SlideControlsContainer>();
+                game.RunUntil(() => topRows.slideButtons[0].IsActive(), 120);
+                Assert.Contains(ShownTrophies(topRows), trophies => economy.GetPlayerLeagueByTrophies(trophies) != myLeague);
+                main.ClickPopupButton(top, "buttonMyLeague");
                 Shown<MyLeaguePopup>(main, PopupManager.EPopupType.MY_LEAGUE_POPUP);
                 Assert.Empty(main.Exceptions);
             }
