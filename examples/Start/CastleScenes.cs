@@ -89,6 +89,7 @@ namespace Start
             SceneManager.MoveGameObjectToScene(root, scene);
             BattleSceneLayout layout = root.AddComponent<BattleSceneLayout>();
             layout.alignedControls = new GameObject[0];
+            tk2dSpriteCollectionData sprites = GuiSprites(scene);
             layout.bottomLefAnchor = Child(root, "bottomLefAnchor");
             layout.topRightAnchor = Child(root, "topRightAnchor");
             layout.StartButtonContainer = Control(root, "StartButtonContainer", typeof(BaseControlContainer));
@@ -107,7 +108,7 @@ namespace Start
             layout.StarsContainer = Control(results, "StarsContainer", typeof(BaseControlContainer));
             for (int i = 1; i <= 3; i++)
             {
-                Sprite(layout.StarsContainer, "Star_" + i, typeof(PulseBehaviour));
+                Sprite(layout.StarsContainer, "Star_" + i, sprites, "star02", typeof(PulseBehaviour));
             }
             layout.FlyingStarControl = Control(root, "FlyingStarControl", typeof(FlyingStarControl));
             FlyingStarControl flyingStar = layout.FlyingStarControl.GetComponent<FlyingStarControl>();
@@ -131,7 +132,7 @@ namespace Start
             layout.EnemyBanner = Control(root, "EnemyBanner", typeof(BaseControlContainer));
             Label(layout.EnemyBanner, "enemyName");
             Label(layout.EnemyBanner, "enemyTitle");
-            Pagon(layout.EnemyBanner, "enemyPagon");
+            Pagon(layout.EnemyBanner, "enemyPagon", sprites);
             layout.QuitButton = Button(root, "buttonEndBattle");
             layout.EndBattleButtonIco = Sprite(layout.QuitButton, "EndBattleButtonIco");
             layout.EndBattleButtonText = Label(layout.QuitButton, "EndBattleButtonText").GetComponent<TextFieldExtension>();
@@ -167,7 +168,7 @@ namespace Start
             layout.EnemyBanner = Control(root, "EnemyBanner", typeof(BaseControlContainer));
             Label(layout.EnemyBanner, "enemyName");
             Label(layout.EnemyBanner, "enemyTitle");
-            Pagon(layout.EnemyBanner, "enemyPagon");
+            Pagon(layout.EnemyBanner, "enemyPagon", GuiSprites(scene));
             layout.RoomAnchor = Child(root, "RoomAnchor");
             layout.InfoLabel = MainScene.InfoLabel(root);
             layout.ProjectileButtonsContainer = Control(root, "ProjectileButtonsContainer", typeof(BaseControlContainer));
@@ -198,6 +199,7 @@ namespace Start
             SceneManager.MoveGameObjectToScene(root, scene);
             ReplaySceneLayout layout = root.AddComponent<ReplaySceneLayout>();
             layout.alignedControls = new GameObject[0];
+            tk2dSpriteCollectionData sprites = GuiSprites(scene);
             layout.FlyingResourcePrefabRef = Resources.Load("Prefabs/GUI/Controls/FlyingResourceControl") as GameObject;
             layout.DamageResult = Label(root, "DamageResult").GetComponent<TextFieldExtension>();
             layout.ReplayTimer = Label(root, "ReplayTimer").GetComponent<TextFieldExtension>();
@@ -208,11 +210,11 @@ namespace Start
             layout.EnemyBanner = Control(root, "EnemyBanner", typeof(BaseControlContainer));
             Label(layout.EnemyBanner, "enemyName");
             Label(layout.EnemyBanner, "enemyTitle");
-            Pagon(layout.EnemyBanner, "enemyPagon");
+            Pagon(layout.EnemyBanner, "enemyPagon", sprites);
             layout.StarsContainer = Control(root, "StarsContainer", typeof(BaseControlContainer));
             for (int i = 1; i <= 3; i++)
             {
-                Sprite(layout.StarsContainer, "Star_" + i);
+                Sprite(layout.StarsContainer, "Star_" + i, sprites, "star02");
             }
             layout.FlyingStarControl = Control(root, "FlyingStarControl", typeof(FlyingStarControl));
             FlyingStarControl flyingStar = layout.FlyingStarControl.GetComponent<FlyingStarControl>();

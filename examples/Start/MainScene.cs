@@ -135,7 +135,7 @@ namespace Start
             layout.ProfileButton = Button(root, "buttonProfile");
             Label(layout.ProfileButton, "playerNameLabel");
             Label(layout.ProfileButton, "playerTitleLabel");
-            layout.PlayerPagon = Pagon(root, "PlayerPagon");
+            layout.PlayerPagon = Pagon(root, "PlayerPagon", GuiSprites(scene));
             layout.BuildersCountLabel = Label(root, "BuildersCountLabel");
             layout.BuildersCountLabel.AddComponent<PulseColorBehaviour>();
             layout.TrophiesCountLabel = Label(root, "TrophiesCountLabel");

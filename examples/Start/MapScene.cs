@@ -80,7 +80,7 @@ namespace Start
             Label(layout.ProfileButton, "playerTitleLabel");
             layout.TrophiesButton = Button(root, "buttonTrophies");
             Label(layout.TrophiesButton, "trophiesAmountLabel");
-            layout.PlayerPagon = Pagon(root, "PlayerPagon");
+            layout.PlayerPagon = Pagon(root, "PlayerPagon", GuiSprites(scene));
             layout.GoldButton = Resource(root, "radialButtonGold").gameObject;
             layout.ManaButton = Resource(root, "radialButtonMana").gameObject;
             layout.RubyButton = Resource(root, "radialButtonGems").gameObject;

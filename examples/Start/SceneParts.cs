@@ -1,6 +1,7 @@
 // The host's building blocks for the objects an engine scene holds: each object is made inactive, gets its
 // components and references, and is woken afterwards, as a loaded scene wakes its objects.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -60,6 +61,31 @@ namespace Start
             return sprite;
         }
 
+        /// <summary>A sprite showing spriteName of the collection the code switches it within.</summary>
+        public static GameObject Sprite(GameObject parent, string name, tk2dSpriteCollectionData collection, string spriteName, params Type[] more)
+        {
+            GameObject sprite = Sprite(parent, name, more);
+            sprite.GetComponent<tk2dSprite>().SetSprite(collection, spriteName);
+            return sprite;
+        }
+
+        /// <summary>
+        /// The scene's blank sprite collection (missing art) of the GUI sprites the code switches by name: the lit and
+        /// unlit star (star01, star02) and each rank tier's pagon background and icon (pagonBackground01, pagonIco01, ...).
+        /// </summary>
+        public static tk2dSpriteCollectionData GuiSprites(Scene scene)
+        {
+            List<tk2dSpriteDefinition> sprites = new List<tk2dSpriteDefinition> { new tk2dSpriteDefinition { name = "star01" }, new tk2dSpriteDefinition { name = "star02" } };
+            for (int tier = 1; tier <= DataViewer.EconomyDataViewer.RANKS_COUNT / DataViewer.EconomyDataViewer.RANKS_IN_LEAGUE; tier++)
+            {
+                sprites.Add(new tk2dSpriteDefinition { name = "pagonBackground" + tier.ToString("00") });
+                sprites.Add(new tk2dSpriteDefinition { name = "pagonIco" + tier.ToString("00") });
+            }
+            tk2dSpriteCollectionData collection = Root(scene, "GuiSprites", typeof(tk2dSpriteCollectionData)).GetComponent<tk2dSpriteCollectionData>();
+            collection.spriteDefinitions = sprites.ToArray();
+            return collection;
+        }
+
         /// <summary>A button the input clicks (GUIWidgetInput) with its BaseButton.</summary>
         public static GameObject Button(GameObject parent, string name)
         {
@@ -78,15 +104,15 @@ namespace Start
             return resource;
         }
 
-        /// <summary>A rank banner (pagon) with its background, icons and icon slots.</summary>
-        public static GameObject Pagon(GameObject parent, string name)
+        /// <summary>A rank banner (pagon) with its background, icons (of the scene's GUI sprites) and icon slots.</summary>
+        public static GameObject Pagon(GameObject parent, string name, tk2dSpriteCollectionData sprites)
         {
             GameObject go = Control(parent, name, typeof(PagonControl));
             PagonControl pagon = go.GetComponent<PagonControl>();
-            pagon.pagonBackground = Sprite(go, "pagonBackground");
-            pagon.ico1 = Sprite(go, "ico1");
-            pagon.ico2 = Sprite(go, "ico2");
-            pagon.ico3 = Sprite(go, "ico3");
+            pagon.pagonBackground = Sprite(go, "pagonBackground", sprites, "pagonBackground01");
+            pagon.ico1 = Sprite(go, "ico1", sprites, "pagonIco01");
+            pagon.ico2 = Sprite(go, "ico2", sprites, "pagonIco01");
+            pagon.ico3 = Sprite(go, "ico3", sprites, "pagonIco01");
             pagon.icoSlot1 = Child(go, "icoSlot1");
             pagon.icoSlot2a = Child(go, "icoSlot2a");
             pagon.icoSlot2b = Child(go, "icoSlot2b");

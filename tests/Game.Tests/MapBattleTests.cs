@@ -303,6 +303,7 @@ namespace Game.Tests
                 Assert.Equal(2, host.Game.Server.Posted.Count(p => p.Route == "postFightShootProjectile"));
                 Assert.True(host.Game.ServerGot("POST /v6/postFightDealedDamage") && host.Game.ServerGot("POST /v6/postFightStealResources"));
                 Assert.Equal("50%", summary.damageResult.GetTextFromLabel());
+                Assert.Equal(new[] { "star01", "star01", "star02" }, summary.stars.Select(star => star.GetComponent<tk2dSprite>().CurrentSprite.name));
                 Assert.Equal(end["resourcesList"][0]["quantity"].ToString(), summary.goldLabel.GetTextFromLabel());
                 Assert.NotEqual("0", summary.goldLabel.GetTextFromLabel());
                 // Server offer for 120 vs the player's trophies, plus one trophy a star.

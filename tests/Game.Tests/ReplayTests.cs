@@ -59,7 +59,7 @@ namespace Game.Tests
         /// Job 30: after an attack from the map, its row in the notifications' attack tab offers the replay;
         /// ReplayButton gets it (getReplay) and opens replayScene with the attacked castle rebuilt from the replay;
         /// buttonPlay plays it to the end, showing the battle's damage; buttonRestart plays it again with play and
-        /// pause back, and buttonQuit goes back to the map.
+        /// pause back, its second star flies in and lights, and buttonQuit goes back to the map.
         /// </summary>
         [Fact]
         public void ReplayOfAnAttackIsWatchedFromTheNotifications()
@@ -105,6 +105,8 @@ namespace Game.Tests
                 host.Main.Click(layout.buttonPlay);
                 host.Game.RunUntil(() => !Singleton.ReplayManager.IsPlaying, 3000);
                 Assert.Contains("50%", layout.DamageResult.GetTextFromLabel());
+                // The second star flies to its place and lights it.
+                host.Game.RunUntil(() => layout.StarsContainer.GetComponent<BaseControlContainer>().GetChildByName("Star_2").GetComponent<tk2dSprite>().CurrentSprite.name == "star01");
 
                 host.Main.Click(layout.myButtons[3]);
                 host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
