@@ -214,7 +214,7 @@ namespace Start
             layout.StarsContainer = Control(root, "StarsContainer", typeof(BaseControlContainer));
             for (int i = 1; i <= 3; i++)
             {
-                Sprite(layout.StarsContainer, "Star_" + i, sprites, "star02");
+                Sprite(layout.StarsContainer, "Star_" + i, sprites, "star02", typeof(PulseBehaviour));
             }
             layout.FlyingStarControl = Control(root, "FlyingStarControl", typeof(FlyingStarControl));
             FlyingStarControl flyingStar = layout.FlyingStarControl.GetComponent<FlyingStarControl>();

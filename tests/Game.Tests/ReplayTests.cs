@@ -59,7 +59,7 @@ namespace Game.Tests
         /// Job 30: after an attack from the map, its row in the notifications' attack tab offers the replay;
         /// ReplayButton gets it (getReplay) and opens replayScene with the attacked castle rebuilt from the replay;
         /// buttonPlay plays it to the end, showing the battle's damage; buttonRestart plays it again with play and
-        /// pause back, its second star flies in and lights, and buttonQuit goes back to the map.
+        /// pause back, its second star flies in and lights, and buttonQuit goes back to the map with no exception logged.
         /// </summary>
         [Fact]
         public void ReplayOfAnAttackIsWatchedFromTheNotifications()
@@ -111,6 +111,7 @@ namespace Game.Tests
                 host.Main.Click(layout.myButtons[3]);
                 host.Game.RunUntil(() => Singleton.ScenesManager.IsLoadInProgress());
                 host.RunUntilLoaded(ScenesManager.ESceneType.SCENE_MAP);
+                Assert.Empty(host.Main.Exceptions);
             }
         }
 
