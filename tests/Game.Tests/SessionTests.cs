@@ -34,8 +34,9 @@ namespace Game.Tests
 
         /// <summary>
         /// Job 3: buttonMap changes the scene behind the curtain, unloading mainScene and loading mapScene; the map's
-        /// buttonMyCastle goes back to mainScene and the curtain lifts. (The application reset the player reaches, the
-        /// OK of a maintenance message, is ServerPipelineTests'.)
+        /// buttonMyCastle goes back to mainScene and the curtain lifts. There a tap on a band around the options popup
+        /// closes it, and so does the back key. (The application reset the player reaches, the OK of a maintenance
+        /// message, is ServerPipelineTests'.)
         /// </summary>
         [Fact]
         public void MapAndMyCastleButtonsChangeTheSceneBehindTheCurtain()
@@ -53,6 +54,19 @@ namespace Game.Tests
                 host.Game.RunUntil(() => Singleton.ScenesManager.GetSceneType() == ScenesManager.ESceneType.SCENE_MAIN && Singleton.ScenesManager.IsSceneInIdleState());
                 Assert.False(SceneManager.GetSceneByName("mapScene").IsValid());
                 host.Game.RunUntil(() => !curtain.IsShow(), 30);
+
+                host.Click("buttonSettings");
+                BasePopup options = MetaTests.Shown<BasePopup>(host, PopupManager.EPopupType.OPTIONS_POPUP);
+                GUIWidgetInput band = options.popupBaseControls.GetComponent<PopupBaseControl>().colliderLeft.GetComponent<GUIWidgetInput>();
+                band.onPress(new GUIWidgetInput.PressDesc { go = band.gameObject, pressState = GUIWidgetInput.PressDesc.PressState.PRESS });
+                band.onPress(new GUIWidgetInput.PressDesc { go = band.gameObject, pressState = GUIWidgetInput.PressDesc.PressState.RELEASE });
+                host.Game.RunUntil(() => options.IsHided(), 60);
+                host.Click("buttonSettings");
+                MetaTests.Shown<BasePopup>(host, PopupManager.EPopupType.OPTIONS_POPUP);
+                Input.SetKey(KeyCode.Escape, true);
+                Input.SetKey(KeyCode.Escape, false);
+                host.Game.RunUntil(() => options.IsHided(), 60);
+                Assert.Empty(host.Exceptions);
             }
         }
 
