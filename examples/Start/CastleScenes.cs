@@ -89,7 +89,9 @@ namespace Start
             SceneManager.MoveGameObjectToScene(root, scene);
             BattleSceneLayout layout = root.AddComponent<BattleSceneLayout>();
             layout.alignedControls = new GameObject[0];
-            tk2dSpriteCollectionData sprites = GuiSprites(scene);
+            // The end battle icon once a star is won and the loaded projectile's icon (of each projectile type of the balconomy).
+            tk2dSpriteCollectionData sprites = GuiSprites(scene, "myCastleIco", "ammoBigIcon", "ammoFastIcon", "ammoClusterIcon", "ammoSpongeIcon", "ammoChainIcon",
+                "ammoRocketIcon", "ammoDelayClusterIcon", "ammoFireballIcon", "ammoBoomerangIcon", "ammoCarpetIcon");
             layout.bottomLefAnchor = Child(root, "bottomLefAnchor");
             layout.topRightAnchor = Child(root, "topRightAnchor");
             layout.StartButtonContainer = Control(root, "StartButtonContainer", typeof(BaseControlContainer));
@@ -115,7 +117,7 @@ namespace Start
             flyingStar.traceProgress = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             flyingStar.traceStar = Sprite(layout.FlyingStarControl, "traceStar", typeof(PulseBehaviour));
             layout.ProjectileSelectorContainer = Control(root, "ProjectileSelectorContainer", typeof(BaseControlContainer));
-            Sprite(layout.ProjectileSelectorContainer, "ProjectileSprite");
+            Sprite(layout.ProjectileSelectorContainer, "ProjectileSprite", sprites, "ammoBigIcon");
             Label(layout.ProjectileSelectorContainer, "SelectProjectileLabel");
             GameObject selected = Button(layout.ProjectileSelectorContainer, "SelectedProjectile");
             layout.ReturnToCatapultButton = Button(root, "buttonReturn");
@@ -134,7 +136,7 @@ namespace Start
             Label(layout.EnemyBanner, "enemyTitle");
             Pagon(layout.EnemyBanner, "enemyPagon", sprites);
             layout.QuitButton = Button(root, "buttonEndBattle");
-            layout.EndBattleButtonIco = Sprite(layout.QuitButton, "EndBattleButtonIco");
+            layout.EndBattleButtonIco = Sprite(layout.QuitButton, "EndBattleButtonIco", sprites, "myCastleIco");
             layout.EndBattleButtonText = Label(layout.QuitButton, "EndBattleButtonText").GetComponent<TextFieldExtension>();
             layout.ProjectileIndicatorPrefabRef = EngineLoop.CreatePrefab("ProjectileIndicator", typeof(ProjectileIndicatorControl));
             ProjectileIndicatorControl indicator = layout.ProjectileIndicatorPrefabRef.GetComponent<ProjectileIndicatorControl>();
@@ -159,6 +161,8 @@ namespace Start
             SceneManager.MoveGameObjectToScene(root, scene);
             ScoutSceneLayout layout = root.AddComponent<ScoutSceneLayout>();
             layout.alignedControls = new GameObject[0];
+            // The quit icon of the scene returned to and the random scout's price icon.
+            tk2dSpriteCollectionData sprites = GuiSprites(scene, "myCastleIco", "mapIco", "gold", "mana", "ruby");
             layout.PlayerResourcesContainer = Control(root, "PlayerResourcesContainer", typeof(BaseControlContainer));
             Resource(layout.PlayerResourcesContainer, "radialButtonGold");
             Resource(layout.PlayerResourcesContainer, "radialButtonMana");
@@ -168,7 +172,7 @@ namespace Start
             layout.EnemyBanner = Control(root, "EnemyBanner", typeof(BaseControlContainer));
             Label(layout.EnemyBanner, "enemyName");
             Label(layout.EnemyBanner, "enemyTitle");
-            Pagon(layout.EnemyBanner, "enemyPagon", GuiSprites(scene));
+            Pagon(layout.EnemyBanner, "enemyPagon", sprites);
             layout.RoomAnchor = Child(root, "RoomAnchor");
             layout.InfoLabel = MainScene.InfoLabel(root);
             layout.ProjectileButtonsContainer = Control(root, "ProjectileButtonsContainer", typeof(BaseControlContainer));
@@ -179,9 +183,9 @@ namespace Start
             layout.randomButton = Button(root, "buttonRandom");
             GameObject price = Control(layout.randomButton, "PriceControl", typeof(PriceControl));
             price.GetComponent<PriceControl>().priceLabel = Label(price, "priceLabel");
-            price.GetComponent<PriceControl>().priceIco = Sprite(price, "priceIco");
+            price.GetComponent<PriceControl>().priceIco = Sprite(price, "priceIco", sprites, "gold");
             layout.QuitButton = Button(root, "buttonQuit");
-            layout.QuitButtonIco = Sprite(layout.QuitButton, "QuitButtonIco");
+            layout.QuitButtonIco = Sprite(layout.QuitButton, "QuitButtonIco", sprites, "myCastleIco");
             layout.TimerContainer = Control(root, "TimerContainer", typeof(BaseControlContainer));
             layout.TimerLabel = Label(layout.TimerContainer, "TimerLabel").GetComponent<TextFieldExtension>();
             layout.myButtons = new[] { layout.battleButton, layout.randomButton, layout.QuitButton };
@@ -199,7 +203,8 @@ namespace Start
             SceneManager.MoveGameObjectToScene(root, scene);
             ReplaySceneLayout layout = root.AddComponent<ReplaySceneLayout>();
             layout.alignedControls = new GameObject[0];
-            tk2dSpriteCollectionData sprites = GuiSprites(scene);
+            // The quit icon of the scene returned to.
+            tk2dSpriteCollectionData sprites = GuiSprites(scene, "myCastleIco", "mapIco");
             layout.FlyingResourcePrefabRef = Resources.Load("Prefabs/GUI/Controls/FlyingResourceControl") as GameObject;
             layout.DamageResult = Label(root, "DamageResult").GetComponent<TextFieldExtension>();
             layout.ReplayTimer = Label(root, "ReplayTimer").GetComponent<TextFieldExtension>();
@@ -222,7 +227,7 @@ namespace Start
             flyingStar.traceStar = Sprite(layout.FlyingStarControl, "traceStar", typeof(PulseBehaviour));
             layout.PlayButtonLabel = Label(root, "PlayButtonLabel");
             layout.PlayButtonIco = Sprite(root, "PlayButtonIco");
-            layout.QuitButtonIco = Sprite(root, "QuitButtonIco");
+            layout.QuitButtonIco = Sprite(root, "QuitButtonIco", sprites, "myCastleIco");
             layout.buttonPlay = Button(root, "buttonPlay");
             layout.buttonPause = Button(root, "buttonPause");
             layout.buttonRestart = Button(root, "buttonRestart");

@@ -113,6 +113,8 @@ namespace Start
             SceneManager.MoveGameObjectToScene(root, scene);
             MainSceneLayout layout = root.AddComponent<MainSceneLayout>();
             layout.alignedControls = new GameObject[0];
+            // The upgrade's and the collect's resource icons (gold, mana) and the options icon of the rooms with options.
+            tk2dSpriteCollectionData sprites = GuiSprites(scene, "gold", "mana", "armory", "ammo_storage", "laboratory", "catapult_workshop");
 
             GameObject bar = Control(root, "SelectedRoomOptionsBar", typeof(BaseControlContainer));
             layout.SelectedRoomOptionsBar = bar;
@@ -121,13 +123,13 @@ namespace Start
             layout.UpgradeButton = Button(bar, "buttonUpgrade");
             GameObject upgradeContainer = Control(layout.UpgradeButton, "ButtonContainer", typeof(BaseControlContainer));
             Label(upgradeContainer, "buttonTextLabel");
-            Control(upgradeContainer, "buttonResourcesSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
+            Control(upgradeContainer, "buttonResourcesSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer)).GetComponent<tk2dSprite>().SetSprite(sprites, "gold");
             layout.OptionsButton = Button(bar, "buttonOptions");
             Label(layout.OptionsButton, "buttonTextLabel");
-            Control(layout.OptionsButton, "buttonIconSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
+            Control(layout.OptionsButton, "buttonIconSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer)).GetComponent<tk2dSprite>().SetSprite(sprites, "armory");
             layout.PremiumButton = CreatePremiumButton(bar);
             layout.CollectButton = Button(bar, "buttonCollect");
-            Control(layout.CollectButton, "buttonIconSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer));
+            Control(layout.CollectButton, "buttonIconSprite", typeof(MeshRenderer), typeof(tk2dSprite), typeof(BaseControlContainer)).GetComponent<tk2dSprite>().SetSprite(sprites, "gold");
             layout.DestroyButton = Button(bar, "buttonDestroy");
             layout.FlipButton = Button(bar, "buttonFlip");
             layout.LootCartCollectButton = Button(bar, "buttonLootCartCollect");
@@ -135,7 +137,7 @@ namespace Start
             layout.ProfileButton = Button(root, "buttonProfile");
             Label(layout.ProfileButton, "playerNameLabel");
             Label(layout.ProfileButton, "playerTitleLabel");
-            layout.PlayerPagon = Pagon(root, "PlayerPagon", GuiSprites(scene));
+            layout.PlayerPagon = Pagon(root, "PlayerPagon", sprites);
             layout.BuildersCountLabel = Label(root, "BuildersCountLabel");
             layout.BuildersCountLabel.AddComponent<PulseColorBehaviour>();
             layout.TrophiesCountLabel = Label(root, "TrophiesCountLabel");

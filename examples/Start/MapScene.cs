@@ -1,6 +1,7 @@
 // The host's part for mapScene, an engine scene that loads empty here: the objects the game finds there by name
 // or type, made on every load of the scene.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using static Start.SceneParts;
@@ -19,8 +20,27 @@ namespace Start
         public static void Create(Scene scene)
         {
             CastleScenes.Cameras(scene, "mapSceneCameraOperator", typeof(MapCameraOperator));
-            Map(scene);
-            Layout(scene);
+            tk2dSpriteCollectionData sprites = GuiSprites(scene, SpriteNames());
+            Map(scene, sprites);
+            Layout(scene, sprites);
+        }
+
+        /// <summary>
+        /// The names the map's sprites switch among besides the pagon's: a slot's icon shows the player's, an opponent's
+        /// or a boss's castle at a throne level of the balconomy (user_Castle_01, opponent_Castle_01, boss_Castle_01, ...)
+        /// or a defeated slot's tower (user_Tower); the random attack's price icon gold, mana or ruby.
+        /// </summary>
+        private static string[] SpriteNames()
+        {
+            List<string> names = new List<string> { "user_Tower", "gold", "mana", "ruby" };
+            int throneLevels = Singleton.DataManager.BalconomyManager.Viewer.GetRoomMaxLevelData(DataManager.CastleDataManager.GetRoomId(DataManager.CastleDataManager.CastleData.RoomType.THRONE)).level;
+            for (int level = 1; level <= throneLevels; level++)
+            {
+                names.Add("user_Castle_" + level.ToString("00"));
+                names.Add("opponent_Castle_" + level.ToString("00"));
+                names.Add("boss_Castle_" + level.ToString("00"));
+            }
+            return names.ToArray();
         }
 
         /// <summary>
@@ -28,7 +48,7 @@ namespace Start
         /// the CloudContainer that sets the clouds up when the scene loads; slot 1 is the tutorial's enemy. Built inactive and
         /// woken together.
         /// </summary>
-        private static void Map(Scene scene)
+        private static void Map(Scene scene, tk2dSpriteCollectionData sprites)
         {
             GameObject map = new GameObject("map");
             map.SetActive(false);
@@ -42,6 +62,7 @@ namespace Start
                 slot.alignedControls = new GameObject[0];
                 slot.iSlotID = i;
                 slot.slotIco = Child(slotObject, "slotIco", typeof(MeshRenderer), typeof(tk2dSprite), typeof(DropBehaviour));
+                slot.slotIco.GetComponent<tk2dSprite>().SetSprite(sprites, "opponent_Castle_01");
                 slot.slotNameControl = Child(slotObject, "slotNameControl", typeof(BaseGraphicControl));
                 slot.slotLabel = Child(slotObject, "slotLabel", typeof(TextMesh), typeof(MeshRenderer), typeof(TextFieldExtension), typeof(BaseGraphicControl));
                 slot.slotLabelBackground = Child(slotObject, "slotLabelBackground", typeof(MeshRenderer), typeof(tk2dSlicedSprite));
@@ -68,7 +89,7 @@ namespace Start
         /// attack button with its price, the projectile buttons and the buttons that leave the map (my castle's carries the
         /// tutorial's TutorialControl).
         /// </summary>
-        private static void Layout(Scene scene)
+        private static void Layout(Scene scene, tk2dSpriteCollectionData sprites)
         {
             GameObject root = new GameObject("MapSceneLayout");
             root.SetActive(false);
@@ -80,7 +101,7 @@ namespace Start
             Label(layout.ProfileButton, "playerTitleLabel");
             layout.TrophiesButton = Button(root, "buttonTrophies");
             Label(layout.TrophiesButton, "trophiesAmountLabel");
-            layout.PlayerPagon = Pagon(root, "PlayerPagon", GuiSprites(scene));
+            layout.PlayerPagon = Pagon(root, "PlayerPagon", sprites);
             layout.GoldButton = Resource(root, "radialButtonGold").gameObject;
             layout.ManaButton = Resource(root, "radialButtonMana").gameObject;
             layout.RubyButton = Resource(root, "radialButtonGems").gameObject;
@@ -92,7 +113,7 @@ namespace Start
             GameObject battle = Button(root, "buttonBattle");
             layout.RandomButtonPriceControl = Control(battle, "RandomButtonPriceControl", typeof(PriceControl));
             layout.RandomButtonPriceControl.GetComponent<PriceControl>().priceLabel = Label(layout.RandomButtonPriceControl, "priceLabel");
-            layout.RandomButtonPriceControl.GetComponent<PriceControl>().priceIco = Sprite(layout.RandomButtonPriceControl, "priceIco");
+            layout.RandomButtonPriceControl.GetComponent<PriceControl>().priceIco = Sprite(layout.RandomButtonPriceControl, "priceIco", sprites, "gold");
             layout.ProjectileButtonsContainer = Control(root, "ProjectileButtonsContainer", typeof(BaseControlContainer));
             layout.ProjectilesLayoutDesc = Child(layout.ProjectileButtonsContainer, "ProjectilesLayoutDesc", typeof(ProjectileControlLayoutDesc));
             layout.ProjectilesLayoutDesc.GetComponent<ProjectileControlLayoutDesc>().controlsCount = 5;

@@ -71,9 +71,10 @@ namespace Start
 
         /// <summary>
         /// The scene's blank sprite collection (missing art) of the GUI sprites the code switches by name: the lit and
-        /// unlit star (star01, star02) and each rank tier's pagon background and icon (pagonBackground01, pagonIco01, ...).
+        /// unlit star (star01, star02), each rank tier's pagon background and icon (pagonBackground01, pagonIco01, ...)
+        /// and the more names the scene's other sprites switch among.
         /// </summary>
-        public static tk2dSpriteCollectionData GuiSprites(Scene scene)
+        public static tk2dSpriteCollectionData GuiSprites(Scene scene, params string[] more)
         {
             List<tk2dSpriteDefinition> sprites = new List<tk2dSpriteDefinition> { new tk2dSpriteDefinition { name = "star01" }, new tk2dSpriteDefinition { name = "star02" } };
             for (int tier = 1; tier <= DataViewer.EconomyDataViewer.RANKS_COUNT / DataViewer.EconomyDataViewer.RANKS_IN_LEAGUE; tier++)
@@ -81,6 +82,7 @@ namespace Start
                 sprites.Add(new tk2dSpriteDefinition { name = "pagonBackground" + tier.ToString("00") });
                 sprites.Add(new tk2dSpriteDefinition { name = "pagonIco" + tier.ToString("00") });
             }
+            sprites.AddRange(Array.ConvertAll(more, name => new tk2dSpriteDefinition { name = name }));
             tk2dSpriteCollectionData collection = Root(scene, "GuiSprites", typeof(tk2dSpriteCollectionData)).GetComponent<tk2dSpriteCollectionData>();
             collection.spriteDefinitions = sprites.ToArray();
             return collection;

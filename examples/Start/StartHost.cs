@@ -156,9 +156,11 @@ namespace Start
             SceneManager.MoveGameObjectToScene(root, scene);
             TutorialManager tutorial = root.AddComponent<TutorialManager>();
             tutorial.alignedControls = new GameObject[0];
+            // The dialog characters' portraits.
+            tk2dSpriteCollectionData sprites = GuiSprites(scene, "magik", "boss", "babeczka", "budowlaniec", "blacksmith", "TentLady");
             tutorial.maskButton = Control(root, "maskButton", typeof(MeshRenderer), typeof(tk2dSlicedSprite), typeof(GUIWidgetInput), typeof(BaseButton));
-            tutorial.dialogBox = DialogBox(root, "dialogBox");
-            tutorial.enemyDialogBox = DialogBox(root, "enemyDialogBox");
+            tutorial.dialogBox = DialogBox(root, "dialogBox", sprites);
+            tutorial.enemyDialogBox = DialogBox(root, "enemyDialogBox", sprites);
             tutorial.arrowIco = Control(root, "arrowIco", typeof(UIScaler), typeof(TutorialArrowControl));
             // The arrow keeps its size over the zoom range while its scaler is on.
             tutorial.arrowIco.GetComponent<UIScaler>().scaleMultiplierCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
@@ -181,12 +183,12 @@ namespace Start
             root.SetActive(true);
         }
 
-        private static GameObject DialogBox(GameObject parent, string name)
+        private static GameObject DialogBox(GameObject parent, string name, tk2dSpriteCollectionData sprites)
         {
             GameObject box = Control(parent, name, typeof(TutorialDialogBox));
             TutorialDialogBox dialog = box.GetComponent<TutorialDialogBox>();
             dialog.dialogLabel = Label(box, "dialogLabel");
-            dialog.dialogCharacter = Sprite(box, "dialogCharacter");
+            dialog.dialogCharacter = Sprite(box, "dialogCharacter", sprites, "magik");
             return box;
         }
 
