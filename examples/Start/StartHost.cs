@@ -156,8 +156,8 @@ namespace Start
             SceneManager.MoveGameObjectToScene(root, scene);
             TutorialManager tutorial = root.AddComponent<TutorialManager>();
             tutorial.alignedControls = new GameObject[0];
-            // The dialog characters' portraits.
-            tk2dSpriteCollectionData sprites = GuiSprites(scene, "magik", "boss", "babeczka", "budowlaniec", "blacksmith", "TentLady");
+            // The dialog characters' portraits and the hand's open and pressed icons.
+            tk2dSpriteCollectionData sprites = GuiSprites(scene, "magik", "boss", "babeczka", "budowlaniec", "blacksmith", "TentLady", "hand01", "hand02");
             tutorial.maskButton = Control(root, "maskButton", typeof(MeshRenderer), typeof(tk2dSlicedSprite), typeof(GUIWidgetInput), typeof(BaseButton));
             tutorial.dialogBox = DialogBox(root, "dialogBox", sprites);
             tutorial.enemyDialogBox = DialogBox(root, "enemyDialogBox", sprites);
@@ -170,7 +170,7 @@ namespace Start
             arrow.ArrowIcon = Sprite(tutorial.arrowIco, "ArrowIcon", typeof(PointingBehaviour));
             tutorial.handControl = Child(root, "handControl");
             TutorialHandControl hand = tutorial.handControl.AddComponent<TutorialHandControl>();
-            hand.HandIcon = Sprite(tutorial.handControl, "HandIcon");
+            hand.HandIcon = Sprite(tutorial.handControl, "HandIcon", sprites, "hand01");
             hand.StartPos = Child(tutorial.handControl, "StartPos").transform;
             hand.EndPos = Child(tutorial.handControl, "EndPos").transform;
             tutorial.firstPlanNode = Child(root, "firstPlanNode");
