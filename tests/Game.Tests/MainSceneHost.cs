@@ -22,7 +22,11 @@ namespace Game.Tests
 
         public Castle Castle { get { return Singleton.CastleManager.myCastle; } }
 
-        /// <summary>Exceptions the game logged (thrown in its frames) since this host was made, with their top frame.</summary>
+        /// <summary>
+        /// Exceptions the game logged (thrown in its frames) since this host was made, with their top frame, and the sprite
+        /// switches that found no sprite collection or no sprite of the name (missing art has a blank placeholder
+        /// collection holding the names the code switches between).
+        /// </summary>
         public System.Collections.Generic.List<string> Exceptions { get; } = new System.Collections.Generic.List<string>();
 
         private readonly bool _ownsGame;
@@ -126,7 +130,7 @@ namespace Game.Tests
 
         private void OnLog(string condition, string stackTrace, LogType type)
         {
-            if (type == LogType.Exception)
+            if (type == LogType.Exception || condition.StartsWith("ChangeSprite: no sprite") || condition.StartsWith("SetSprite - sprite"))
             {
                 Exceptions.Add(condition + " " + (stackTrace ?? string.Empty).Split('\n')[0].Trim());
             }
