@@ -26,7 +26,7 @@ public abstract class AbstractSearchPhrase<TPhrase> : ICloneable, IEquatable<TPh
         AbstractSearchPhrase<TPhrase> compare = obj as AbstractSearchPhrase<TPhrase>;
         
         if (compare == null) return false;
-		return this.Equals(compare);
+		return (obj is TPhrase) && this.Equals((TPhrase)obj);
     }
 
     public override int GetHashCode()
