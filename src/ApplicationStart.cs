@@ -242,7 +242,7 @@ public class ApplicationStart : MonoBehaviour
                 // credentials.
                 Timer delayTimer = new Timer();
                 delayTimer.OnTimeElapsed += TryLoginAgain;
-                delayTimer.Start(1000.0f);
+                delayTimer.Start(1.0f);
                 break;
             
             case ErrorDataJSON.ErrorType.VALIDATION_ERROR:
@@ -324,7 +324,7 @@ public class ApplicationStart : MonoBehaviour
             case ErrorDataJSON.ErrorType.FORBIDDEN:
                 Timer delayTimer = new Timer();
                 delayTimer.OnTimeElapsed += TryLoginAgain;
-                delayTimer.Start(1000.0f);
+                delayTimer.Start(1.0f);
                 break;
             
             case ErrorDataJSON.ErrorType.VALIDATION_ERROR:
