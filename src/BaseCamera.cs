@@ -37,6 +37,7 @@ public partial class BaseCamera : MonoBehaviour
 	private float	_fShakeTime = 0;
 	private float	_fShakeCurrentTime = 0;
 	private AnimationCurve _currentShakeCurve = null;
+	private Vector3	_v3LastShakeOffset = Vector3.zero;
 	
 	private float	_fStartOrtographicSize = 0;
 	private float	_fDestOrtho = 0;
@@ -306,7 +307,18 @@ public partial class BaseCamera : MonoBehaviour
 			float linearEvaluate = _currentShakeCurve.Evaluate(_fLinearProgres) * _fShakeAmplitude;
 			// Two separate insideUnitCircle samples, so x and y come from different random points;
 			// amplitude scales the curve value.
-			_myCamera.transform.position += new Vector3(Random.insideUnitCircle.x * linearEvaluate, Random.insideUnitCircle.y * linearEvaluate, 0);
+			Vector3 v3ShakeOffset = new Vector3(Random.insideUnitCircle.x * linearEvaluate, Random.insideUnitCircle.y * linearEvaluate, 0);
+			// While stopped nothing rewrites the position, so the previous offset is removed first
+			// and none is left once the shake ends.
+			bool bStopped = _cameraState == ECameraState.CAMERA_STOP_MOVE;
+			if (bStopped)
+			{
+				_myCamera.transform.position -= _v3LastShakeOffset;
+				if (!_bShakeInProgress)
+					v3ShakeOffset = Vector3.zero;
+			}
+			_myCamera.transform.position += v3ShakeOffset;
+			_v3LastShakeOffset = bStopped ? v3ShakeOffset : Vector3.zero;
 		}
 	}
 	
