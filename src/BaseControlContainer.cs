@@ -53,15 +53,11 @@ public class BaseControlContainer : BaseControl
     {
         if (active)
         {
-            bool oldActive = IsActive();
             base.ActivateInternal(active);
 
-            if (!oldActive)
+            foreach (BaseControl control in controls)
             {
-                foreach (BaseControl control in controls)
-                {
-                    control.Activate(active);
-                }
+                control.Activate(active);
             }
         }
         else
