@@ -73,7 +73,7 @@ public class BaseGraphicControl : BaseControl
             else if (Singleton.SharedSceneManager.IsInitialized())
             {
                 Material newMaterial = Singleton.SharedSceneManager.sharedSceneContainer.materialContainer.GetGreyscaleMaterialForAtlas(_defaultMaterial.mainTexture.name);
-                if (newMaterial != null)
+                if (newMaterial != null && _meshRenderer != null)
                 {
                     _meshRenderer.material = newMaterial;
                 }
@@ -85,7 +85,7 @@ public class BaseGraphicControl : BaseControl
             {
                 RestoreTK2DDefaultColor(false, true);
             }
-            else
+            else if (_meshRenderer != null)
             {
                 _meshRenderer.material = _defaultMaterial;
             }
