@@ -53,10 +53,11 @@ public class BasePopupProxy : BasePopup
         GameObject go = null;
         ResourceRequest resourceRequest = Resources.LoadAsync(DataManager.PathData.PopupsPath + descriptor.windowName);
         yield return resourceRequest;
-        // If the asset is missing, Instantiate gets null and throws, so the null check on go below
-        // never sees the failure case.
-        go = Instantiate(resourceRequest.asset) as GameObject;
-        go.name = resourceRequest.asset.name;
+        if (resourceRequest.asset != null)
+        {
+            go = Instantiate(resourceRequest.asset) as GameObject;
+            go.name = resourceRequest.asset.name;
+        }
 
         // Waits one frame so the new object's Awake and Start have run before it is hidden and
         // linked.
@@ -96,8 +97,11 @@ public class BasePopupProxy : BasePopup
         GameObject go = null;
         ResourceRequest resourceRequest = Resources.LoadAsync(DataManager.PathData.PopupsPath + descriptor.windowName);
         yield return resourceRequest;
-        go = Instantiate(resourceRequest.asset) as GameObject;
-        go.name = resourceRequest.asset.name;
+        if (resourceRequest.asset != null)
+        {
+            go = Instantiate(resourceRequest.asset) as GameObject;
+            go.name = resourceRequest.asset.name;
+        }
 
         yield return new WaitForEndOfFrame();
 
