@@ -76,6 +76,11 @@ public abstract class BaseResourceProductionRoomEdit : BaseRoomEdit
 		{
 			Singleton.CastleManager.OnCastleRoomEvent -= OnCastleRefresh;
 		}
+		if (notificationButton != null)
+		{
+			notificationButton.GetComponent<GUIWidgetInput>().onPress -= OnNotificationButtonClick;
+			UnityEngine.Object.Destroy(notificationButton);
+		}
 		base.OnDestroy();
 	}
 
