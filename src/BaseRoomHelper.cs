@@ -113,10 +113,12 @@ public class BaseRoomHelper : MonoBehaviour
 
         if (rRoom != null)
         {
-            // Runs through the grid backwards; empty cells or tiles with no RoomTile are
-            // destroyed.
+            // Runs through the grid backwards; empty cells are skipped and tiles with no
+            // RoomTile are destroyed.
             for (int i = rRoom.RoomGrid.Length - 1; i >= 0; --i)
             {
+                if (rRoom.RoomGrid[i] == null)
+                    continue;
                 BaseRoomTile rTile = rRoom.RoomGrid[i].GetComponent<BaseRoomTile>();
                 if (rTile.RoomTile != null)
                 {
@@ -412,6 +414,8 @@ public class BaseRoomHelper : MonoBehaviour
             // with the replay manager.
             for (int i = pBaseRoom.RoomGrid.Length - 1; i >= 0; --i)
             {
+                if (pBaseRoom.RoomGrid[i] == null)
+                    continue;
                 foreach (Transform child in pBaseRoom.RoomGrid[i].transform)
                 {
                     if (child.GetComponent<DecorControl>() != null ||
@@ -434,6 +438,8 @@ public class BaseRoomHelper : MonoBehaviour
             // loads its frames.
             for (int i = pBaseRoom.RoomGrid.Length - 1; i >= 0; --i)
             {
+                if (pBaseRoom.RoomGrid[i] == null)
+                    continue;
                 foreach (Transform child in pBaseRoom.RoomGrid[i].transform)
                 {
                     if (child.GetComponent<DecorControl>() != null ||
@@ -454,7 +460,7 @@ public class BaseRoomHelper : MonoBehaviour
         // otherwise the grid is left unset.
         BaseFunctionalRoom pFunctionalRoom = gameObject.AddComponent<BaseFunctionalRoom>();
         BaseFunctionalRoom pBaseRoom = GetComponent<BaseFunctionalRoom>();
-        if (pBaseRoom != null)
+        if (pBaseRoom != null && pBaseRoom != pFunctionalRoom)
         {
             pFunctionalRoom.RoomHeight = pBaseRoom.RoomHeight;
             pFunctionalRoom.RoomWidth = pBaseRoom.RoomWidth;
