@@ -15,7 +15,7 @@ public class BaseRoomTileEffect : MonoBehaviour
 	public virtual void BeginEffect( BaseRoomTile owner )
 	{
 		// Resets local rotation to the identity before any effect starts.
-		transform.localRotation = new Quaternion();
+		transform.localRotation = Quaternion.identity;
 	}
 	public virtual void EndEffect( BaseRoomTile owner )
 	{
