@@ -35,7 +35,7 @@ public class CallStateBridge : MonoBehaviour {
 
     public void Initialize()
     {
-        if (_plugin != null && _plugin.GetRawObject().ToInt32() != 0)
+        if (_plugin != null && _plugin.GetRawObject() != System.IntPtr.Zero)
             return;
 
         AndroidJavaClass playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
