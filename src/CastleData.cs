@@ -101,7 +101,7 @@ public partial class DataManager : BaseSingletonObject
                     serializedData.name = this.Name;
                     serializedData.roomType = this.Type.ToString();
                     serializedData.roomLevel = this.Level;
-                    serializedData.buildingStartTimestamp = this.BuildingStartTimestamp.ToString("dd/MM/yyyy HH:mm:ss");
+                    serializedData.buildingStartTimestamp = this.BuildingStartTimestamp.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
                     return serializedData;
                 }
@@ -538,7 +538,7 @@ public partial class DataManager : BaseSingletonObject
             // A start time never set is MinValue and is written as "01/01/0001 00:00:00", not as
             // an empty string, so on the next load it parses back to MinValue instead of being
             // skipped by the empty check.
-            profileData.castle.ammoProductionStartTimestamp = _castleData.AmmoProductionStartTimestamp.ToString("dd/MM/yyyy HH:mm:ss");
+            profileData.castle.ammoProductionStartTimestamp = _castleData.AmmoProductionStartTimestamp.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
             profileData.castle.ammoResearch = _castleData.AmmoResearch.Serialize();
 
