@@ -41,8 +41,7 @@ public class ComponentRenderPriorityOffset : MonoBehaviour
     {
         int globalOffset = Singleton.DataViewer.RenderPriorityData.GetGlobalOffestInLayer(targetRenderPriotityObject);
 
-        offset = globalOffset;
-        SetRenderQueueValue();
+        SetGlobalRenderPriorityOffset(globalOffset);
     }
 
     public int GetGlobalOffestInLayer()
