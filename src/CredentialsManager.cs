@@ -241,7 +241,7 @@ public partial class DataManager
 
             if(secured)
             {
-                iCloudHelper.SaveCredentials(_credentialsDataRoot.CloudCredentials.name, password, _credentialsDataRoot.CloudCredentials.id, false, secured);   
+                iCloudHelper.SaveCredentials(_credentialsDataRoot.CloudCredentials.name, _credentialsDataRoot.CloudCredentials.pass, _credentialsDataRoot.CloudCredentials.id, false, secured);   
             }
             
             Save();
