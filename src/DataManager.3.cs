@@ -26,9 +26,9 @@ public partial class DataManager
                         // Same whole-second pattern as the research timestamp, so sub-second parts
                         // of the boost and collect times are not kept.
                         roomData.boostFinishTime =
-                            BoostFinishTime.ToString("dd/MM/yyyy HH:mm:ss");
+                            BoostFinishTime.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                         roomData.lastCollectTime =
-                            LastCollectTime.ToString("dd/MM/yyyy HH:mm:ss");
+                            LastCollectTime.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
                         roomData.resourceProdQuantity = ResourceToCollect.Quantity;
 
@@ -162,7 +162,7 @@ public partial class DataManager
                     // whole seconds only, so milliseconds and DateTime.Kind are lost on a round
                     // trip.
                     serializedData.researchStartTimestamp =
-                        researchStartTimestamp.ToString("dd/MM/yyyy HH:mm:ss");
+                        researchStartTimestamp.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                                         
                     return serializedData;
                 }
