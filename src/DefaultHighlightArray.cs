@@ -32,15 +32,15 @@ public class DefaultHighlightArray : MonoBehaviour {
 	
 	void onShowHighlight()
 	{
-		if( _state == State.REQUEST_STOP_FADING ) // cancel ongoing fade and set saved color into sprite
+		if( _state != State.IDLE ) // cancel ongoing fade and set saved color into sprite
 		{
 			for( int i=0; i<spritesToHighlight.Length; ++i )
 			{
 				spritesToHighlight[ i ].color = _savedColors[ i ];
 			}
 		}
-		// Saves colors every time, so showing while already fading saves tinted colors as
-		// originals.
+		// Saves colors every time; any ongoing fade was cancelled above, so untinted colors
+		// are saved as originals.
 		SaveOriginalColors();
 		_state = State.REQUEST_START_FADING;
 	}
