@@ -23,6 +23,7 @@ public class FadeScaleColorBehaviour : MonoBehaviour
 	private tk2dSlicedSprite slicedSprite;
 	private bool _bCanReset=false;
 	private bool _bFadeInProgress=false;
+	private bool _bFadingEnabled=true;
 	#endregion
 	#region GameObject
 	private void Awake()
@@ -50,10 +51,13 @@ public class FadeScaleColorBehaviour : MonoBehaviour
 			{
 				_cycleProgress=0;
 				_bCanReset=true;
+				_bFadingEnabled=true;
 				slicedSprite.enabled=false;
 			}
 			else
 			{
+				_bFadingEnabled=false;
+				_bCanReset=false;
 				slicedSprite.dimensions = _defaultDimensions2f;
 				slicedSprite.color= defaultColor;
 			}
@@ -80,7 +84,7 @@ public class FadeScaleColorBehaviour : MonoBehaviour
 		if(_cycleProgress>=1) 
 		{
 			_cycleProgress=0;		
-			_bCanReset=true;
+			_bCanReset=_bFadingEnabled;
 		}
 
 		if(_bFadeInProgress==true)
