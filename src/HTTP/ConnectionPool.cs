@@ -67,6 +67,14 @@ namespace HTTP {
 				catch (System.Exception ex) {
 					// The exception is logged and rethrown, so callers see the original error.
 					DebugUtils.Log(ex);
+					if (connection != null) {
+						if (connection.stream != null) {
+							connection.stream.Close();
+						}
+						if (connection.client != null) {
+							connection.client.Close();
+						}
+					}
 					connection = null;
 					throw ;
 				}
