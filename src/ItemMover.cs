@@ -109,9 +109,10 @@ public class ItemMover : MonoBehaviour
 
         if (_callbackToFire != null)
         {
-            _callbackToFire(_gameObject);
-            // Cleared after firing, so the callback runs once per SetCallback.
+            Action<GameObject> callback = _callbackToFire;
+            // Cleared before firing, so the callback runs once per SetCallback.
             _callbackToFire = null;
+            callback(_gameObject);
         }
 
         if (destroyScriptAfterLerping)
