@@ -33,12 +33,11 @@ public class KeyboardIOSAndroid : IKeyboard
 			_editedLabel = textLabel;
 			_orginalText = textLabel.realText;
 
-			// Secure fields and hidden text start from an empty string, so cancelling also
-			// restores an empty string.
-			if (bSecurity || !bShowCurrentText)
-				_orginalText = string.Empty;
-
+			// Secure fields and hidden text start from an empty string; cancelling restores the
+			// original text.
 			_editedText = _orginalText;
+			if (bSecurity || !bShowCurrentText)
+				_editedText = string.Empty;
 			_bSecurity = bSecurity;
 			_bEmail = emailKeyboard;
 			_bUpperCaseOnly = upperCase;
@@ -64,7 +63,7 @@ public class KeyboardIOSAndroid : IKeyboard
 			_keyboardMask.GetComponent<BaseControl>().Activate(true);
 			
 			DebugUtils.Log("Open Keyboard");
-			_touchKeyboard 	= TouchScreenKeyboard.Open(_editedText, keyboardType, false, false, _bSecurity, false, _orginalText);
+			_touchKeyboard 	= TouchScreenKeyboard.Open(_editedText, keyboardType, false, false, _bSecurity, false, _editedText);
 			// Slide gestures stay disabled until CallOnEditFinishEvent enables them again.
 			Singleton.InputHandler.SlideGesture.DisableInput();
 		}

@@ -36,10 +36,10 @@ public class KeyboardPC : IKeyboard
 				_orginalText	= textField.realText; 
                 _orginalTextColor = textField.GetColor();
 
-                if (bSecurity || !bShowCurrentText)
-					_orginalText	= string.Empty;
-			
 				_editedText		= _orginalText;
+                if (bSecurity || !bShowCurrentText)
+					_editedText		= string.Empty;
+			
 				_bEdit 			= true;
 				_bSecurity 		= bSecurity;
 				_bUpperCaseOnly	= upperCase;
