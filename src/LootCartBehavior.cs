@@ -83,9 +83,9 @@ public class LootCartBehavior : MonoBehaviour
         // the offsets.
         if (_bInited == true)
         {
-            // Each frame the parked target is rebuilt from the fixed perimeter plus the current
-            // parallax offset.
-            v3NearCastleLocalPoint.x = _fCastlePerimeter + _parallaxOffset.x;
+            // Each frame the parked target is rebuilt from the fixed perimeter. SetLootCartPosition
+            // adds the current parallax offset.
+            v3NearCastleLocalPoint.x = _fCastlePerimeter;
 
             switch (_lootCartState)
             {
