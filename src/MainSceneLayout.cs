@@ -106,6 +106,7 @@ public class MainSceneLayout : SceneGuiLayoutBase
             Singleton.ResourceManager.OnResourceRoomCollected -= OnResourceRoomCollected;
             Singleton.ResourceManager.OnResourceCountChanged -= ResourceManager_OnResourceCountChanged;
 			Singleton.DataManager.CastleManager.OnCastleDataRefresh -= OnCastleDatRefresh;
+            Singleton.ScenesManager.OnSceneLoad -= OnSceneLoad;
             Singleton.SiEventManager.UnregisterEventHandler<CastleManager.CastleLoaded> ( OnCastleLoad );
         }
         base.OnDestroy();
