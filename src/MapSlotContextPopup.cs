@@ -117,7 +117,7 @@ public class MapSlotContextPopup : BasePopup
             }
             else
             {
-                GetChildByName("buttonFindNew").GetComponent<BaseButton>().SetGrayedOut(btnGrayed);
+                GetChildByName("buttonFindNew").GetComponent<BaseButton>().SetGrayedOut(btnGrayed || Singleton.DataManager.ProfileManager.Viewer.IsTutorialInProgress());
             }
             enemyPagonControl.GetComponent<PagonControl>().SetPagon(_slotData.user.trophies);
             // Gold and mana are passed 100000000 as the second argument of SetNumber.
