@@ -15,8 +15,8 @@ public class MessageTextControl : MonoBehaviour {
 		TextLabel.GetComponent<BaseGraphicControl>().SetColor(mainTextColor, true, true, false);
 		TextLabel.GetComponent<TextFieldExtension>().SetTextOnLabel(txt, true);
 
-		// The move target starts at the local position, but MoveUp and Update work in world space.
-		target = this.transform.localPosition;
+		// The move target starts at the world position, as MoveUp and Update work in world space.
+		target = this.transform.position;
 		
 		if (timerHiding) {
 			// Invoke finds the method by name, so renaming it stops messages from hiding on their
