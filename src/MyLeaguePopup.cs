@@ -33,6 +33,8 @@ public class MyLeaguePopup : BasePopup
 	{
 		if (Singleton.IsValid)
 		{
+			Singleton.LeaderboardManager.OnLeagueLeaderboardRefreshedEvent -= 
+				new LeaderboardManager.OnLeagueLeaderboardRefreshed(OnGetMyLeaguePlayersList);
 		}
 		
 		base.OnDestroy();
@@ -51,8 +53,10 @@ public class MyLeaguePopup : BasePopup
 		base.ShowWindowInternal(fFadeTime);
 
 		Spinner.GetComponent<BaseControl>().Activate(true);
-		// Subscribes on every show and is never unsubscribed here, so each reopen adds another
-		// handler to the event.
+		// Removes any earlier handler before subscribing, so each reopen keeps a single
+		// handler on the event.
+		Singleton.LeaderboardManager.OnLeagueLeaderboardRefreshedEvent -= 
+				new LeaderboardManager.OnLeagueLeaderboardRefreshed(OnGetMyLeaguePlayersList);
 		Singleton.LeaderboardManager.OnLeagueLeaderboardRefreshedEvent += 
 				new LeaderboardManager.OnLeagueLeaderboardRefreshed(OnGetMyLeaguePlayersList);
 		// The spinner stays visible until OnGetMyLeaguePlayersList runs with the result.
