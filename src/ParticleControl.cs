@@ -52,7 +52,7 @@ public class ParticleControl : MonoBehaviour
         if (applyRotation)
         {
             Vector3 delta = gameObject.transform.position - v3PrevPosition;
-            if (delta.x > fMoveEpsilon || delta.y > fMoveEpsilon)
+            if (Mathf.Abs(delta.x) > fMoveEpsilon || Mathf.Abs(delta.y) > fMoveEpsilon)
             {
                 // The Z angle comes from the pitch of a look rotation along this frame's movement.
                 // ToEuler gives radians, hence Rad2Deg, then fAngleCorrection is added.
