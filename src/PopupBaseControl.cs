@@ -95,8 +95,7 @@ public class PopupBaseControl : BaseControlContainer
 
     /// <summary>
     /// Lays out the frame from windowSize and sizes the edge colliders to fill the scene around the
-    /// background. Sets the collider flag to true without subscribing handlers, so the first
-    /// ShowInternal toggle after this does nothing.
+    /// background. Enables the colliders and attaches their press handlers if they are not already.
     /// </summary>
     public void InitWindowBaseControls()
     {
@@ -243,7 +242,7 @@ public class PopupBaseControl : BaseControlContainer
             gameObject.GetComponent<BoxCollider2D>().size = new Vector3(v2SceneSize.x, v2SceneSize.y);
         }
 
-        _bCollidersEnable = true;
+        ToggleInternalColliders(true);
     }
 
     #endregion
@@ -457,14 +456,14 @@ public class PopupBaseControl : BaseControlContainer
     #region =========================== CHANGE BACKGROUND SIZE ==========================
 
     /// <summary>
-    /// Writes the size to the sprite, but InitWindowBaseControls then resets the sprite to
-    /// windowSize, so the new size shows only if windowSize already matches.
+    /// Stores the size in windowSize and the sprite, then lays the frame out again.
     /// </summary>
     public void SetBackgroundSize(Vector2 v2Dimensions)
     {
         if (popupBackground != null)
         {
             popupBackground.GetComponent<tk2dSlicedSprite>().dimensions = v2Dimensions;
+            windowSize = v2Dimensions;
         }
 
         InitWindowBaseControls();
