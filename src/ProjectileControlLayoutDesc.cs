@@ -63,6 +63,7 @@ public class ProjectileControlLayoutDesc : MonoBehaviour
         {
             finalControlScale = controlScale * Singleton.DataManager.DeviceConfigManager.Data.ProjectileControlScaleMultiplier;
             finalHorizontalSpacing = horizontalSpacing * Singleton.DataManager.DeviceConfigManager.Data.ProjectileControlScaleMultiplier;
+            AlignedLocalPositionX = AlignedLocalPositionX * Singleton.DataManager.DeviceConfigManager.Data.ProjectileControlScaleMultiplier;
         }
 
 
