@@ -82,11 +82,11 @@ public class ProjectileIndicatorControl : BaseControlContainer {
 		switch(indicatorDirection) {
 		case IndicatorDirectionEnum.EAST://RIGHT
 			IndicatorSprite.transform.rotation = Quaternion.Euler(new Vector3(0,0,90));
-			newCoords = new Vector2(gameWorldCoordsTopRightAnchor.x, _projectileRef.transform.position.y);
+			newCoords = new Vector2(gameWorldCoordsTopRightAnchor.x, Mathf.Clamp(_projectileRef.transform.position.y, gameWorldCoordsBottomLeftAnchor.y, gameWorldCoordsTopRightAnchor.y));
 			break;
 		case IndicatorDirectionEnum.WEST://LEFT
 			IndicatorSprite.transform.rotation = Quaternion.Euler(new Vector3(0,0,-90));
-			newCoords = new Vector2(gameWorldCoordsBottomLeftAnchor.x, _projectileRef.transform.position.y);
+			newCoords = new Vector2(gameWorldCoordsBottomLeftAnchor.x, Mathf.Clamp(_projectileRef.transform.position.y, gameWorldCoordsBottomLeftAnchor.y, gameWorldCoordsTopRightAnchor.y));
 			break;
 		case IndicatorDirectionEnum.NORTH:
 			IndicatorSprite.transform.rotation = Quaternion.Euler(new Vector3(0,0,180));
