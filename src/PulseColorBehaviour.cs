@@ -97,6 +97,9 @@ public class PulseColorBehaviour : MonoBehaviour
 		_curreentColor.g = Mathf.Lerp (colorFrom.g, colorTo.g, fPercent);
 		_curreentColor.b = Mathf.Lerp (colorFrom.b, colorTo.b, fPercent);
 
-		_graphicControl.SetColor (_curreentColor, false,  true, false);
+		if(_graphicControl != null)
+		{
+			_graphicControl.SetColor (_curreentColor, false,  true, false);
+		}
 	}
 }
