@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class PulseCurveBehaviour : PulseBehaviour
 {
-	public AnimationCurve curve = AnimationCurve.Linear(0, 1, 1, 2);
+	public AnimationCurve curve = AnimationCurve.Linear(0, 0, 1, 1);
 
 	protected override float Evaluate(float startingScale, float endingScale, float pulseProgress)
 	{
