@@ -47,8 +47,8 @@ public class ResourceManager : BaseSingletonObject
 
                 int iGoldToDistribute = Singleton.DataManager.CastleManager.EnemyCastleViewer.GetResourceTypeQuantity( ResourceType.GOLD.ToString() );
                 int iManaToDistribute = Singleton.DataManager.CastleManager.EnemyCastleViewer.GetResourceTypeQuantity( ResourceType.MANA.ToString() );
-                DistributeEnemyResourcesEvenlyAcrossStorages( ResourceType.GOLD, iGoldToDistribute );
-                DistributeEnemyResourcesEvenlyAcrossStorages( ResourceType.MANA, iManaToDistribute );
+                iGoldToDistribute = DistributeEnemyResourcesEvenlyAcrossStorages( ResourceType.GOLD, iGoldToDistribute );
+                iManaToDistribute = DistributeEnemyResourcesEvenlyAcrossStorages( ResourceType.MANA, iManaToDistribute );
 
 
                 int iGoldInProduction = Singleton.DataManager.CastleManager.EnemyCastleViewer.GetResourceTypeTotalQuantityInProductionRooms( ResourceType.GOLD.ToString() );
@@ -158,7 +158,10 @@ public class ResourceManager : BaseSingletonObject
         replayData.ManaToSteal = _iManaToSteal;
     }
 
-    private void DistributeEnemyResourcesEvenlyAcrossStorages( ResourceType resType, int value )
+    /// <summary>
+    /// Returns the amount placed in the storage rooms, which is capped at their capacity.
+    /// </summary>
+    private int DistributeEnemyResourcesEvenlyAcrossStorages( ResourceType resType, int value )
     {
         int iTotalValueTodistribute = value;
 
@@ -188,13 +191,14 @@ public class ResourceManager : BaseSingletonObject
             {
                 iTotalValueTodistribute = iStorageCapacity;
             }
+            value = iTotalValueTodistribute;
             if ( allStorageRoomData.Count > 0 ) // dont sort if obsolete
             {
                 QuickSort( allStorageRoomData, 0, allStorageRoomData.Count - 1, resType );
             }
             else
             {
-                return;
+                return value;
             }
 
             for ( int i = 0; i < allStorageRoomData.Count; i++ )
@@ -229,6 +233,7 @@ public class ResourceManager : BaseSingletonObject
                 iTotalValueTodistribute = iTotalValueTodistribute - iValueToAssigneToRoom + iLeft;
             }
         }
+        return value;
     }
 
     #region Static Functions
