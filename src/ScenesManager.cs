@@ -350,6 +350,7 @@ public class ScenesManager : BaseSingletonObject
                     {
                         Debug.LogWarning("Try to unload Scene, but scene isn't exists, scene: " + _currentScene);
                         ResetApplication();
+                        ChangeSceneLoadPhase(EState.CLOSE);
                         return;
                     }
 
@@ -453,6 +454,9 @@ public class ScenesManager : BaseSingletonObject
                     // place.
                     _sceneLoadOperation = SceneManager.LoadSceneAsync(GetSceneName(_targetSceneToLoad), LoadSceneMode.Additive);
                     _sceneLoadOperation.allowSceneActivation = true;
+                    // Cleared once the load has started, so a ChangeScene call made during
+                    // loading is not lost and starts a new cycle from IDLE.
+                    _targetSceneToLoad = ESceneType.SCENE_NONE;
 
                     ChangeSceneLoadPhase(EState.LOADING);
                 }
@@ -461,9 +465,6 @@ public class ScenesManager : BaseSingletonObject
             case EState.LOADING:
                 if (_sceneLoadOperation.isDone == true)
                 {
-                    // Cleared only when the load has finished, so a ChangeScene call made during
-                    // loading is not lost and starts a new cycle from IDLE.
-                    _targetSceneToLoad = ESceneType.SCENE_NONE;
                     ChangeSceneLoadPhase(EState.POSTLOAD_BEGIN);
                 }
                 break;
