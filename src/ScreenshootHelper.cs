@@ -40,6 +40,7 @@ public class ScreenshootHelper
         stream.Write(ba, 0, ba.Length);
         
         // Destroy unmanaged resources.
+        UnityEngine.Object.Destroy(screenshotCamera.targetTexture);
         UnityEngine.Object.Destroy(screenshotGO);
         UnityEngine.Object.Destroy(texture);
     }
