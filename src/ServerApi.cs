@@ -17,9 +17,10 @@ public static class ServerApi
 	public static void GetServerHealthCheck(ServerRequestComplete onComplete = null, ServerRequestError onError = null)
 	{
 		// The health check goes to a raw path without GetPathRoute and sends no auth or platform
-		// header. Only the completion callback is registered on the request.
+		// header. The completion and error callbacks are registered on the request.
 		ServerRequest request = new ServerRequest(ServerPath.GetServerHealthCheck, "GET");
 		request.OnComplete(onComplete);
+		request.OnError(onError);
 		request.Send();
 	}
 
@@ -379,7 +380,7 @@ public static class ServerApi
 	}
 
     /// <summary>
-    /// Only the error callback is registered on this request, so onComplete is never attached here.
+    /// Both the completion and error callbacks are registered on this request.
     /// </summary>
     public static void PostCollectReward(int iLocationId, ServerRequestComplete onComplete = null, ServerRequestError onError = null)
     {
@@ -388,6 +389,7 @@ public static class ServerApi
 		request.AddHeader("x-plat", GetRuntimePlatform());
 		request.AddHeader("X-Createrria-Auth", Singleton.ServerManager.UserAccessToken);
 		request.Add("locationId", iLocationId);
+		request.OnComplete(onComplete);
 		request.OnError(onError);
 		request.Send(true);
 	}
