@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 
 public delegate void ServerRequestComplete(ServerRequest request);
 public delegate void ServerRequestError(ErrorDataJSON error);
@@ -92,7 +93,7 @@ public class ServerRequest
     {
         // Keys must be strings or the cast throws; Hashtable.Add throws on a key that is already
         // present, as does Add(key, value).
-        foreach (string key in data)
+        foreach (string key in data.Keys)
         {
             fields.Add(key, data[key]);
         }
@@ -234,9 +235,8 @@ public class ServerRequest
         {
             if (fields[key] is string)
             {
-                // String values are not escaped, so a quote or backslash inside one breaks the
-                // JSON body.
-                newPostData = newPostData + "\"" + key + "\":" + "\"" + fields[key] + "\",";
+                // Quotes and backslashes inside string values are escaped for the JSON body.
+                newPostData = newPostData + "\"" + key + "\":" + "\"" + ((string)fields[key]).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",";
                 continue;
             }
             
@@ -256,9 +256,9 @@ public class ServerRequest
                 continue;
             }
 
-            // Non-string values are written with ToString() and no quotes, so numbers come out as
-            // JSON numbers but bools come out as True/False.
-            newPostData = newPostData + "\"" + key + "\":" + fields[key] + ",";
+            // Non-string values are written with the invariant culture and no quotes, so numbers come
+            // out as JSON numbers and bools come out as true/false.
+            newPostData = newPostData + "\"" + key + "\":" + (fields[key] is bool ? ((bool)fields[key] ? "true" : "false") : Convert.ToString(fields[key], CultureInfo.InvariantCulture)) + ",";
         } // foreach
 
         if (!string.IsNullOrEmpty(newPostData))
