@@ -222,6 +222,8 @@ public class SiEventManager : BaseSingletonObject
             {
                 bool exists = true;
                 
+                entries = _siEventHandlerCollection[typeKey];
+
                 foreach ( SiEventListenerToAdd listenerToAdd in newLock.listenersToAdd )
                 {
                     exists = CanHandlerBeAddedToListenerList( listenerToAdd.weakRef, entries );
@@ -229,7 +231,7 @@ public class SiEventManager : BaseSingletonObject
                     SiEventHandlerEntry newEntry = new SiEventHandlerEntry (listenerToAdd.weakRef, listenerToAdd.siEventAnonymous);
                     // Queued handlers are appended only now, so they first receive the next raise
                     // of this type.
-                    entries.AddLast( newEntry );
+                    if ( exists ) { entries.AddLast( newEntry ); }
                 }
             }
 
@@ -290,7 +292,7 @@ public class SiEventManager : BaseSingletonObject
         bool exists = CanHandlerBeAddedToListenerList( siEventHandler, _siEventHandlerCollection[typeKey] );
 
         SiEventHandlerEntry entry = new SiEventHandlerEntry (siEventHandler, new SiEventAnonymous( handlerLocal ) );
-        _siEventHandlerCollection[typeKey].AddLast( entry );
+        if ( exists ) { _siEventHandlerCollection[typeKey].AddLast( entry ); }
     }
 
     private void UnregisterEventHandler( SiEventToDelete eventToDelete )
@@ -334,6 +336,20 @@ public class SiEventManager : BaseSingletonObject
                 _eventToDeleteList.Add( eventToDelete );
             }
 
+            foreach ( SiEventLock siEventLock in _siEventLockStack )
+            {
+                if (siEventLock.type != typeKey) { continue; }
+
+                for (int i=0; i< siEventLock.listenersToAdd.Count; i++)
+                {
+                    if (object.Equals (siEventLock.listenersToAdd[i].weakRef, eventToDelete.weakRef))
+                    {
+                        siEventLock.listenersToAdd.RemoveAt(i);
+                        i--;
+                    }
+                }
+            }
+
             for (int i=0; i< _eventToAddList.Count; i++)
             {
                 if (_eventToAddList[i].typeKey == typeKey)
@@ -366,10 +382,14 @@ public class SiEventManager : BaseSingletonObject
     }
 
     /// <summary>
-    /// True when no entry with an equal delegate is in the list.
+    /// True when no active entry with an equal delegate is in the list.
     /// </summary>
     private bool CanHandlerBeAddedToListenerList( Delegate weakRef, LinkedList< SiEventHandlerEntry > listOfHandlerEntries )
     {
-        return FindHandlerWithMatchingHashCodeInLinkedList( weakRef, listOfHandlerEntries ) == null;
+        foreach ( var e in listOfHandlerEntries )
+        {
+            if ( e.Anonymous.active && object.Equals( weakRef, e.WeakRef ) ) { return false; }
+        }
+        return true;
     }
 }
