@@ -36,12 +36,12 @@ public class SimpleMovingBehaviour : MonoBehaviour
 	{		
 		// change position to other side of scene
 		
-		if( Mathf.Abs(gameObject.transform.localPosition.x) > (_v2SceneSize.x + _v2ObjectSize.x)/2 )
+		if( jumpAfterSceneBorder && Mathf.Abs(gameObject.transform.localPosition.x) > (_v2SceneSize.x + _v2ObjectSize.x)/2 )
 		{
 			Usefull.SetLocalPosition( gameObject, new Vector3( -gameObject.transform.localPosition.x, gameObject.transform.localPosition.y) );
 		}
 		
-		if( Mathf.Abs(gameObject.transform.localPosition.y) > (_v2SceneSize.y + _v2ObjectSize.y)/2 )
+		if( jumpAfterSceneBorder && Mathf.Abs(gameObject.transform.localPosition.y) > (_v2SceneSize.y + _v2ObjectSize.y)/2 )
 		{
 			Usefull.SetLocalPosition( gameObject, new Vector3( gameObject.transform.localPosition.x, -gameObject.transform.localPosition.y) );
 		}
