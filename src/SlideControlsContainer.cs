@@ -89,6 +89,8 @@ public class SlideControlsContainer : BaseControlContainer{
 
     protected override void OnDestroy()
     {
+        Singleton.InputHandler.SlideGesture.OnGestureSlide -= OnSlideGesture;
+
         for (int i = 0; i < slideButtons.Length; ++i)
         {
             Destroy(slideButtons[i]);
@@ -208,7 +210,7 @@ public class SlideControlsContainer : BaseControlContainer{
         {
             for (int i = 0; i < additionalSlideControls.Length; ++i)
             {
-                Usefull.MoveLocalPosition(additionalSlideControls[i].gameObject, -_fButtonsPosition, 0);
+                Usefull.MoveLocalPosition(additionalSlideControls[i].gameObject, _fButtonsPosition, 0);
             }
         }
 
@@ -382,6 +384,11 @@ public class SlideControlsContainer : BaseControlContainer{
                     slideButtons[i].ID = slideButtons[i].ID - slideButtons.Length;
                 }
             }
+        }
+
+        for (int i = 0; i < additionalSlideControls.Length; ++i)
+        {
+            Usefull.MoveLocalPosition(additionalSlideControls[i].gameObject, -fMoveX, 0);
         }
 
         return fMoveX;
