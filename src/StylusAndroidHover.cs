@@ -4,8 +4,7 @@ using UnityEngine;
 public class StylusAndroidHover : IStylusDevice
 {
     /// <summary>
-    /// Null until Initialize runs on Android. The query methods then dereference it without a
-    /// check.
+    /// Null until Initialize runs on Android. The query methods check it before use.
     /// </summary>
     private AndroidJavaObject _plugin;
     private StylusState stylusState = new StylusState();
@@ -19,7 +18,7 @@ public class StylusAndroidHover : IStylusDevice
         if (_plugin != null)
         {
             // A live plugin is reused, and a plugin with a null native handle is created again.
-            if (_plugin.GetRawObject().ToInt32() != 0)
+            if (_plugin.GetRawObject() != System.IntPtr.Zero)
                 return;
         }
 
@@ -37,14 +36,14 @@ public class StylusAndroidHover : IStylusDevice
     /* IStylusDevice */
     public bool HasPendingEvent()
     {
-        return _plugin.Call<bool>("HasPendingEvent");
+        return _plugin != null && _plugin.Call<bool>("HasPendingEvent");
     }
 
     /* IStylusDevice */
     public StylusState GetStylusState()
     {
         // Without a native object or a pending event, the last state is returned unchanged.
-        if (_plugin.GetRawObject().ToInt32() == 0)
+        if (_plugin == null || _plugin.GetRawObject() == System.IntPtr.Zero)
             return stylusState;
 
         if (!_plugin.Call<bool>("HasPendingEvent"))
@@ -65,7 +64,7 @@ public class StylusAndroidHover : IStylusDevice
         if (javaObj == null)
             return Vector2.zero;
 
-        if (javaObj.GetRawObject().ToInt32() == 0)
+        if (javaObj.GetRawObject() == System.IntPtr.Zero)
             return Vector2.zero;
 
         float x = javaObj.Call<float>("getX");
@@ -82,7 +81,7 @@ public class StylusAndroidHover : IStylusDevice
         if (javaObj == null)
             return StylusAction.HOVER_EXIT;
 
-        if (javaObj.GetRawObject().ToInt32() == 0)
+        if (javaObj.GetRawObject() == System.IntPtr.Zero)
             return StylusAction.HOVER_EXIT;
 
         // Only codes 9, 7 and 10 are mapped. Any other action is treated as HOVER_EXIT.
