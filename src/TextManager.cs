@@ -175,9 +175,8 @@ public class TextManager: BaseSingletonObject
         string newLine = string.Empty;
         newLine += '\n';
 
-        // Reads pairs, so an odd element count (e.g. a trailing newline) makes split[i + 1] go out
-        // of range.
-        for (int i = 0; i < split.Length; i += 2)
+        // Reads pairs; an unpaired last element (e.g. after a trailing newline) is skipped.
+        for (int i = 0; i + 1 < split.Length; i += 2)
         {
             sb.Length = 0;
 
