@@ -31,6 +31,7 @@ public class TimeMachine : BaseSingletonObject
         public TimeTriple(float constantScale)
         {
             _constantScale = constantScale;
+            _currentScale = constantScale;
         }
 
         public float currentScale
