@@ -14,6 +14,7 @@ public class TopPlayersPopup : BasePopup
     {
         if (Singleton.IsValid)
         {
+            Singleton.LeaderboardManager.OnTopGlobalLeaderboardRefreshedEvent -= OnGetTopPlayersList;
         }
 
         base.OnDestroy();
@@ -32,8 +33,9 @@ public class TopPlayersPopup : BasePopup
 
         Spinner.GetComponent<BaseControl>().Activate(true);
 
-        // Subscribed on every show and never removed here, so each reopen adds another handler to
-        // the event.
+        // Any earlier subscription is removed before subscribing, so each reopen keeps a single handler
+        // on the event.
+        Singleton.LeaderboardManager.OnTopGlobalLeaderboardRefreshedEvent -= OnGetTopPlayersList;
         Singleton.LeaderboardManager.OnTopGlobalLeaderboardRefreshedEvent += OnGetTopPlayersList;
         Singleton.LeaderboardManager.GetTopGlobalLeaderboard();
     }
