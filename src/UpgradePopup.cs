@@ -171,6 +171,7 @@ public class UpgradePopup : BasePopup
 		SetPriceButton(ProjectileType);
 
         // Set the sprite
+        DescribedObjectSprite.GetComponent<BaseGraphicControl>().Activate(true);
         Usefull.Sprite.SetSprite(ProjectileAtlasRef, DescribedObjectSprite, ProjectileType.SpriteId);
 
         // Let's see if we are going too big
@@ -498,6 +499,7 @@ public class UpgradePopup : BasePopup
         else
         {
             UpgradeButton.GetComponent<BaseControl>().SetGrayedOut(true);
+            RequirementContainer.Activate(true);
 
             // Requirement parent
             RequirementContainer.GetChildByName("RequirementLabel").GetComponent<TextFieldExtension>().SetTextOnLabel(Singleton.TextManager.GetText("UPGRADENOTE"), true, false, false, false);
@@ -554,6 +556,7 @@ public class UpgradePopup : BasePopup
         {
             // Disable upgrade button
             UpgradeButton.GetComponent<BaseControl>().SetGrayedOut(true);
+            RequirementContainer.Activate(true);
             RequirementContainer.GetChildByName("RequirementLabel").GetComponent<TextFieldExtension>().SetTextOnLabel(Singleton.TextManager.GetText("UPGRADENOTE"), true, false, false, false);
             RequirementContainer.GetChildByName("RequirementLabelDesc").GetComponent<TextFieldExtension>().SetTextOnLabel(Singleton.TextManager.GetText("AMMOUPGRADEWARNING"), true, false, false, false);
         }
@@ -584,6 +587,7 @@ public class UpgradePopup : BasePopup
                     {
                         // Disable upgrade button
                         UpgradeButton.GetComponent<BaseControl>().SetGrayedOut(true);
+                        RequirementContainer.Activate(true);
 
                         // Requirement parent
                         RequirementContainer.GetChildByName("RequirementLabel").GetComponent<TextFieldExtension>().SetTextOnLabel(Singleton.TextManager.GetText("UPGRADENOTE"), true, false, false, false);
