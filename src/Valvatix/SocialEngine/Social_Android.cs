@@ -103,9 +103,9 @@ namespace Valvatix.SocialEngine
             if (!IsUserAuthenticated())
             {
                 PlayGameServices.setToastSettings(GPGToastPlacement.TOP_CENTER);
-                // Silent authentication shows no sign-in UI; the result comes back through
+                // Authentication shows the sign-in UI when needed; the result comes back through
                 // authenticationSucceededEvent or authenticationFailedEvent.
-                PlayGameServices.attemptSilentAuthentication();
+                PlayGameServices.authenticate();
             }
         }
 
