@@ -48,6 +48,7 @@ public class VideoTentControl : BaseControlContainer
 		{
 			Singleton.ScenesManager.OnSceneLoad -= OnSceneLoad;
 			Singleton.AdsManager.onVideoAdPrepared -= OnVideoAdPrepared;
+			Singleton.AdsManager.onVideoAdClosed -= OnVideoAdClosed;
 		}
 	}
 
