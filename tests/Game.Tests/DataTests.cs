@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -180,10 +182,26 @@ namespace Game.Tests
                 Assert.False(game.ServerGot("PUT /v6/userUpdate/me"));
 
                 Singleton.ServerManager.debugUpdateProfile = true;
-                profile.PushImmediatelyProfileData();
-                // The server logs the request before it applies the body.
-                game.RunUntil(() => game.ServerGot("PUT /v6/userUpdate/me") && (int)game.Server.Profile["trophies"] == 0, 120);
+                // On a device whose culture writes dates with dots, the castle's times still go out in the
+                // format the next load parses.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    profile.PushImmediatelyProfileData();
+                    // The server logs the request before it applies the body.
+                    game.RunUntil(() => game.ServerGot("PUT /v6/userUpdate/me") && (int)game.Server.Profile["trophies"] == 0, 120);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
                 Assert.Equal(5, (int)game.Server.Profile["achievements"].AsArray().First(a => (string)a["id"] == "achivFortress")["currentProgress"]);
+                JsonObject castle = game.Server.Profile["castle"].AsObject();
+                string[] times = castle["roomsList"].AsArray().SelectMany(r => new[] { r["buildingStartTimestamp"], r["lastCollectTime"] })
+                    .Append(castle["ammoProductionStartTimestamp"]).Select(t => (string)t).Where(t => !string.IsNullOrEmpty(t)).ToArray();
+                Assert.NotEmpty(times);
+                Assert.All(times, t => DateTime.ParseExact(t, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
             }
         }
 
