@@ -266,8 +266,13 @@ namespace Game.Tests
         [Fact]
         public void ScoutAttackShotsAndHitsWinTwoStarsShownInTheSummary()
         {
-            // A few trophies short of rank 3 (230), so the won battle promotes the player.
-            using (SceneHost host = new SceneHost(server => server.Profile["trophies"] = 220))
+            // A few trophies short of rank 3 (230), so the won battle promotes the player; Rowan holds more mana
+            // than the castle's rooms can store.
+            using (SceneHost host = new SceneHost(server =>
+            {
+                server.Profile["trophies"] = 220;
+                server.Players.First(p => (string)p["user"]["userId"] == "player2")["castle"]["resourcesList"][1]["quantity"] = 100000;
+            }))
             {
                 int trophies = Singleton.DataManager.ProfileManager.Viewer.GetYourTrophies();
                 host.Main.Click(OpenMap(host)[1].gameObject);
@@ -277,6 +282,8 @@ namespace Game.Tests
                 RunUntilChangedTo(host, ScenesManager.ESceneType.SCENE_BATTLE);
                 Assert.Equal("player2", (string)host.Game.Server.Posted.Last(p => p.Route == "postStartBattle").Body["defenderId"]);
                 BattleSceneLayout layout = Begin(host);
+                // Mana beyond what Rowan's rooms can hold lies nowhere to be looted.
+                Assert.True(int.Parse(layout.EnemyMana.CurrentAmountLabel.realText) < 100000);
                 Assert.Equal("Rowan", layout.EnemyBanner.GetComponent<BaseControlContainer>().GetChildByName("enemyName").GetComponent<TextFieldExtension>().GetTextFromLabel());
 
                 host.Main.Click(layout.GetChildByName("ProjectileControl0"));
