@@ -434,9 +434,9 @@ public class AdsManager : BaseSingletonObject
     /// The reward event and the close event may both fire for one ad, so subscribers can receive
     /// more than one result per show.
     /// </summary>
-    void RewardedVideoAdRewardedEvent(IronSourcePlacement ssp)
+    void RewardedVideoAdRewardedEvent(IronSourcePlacement placement)
     {
-        DebugUtils.Log("I got RewardedVideoAdRewardedEvent, amount = " + ssp.getRewardAmount() + " name = " + ssp.getRewardName());
+        DebugUtils.Log("I got RewardedVideoAdRewardedEvent, amount = " + placement.getRewardAmount() + " name = " + placement.getRewardName());
 
         Usefull.ShortCalls.HideCurtain(BlockCurtain.ECurtainType.ADS_MANAGER_SHOW_VIDEO);
         Singleton.SoundsManager.MuteAllSoundsForAds(false);

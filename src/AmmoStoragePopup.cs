@@ -65,31 +65,31 @@ public class AmmoStoragePopup : BasePopup
     // counted here.
     this.AmmoProgressBar.GetComponent<ProgressBarControl>().SetFormatedFilling(Singleton<DataManager>.Instance.CastleManager.Viewer.GetAmmoCapacityInStorage(), Singleton<DataManager>.Instance.CastleManager.Viewer.GetTotalAmmoCapacity());
     List<ProjectileManager.BaseProjectileData> storageAmmoList = Singleton<ProjectileManager>.Instance.GetPlayerProjectilesList();
-    bool flag = false;
-    int index1 = 0;
+    bool anyProjectileStored = false;
+    int usedControlCount = 0;
     // Packs projectiles with a positive amount into the leading controls in list order, skipping
     // empty types. It stops once every control is used, so any extra types are not shown.
     for (int index2 = 0; index2 < storageAmmoList.Count; ++index2)
     {
       if (storageAmmoList[index2].Amount > 0)
       {
-        flag = true;
-        this.StorageProductionControlTab[index1].GetComponent<BaseControl>().Activate(true);
-        this.StorageProductionControlTab[index1].GetComponent<ProjectileControl>().SetProjectileData(storageAmmoList[index2]);
-        ++index1;
-        if (this.StorageProductionControlTab.Length <= index1)
+        anyProjectileStored = true;
+        this.StorageProductionControlTab[usedControlCount].GetComponent<BaseControl>().Activate(true);
+        this.StorageProductionControlTab[usedControlCount].GetComponent<ProjectileControl>().SetProjectileData(storageAmmoList[index2]);
+        ++usedControlCount;
+        if (this.StorageProductionControlTab.Length <= usedControlCount)
           break;
       }
     }
     // The "no projectiles" text shows only when no entry has a positive amount, including when the
     // list is empty.
-    if (!flag)
+    if (!anyProjectileStored)
       this.NoProjectilesText.GetComponent<BaseControl>().Activate(true);
     else
       this.NoProjectilesText.GetComponent<BaseControl>().Activate(false);
     // Turns off the controls left over after packing, so a type whose amount drops to zero
     // disappears on the next refresh.
-    for (int index2 = index1; index2 < this.StorageProductionControlTab.Length; ++index2)
+    for (int index2 = usedControlCount; index2 < this.StorageProductionControlTab.Length; ++index2)
       this.StorageProductionControlTab[index2].GetComponent<BaseControl>().Activate(false);
   }
 

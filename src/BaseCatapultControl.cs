@@ -168,31 +168,31 @@ public class BaseCatapultControl : MonoBehaviour
 			}
 			// Drag offset from the touch field centre; inside TouchFieldRadius the finger position
 			// is used as is, outside it is projected onto the circle.
-			Vector3 vector = dragDesc.v3PositionWorld - TouchFieldPivot.position;
-			Vector3 vector2;
-			if (vector.magnitude < TouchFieldRadius)
+			Vector3 dragOffset = dragDesc.v3PositionWorld - TouchFieldPivot.position;
+			Vector3 pullPoint;
+			if (dragOffset.magnitude < TouchFieldRadius)
 			{
-				vector2 = dragDesc.v3PositionWorld;
+				pullPoint = dragDesc.v3PositionWorld;
 			}
 			else
 			{
-				vector2 = calculatePositionOnCircle(TouchFieldPivot.position, new Vector3(TouchFieldPivot.position.x, TouchFieldPivot.position.y + TouchFieldRadius, TouchFieldPivot.position.z), dragDesc.v3PositionWorld);
+				pullPoint = calculatePositionOnCircle(TouchFieldPivot.position, new Vector3(TouchFieldPivot.position.x, TouchFieldPivot.position.y + TouchFieldRadius, TouchFieldPivot.position.z), dragDesc.v3PositionWorld);
 				// The circle projection returns z = 0, so the finger's z is restored.
-				vector2.z = dragDesc.v3PositionWorld.z;
+				pullPoint.z = dragDesc.v3PositionWorld.z;
 			}
 			// Clamps the pull point to the left of the touch field and no higher than the pivot,
 			// so the shot can only aim up and to the right.
-			if (vector2.x > TouchFieldPivot.position.x)
+			if (pullPoint.x > TouchFieldPivot.position.x)
 			{
-				vector2.x = TouchFieldPivot.position.x;
+				pullPoint.x = TouchFieldPivot.position.x;
 			}
-			if (vector2.y > PivotPosition.position.y)
+			if (pullPoint.y > PivotPosition.position.y)
 			{
-				vector2.y = PivotPosition.position.y;
+				pullPoint.y = PivotPosition.position.y;
 			}
 			// Mirrors the pull point through the pivot: pulling back-left points ShootingDirection
 			// forward-right.
-			ShootingDirection.position = -(vector2 - PivotPosition.position) + PivotPosition.position;
+			ShootingDirection.position = -(pullPoint - PivotPosition.position) + PivotPosition.position;
 			// Keeps the aim vector at least TouchFieldRadiusMin long so the force curve input
 			// below never goes negative.
 			ShootingDirection.localPosition = ShootingDirection.localPosition.normalized * Mathf.Max(ShootingDirection.localPosition.magnitude, TouchFieldRadiusMin);
@@ -200,37 +200,37 @@ public class BaseCatapultControl : MonoBehaviour
 			// Curve input maps pull length from [TouchFieldRadiusMin, TouchFieldRadius] to [0, 1];
 			// with defaults 2 and 3, a pull of 2.5 evaluates the curve at 0.5. Must match the
 			// SHOOTING formula so the preview equals the real shot.
-			Vector2 vector3 = ShootingDirection.localPosition.normalized * ReleaseForceCurve.Evaluate((ShootingDirection.localPosition.magnitude - TouchFieldRadiusMin) / (TouchFieldRadius - TouchFieldRadiusMin)) * ReleaseForceMultiplier;
-			vector3 = CurrentProjectile.GetComponent<AttributeProjectile>().RecalculateVelocityWithNewGravityScale(vector3);
+			Vector2 releaseVelocity = ShootingDirection.localPosition.normalized * ReleaseForceCurve.Evaluate((ShootingDirection.localPosition.magnitude - TouchFieldRadiusMin) / (TouchFieldRadius - TouchFieldRadiusMin)) * ReleaseForceMultiplier;
+			releaseVelocity = CurrentProjectile.GetComponent<AttributeProjectile>().RecalculateVelocityWithNewGravityScale(releaseVelocity);
 			// UpdateTrajectory also overwrites ReleaseForceMultiplier by projectile type, so the
 			// value used here is the one set on the previous drag event.
-			Trajectory.UpdateTrajectory(base.gameObject, PivotPosition.position, vector3, CurrentProjectile.GetComponent<AttributeProjectile>());
+			Trajectory.UpdateTrajectory(base.gameObject, PivotPosition.position, releaseVelocity, CurrentProjectile.GetComponent<AttributeProjectile>());
 			// The preview starts at the pivot, so the nodes are shifted by the pivot-to-arm offset
 			// and then by the arm tip rotated to the release angle.
-			float num = PivotPosition.position.y - Arm.transform.position.y;
-			Vector3 vector4 = default(Vector3);
-			vector4 = new Vector3();
-			vector4.y = Mathf.Cos(ReleaseArmRotation * ((float)Math.PI / 180f)) * num;
-			vector4.x = (0f - Mathf.Sin(ReleaseArmRotation * ((float)Math.PI / 180f))) * num;
-			vector4.z = 0f;
+			float armLength = PivotPosition.position.y - Arm.transform.position.y;
+			Vector3 armTipOffset = default(Vector3);
+			armTipOffset = new Vector3();
+			armTipOffset.y = Mathf.Cos(ReleaseArmRotation * ((float)Math.PI / 180f)) * armLength;
+			armTipOffset.x = (0f - Mathf.Sin(ReleaseArmRotation * ((float)Math.PI / 180f))) * armLength;
+			armTipOffset.z = 0f;
 			Trajectory.AddVectorToLocalPosition(-(PivotPosition.localPosition - Arm.transform.localPosition));
-			Trajectory.AddVectorToLocalPosition(vector4);
+			Trajectory.AddVectorToLocalPosition(armTipOffset);
 			TouchPoint.transform.position = ShootingDirection.position - 3f * ShootingDirection.localPosition;
 			// The first assignment is always overwritten; the touch marker follows the finger.
 			TouchPoint.transform.position = dragDesc.v3PositionWorld;
 			// Loaded arm angle is the release angle plus up to 60 degrees of wind-up from the
 			// force curve, clamped to [ReleaseRotationConstraint, LoadedArmRotationConstraint].
-			float num2 = ReleaseArmRotation + 60f * ReleaseForceCurve.Evaluate((ShootingDirection.localPosition.magnitude - TouchFieldRadiusMin) / (TouchFieldRadius - TouchFieldRadiusMin));
-			if (num2 > LoadedArmRotationConstraint)
+			float loadedArmRotation = ReleaseArmRotation + 60f * ReleaseForceCurve.Evaluate((ShootingDirection.localPosition.magnitude - TouchFieldRadiusMin) / (TouchFieldRadius - TouchFieldRadiusMin));
+			if (loadedArmRotation > LoadedArmRotationConstraint)
 			{
-				num2 = LoadedArmRotationConstraint;
+				loadedArmRotation = LoadedArmRotationConstraint;
 			}
-			else if (num2 < ReleaseRotationConstraint)
+			else if (loadedArmRotation < ReleaseRotationConstraint)
 			{
-				num2 = ReleaseRotationConstraint;
+				loadedArmRotation = ReleaseRotationConstraint;
 			}
-			Arm.transform.rotation = Quaternion.Euler(0f, 0f, num2);
-			CurrentArmRotation = num2;
+			Arm.transform.rotation = Quaternion.Euler(0f, 0f, loadedArmRotation);
+			CurrentArmRotation = loadedArmRotation;
 			break;
 		case GUIWidgetInput.DragDesc.DragState.DROP:
 			if (_state == CatapultState.TARGETING && _CurrentProjectileData != null && Singleton.BattleManager.isBattleInProgress())
@@ -345,8 +345,8 @@ public class BaseCatapultControl : MonoBehaviour
 		{
 			return;
 		}
-		float num = Singleton.CastleManager.myCastle.GetLeftBoundOfCastle() - base.gameObject.transform.position.x;
-		if (num > fCatapultMinDistance)
+		float distanceToCastle = Singleton.CastleManager.myCastle.GetLeftBoundOfCastle() - base.gameObject.transform.position.x;
+		if (distanceToCastle > fCatapultMinDistance)
 		{
 			ChangeCatapultState(CatapultState.MOVE);
 		}
@@ -390,14 +390,14 @@ public class BaseCatapultControl : MonoBehaviour
 	private Vector3 calculatePositionOnCircle(Vector3 center, Vector3 currentPos, Vector3 line)
 	{
 		Vector3 vector = center - currentPos;
-		float num = Mathf.Sqrt(vector.x * vector.x + vector.y * vector.y);
-		float num2 = -1f * num * num;
-		float num3 = (line.x - center.x) * (line.x - center.x) + (line.y - center.y) * (line.y - center.y);
+		float radius = Mathf.Sqrt(vector.x * vector.x + vector.y * vector.y);
+		float num2 = -1f * radius * radius;
+		float lineLengthSquared = (line.x - center.x) * (line.x - center.x) + (line.y - center.y) * (line.y - center.y);
 		// Equivalent to radius / |line - center|: sqrt(4 * d2 * r2) / (2 * d2) = r / sqrt(d2).
 		// Divides by zero when line equals center.
-		float num4 = Mathf.Sqrt((-4f * num3) * num2) / (2f * num3);
-		float x = (line.x - center.x) * num4 + center.x;
-		float y = (line.y - center.y) * num4 + center.y;
+		float scale = Mathf.Sqrt((-4f * lineLengthSquared) * num2) / (2f * lineLengthSquared);
+		float x = (line.x - center.x) * scale + center.x;
+		float y = (line.y - center.y) * scale + center.y;
 		return new Vector3(x, y, 0f);
 	}
 

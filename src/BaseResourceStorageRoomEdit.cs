@@ -56,27 +56,27 @@ public class BaseResourceStorageRoomEdit : BaseRoomEdit
 		{
 			// Only the first resource entry is used. Quantity 600 against capacity 1000 gives 0.6,
 			// so level 3. A ratio above 1 keeps level 1.
-			float num = (float)storageRoomData.ResourcesList[0].Quantity / (float)Singleton.DataManager.BalconomyManager.Viewer.GetRoomCapacity(_balconomyRoomId, _roomLevel, storageRoomData.ResourcesList[0].ResourceType);
-			int num2 = 1;
-			if (num < 0.25f)
+			float fillRatio = (float)storageRoomData.ResourcesList[0].Quantity / (float)Singleton.DataManager.BalconomyManager.Viewer.GetRoomCapacity(_balconomyRoomId, _roomLevel, storageRoomData.ResourcesList[0].ResourceType);
+			int fillLevel = 1;
+			if (fillRatio < 0.25f)
 			{
-				num2 = 1;
+				fillLevel = 1;
 			}
-			else if (num < 0.5f)
+			else if (fillRatio < 0.5f)
 			{
-				num2 = 2;
+				fillLevel = 2;
 			}
-			else if (num < 0.75f)
+			else if (fillRatio < 0.75f)
 			{
-				num2 = 3;
+				fillLevel = 3;
 			}
-			else if (num <= 1f)
+			else if (fillRatio <= 1f)
 			{
-				num2 = 4;
+				fillLevel = 4;
 			}
 			if (ResourceFillRepresentation != null)
 			{
-				ResourceFillRepresentation.SetSprite(text + num2);
+				ResourceFillRepresentation.SetSprite(text + fillLevel);
 			}
 			else
 			{

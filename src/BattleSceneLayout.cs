@@ -194,20 +194,20 @@ public class BattleSceneLayout : SceneGuiLayoutBase
 		// A maximum of 0 is passed for the enemy's loot-to-steal values.
 		EnemyGold.SetResourceButton(goldToSteal, 0);
 		EnemyMana.SetResourceButton(manaToSteal, 0);
-		float num;
+		float timeSinceLastFly;
 		// Until the first fly, the elapsed time is set to twice the interval, so the first loot
 		// change always passes the interval check.
 		if (_lastFlyResourcesTime > 0f)
 		{
-			num = Time.time - _lastFlyResourcesTime;
+			timeSinceLastFly = Time.time - _lastFlyResourcesTime;
 		}
 		else
 		{
-			num = _fTimeBetweenResourcesFly * 2f;
+			timeSinceLastFly = _fTimeBetweenResourcesFly * 2f;
 		}
 		// Flying icons are throttled to one burst per 1.5 seconds, and only when a room is given;
 		// totals above are updated on every call.
-		if (roomRef != null && num > _fTimeBetweenResourcesFly)
+		if (roomRef != null && timeSinceLastFly > _fTimeBetweenResourcesFly)
 		{
 			_lastFlyResourcesTime = Time.time;
 			FlyingResourceControl component = Object.Instantiate(FlyingResourcePrefabRef.gameObject).GetComponent<FlyingResourceControl>();
@@ -293,24 +293,24 @@ public class BattleSceneLayout : SceneGuiLayoutBase
 	private void RefreshProjectilesControlButtons()
 	{
 		List<ProjectileManager.BaseProjectileData> playerProjectilesList = Singleton.ProjectileManager.GetPlayerProjectilesList();
-		int num = 0;
+		int usedControlCount = 0;
 		// Packs controls from slot 0 with only the projectiles whose amount is above zero, and
 		// stops once every control is filled.
 		for (int i = 0; i < playerProjectilesList.Count; i++)
 		{
 			if (playerProjectilesList[i].Amount > 0)
 			{
-				ProjectileBatleControlTab[num].GetComponent<BaseControl>().Activate(true);
-				ProjectileBatleControlTab[num].GetComponent<ProjectileControl>().SetProjectileData(playerProjectilesList[i]);
-				num++;
-				if (ProjectileBatleControlTab.Length <= num)
+				ProjectileBatleControlTab[usedControlCount].GetComponent<BaseControl>().Activate(true);
+				ProjectileBatleControlTab[usedControlCount].GetComponent<ProjectileControl>().SetProjectileData(playerProjectilesList[i]);
+				usedControlCount++;
+				if (ProjectileBatleControlTab.Length <= usedControlCount)
 				{
 					break;
 				}
 			}
 		}
 		// Controls left over after packing are deactivated, so their empty-slot sprites show.
-		for (int j = num; j < ProjectileBatleControlTab.Length; j++)
+		for (int j = usedControlCount; j < ProjectileBatleControlTab.Length; j++)
 		{
 			ProjectileBatleControlTab[j].GetComponent<BaseControl>().Activate(false);
 		}

@@ -48,8 +48,8 @@ public class BlackScreen : MonoBehaviour
     {
         _sceneSize = Usefull.Sprite.GetSceneSize();
 
-        float k = 1536;
-        float scale = 2.01f / k;
+        float sceneVirtualHeight = 1536;
+        float scale = 2.01f / sceneVirtualHeight;
         transform.localScale = new Vector3(scale, scale, 1.0f);
 
         sprite.dimensions = _sceneSize;

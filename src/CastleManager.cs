@@ -779,9 +779,9 @@ public class CastleManager : BaseSingletonObject
 
 		myCastle.Rooms.Add(room_go);
 
-		Vector3 v = Singleton.CameraManager.GameCamera.ScreenToWorldPosition(new Vector2(Screen.width / 2f, Screen.height / 2f));
-		Vector3 vv = gridLayout.AlignPositionToGrid(ref v, new Vector2(room_js.RoomWidth, room_js.RoomHeight));
-		Vector3 result = v + vv;
+		Vector3 position = Singleton.CameraManager.GameCamera.ScreenToWorldPosition(new Vector2(Screen.width / 2f, Screen.height / 2f));
+		Vector3 correction = gridLayout.AlignPositionToGrid(ref position, new Vector2(room_js.RoomWidth, room_js.RoomHeight));
+		Vector3 result = position + correction;
 
 		// Fixed z depth for placed rooms, also used by reinforcement rooms.
 		result.z = 0.2f;

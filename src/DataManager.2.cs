@@ -81,14 +81,14 @@ public partial class DataManager
 
 				// An unmatched lab level returns 0, but an unmatched projectile id logs and then
 				// throws when param is dereferenced.
-				ProjectileLevel lpl = param.projectileLevels.Find(x => x.laboratoryLevel == labLevel);
-				if (lpl == null) 
+				ProjectileLevel levelForLab = param.projectileLevels.Find(x => x.laboratoryLevel == labLevel);
+				if (levelForLab == null) 
 				{
 					DebugUtils.LogWarning("Projectile level"+ labLevel + " for "+ projectileId + " couldn't be found in balconomy version: " + _balconomyRawData.version);
 					return 0;
 				}
 
-				return lpl.level;
+				return levelForLab.level;
 
 
 			}
@@ -209,8 +209,8 @@ public partial class DataManager
 					DebugUtils.LogWarning("Room param for "+ roomId + " couldn't be found in balconomy version: " + _balconomyRawData.version);
 				}
 
-				RoomLevel lpl = param.roomLevels[param.roomLevels.Count-1];
-				return lpl;
+				RoomLevel maxLevel = param.roomLevels[param.roomLevels.Count-1];
+				return maxLevel;
 			}
 			
 			public int GetRoomLimitForThroneAtLevel(string roomId, int throneRoomLevel)
@@ -445,8 +445,8 @@ public partial class DataManager
 			
 			public ResourceManager.ResourceType GetCostCurrencyTypeOfThisUpgrade(string whichStat)
 			{
-				string res = _balconomyRawData.balance.catapultParams.Find(x => x.upgradeType == whichStat).costCategory;
-				switch (res)
+				string costCategory = _balconomyRawData.balance.catapultParams.Find(x => x.upgradeType == whichStat).costCategory;
+				switch (costCategory)
 				{
 					// Only "resourceMana" and "resourceGold" map to currencies; anything else
 					// gives NOT_SET.

@@ -899,11 +899,11 @@ public partial class DataManager
             }
 
             /// <summary>
-            /// Despite the parameter name, this replaces the quantity rather than adding to it. It
-            /// also stamps LastCollectTime with the current real UTC time.
+            /// This replaces the quantity rather than adding to it. It also stamps LastCollectTime
+            /// with the current real UTC time.
             /// </summary>
-            public void SetProductionRoomResourceQuantity(CastleData.ProductionRoomData roomRef, int quantityToAdd) {
-                roomRef.ResourceToCollect.Quantity = quantityToAdd;
+            public void SetProductionRoomResourceQuantity(CastleData.ProductionRoomData roomRef, int quantity) {
+                roomRef.ResourceToCollect.Quantity = quantity;
                 roomRef.LastCollectTime = Singleton.TimeMachine.GetRealUtcTime();
             }
 

@@ -837,9 +837,9 @@ public partial class DataManager : BaseSingletonObject
 
             if (outTemporaryData == null) return null;
 
-            float ts = float.Parse(outTemporaryData.version);
+            float savedVersion = float.Parse(outTemporaryData.version);
 
-            if (ts > TEMPORARY_DATA_VERSION) return null;
+            if (savedVersion > TEMPORARY_DATA_VERSION) return null;
 
             outTemporaryData.version = TEMPORARY_DATA_VERSION.ToString();
             return outTemporaryData;

@@ -49,8 +49,8 @@ public class LetterBox : MonoBehaviour
 
         _sceneSize = Usefull.Sprite.GetSceneSize();
 
-        float k = 1536;
-        float scale = 2.0f / k;
+        float sceneVirtualHeight = 1536;
+        float scale = 2.0f / sceneVirtualHeight;
         transform.localScale = new Vector3(scale, scale, 1.0f);
 
         // Both bars are anchored at the left edge, one at the top and one at the bottom.

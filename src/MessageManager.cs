@@ -43,12 +43,12 @@ public class MessageManager : MonoBehaviour {
 		BaseControlContainer.StaticAddControlToParent(msg.GetComponent<BaseControl>());
 		
 		msg.transform.localScale = new Vector3 (1f, 1f, 1f);
-		MessageTextControl tmp = msg.GetComponent<MessageTextControl>();
+		MessageTextControl messageControl = msg.GetComponent<MessageTextControl>();
 		
-		tmp.SetMessageText(txt, color, timerHiding);
+		messageControl.SetMessageText(txt, color, timerHiding);
 		
-		allMessages.Add (tmp);
-		return tmp;
+		allMessages.Add (messageControl);
+		return messageControl;
 	}
 	
 	public void RemoveMessageFromList(MessageTextControl msg){

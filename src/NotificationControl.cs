@@ -185,12 +185,11 @@ public class NotificationControl : BaseSlideControl
 	}
 	
 	/// <summary>
-	/// Despite the parameter name, this is the time elapsed since the battle, followed by a suffix
-	/// text.
+	/// Shows the time elapsed since the battle, followed by a suffix text.
 	/// </summary>
-	private void SetTime(TimeSpan remainingTime)
+	private void SetTime(TimeSpan timeSinceBattle)
 	{
-		string timeLabelString = Usefull.Time.GetFormattedTimeWith2SignificantUnitsForCounter(remainingTime);
+		string timeLabelString = Usefull.Time.GetFormattedTimeWith2SignificantUnitsForCounter(timeSinceBattle);
 		timeLabelString += " " + Singleton.TextManager.GetText("NOTIFTIMESTAMP");
 		this.TimeSinceLabel.SetTextOnLabel(timeLabelString, true, false, false, false);
 	}

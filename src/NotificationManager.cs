@@ -132,18 +132,18 @@ public class NotificationManager : BaseSingletonObject
 				continue;
 			}
 			BalconomyDataManager.RoomLevel roomLevelData = Singleton.DataManager.BalconomyManager.Viewer.GetRoomLevelData(productionRoomDatum.BalconomyId, productionRoomDatum.Level);
-			int num = roomLevelData.capacity - productionRoomDatum.ResourceToCollect.Quantity;
+			int freeCapacity = roomLevelData.capacity - productionRoomDatum.ResourceToCollect.Quantity;
 			// Seconds until this room is full: free space divided by production rate. With
 			// capacity 1000, 400 stored and a rate of 2 per second, that is 600 / 2 = 300 seconds.
 			// The float cast keeps fractional rates; the result is truncated.
-			int num1 = (int)((float)num / roomLevelData.productionRate);
+			int secondsUntilFull = (int)((float)freeCapacity / roomLevelData.productionRate);
 			// Only the largest fill time is kept, so a single reminder fires once the slowest room
 			// is full rather than one per room.
-			if (num1 <= seconds)
+			if (secondsUntilFull <= seconds)
 			{
 				continue;
 			}
-			seconds = num1;
+			seconds = secondsUntilFull;
 		}
 		if (seconds > 0)
 		{

@@ -43,7 +43,7 @@ public class ParticleManager : BaseSingletonObject
 
 	private void OnSceneLoad(ScenesManager.ESceneType sceneType, ScenesManager.LevelStatePhase phase)
 	{
-		string str;
+		string lastDefeatedUserId;
 		MapManager mapManager;
 		switch (phase)
 		{
@@ -66,10 +66,10 @@ public class ParticleManager : BaseSingletonObject
 			{
 				if (sceneType == ScenesManager.ESceneType.SCENE_MAP)
 				{
-					str = Singleton.DataManager.TemporaryManager.Viewer.GetLastDefeatedUserId();
-					if (!string.IsNullOrEmpty(str))
+					lastDefeatedUserId = Singleton.DataManager.TemporaryManager.Viewer.GetLastDefeatedUserId();
+					if (!string.IsNullOrEmpty(lastDefeatedUserId))
 					{
-						int mapLocationIdByUserId = Singleton.DataManager.ProfileManager.Viewer.GetMapLocationIdByUserId(str);
+						int mapLocationIdByUserId = Singleton.DataManager.ProfileManager.Viewer.GetMapLocationIdByUserId(lastDefeatedUserId);
 						// -1 means the defeated user has no map slot, so no highlight or camera
 						// move happens, yet the id is still cleared below.
 						if (mapLocationIdByUserId != -1)

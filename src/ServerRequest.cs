@@ -205,16 +205,16 @@ public class ServerRequest
         if (parameters.Count > 0)
         {
             urlPath += "?";
-            // Despite its name, this flag is false only for the first pair, so '&' goes before
-            // every later pair: {a:1, b:2} gives "?a=1&b=2".
-            bool first = false;
+            // This flag is false only for the first pair, so '&' goes before every later pair:
+            // {a:1, b:2} gives "?a=1&b=2".
+            bool afterFirstPair = false;
             foreach (string key in parameters.Keys)
             {
-                if (first == true)
+                if (afterFirstPair == true)
                 {
                     urlPath += "&";
                 }
-                first = true;
+                afterFirstPair = true;
 
                 // Values are appended without URL escaping, so a value holding '&', '=' or a space
                 // changes the query string; escape it before AddParams if that can happen.

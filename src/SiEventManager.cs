@@ -220,18 +220,16 @@ public class SiEventManager : BaseSingletonObject
             }
             else
             {
-                bool exists = true;
-                
                 entries = _siEventHandlerCollection[typeKey];
 
                 foreach ( SiEventListenerToAdd listenerToAdd in newLock.listenersToAdd )
                 {
-                    exists = CanHandlerBeAddedToListenerList( listenerToAdd.weakRef, entries );
+                    bool canBeAdded = CanHandlerBeAddedToListenerList( listenerToAdd.weakRef, entries );
 
                     SiEventHandlerEntry newEntry = new SiEventHandlerEntry (listenerToAdd.weakRef, listenerToAdd.siEventAnonymous);
                     // Queued handlers are appended only now, so they first receive the next raise
                     // of this type.
-                    if ( exists ) { entries.AddLast( newEntry ); }
+                    if ( canBeAdded ) { entries.AddLast( newEntry ); }
                 }
             }
 
@@ -289,10 +287,10 @@ public class SiEventManager : BaseSingletonObject
             }
         }
 
-        bool exists = CanHandlerBeAddedToListenerList( siEventHandler, _siEventHandlerCollection[typeKey] );
+        bool canBeAdded = CanHandlerBeAddedToListenerList( siEventHandler, _siEventHandlerCollection[typeKey] );
 
         SiEventHandlerEntry entry = new SiEventHandlerEntry (siEventHandler, new SiEventAnonymous( handlerLocal ) );
-        if ( exists ) { _siEventHandlerCollection[typeKey].AddLast( entry ); }
+        if ( canBeAdded ) { _siEventHandlerCollection[typeKey].AddLast( entry ); }
     }
 
     private void UnregisterEventHandler( SiEventToDelete eventToDelete )
