@@ -13,8 +13,7 @@ public abstract class AbstractSearchResults<TPhrase,TData,TPageData> where TPhra
     { 
         get 
         {
-            int count = GetCount();
-            return count;
+            return GetCount();
         }
     }
     public int NextPageForQuery { get; private set; }

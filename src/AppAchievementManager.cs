@@ -199,9 +199,7 @@ public class AppAchievementManager : BaseSingletonObject
         {
             collectedStep = collectedStep + 1;
         }
-        int reward = Singleton.DataManager.BalconomyManager.Viewer.GetRewardForAchievementStep(AchievementsNameResolver(eAchievement), collectedStep);
-
-        return reward;
+        return Singleton.DataManager.BalconomyManager.Viewer.GetRewardForAchievementStep(AchievementsNameResolver(eAchievement), collectedStep);
     }
 
     public void SetAchievementLastCollectReward(Achievements eAchievement)
@@ -220,13 +218,11 @@ public class AppAchievementManager : BaseSingletonObject
 
     public string AchievementsNameResolver(Achievements eAchievement)
     {
-        string sAchievementName = System.Enum.GetName(eAchievement.GetType(), eAchievement);
-        return sAchievementName;
+        return System.Enum.GetName(eAchievement.GetType(), eAchievement);
     }
 
     public Achievements AchievementsNameResolver(string sAchievement)
     {
-        Achievements eAchievement = (Achievements)System.Enum.Parse(typeof(Achievements), sAchievement);
-        return eAchievement;
+        return (Achievements)System.Enum.Parse(typeof(Achievements), sAchievement);
     }
 }

@@ -218,10 +218,7 @@ public partial class BaseCamera : MonoBehaviour
 	
 	public float GetVirtualWidth()
 	{
-		float width = SCENE_VIRTUAL_HEIGHT;
-		float resolutionWidth = width * _myCamera.aspect;
-		
-		return resolutionWidth;
+		return SCENE_VIRTUAL_HEIGHT * _myCamera.aspect;
 	}
 	
 	public float GetVirtualHeight()

@@ -208,8 +208,7 @@ public class BaseCatapultControl : MonoBehaviour
 			// The preview starts at the pivot, so the nodes are shifted by the pivot-to-arm offset
 			// and then by the arm tip rotated to the release angle.
 			float armLength = PivotPosition.position.y - Arm.transform.position.y;
-			Vector3 armTipOffset = default(Vector3);
-			armTipOffset = new Vector3();
+			Vector3 armTipOffset = new Vector3();
 			armTipOffset.y = Mathf.Cos(ReleaseArmRotation * ((float)Math.PI / 180f)) * armLength;
 			armTipOffset.x = (0f - Mathf.Sin(ReleaseArmRotation * ((float)Math.PI / 180f))) * armLength;
 			armTipOffset.z = 0f;
@@ -407,8 +406,7 @@ public class BaseCatapultControl : MonoBehaviour
 	private float CalculateAngle(Vector3 posOnCircle)
 	{
 		Vector3 vector = new Vector3(posOnCircle.x - Arm.transform.position.x, posOnCircle.y - Arm.transform.position.y, 0f);
-		Vector3 from = default(Vector3);
-		from = new Vector3();
+		Vector3 from = new Vector3();
 		if (vector.y < 0f)
 		{
 			from = new Vector3(-0.5f, 0f, 0f);

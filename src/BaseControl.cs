@@ -342,8 +342,7 @@ public abstract class BaseControl : MonoBehaviour
 
     public float GetFadeTimeLeft()
     {
-		float fTimeLeft = Mathf.Abs(1f - _fFadeProgress) / _fFadeSpeed;
-		return fTimeLeft;
+		return Mathf.Abs(1f - _fFadeProgress) / _fFadeSpeed;
     }
     
     // If SPRITE control will be gray-outed independent it's parent gray-outed flag, then parent gray-outed flag will be set TRUE

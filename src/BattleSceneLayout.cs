@@ -287,7 +287,7 @@ public class BattleSceneLayout : SceneGuiLayoutBase
 		}
 		ProjectileSelectorContainer.GetComponent<BaseControlContainer>().GetChildByName("SelectProjectileLabel").GetComponent<BaseControl>().Show(0.2f);
 		ProjectileSelectorContainer.GetComponent<BaseControlContainer>().GetChildByName("ProjectileSprite").GetComponent<BaseControl>().Show(0.2f);
-		Usefull.Sprite.ChangeSprite((tk2dBaseSprite)ProjectileSelectorContainer.GetComponent<BaseControlContainer>().GetChildByName("ProjectileSprite").GetComponent<tk2dSprite>(), projectile.SpriteId);
+		Usefull.Sprite.ChangeSprite(ProjectileSelectorContainer.GetComponent<BaseControlContainer>().GetChildByName("ProjectileSprite").GetComponent<tk2dSprite>(), projectile.SpriteId);
 	}
 
 	private void RefreshProjectilesControlButtons()
@@ -457,7 +457,7 @@ public class BattleSceneLayout : SceneGuiLayoutBase
 		{
 			BaseControl component2 = GetChildByName("CounterToBattleStart").GetComponent<BaseControl>();
 			// The counter component is checked before hiding it.
-			if ((bool)component2)
+			if (component2 != null)
 			{
 				component2.Hide(0.2f);
 			}

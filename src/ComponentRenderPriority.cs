@@ -178,9 +178,7 @@ public class ComponentRenderPriority : MonoBehaviour
         var layer = CurrentLayer;
         if(layer != null)
         {
-            var offset = layer.GetAbsoluteOffsetValue(this);
-
-            return offset;
+            return layer.GetAbsoluteOffsetValue(this);
         }
 
         return 0;

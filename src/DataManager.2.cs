@@ -209,8 +209,7 @@ public partial class DataManager
 					DebugUtils.LogWarning("Room param for "+ roomId + " couldn't be found in balconomy version: " + _balconomyRawData.version);
 				}
 
-				RoomLevel maxLevel = param.roomLevels[param.roomLevels.Count-1];
-				return maxLevel;
+				return param.roomLevels[param.roomLevels.Count-1];
 			}
 			
 			public int GetRoomLimitForThroneAtLevel(string roomId, int throneRoomLevel)
@@ -476,14 +475,12 @@ public partial class DataManager
 				PriceBonusDataBase result = _balconomyRawData.economy.gemsInApps.inApps.Find(x => x.InAppID == inAppID);
 				if (result != null ) 
 				{
-					PriceBonusData pbd = new PriceBonusData(result,PriceBonusData.PBDType.PBD_GEMS, PriceBonusData.ResourceType.RUBY);
-					return pbd;
+					return new PriceBonusData(result,PriceBonusData.PBDType.PBD_GEMS, PriceBonusData.ResourceType.RUBY);
 				}
 				result = _balconomyRawData.economy.bundleInApps.inApps.Find(x => x.InAppID == inAppID);
 				if (result != null ) 
 				{
-					PriceBonusData pbd = new PriceBonusData(result,PriceBonusData.PBDType.PBD_BUNDLE, PriceBonusData.ResourceType.RUBY);
-					return pbd;
+					return new PriceBonusData(result,PriceBonusData.PBDType.PBD_BUNDLE, PriceBonusData.ResourceType.RUBY);
 				}	
 				
 				// Null when the id is in neither list; callers must check.

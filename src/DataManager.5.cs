@@ -665,7 +665,7 @@ public partial class DataManager : BaseSingletonObject
                 // hard adds 30 to hardSpent; a positive amount leaves hardSpent unchanged.
                 _profileRawJSONData.currency.hard += hard;
                 if(hard < 0)
-                    _profileRawJSONData.currency.hardSpent -= (int)hard;
+                    _profileRawJSONData.currency.hardSpent -= hard;
             }
             
             public void IncrementBonusCurrencyHard(int hard)

@@ -48,7 +48,7 @@ public class FreezeEffect : BaseRoomTileEffect
 		SoundManager.PlaySFX(SoundManager.Load("fxGameDestroRoomFreeze"), true, false, 0f, float.MaxValue, float.MaxValue, default(Vector3), null, SoundDuckingSetting.DoNotDuck, 0f, 1f);
 		
 		//замораживаем
-		BaseRoomBattle b = ((Transform)owner.transform.parent).GetComponent<BaseRoomBattle>();
+		BaseRoomBattle b = owner.transform.parent.GetComponent<BaseRoomBattle>();
 		// Without a battle room parent the effect ends at once, yet the damage multiplier below is
 		// still changed and _effectOwner is still set.
 		if (b != null)
@@ -74,7 +74,7 @@ public class FreezeEffect : BaseRoomTileEffect
 		base.EndEffect(owner);
 		
 		//размораживаем
-		BaseRoomBattle b = ((Transform)owner.transform.parent).GetComponent<BaseRoomBattle>();
+		BaseRoomBattle b = owner.transform.parent.GetComponent<BaseRoomBattle>();
 		if (b != null)
 		{
 			b.ActivateRoom();

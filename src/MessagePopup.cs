@@ -453,9 +453,7 @@ public class MessagePopup : BasePopup
 
 	private string GetTitle( EMenuMassage eMessage )
 	{
-		string title = string.Empty;
-
-		return title;
+		return string.Empty;
 	}
 
 	private string GetMessage( EMenuMassage eMessage )

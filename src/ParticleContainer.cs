@@ -18,8 +18,8 @@ public class ParticleContainer : MonoBehaviour
 	{
 		// Indexes line up with particles; an entry without a ParticleControl keeps the enum's
 		// default value here.
-		this.availableParticles = new ParticleManager.ParticleType[(int)this.particles.Length];
-		for (int i = 0; i < (int)this.particles.Length; i++)
+		this.availableParticles = new ParticleManager.ParticleType[this.particles.Length];
+		for (int i = 0; i < this.particles.Length; i++)
 		{
 			ParticleControl component = this.particles[i].GetComponent<ParticleControl>();
 			if (component == null)
@@ -40,7 +40,7 @@ public class ParticleContainer : MonoBehaviour
 	public ParticleControl GetParticleInstance(ParticleManager.ParticleType particleType)
 	{
 		ParticleControl component;
-		for (int i = 0; i < (int)this.particles.Length; i++)
+		for (int i = 0; i < this.particles.Length; i++)
 		{
 			component = this.particles[i].GetComponent<ParticleControl>();
 			if (!(component != null) || component.particleType != particleType)
@@ -49,8 +49,7 @@ public class ParticleContainer : MonoBehaviour
 			}
 			// Each call makes a new copy of the prefab; null is returned when no entry has the
 			// type.
-			component = (ParticleControl)UnityEngine.Object.Instantiate<GameObject>(this.particles[i]).GetComponent<ParticleControl>();
-			return component;
+			return UnityEngine.Object.Instantiate<GameObject>(this.particles[i]).GetComponent<ParticleControl>();
 		}
 		return null;
 	}

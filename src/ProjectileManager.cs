@@ -569,8 +569,7 @@ public class ProjectileManager : BaseSingletonObject
 	
 	private BaseProjectileData FindProjectileDataInCollection(string ammoTypeId)
 	{
-		BaseProjectileData searchProjectileResult = _playerProjectilesList.Find( x=>( x.ID == ammoTypeId ) );
-		return searchProjectileResult;
+		return _playerProjectilesList.Find( x=>( x.ID == ammoTypeId ) );
 	}
 	
 	public int GetAmmoAmount(string ammoTypeId)

@@ -36,7 +36,7 @@ public class ReplayPlayer : MonoBehaviour
             return;
         }
 
-        int currentFrame = (int)Singleton.ReplayManager.CurrentFrame;
+        int currentFrame = Singleton.ReplayManager.CurrentFrame;
 
         // A restarted replay starts over from the first frame.
         if (_frameIndex >= 0 && _frames[_frameIndex].frame > currentFrame)

@@ -132,8 +132,7 @@ public class TimeMachine : BaseSingletonObject
     {
         // For example, a server time of 12:00:00 received at 10 s uptime, read at 70 s uptime,
         // gives 12:01:00.
-        DateTime currentTime = _serverTimeUTC + TimeSpan.FromSeconds(timeSinceStartup - _timeSinceStartupToGetServerTime);
-        return currentTime;
+        return _serverTimeUTC + TimeSpan.FromSeconds(timeSinceStartup - _timeSinceStartupToGetServerTime);
     }
 
     public int frameSinceLastUnpause {get; private set;}

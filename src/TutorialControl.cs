@@ -32,7 +32,7 @@ public class TutorialControl : MonoBehaviour {
 	}
 	
 	public void SetGlobalRenderPriorityOffsetToObject(GameObject targetRenderPriotityObject) {
-		renderPriorityOffset = (ComponentRenderPriorityOffset)GetComponent<ComponentRenderPriorityOffset>();
+		renderPriorityOffset = GetComponent<ComponentRenderPriorityOffset>();
 		if(renderPriorityOffset != null) {
 			// The current offset is saved before it is overwritten so
 			// RestoreDefaultRenderPriorityOffset can bring it back. Without a
@@ -56,7 +56,7 @@ public class TutorialControl : MonoBehaviour {
 	}
 	
 	public void RestoreDefaultRenderPriorityOffset() {
-		renderPriorityOffset = (ComponentRenderPriorityOffset)GetComponent<ComponentRenderPriorityOffset>();
+		renderPriorityOffset = GetComponent<ComponentRenderPriorityOffset>();
 		if(renderPriorityOffset) {
 			renderPriorityOffset.offset = defaultRenderPriority;
 			renderPriorityOffset.SetRenderQueueValue();
