@@ -5,8 +5,7 @@ using UnityEngine;
 public class ArmoryPopup : BasePopup
 {
 	/// <summary>
-	/// Queue page size. The arrow checks below use the literal 5, so they must change along with
-	/// this.
+	/// Queue page size, used by the left arrow check below.
 	/// </summary>
 	private const int AMMO_QUEUE_SIZE = 5;
 
@@ -205,9 +204,9 @@ public class ArmoryPopup : BasePopup
 		}
 		else
 		{
-			// The left arrow shows only when more than 5 entries remain from the offset onward.
-			// For example, with 8 queued and offset 2, 6 remain, so it shows.
-			if (productionQueue.Count - this._iQueueShowedPositionStart <= 5)
+			// The left arrow shows only when more than AMMO_QUEUE_SIZE (5) entries remain from the
+			// offset onward. For example, with 8 queued and offset 2, 6 remain, so it shows.
+			if (productionQueue.Count - this._iQueueShowedPositionStart <= AMMO_QUEUE_SIZE)
 			{
 				this.QueueLeftArrowButton.GetComponent<BaseControl>().Activate(false);
 			}

@@ -323,7 +323,7 @@ public class BaseCatapultControl : MonoBehaviour
 			}
 			break;
 		case CatapultState.MOVE:
-			Usefull.MoveLocalPosition(base.gameObject, 10f * Singleton.TimeMachine.deltaTimeGame);
+			Usefull.MoveLocalPosition(base.gameObject, fCatapultMoveSpeed * Singleton.TimeMachine.deltaTimeGame);
 			CheckDistanceAndMoveCatapult();
 			break;
 		}

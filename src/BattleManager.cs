@@ -791,7 +791,7 @@ public class BattleManager : BaseSingletonObject
                 Singleton.DataManager.TemporaryManager.SaveImmediatelyTemporaryData();
             }
 
-            if (_iStarsCount == 3)
+            if (_iStarsCount == MAX_STARS_COUNT)
                 Singleton.AppAchievementManager.IncrementAchievementProgres(AppAchievementManager.Achievements.achivEffort, 1);
 
             if (enemyPlayerData.profileType.Contains("BOSS"))
@@ -936,8 +936,8 @@ public class BattleManager : BaseSingletonObject
 
     public int GetMaxTrophiesToEarn()
     {
-        // The base offer plus the largest star count, MAX_STARS_COUNT (3).
-        return _iTrophiesToEarn + 3;
+        // The base offer plus the largest star count.
+        return _iTrophiesToEarn + MAX_STARS_COUNT;
     }
 
     public bool isBattleInProgress()

@@ -110,7 +110,7 @@ public class ComponentAudio : MonoBehaviour
 		{
 			return;
 		}
-		if (collision.relativeVelocity.sqrMagnitude < 9f)
+		if (collision.relativeVelocity.sqrMagnitude < sqrNoSoundVelocity)
 		{
 			return;
 		}
@@ -132,7 +132,7 @@ public class ComponentAudio : MonoBehaviour
 	protected virtual bool PlayCollisionSound(GameObject collider, Vector3 normal, float velocity)
 	{
 		// Volume 1 at maxVolumeVelocity (20); a 10 unit/s hit gives 0.5 before the multiplier.
-		float num = velocity / 20f;
+		float num = velocity / maxVolumeVelocity;
 		if (CalculatePriority(collider))
 		{
 			return StopAndPlay(PlaybackPositioning.PARENT_POSITON, base.gameObject.transform, collisionSound, num * _volumeMultiplier);

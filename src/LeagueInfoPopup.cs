@@ -48,13 +48,13 @@ public class LeagueInfoPopup : BasePopup
         league6TrophiesRequiredLabel.GetComponent<TextFieldExtension>().SetTextOnLabel(Singleton.DataViewer.EconomyData.GetRequiredTrophiesForLeague(6).ToString() + "+", false, false, false, false);
         league7TrophiesRequiredLabel.GetComponent<TextFieldExtension>().SetTextOnLabel(Singleton.DataViewer.EconomyData.GetRequiredTrophiesForLeague(7).ToString() + "+", false, false, false, false);
 
-        // Both the gold and the mana bonus read rank 21's reward, so the two labels always show
-        // the same number.
-        maxLootBonusGold.GetComponent<TextFieldExtension>().SetTextOnLabel(Singleton.DataManager.BalconomyManager.Viewer.GetRankReward(21).ToString(), true, false, false, false);
-        maxLootBonusMana.GetComponent<TextFieldExtension>().SetTextOnLabel(Singleton.DataManager.BalconomyManager.Viewer.GetRankReward(21).ToString(), true, false, false, false);
-        // The description text is filled in with rank 21's title, which goes with the max bonus
-        // above.
-        string pageText = Singleton.TextManager.GetTextParametrized("LEAGUE_DESCRIPTION_2", Singleton.DataViewer.EconomyData.GetRankTitle(21)); 
+        // Both the gold and the mana bonus read the top rank's (21) reward, so the two labels
+        // always show the same number.
+        maxLootBonusGold.GetComponent<TextFieldExtension>().SetTextOnLabel(Singleton.DataManager.BalconomyManager.Viewer.GetRankReward(DataViewer.EconomyDataViewer.RANKS_COUNT).ToString(), true, false, false, false);
+        maxLootBonusMana.GetComponent<TextFieldExtension>().SetTextOnLabel(Singleton.DataManager.BalconomyManager.Viewer.GetRankReward(DataViewer.EconomyDataViewer.RANKS_COUNT).ToString(), true, false, false, false);
+        // The description text is filled in with the top rank's title, which goes with the max
+        // bonus above.
+        string pageText = Singleton.TextManager.GetTextParametrized("LEAGUE_DESCRIPTION_2", Singleton.DataViewer.EconomyData.GetRankTitle(DataViewer.EconomyDataViewer.RANKS_COUNT)); 
         leagueInfo.GetComponent<TextFieldExtension>().SetTextOnLabel(pageText, false, false, false, false);
     }
 

@@ -149,9 +149,8 @@ public class NotificationManager : BaseSingletonObject
 		{
 			this._baseProvider.ScheduleLocalNotification(seconds, Singleton.TextManager.GetText("PRODUCTION_ROOM_FILLED_TITLE"), Singleton.TextManager.GetText("PRODUCTION_ROOM_FILLED_SUBTITLE"), 1, string.Empty, string.Empty);
 		}
-		// The come-back reminder is always scheduled, one hour out, matching
-		// SECONDS_TO_SHOW_COME_BACK_MESSAGE.
-		this._baseProvider.ScheduleLocalNotification(3600, Singleton.TextManager.GetText("COME_BACK_TITLE"), Singleton.TextManager.GetText("COME_BACK_SUBTITLE"), 0, string.Empty, string.Empty);
+		// The come-back reminder is always scheduled, one hour out.
+		this._baseProvider.ScheduleLocalNotification(SECONDS_TO_SHOW_COME_BACK_MESSAGE, Singleton.TextManager.GetText("COME_BACK_TITLE"), Singleton.TextManager.GetText("COME_BACK_SUBTITLE"), 0, string.Empty, string.Empty);
 		((NotificationProviderAndroid)this._baseProvider).SaveNotificationIds();
 	}
 }
