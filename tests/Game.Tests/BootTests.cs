@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 1: boot and log in.</summary>
+    /// <summary>Boot and log in.</summary>
     public class BootTests
     {
         [Fact]

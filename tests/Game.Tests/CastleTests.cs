@@ -9,7 +9,7 @@ using Res = ResourceManager.ResourceType;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 13-18: the home castle in mainScene (edit, buy, build, premium, collect, fortifications).</summary>
+    /// <summary>The home castle in mainScene (edit, buy, build, premium, collect, fortifications).</summary>
     public class CastleTests
     {
         private static int Held(Res type)
@@ -67,7 +67,7 @@ namespace Game.Tests
             return shop;
         }
 
-        /// <summary>Job 13: select a room, drag it to a free spot (saved and posted), onto a taken one (snaps back), show its info.</summary>
+        /// <summary>Select a room, drag it to a free spot (saved and posted), onto a taken one (snaps back), show its info.</summary>
         [Fact]
         public void SelectDragDropAndInfoEditTheCastle()
         {
@@ -107,7 +107,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 14: shop, room button, placement on the castle (refused over another room), accept: mana charged, BuyRoom
+        /// Shop, room button, placement on the castle (refused over another room), accept: mana charged, BuyRoom
         /// posted, the room builds; cancelled before its first level it is removed and paid back. A throne of level 2 allows
         /// a second tax collector, which makes nothing while it builds.
         /// </summary>
@@ -165,7 +165,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 15: upgrade through UpgradePopup (charged, posted, building), cancel (refunded in full, posted), and a
+        /// Upgrade through UpgradePopup (charged, posted, building), cancel (refunded in full, posted), and a
         /// construction whose time has run out finishes by itself (level up, FinishBuilding posted).
         /// </summary>
         [Fact]
@@ -201,7 +201,7 @@ namespace Game.Tests
             }
         }
         /// <summary>
-        /// Job 16: gems finish a construction at once (CantorPopup from the premium button: charged, posted, level up)
+        /// Gems finish a construction at once (CantorPopup from the premium button: charged, posted, level up)
         /// buy gold in the shop's exchange (charged, gold added, posted) and boost a production room for a day (posted).
         /// </summary>
         [Fact]
@@ -251,7 +251,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 17: the collect button takes what the tax collector and the alchemical workshop made (capped at their
+        /// The collect button takes what the tax collector and the alchemical workshop made (capped at their
         /// capacity); into an almost full storage it takes what fits and leaves the rest in the room.
         /// </summary>
         [Fact]
@@ -307,7 +307,7 @@ namespace Game.Tests
             return game;
         }
 
-        /// <summary>Job 18: a wall flips to its other side in place (posted), then is destroyed for a tenth of its price back (posted).</summary>
+        /// <summary>A wall flips to its other side in place (posted), then is destroyed for a tenth of its price back (posted).</summary>
         [Fact]
         public void FortificationFlipsAndIsDestroyed()
         {

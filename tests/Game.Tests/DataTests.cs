@@ -12,11 +12,11 @@ using PathData = DataManager.PathData;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 7 to 12: credentials and cloud restore, settings, localization, balconomy, profile sync, device layout.</summary>
+    /// <summary>Credentials and cloud restore, settings, localization, balconomy, profile sync, device layout.</summary>
     public class DataTests
     {
         /// <summary>
-        /// Job 7: login saves the account in credentials.xml with a copy; the next launch, its primary file
+        /// Login saves the account in credentials.xml with a copy; the next launch, its primary file
         /// broken, logs in with the account from the copy and mends the primary.
         /// </summary>
         [Fact]
@@ -40,7 +40,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 7 rules: an unversioned credentials file is converted and logs in with its account; an account
+        /// Rules: an unversioned credentials file is converted and logs in with its account; an account
         /// the server does not know (AUTH_FAILED) is cleared and a new one is made and saved.
         /// </summary>
         [Fact]
@@ -71,7 +71,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 7, cloud restore: the account saved to the Play Games snapshot is offered back on a device that
+        /// Cloud restore: the account saved to the Play Games snapshot is offered back on a device that
         /// holds another account; yes restores it and restarts the login. A snapshot of any other type is refused.
         /// </summary>
         [Fact]
@@ -104,7 +104,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 8: a setting and a temporary preference (music muted, saved encrypted when the app pauses)
+        /// A setting and a temporary preference (music muted, saved encrypted when the app pauses)
         /// are there again at the next launch.
         /// </summary>
         [Fact]
@@ -128,7 +128,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 8 rules: a stored -1 reads as the default and only values above 0 as true; settings of an older
+        /// Rules: a stored -1 reads as the default and only values above 0 as true; settings of an older
         /// version are wiped and seeded again from the defaults; a temporary file that does not decrypt gives
         /// way to its copy.
         /// </summary>
@@ -164,7 +164,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 11: the profile is pushed to the server only with the profile-update switch on, and then carries
+        /// The profile is pushed to the server only with the profile-update switch on, and then carries
         /// the writer's changes: trophies never below 0, achievement progress only rising.
         /// </summary>
         [Fact]
@@ -271,7 +271,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Jobs 9, 10 and 12 on one launch.</summary>
+    /// <summary>Localization, balconomy and device layout on one launch.</summary>
     public class LaunchTests : IClassFixture<GermanTabletLaunch>
     {
         private readonly GermanTabletLaunch _launch;
@@ -282,7 +282,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 9: a device language without its own texts (German) loads the English texts, fills parameters,
+        /// A device language without its own texts (German) loads the English texts, fills parameters,
         /// and still names German in the language the requests carry.
         /// </summary>
         [Fact]
@@ -295,7 +295,7 @@ namespace Game.Tests
             Assert.Equal("NO_SUCH_TEXT", texts.GetText("NO_SUCH_TEXT"));
         }
 
-        /// <summary>Job 10: the balconomy the server sent at login answers the game's queries.</summary>
+        /// <summary>The balconomy the server sent at login answers the game's queries.</summary>
         [Fact]
         public void BalconomyFromLoginAnswersQueries()
         {
@@ -317,7 +317,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 12: a tablet-sized screen gets the tablet layout, chosen once for the session; a big and a small
+        /// A tablet-sized screen gets the tablet layout, chosen once for the session; a big and a small
         /// phone get theirs.
         /// </summary>
         [Fact]

@@ -8,7 +8,7 @@ using Res = ResourceManager.ResourceType;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 19 (ammunition production and storage), 20 (projectile research), 21 (catapult workshop) and 22 (loot cart), in the home castle.</summary>
+    /// <summary>Ammunition production and storage, projectile research, the catapult workshop and the loot cart, in the home castle.</summary>
     public class EconomyTests
     {
         /// <summary>Boots to mainScene, the server's profile first changed as the test needs (dispose main.Game too).</summary>
@@ -60,7 +60,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 19: ordering a projectile charges its price, queues it and posts ProduceAmmo; once its production time
+        /// Ordering a projectile charges its price, queues it and posts ProduceAmmo; once its production time
         /// has passed it moves to storage (FinishProjectile); a cancelled order is refunded (CancelAmmoProduction);
         /// a stored projectile can be thrown away (RemoveProjectile).
         /// </summary>
@@ -105,7 +105,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 19 through the armory: its options open the armory popup with a tile per projectile (cluster locked:
+        /// Ammunition through the armory: its options open the armory popup with a tile per projectile (cluster locked:
         /// its armory level is higher); pressing the fast tile orders one (charged, queued, ProduceAmmo) and the
         /// queue shows it; pressing its remove button cancels it (CancelAmmoProduction). The storage popup, opened
         /// from there, throws a stored one away.
@@ -177,7 +177,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 19 rules: an order for more than one fills exactly the free storage (storages' capacity minus stored
+        /// Rules: an order for more than one fills exactly the free storage (storages' capacity minus stored
         /// and queued ammo), one ProduceAmmo a unit; with no room left nothing is charged or queued; time passed is
         /// turned into finished units head of queue first, the rest counting toward the next unit.
         /// </summary>
@@ -212,7 +212,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 20: research bought for the next level is charged, posted (ResearchProjectile) and runs; when its time
+        /// Research bought for the next level is charged, posted (ResearchProjectile) and runs; when its time
         /// is up the projectile and the stored ammo of its type reach that level (FinishResearchProjectile).
         /// </summary>
         [Fact]
@@ -250,7 +250,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 20 rules: a level is researchable only when the laboratory reaches the level's requirement, the armory
+        /// Rules: a level is researchable only when the laboratory reaches the level's requirement, the armory
         /// the projectile's, and a next level exists.
         /// </summary>
         [Fact]
@@ -274,7 +274,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 22: after a defeated enemy castle the loot cart drives up (ShowLootCart showed) once the balconomy's
+        /// After a defeated enemy castle the loot cart drives up (ShowLootCart showed) once the balconomy's
         /// seconds (600) since it was last seen have passed, the player opens its notification and collects: the gold
         /// and mana made since the last collect (one a second) go to storage (postLootCartCollect) and the emptied
         /// cart leaves (ShowLootCart not showed).
@@ -317,7 +317,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 21: when the catapult workshop's upgrade (buttonUpgrade, the upgrade popup's BuyUpgrade) is finished
+        /// When the catapult workshop's upgrade (buttonUpgrade, the upgrade popup's BuyUpgrade) is finished
         /// (buttonPremium, paid in gems) the catapult takes the looks of the workshop's new level (frame and arm
         /// sprites of the level's collection).
         /// </summary>

@@ -5,11 +5,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 26-28 and 31: world map, scouting, starting an attack, the fight history.</summary>
+    /// <summary>World map, scouting, starting an attack, the fight history.</summary>
     public class MapBattleTests
     {
         /// <summary>
-        /// Job 26: buttonMap opens the map, which asks the server for the map and shows its slots; a cloud in the
+        /// buttonMap opens the map, which asks the server for the map and shows its slots; a cloud in the
         /// explorer's range is bought with gold.
         /// </summary>
         [Fact]
@@ -54,7 +54,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 26: a conquered slot's gem reward is collected with a click (postCollectReward); an enemy's slot (the
+        /// A conquered slot's gem reward is collected with a click (postCollectReward); an enemy's slot (the
         /// stand-in's data gives it no reward) opens its context popup (after the player dismissed the rating
         /// question the map asks on entering), whose buttonFindNew pays the search price in gems and asks the server
         /// for another player in that slot, whose answer becomes the map.
@@ -113,7 +113,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 27: the map's buttonBattle pays the random attack's shown price in gold and scouts a random rival
+        /// The map's buttonBattle pays the random attack's shown price in gold and scouts a random rival
         /// (getUserData "random") with a countdown; the scout's buttonRandom pays it again for another rival; with
         /// too little gold it is refused as the shop refuses (the exchange offer, no search) and the countdown's end
         /// goes back to the map. With no ammunition in storage the map's buttonBattle does nothing; a slot's
@@ -256,7 +256,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 28, the player's run: a map slot's player is scouted (buttonScout) and attacked from the scout screen
+        /// The player's run: a map slot's player is scouted (buttonScout) and attacked from the scout screen
         /// (buttonBattle, postStartBattle); StartBattleButton begins the fight; ProjectileControl0 loads the stone,
         /// the arm is pulled and let go (postFightShootProjectile) and the stone's hits wreck the throne;
         /// SelectedProjectile repeats the shot, whose hits wreck the vault: 2 of 4 rooms, 50% and two stars (throne,
@@ -371,7 +371,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 28: every projectile the balconomy lists, once owned, has a battle projectile button that loads it
+        /// Every projectile the balconomy lists, once owned, has a battle projectile button that loads it
         /// into the catapult.
         /// </summary>
         [Fact]
@@ -408,7 +408,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 31: the fight history got at login is split from the player's side: a fight the player defended
+        /// The fight history got at login is split from the player's side: a fight the player defended
         /// goes to the defence list with the attacker as opponent; the attack list stays empty.
         /// </summary>
         [Fact]
@@ -429,7 +429,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 32: a map slot's buttonProfile opens its player's profile, loaded from getUserData; buttonVisit scouts
+        /// A map slot's buttonProfile opens its player's profile, loaded from getUserData; buttonVisit scouts
         /// that player's castle as a visit.
         /// </summary>
         [Fact]
@@ -454,7 +454,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 31: buttonNotification opens the fight history on the attack tab (nothing to show yet) and tells
+        /// buttonNotification opens the fight history on the attack tab (nothing to show yet) and tells
         /// the server it was seen (LastNotificationVisible); the defence tab lists the fight the player
         /// defended, and its revenge button starts a battle against the attacker for that notification, whose
         /// castle loads in Battle mode with its archer and cannon, which hit the catapult once the battle begins. A

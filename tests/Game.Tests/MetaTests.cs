@@ -10,7 +10,7 @@ using RoomType = DataManager.CastleDataManager.CastleData.RoomType;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 33-37 and 39-44 (meta, social): leagues, clans e-mail, achievements, Play Games, promotion,
+    /// <summary>Meta and social: leagues, clans e-mail, achievements, Play Games, promotion,
     /// story hints and rating, notifications, options, support e-mails, debug menu, OS bridges.</summary>
     public class MetaTests
     {
@@ -109,7 +109,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job33_TopPlayersFromTheLeagueButtonAreCachedUntilTrophiesChangeOr300Seconds()
+        public void TopPlayersFromTheLeagueButtonAreCachedUntilTrophiesChangeOr300Seconds()
         {
             using (MainSceneHost main = OpenMainScene())
             {
@@ -156,12 +156,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 33: buttonTrophies opens the league info (the trophies of each league); its my-league tab shows the
+        /// buttonTrophies opens the league info (the trophies of each league); its my-league tab shows the
         /// player's league title and the getLeague list, the players of that league only; the clans' and top players' tabs
         /// lead back to both.
         /// </summary>
         [Fact]
-        public void Job33_TrophiesOpenTheLeagueInfoWhoseTabsOpenMyLeagueWithTheLeagueList()
+        public void TrophiesOpenTheLeagueInfoWhoseTabsOpenMyLeagueWithTheLeagueList()
         {
             using (MainSceneHost main = OpenMainScene())
             {
@@ -196,7 +196,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job34_ClansSubscribePostsAnEmailWithAnAtSignOnly()
+        public void ClansSubscribePostsAnEmailWithAnAtSignOnly()
         {
             using (MainSceneHost main = OpenMainScene())
             {
@@ -238,13 +238,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 37: trophies the server took while the game kept its count (an attack lost with no hit costs half
+        /// Trophies the server took while the game kept its count (an attack lost with no hit costs half
         /// the offered trophies there and none in the game) come with the next login, here the restart the
         /// maintenance message's OK starts: mainScene then shows the demotion to the rank they give. (The game only
         /// ever adds trophies itself, so its rule that they never fall below zero has no player's path.)
         /// </summary>
         [Fact]
-        public void Job37_TrophiesLostOnTheServerShowTheDemotionAtTheNextLogin()
+        public void TrophiesLostOnTheServerShowTheDemotionAtTheNextLogin()
         {
             using (SceneHost host = new SceneHost())
             {
@@ -274,7 +274,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job35_AchievementRewardsAreClaimedStepByStepFromTheAchievementsWindow()
+        public void AchievementRewardsAreClaimedStepByStepFromTheAchievementsWindow()
         {
             using (MainSceneHost main = OpenMainScene())
             {
@@ -370,7 +370,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job40_44_PausingSchedulesRemindersResumingCancelsThemAndTheCallStateBridgeRelaysCalls()
+        public void PausingSchedulesRemindersResumingCancelsThemAndTheCallStateBridgeRelaysCalls()
         {
             List<string> log = new List<string>();
             Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);
@@ -415,7 +415,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job41_42_OptionsSoundTogglesAreSavedAndHelpAndCrashReportEmailsCarryThePlayerAndTheError()
+        public void OptionsSoundTogglesAreSavedAndHelpAndCrashReportEmailsCarryThePlayerAndTheError()
         {
             List<string> log = new List<string>();
             Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);
@@ -481,7 +481,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job43_DebugMenuButtonsCallTheDebugRoutesAndChangeTheGame()
+        public void DebugMenuButtonsCallTheDebugRoutesAndChangeTheGame()
         {
             using (MainSceneHost main = OpenMainScene())
             {
@@ -519,12 +519,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 43: the debug menu's find button opens the find-user window; the name typed there starts a battle
+        /// The debug menu's find button opens the find-user window; the name typed there starts a battle
         /// against that player (postStartBattle by name); once that attack has ended, the menu's report button
         /// shows the report of the player's latest fight.
         /// </summary>
         [Fact]
-        public void Job43_DebugMenuFindsAPlayerByNameToAttackAndReportsTheLatestFight()
+        public void DebugMenuFindsAPlayerByNameToAttackAndReportsTheLatestFight()
         {
             using (SceneHost host = new SceneHost())
             {
@@ -556,12 +556,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 39: a third win in a row (two on the server's count) asks for a rating when the summary's OK brings the
+        /// A third win in a row (two on the server's count) asks for a rating when the summary's OK brings the
         /// map back: enjoying? yes; rate? yes opens the store's page and tells the server. A third battle that was no
         /// starred win (two on the server's count) with no projectile upgraded brings the smith's hint back in the castle.
         /// </summary>
         [Fact]
-        public void Job39_AThirdWinAsksForARatingOnTheMapAndAThirdLostBattleBringsTheSmithsHint()
+        public void AThirdWinAsksForARatingOnTheMapAndAThirdLostBattleBringsTheSmithsHint()
         {
             List<string> log = new List<string>();
             Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);
@@ -604,11 +604,11 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 36: signed in to Play Games, a won battle that reaches rank 4 unlocks WARLORD; at the next launch, still
+        /// Signed in to Play Games, a won battle that reaches rank 4 unlocks WARLORD; at the next launch, still
         /// signed in, a player whose profile comes at rank 7 gets OVERLORD.
         /// </summary>
         [Fact]
-        public void Job36_AWonBattleReachingRankFourAndTheSignInAtRankSevenUnlockTheirRankAchievements()
+        public void AWonBattleReachingRankFourAndTheSignInAtRankSevenUnlockTheirRankAchievements()
         {
             List<string> unlocked = new List<string>();
             System.Action<string, bool> onUnlocked = (id, newlyUnlocked) => unlocked.Add(id);

@@ -10,11 +10,11 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 29 and 30: recording and uploading a battle replay, getting it back and playing it.</summary>
+    /// <summary>Recording and uploading a battle replay, getting it back and playing it.</summary>
     public class ReplayTests
     {
         /// <summary>
-        /// Job 29, then 30 for a defence: a battle's end saves its replay (XML and gzip binary) and uploads those
+        /// For an attack and for a defence: a battle's end saves its replay (XML and gzip binary) and uploads those
         /// bytes to postReplay under the battle's fight id. A defence's replay is the one its attacker's game
         /// recorded of the player's castle: here Rowan holds a copy of the player's castle and the server's defence
         /// names the replay of the player's first fight (fight-1), so the defence tab's ReplayButton opens
@@ -56,7 +56,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 30: after an attack from the map, its row in the notifications' attack tab offers the replay;
+        /// After an attack from the map, its row in the notifications' attack tab offers the replay;
         /// ReplayButton gets it (getReplay) and opens replayScene with the attacked castle rebuilt from the replay;
         /// buttonPlay plays it to the end, showing the battle's damage; buttonRestart plays it again with play and
         /// pause back, its second star flies in and lights, and buttonQuit goes back to the map with no exception logged.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 4: the server request pipeline (queue, instant requests, retries, reinit gate, error handling).</summary>
+    /// <summary>The server request pipeline (queue, instant requests, retries, reinit gate, error handling).</summary>
     public class ServerPipelineTests
     {
         /// <summary>

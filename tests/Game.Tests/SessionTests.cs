@@ -7,10 +7,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 2, 3, 5 and 6: unsupported device, scene navigation, server clock, heartbeat and idle logout.</summary>
+    /// <summary>Unsupported device, scene navigation, server clock, heartbeat and idle logout.</summary>
     public class SessionTests
     {
-        /// <summary>Job 2: a screen smaller than the layouts are made for sends the game to restartScene, with no login.</summary>
+        /// <summary>A screen smaller than the layouts are made for sends the game to restartScene, with no login.</summary>
         [Fact]
         public void UnsupportedDeviceGoesToRestartSceneWithoutLoggingIn()
         {
@@ -33,7 +33,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 3: buttonMap changes the scene behind the curtain, unloading mainScene and loading mapScene; the map's
+        /// buttonMap changes the scene behind the curtain, unloading mainScene and loading mapScene; the map's
         /// buttonMyCastle goes back to mainScene and the curtain lifts. There a tap on a band around the options popup
         /// closes it, and so does the back key. (The application reset the player reaches, the OK of a maintenance
         /// message, is ServerPipelineTests'.)
@@ -71,7 +71,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 5: the game's UTC time follows the server's clock, not the device's, at login and again on resume;
+        /// The game's UTC time follows the server's clock, not the device's, at login and again on resume;
         /// a long stay in the background resets the application instead.
         /// </summary>
         [Fact]
@@ -104,7 +104,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 6: after a minute the game posts its activity; after five minutes without input it logs out
+        /// After a minute the game posts its activity; after five minutes without input it logs out
         /// with the inactivity message and stops talking to the server.
         /// </summary>
         [Fact]

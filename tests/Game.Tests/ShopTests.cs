@@ -10,8 +10,8 @@ using Res = ResourceManager.ResourceType;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs 24 (shop: charge, redeem, refund through ShoppingMall), 25 (real-money in-app purchases) and 23 (rewarded
-    /// video ads: the video tent and the armory, each with its daily cap).
+    /// The shop (charge, redeem, refund through ShoppingMall), real-money in-app purchases and rewarded
+    /// video ads (the video tent and the armory, each with its daily cap).
     /// </summary>
     public class ShopTests
     {
@@ -21,7 +21,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 24 through the shop: the shop opens on its main tab; a category button shows that tab (and the back
+        /// The shop opens on its main tab; a category button shows that tab (and the back
         /// button, which returns to the main tab); an exchange offer there takes gems for gold, posts ExchangeResources
         /// and closes the shop.
         /// </summary>
@@ -58,7 +58,7 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Job 24: a local purchase charges its price, redeems its value and reports success; a refund pays back the share asked.</summary>
+        /// <summary>A local purchase charges its price, redeems its value and reports success; a refund pays back the share asked.</summary>
         [Fact]
         public void ShopPurchaseChargesRedeemsAndRefunds()
         {
@@ -89,7 +89,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 24 rules: not enough gems or more gold than storage can hold buys nothing; redeemed gold is capped by
+        /// Rules: not enough gems or more gold than storage can hold buys nothing; redeemed gold is capped by
         /// storage; an in-app item is never refunded.
         /// </summary>
         [Fact]
@@ -119,7 +119,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 25: the treasures tab's gem pack goes through the server's health check to the store; the store here
+        /// The treasures tab's gem pack goes through the server's health check to the store; the store here
         /// answers unpaid, so no gems come, the purchase reports failure and the shop stays open. Once the product is
         /// paid (a test-only switch of the billing stand-in), the same button gives the pack's gems and closes the shop.
         /// </summary>
@@ -158,7 +158,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 25 through the shop's own buttons: the treasures tab's paid bundle gives its value, and a second purchase
+        /// In-app purchases through the shop's own buttons: the treasures tab's paid bundle gives its value, and a second purchase
         /// while one waits for the store is ignored; with one builder the main tab offers the first builder pack, which
         /// once paid gives a builder besides its gems.
         /// </summary>
@@ -203,7 +203,7 @@ namespace Game.Tests
             Prime31.GoogleIAB.TestOnlyReset();
         }
 
-        /// <summary>Job 24: the resources tab's builder room is placed and paid in gems (BuyRoom).</summary>
+        /// <summary>The resources tab's builder room is placed and paid in gems (BuyRoom).</summary>
         [Fact]
         public void BuilderRoomIsBoughtWithGemsFromTheResourcesTab()
         {
@@ -229,7 +229,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 23 through the video tent: the player has one free-gems video left today (counted from a watch an hour
+        /// Rewarded videos through the video tent: the player has one free-gems video left today (counted from a watch an hour
         /// ago); the tent offers it (VideoPopup), the played video's reward brings the story character's thanks, and
         /// closing that gives the balconomy's gems (postFreeGemsCommercial). The cap is then reached: the tent goes
         /// and takes no click. Once the configured hours have passed since that first watch, the castle shows it again.
@@ -273,7 +273,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 23 through the armory: with ammo in production and one armory video left today, the armory's
+        /// Rewarded videos through the armory: with ammo in production and one armory video left today, the armory's
         /// watch-video button (labelled with the balconomy's cut) plays the video, whose reward cuts that share off
         /// the production time left (postFinishAmmoCommercial with the seconds). The cap is then reached: the armory
         /// offers no video until the configured hours have passed since the day's first watch.

@@ -9,7 +9,7 @@ using RoomType = DataManager.CastleDataManager.CastleData.RoomType;
 
 namespace Game.Tests
 {
-    /// <summary>Job 38: tutorial and onboarding, from a new player's first launch to the tutorial's end, resumed after a restart.</summary>
+    /// <summary>Tutorial and onboarding, from a new player's first launch to the tutorial's end, resumed after a restart.</summary>
     public class TutorialTests
     {
         /// <summary>The device's Play Games account keeps no saved game (earlier runs of the tutorial may have left one).</summary>

@@ -7,7 +7,7 @@ using RoomType = DataManager.CastleDataManager.CastleData.RoomType;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 20 (projectile research) and 21 (catapult workshop), through the rooms' options button.</summary>
+    /// <summary>Projectile research and the catapult workshop, through the rooms' options button.</summary>
     public class WorkshopTests
     {
         /// <summary>Selects a room as the player does and presses its options button.</summary>
@@ -28,7 +28,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 20: the laboratory's options open the laboratory popup; a projectile at its last level offers no
+        /// The laboratory's options open the laboratory popup; a projectile at its last level offers no
         /// upgrade; the player picks a projectile whose next level the lab allows, buys its research in the upgrade
         /// popup (ResearchProjectile) and the laboratory shows the research running.
         /// </summary>
@@ -66,7 +66,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 21: the workshop's options open the catapult workshop popup, whose health, range and capacity
+        /// The workshop's options open the catapult workshop popup, whose health, range and capacity
         /// buttons show the next level and its cost from the balconomy (level 2 for 1200).
         /// </summary>
         [Fact]
