@@ -33,9 +33,7 @@ public partial class BaseCamera : MonoBehaviour
 	
 	private void Start () 
 	{
-		// _myCamera is only set when a main camera exists; otherwise the next line fails on null.
-		if (Camera.main != null)
-			_myCamera = GetComponent<Camera>();
+		_myCamera = GetComponent<Camera>();
 		
 		_fStartOrtographicSize = _myCamera.orthographicSize;
 		
