@@ -252,7 +252,7 @@ public class CastleManager : BaseSingletonObject
 		// SELECT CORRECT ROOM BEFORE DRAGGING
 		if (_currentlySelectedRoom != roomDragged)
 		{
-			RoomSelectHandler(_currentlySelectedRoom);
+			RoomSelectHandler(roomDragged);
 			return;
 		}
 
