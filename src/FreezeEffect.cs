@@ -47,10 +47,16 @@ public class FreezeEffect : BaseRoomTileEffect
 		
 		SoundManager.PlaySFX(SoundManager.Load("fxGameDestroRoomFreeze"), true, false, 0f, float.MaxValue, float.MaxValue, default(Vector3), null, SoundDuckingSetting.DoNotDuck, 0f, 1f);
 		
+		//Урон
+		fOldDamageMultiplier = owner.fDamageMultiplier;
+		owner.fDamageMultiplier = fDamageMultiplier;
+		
+		_effectOwner = owner;
+
 		//замораживаем
 		BaseRoomBattle b = owner.transform.parent.GetComponent<BaseRoomBattle>();
-		// Without a battle room parent the effect ends at once, yet the damage multiplier below is
-		// still changed and _effectOwner is still set.
+		// Without a battle room parent the effect ends at once, which restores the damage
+		// multiplier set above.
 		if (b != null)
 		{
 			b.DisableRoom();
@@ -59,14 +65,6 @@ public class FreezeEffect : BaseRoomTileEffect
 		{
 			EndEffect(owner);
 		}
-		
-		
-		//Урон
-		fOldDamageMultiplier = owner.fDamageMultiplier;
-		owner.fDamageMultiplier = fDamageMultiplier;
-		
-		_effectOwner = owner;
-
 	}
 
 	public override void EndEffect(BaseRoomTile owner)
