@@ -14,8 +14,13 @@ public class KeyboardManager
     #region KeyboardManager
     public KeyboardManager()
     {
-        // The mobile keyboard is always the one created, on every platform.
+        // The build's platform picks the keyboard: the physical one in the editor and desktop
+        // builds, the native touch keyboard on the devices.
+#if UNITY_EDITOR || UNITY_STANDALONE
+        _keyboardImplementation = new KeyboardPC();
+#else
         _keyboardImplementation = new KeyboardIOSAndroid();
+#endif
     }
     #endregion
 
